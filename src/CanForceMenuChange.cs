@@ -1,0 +1,28 @@
+using UnityEngine;
+using Lorsalio.Utils;
+using SonicDash;
+using SonicDash.FTUE;
+using SonicDash.UI;
+using SonicDash.Constants;
+using SonicDash.Gameplay;
+using SonicDash.Missions;
+using SonicDash.Audio;
+using SonicDash.Player;
+using SonicDash.Hub;
+
+/// <summary>
+/// A menu may be forced only when no dialog is open, the tutorial is inactive and no run is in
+/// progress.
+/// </summary>
+public class CanForceMenuChange
+{
+	public static bool ShouldChangeMenu()
+	{
+		bool changeMenu = true;
+		changeMenu &= (DialogSystem.Instance.CurrentPage == null);
+		changeMenu &= !FTUEManager.Instance.IsFTUEActive();
+		changeMenu &= !GameFlow.Instance.RunInProgress;
+		
+		return changeMenu;
+	}
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Purchasing;
+
+using System.Xml.Serialization;
+
+namespace Lorsalio {
+	/// <summary>
+	/// Purchase is 0, so an unassigned value reads as Purchase.
+	/// </summary>
+	public enum ProvideContentSource : int {
+		Purchase,
+		Restored,
+		Reward,
+		Refunded
+	}
+
+}

@@ -1,0 +1,17 @@
+using SonicDash.GameModes.SmashMode;
+
+namespace SonicDash.DebugMenu
+{
+    using UnityEngine;
+    using SonicDash.Constants;
+    
+    public class DebugSmashMode : MonoBehaviour
+    {
+        /// <summary>
+        /// Does nothing.
+        /// </summary>
+        public void TriggerSmashMode()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace SonicDash.DebugToggle
+{
+	/// <summary>
+	/// Empty singleton.
+	/// </summary>
+	public class DebugToggleManager : MonoSingleton<DebugToggleManager>
+	{
+	}
+}
