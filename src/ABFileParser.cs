@@ -5,7 +5,7 @@ using System.Text;
 using System.Security.Cryptography;
 using System.IO;
 using System.Globalization;
-using ABTesting;
+using static ABTesting;
 
 /// <summary>
 /// Encrypt and decrypt share one key and IV, so a file only round-trips when both sides use the

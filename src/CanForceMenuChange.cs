@@ -1,5 +1,4 @@
 using UnityEngine;
-using Lorsalio.Utils;
 using SonicDash;
 using SonicDash.FTUE;
 using SonicDash.UI;
@@ -8,7 +7,6 @@ using SonicDash.Gameplay;
 using SonicDash.Missions;
 using SonicDash.Audio;
 using SonicDash.Player;
-using SonicDash.Hub;
 
 /// <summary>
 /// A menu may be forced only when no dialog is open, the tutorial is inactive and no run is in

@@ -18,7 +18,6 @@ using SonicDash.Flow;
 using SonicDash.UI;
 using SonicDash.UI.Content;
 using CTNetTypes;
-using nHLNetDispatch;
 
 namespace SonicDash.Analytics
 {

@@ -1,6 +1,5 @@
 using SonicDash.Inventory;
 using SonicDash.Player;
-using SonicDash.Progression;
 using UnityEngine;
 using UnityEngine.UI;
 using SonicDash;

@@ -1,4 +1,3 @@
-using SonicDash.GameModes.SmashMode;
 
 namespace SonicDash.DebugMenu
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SDBridge;
 using SonicDash;
 
 namespace SonicDash.FTUE

@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using SonicDash.Analytics;
 using SonicDash.Inventory;
-using SDBridge;
 using SonicDash.Constants;
 using SonicDash.Missions;
 using SonicDash.Player;
-using SonicDash.Projectiles;
 using SonicDash.Utils;
-using SonicDash.FilePlane;
 
 namespace SonicDash.FTUE
 {

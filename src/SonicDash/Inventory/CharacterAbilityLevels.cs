@@ -3,7 +3,7 @@ using Lorsalio.Localisation;
 using SonicDash.Analytics;
 using SonicDash.Constants;
 using SonicDash.Gameplay;
-using SonicDash.Gameplay.Scoring;
+using static SonicDash.Gameplay.Scoring;
 using SonicDash.Player;
 using SonicDash.Player.Components;
 using SonicDash.Progress;

@@ -2,16 +2,13 @@ using UnityEngine;
 using System;
 using SonicDash;
 using SonicDash.Constants;
-using SonicDash.Hub;
 using SonicDash.Gameplay;
 using SonicDash.Player;
-using SonicDash.Player.Sprites;
 using SonicDash.Utils;
 using SonicDash.UI;
 using SonicDash.FTUE;
 using SonicDash.Analytics;
 using Lorsalio.Localisation;
-using Lorsalio.Utils;
 
 namespace SonicDash.Missions
 {

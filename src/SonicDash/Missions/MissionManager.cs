@@ -4,14 +4,12 @@ using System.Collections;
 using System.Collections.Generic;
 using SonicDash;
 using SonicDash.Constants;
-using SonicDash.Hub;
 using SonicDash.Gameplay;
 using SonicDash.Utils;
 using SonicDash.UI;
 using SonicDash.FTUE;
 using SonicDash.Analytics;
 using Lorsalio.Localisation;
-using Lorsalio.Utils;
 
 namespace SonicDash.Missions
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using HLTime;
+using static HLTime;
 using SonicDash.Inventory;
 using SonicDash.FTUE;
 using SonicDash.UI;

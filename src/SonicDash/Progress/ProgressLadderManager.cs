@@ -2,14 +2,12 @@ namespace SonicDash.Progress
 {
   using System.Collections.Generic;
   using Lorsalio;
-  using Lorsalio.Utilities;
   using SonicDash.Constants;
   using SonicDash.Inventory;
   using SonicDash.Player;
   using SonicDash.Player.Components;
   using SonicDash.UI;
   using SonicDash.UI.Content;
-  using SonicDash.Utility;
   using Lorsalio.Localisation;
   using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using nwSharedUnity;
 using UnityEngine;
 
 namespace SonicDash.Rings

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 
-using HedgehogTeam.EasyTouch;
-using Extensions;
 using SonicDash.Player;
 using SonicDash.Objects;
 using SonicDash.Constants;
@@ -13,7 +11,6 @@ using SonicDash.Boss;
 using SonicDash.FTUE;
 using SonicDash.Utils;
 using SonicDash.Gameplay;
-using SonicDash.UserInterface;
 
 namespace SonicDash.Track
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SonicDash.UI.Components;
 using SonicDash.Utils;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using SonicDash.Constants;
 using SonicDash.Player.Components;
-using SonicDash.UI.Localisation;
 using SonicDash.Utils;
 
 namespace SonicDash.UI

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using SonicDash.Audio;
-using SonicDash.Properties;
 
 namespace SonicDash.UI
 {

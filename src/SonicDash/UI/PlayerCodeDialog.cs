@@ -1,7 +1,5 @@
-using Chartboost.Unity.MiniJSON;
 using Lorsalio.Localisation;
 using SonicDash.UI.Content;
-using SonicDashNames;
 using UnityEngine;
 using UnityEngine.UI;
 

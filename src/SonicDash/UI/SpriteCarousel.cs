@@ -1,6 +1,5 @@
 using UnityEngine;
 using SonicDash.Sprites;
-using SonicDash.Purchasing;
 
 namespace SonicDash.UI
 { 

@@ -3,8 +3,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using UnityEngine;
 
-using SonicDash.AI.Visitor;
-using SonicDash.AI.Character;
 
 
 namespace SonicDash.Utils
@@ -171,9 +169,9 @@ public class StateMachine<T> where T : struct, IConvertible
 	/// <returns>
 	/// The state.
 	/// </returns>
-	public int getState()
+	public T getState()
 	{
-		return m_state;
+		return ToState(m_state);
 	}
 
 	/// <summary>
@@ -182,9 +180,9 @@ public class StateMachine<T> where T : struct, IConvertible
 	/// <returns>
 	/// The previous state.
 	/// </returns>
-	public int getPreviousState()
+	public T getPreviousState()
 	{
-		return m_previousState;
+		return ToState(m_previousState);
 	}
 
 	/// <summary>
@@ -207,10 +205,10 @@ public class StateMachine<T> where T : struct, IConvertible
 	/// <param name='retriggerIfSame'>
 	/// reenter state even if same
 	/// </param>
-	public void SetState(int newState, bool retriggerIfSame = false)
+	public void SetState(T newState, bool retriggerIfSame = false)
 	{
 		// Only recorded here; the switch happens on the next UpdateStateChanges.
-		m_pendingState = newState;
+		m_pendingState = Convert.ToInt32(newState);
 		m_retriggerIfSame = retriggerIfSame;
 	}
 
@@ -231,9 +229,14 @@ public class StateMachine<T> where T : struct, IConvertible
 	/// <returns>
 	/// The pending state.
 	/// </returns>
-	public int GetPendingState()
+	public T GetPendingState()
 	{
-		return m_pendingState;
+		return ToState(m_pendingState);
+	}
+
+	static T ToState(int value)
+	{
+		return (T)Enum.ToObject(typeof(T), value);
 	}
 
 	/// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using Lorsalio.Platform;
 
 using SonicDash.UI;
 using SonicDash.FTUE;

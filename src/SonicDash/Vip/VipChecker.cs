@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Lorsalio.Platform;
 using Lorsalio.Localisation;
 using SonicDash.UI.Content;
 

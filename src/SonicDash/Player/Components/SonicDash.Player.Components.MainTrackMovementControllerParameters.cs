@@ -1,5 +1,5 @@
 using System;
-using SonicDash.Utils.SpeedDescriptor;
+using static SonicDash.Utils.SpeedDescriptor;
 using UnityEngine;
 
 namespace SonicDash.Player.Components

@@ -1,4 +1,3 @@
-using UnityAlleLor;
 using UnityEngine;
 
 namespace SonicDash.UI.Content

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System;
 using Lorsalio.Localisation;
 using SonicDash.Events;
-using SonicDash.Util;
-using SonicDash.MiscInterfaces;
 using System.Linq;
 using SonicDash.Vip;
 

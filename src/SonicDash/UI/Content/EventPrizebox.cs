@@ -1,14 +1,9 @@
 using UnityEngine;
-using SonicDash.Database;
 using SonicDash.Events;
 using Lorsalio;
 using Lorsalio.Localisation;
 using SonicDash.Analytics;
-using SonicDash.Accounts;
-using SonicDash.Messages;
 using SonicDash.Inventory;
-using SonicDash.Localisation;
-using SonicDash.Achievements;
 using SonicDash.Constants;
 using UnityEngine.UI;
 using Event = SonicDash.Events.Event;

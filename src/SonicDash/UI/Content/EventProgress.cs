@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using SonicDash.Events;
 using Lorsalio.Localisation;
-using SonicDash.Quests;
 using Random = UnityEngine.Random;
 using UnityEngine.UI;
 using Event = SonicDash.Events.Event;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SonicDash;
 using SonicDash.Events;
 using Lorsalio.Localisation;
-using Lorsalio.GameEvents;
 using UnityEngine;
 using UnityEngine.UI;
 using Event = SonicDash.Events.Event;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Lorsalio.GameEvents;
 using Lorsalio.Localisation;
 using SonicDash.Analytics;
 using SonicDash.Inventory;

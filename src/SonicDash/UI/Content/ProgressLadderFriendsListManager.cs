@@ -4,9 +4,6 @@ namespace SonicDash.UI.Content
 	using SonicDash.Constants;
 	using SonicDash.Events;
 	using SonicDash.Inventory;
-	using SonicDash.Localisation;
-	using SonicDash.Metrics;
-	using SonicDash.Navigation;
 	using SonicDash.Player.Components;
 	using SonicDash.Progress;
 	using SonicDash.UI;
