@@ -18,7 +18,7 @@ public class DialogFacebookLoginConfirm : MonoBehaviour
     /// </summary>
     public void AwardFacebookLogin()
     {
-        MonoSingleton<InboxManager>.Instance.AddItem(Lorsalio.Localisation.LanguageStringIdentifier.LABEL_FACEBOOK_PRIZE, Lorsalio.Localisation.LanguageStringIdentifier.LABEL_FACEBOOK_INFO, "FacebookBox");
+        MonoSingleton<InboxManager>.Instance.AddItem(Lorsalio.Localisation.LanguageStringIdentifier.LABEL_FACEBOOK_PRIZE, Lorsalio.Localisation.LanguageStringIdentifier.LABEL_FACEBOOK_INFO, "FacebookBox", 1);
 
         using (var writer = new PlayerStateWriter("Facebook Login Reward"))
         {

@@ -503,7 +503,7 @@ public class Vendor : MonoSingleton<Vendor>
         if (product != null)
         {
             //check the type
-            if (product.PurchaseType == VendorProduct.PurchaseTypes.InGameCurrency)
+            if (product.PurchaseType == VendorProduct.ProductType.InGame)
             {
                 //calculate the cost
                 int cost;

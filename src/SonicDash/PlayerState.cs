@@ -132,17 +132,17 @@ namespace SonicDash
 		}
 
 		//Count of free red star rings the player possesses
-		int RedStarRingsFree
+		public int RedStarRingsFree
 		{
 			get;
-			set;
+			private set;
 		}
 
 		//Count of purchased red star rings the player possesses
-		int RedStarRingsPurchased
+		public int RedStarRingsPurchased
 		{
 			get;
-			set;
+			private set;
 		}
 
 		//Count of tickets the player possesses

@@ -238,11 +238,7 @@ namespace SonicDash
             Stages_Run,
             Sonic_Stages_Run,
             Tails_Stages_Run,
-            /// <summary>
-            /// Spelled differently from the character type name, so this stat never matches a
-            /// character prefix and is never increased.
-            /// </summary>
-            Knucles_Stages_Run,
+            Knuckles_Stages_Run,
             Amy_Stages_Run,
             Sticks_Stages_Run,
 
@@ -372,8 +368,7 @@ namespace SonicDash
 
         /// <summary>
         /// Looks up "&lt;Character&gt;_&lt;stat&gt;", for example Sonic with DistanceRun_Run gives
-        /// Sonic_DistanceRun_Run. The dictionary indexer throws when no such Stat exists, for
-        /// example for Knuckles_Stages_Run.
+        /// Sonic_DistanceRun_Run. The dictionary indexer throws when no such Stat exists.
         /// </summary>
         public long GetStatForCharacter(PlayerStats.Stat stat, CharacterDefines.Type characterType)
         {

@@ -563,13 +563,13 @@ namespace SonicDash.Analytics
 			telemetryEvent.AddParameter("RunID", MonoSingleton<Telemetry>.Instance.m_currentRunGuid.ToString());
 			paramValue = string.Format("{0}|{1}|{2}",
 				MonoSingleton<Telemetry>.Instance.m_chars[0].ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.Undefined ? string.Empty : MonoSingleton<Telemetry>.Instance.m_chars[1].ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.Undefined ? string.Empty : MonoSingleton<Telemetry>.Instance.m_chars[2].ToString());
+				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.None ? string.Empty : MonoSingleton<Telemetry>.Instance.m_chars[1].ToString(),
+				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.None ? string.Empty : MonoSingleton<Telemetry>.Instance.m_chars[2].ToString());
 			telemetryEvent.AddParameter("Characters", paramValue);
 			paramValue = string.Format("{0}|{1}|{2}",
 				PlayerState.Instance.GetCharacterState(MonoSingleton<Telemetry>.Instance.m_chars[0]).UpgradableLevel.ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.Undefined ? string.Empty : PlayerState.Instance.GetCharacterState(MonoSingleton<Telemetry>.Instance.m_chars[1]).UpgradableLevel.ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.Undefined ? string.Empty : PlayerState.Instance.GetCharacterState(MonoSingleton<Telemetry>.Instance.m_chars[2]).UpgradableLevel.ToString());
+				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.None ? string.Empty : PlayerState.Instance.GetCharacterState(MonoSingleton<Telemetry>.Instance.m_chars[1]).UpgradableLevel.ToString(),
+				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.None ? string.Empty : PlayerState.Instance.GetCharacterState(MonoSingleton<Telemetry>.Instance.m_chars[2]).UpgradableLevel.ToString());
 			telemetryEvent.AddParameter("CharacterLevels", paramValue);
 			paramValue = string.Format("{0}|{1}|{2}",
 				MonoSingleton<Telemetry>.Instance.m_sprites[0] == null ? string.Empty : MonoSingleton<Telemetry>.Instance.m_sprites[0].Parent.Name,
@@ -624,8 +624,8 @@ namespace SonicDash.Analytics
 			telemetryEvent.AddParameter("RunScore", paramValue);
 			paramValue = string.Format("{0}|{1}|{2}",
 				MonoSingleton<Scoring>.Instance.GetCharacterScore(MonoSingleton<Telemetry>.Instance.m_chars[0]).ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.Undefined ? string.Empty : MonoSingleton<Scoring>.Instance.GetCharacterScore(MonoSingleton<Telemetry>.Instance.m_chars[1]).ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.Undefined ? string.Empty : MonoSingleton<Scoring>.Instance.GetCharacterScore(MonoSingleton<Telemetry>.Instance.m_chars[2]).ToString());
+				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.None ? string.Empty : MonoSingleton<Scoring>.Instance.GetCharacterScore(MonoSingleton<Telemetry>.Instance.m_chars[1]).ToString(),
+				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.None ? string.Empty : MonoSingleton<Scoring>.Instance.GetCharacterScore(MonoSingleton<Telemetry>.Instance.m_chars[2]).ToString());
 			telemetryEvent.AddParameter("RunScorePerCharacter", paramValue);
 			int runJunctions = (int) MonoSingleton<PlayerStats>.Instance.GetStat(PlayerStats.Stat.Junctions_Run);
 			paramValue = runJunctions.ToString();
@@ -641,8 +641,8 @@ namespace SonicDash.Analytics
 			long[] charStats = MonoSingleton<Telemetry>.Instance.GetCharacterStatsInMetricsOrder(PlayerStats.Stat.DistanceRun_Run);
 			paramValue = string.Format("{0}|{1}|{2}",
 				charStats[0].ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.Undefined ? string.Empty : charStats[1].ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.Undefined ? string.Empty : charStats[2].ToString());
+				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.None ? string.Empty : charStats[1].ToString(),
+				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.None ? string.Empty : charStats[2].ToString());
 			telemetryEvent.AddParameter("RunDistancePerCharacter", paramValue);
 			paramValue = MonoSingleton<PlayerStats>.Instance.GetStat(PlayerStats.Stat.HeadStartUsed_Run).ToString();
 			telemetryEvent.AddParameter("HeadstartUsed", paramValue);
@@ -651,8 +651,8 @@ namespace SonicDash.Analytics
 			charStats = MonoSingleton<Telemetry>.Instance.GetCharacterStatsInMetricsOrder(PlayerStats.Stat.UsedDash_Run);
 			paramValue = string.Format("{0}|{1}|{2}",
 				charStats[0].ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.Undefined ? string.Empty : charStats[1].ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.Undefined ? string.Empty : charStats[2].ToString());
+				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.None ? string.Empty : charStats[1].ToString(),
+				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.None ? string.Empty : charStats[2].ToString());
 			telemetryEvent.AddParameter("DashUsedTimesPerCharacter", paramValue);
 			paramValue = MonoSingleton<PlayerStats>.Instance.GetStat(PlayerStats.Stat.FinalDashUsed_Run).ToString();
 			telemetryEvent.AddParameter("FinalDashUsed", paramValue);
@@ -661,8 +661,8 @@ namespace SonicDash.Analytics
 			charStats = MonoSingleton<Telemetry>.Instance.GetCharacterStatsInMetricsOrder(PlayerStats.Stat.Deaths_Run);
 			paramValue = string.Format("{0}|{1}|{2}",
 				charStats[0].ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.Undefined ? string.Empty : charStats[1].ToString(),
-				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.Undefined ? string.Empty : charStats[2].ToString());
+				MonoSingleton<Telemetry>.Instance.m_chars[1] == CharacterDefines.Type.None ? string.Empty : charStats[1].ToString(),
+				MonoSingleton<Telemetry>.Instance.m_chars[2] == CharacterDefines.Type.None ? string.Empty : charStats[2].ToString());
 			telemetryEvent.AddParameter("RunDeathsPerCharacter", paramValue);
 			paramValue = MonoSingleton<Team>.Instance.CurrentCharacterType.ToString();
 			telemetryEvent.AddParameter("LastCharacter", paramValue);
@@ -1027,7 +1027,7 @@ namespace SonicDash.Analytics
 			if (MonoSingleton<Team>.Instance.CurrentCharacter != null)
 			{
 				CharacterDefines.Type type = MonoSingleton<Team>.Instance.CurrentCharacter.GetCharacterType();
-				if (type != CharacterDefines.Type.Undefined)
+				if (type != CharacterDefines.Type.None)
 				{
 					characterType = CharacterDefines.GetBundleName(type);
 					characterLevel = PlayerState.Instance.GetCharacterState(type).UpgradableLevel.ToString();
@@ -2031,9 +2031,9 @@ namespace SonicDash.Analytics
 
 		private CharacterDefines.Type[] m_chars = new CharacterDefines.Type[3]
 		{
-			CharacterDefines.Type.Undefined,
-			CharacterDefines.Type.Undefined,
-			CharacterDefines.Type.Undefined
+			CharacterDefines.Type.None,
+			CharacterDefines.Type.None,
+			CharacterDefines.Type.None
 		};
 		
 		private SpriteInstance[] m_sprites = new SpriteInstance[3]
@@ -2170,7 +2170,7 @@ namespace SonicDash.Analytics
 			// Slot 0 goes into the second position. If it is empty, slot 2 moves up into that
 			// position, and the third entry keeps whatever it held before.
 			m_chars[1] = MonoSingleton<Team>.Instance.GetCharacterType(0);
-			if (m_chars[1] == CharacterDefines.Type.Undefined)
+			if (m_chars[1] == CharacterDefines.Type.None)
 			{
 				m_chars[1] = MonoSingleton<Team>.Instance.GetCharacterType(2);
 			}
@@ -2281,7 +2281,7 @@ namespace SonicDash.Analytics
 			
 			for (int i = 0; i < stats.Length; ++i)
 			{
-				if (m_chars[i] != CharacterDefines.Type.Undefined)
+				if (m_chars[i] != CharacterDefines.Type.None)
 				{
 					stats[i] = MonoSingleton<PlayerStats>.Instance.GetStatForCharacter(stat, m_chars[i]);
 				}

@@ -33,7 +33,7 @@ namespace SonicDash.DebugMenu
                         purchaseContext.PurchaseIndex = 0;
                         purchaseContext.Quantity = 100;
                         purchaseContext.PayWithIncentivisedAd = true;
-                        Vendor.Instance.AttemptPurchase( purchaseContext );
+                        Vendor.Instance.AttemptPurchase( purchaseContext, null );
                         break;
                     }
             }

@@ -18,7 +18,7 @@ namespace SonicDash.Inventory
 	public class InboxManager : MonoSingleton<InboxManager>
 	{
 		const int MaxPositionIds = 16;
-		const int PromotionMessageType = 2;
+		public const int PromotionMessageType = 2;
 		/// <summary>
 		/// Maps finishing positions 1 to 16 to their localized rank strings; other positions are
 		/// shown as plain numbers.

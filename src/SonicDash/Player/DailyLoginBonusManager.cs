@@ -198,8 +198,7 @@ namespace SonicDash.Player
             {
                 // Moves the stored claim date back a day while keeping the current index, so the
                 // next claim pays the same slot again.
-                HLDateTime yesterdayTime = m_bootTime;
-                yesterdayTime.CurrentTime.Subtract(TimeSpan.FromDays(1));
+                HLDateTime yesterdayTime = new HLDateTime(m_bootTime.CurrentTime.Subtract(TimeSpan.FromDays(1)), m_bootTime.IsTrustedTime);
 			
                 writer.PlayerState.SetLastClaimDetails(PlayerState.Instance.LastClaimedDay, yesterdayTime);
             }
@@ -226,8 +225,7 @@ namespace SonicDash.Player
             // A new profile starts at index 0 with a claim date a day earlier, so the first bonus
             // can be claimed straight away.
             m_bootTime = HLTime.GetCurrentTime();
-            HLDateTime lastClaimTime = m_bootTime;
-            lastClaimTime.CurrentTime.Subtract( TimeSpan.FromDays( 1 ) );
+            HLDateTime lastClaimTime = new HLDateTime( m_bootTime.CurrentTime.Subtract( TimeSpan.FromDays( 1 ) ), m_bootTime.IsTrustedTime );
             writer.PlayerState.SetLastClaimDetails(0, lastClaimTime); // Start at day 1
         }
 

@@ -205,10 +205,6 @@ namespace SonicDash.Progress
 				{
 					psWriter.PlayerState.SetGlobalMultiplier (newMultiplier);
 				}
-
-				// This event is raised a second time when the level is in range, and once even
-				// when it is out of range.
-				HLEventDispatch.GenerateEvent ("OnIncreaseXPLevel");
 			}
 
 			// Publish interstitials last.  If we show some interstitials first,
@@ -582,8 +578,8 @@ namespace SonicDash.Progress
         // Get list of available characters. 
         foreach (CharacterDefines.Type character in System.Enum.GetValues(typeof(CharacterDefines.Type)))
         {
-					// Skip the Special case, which is the base Sonic CharacterInformation
-					if (character == CharacterDefines.Type.Special)
+					// Skip None, whose information is the base one (Characters/None_info)
+					if (character == CharacterDefines.Type.None)
 					{
 						continue;
 					}

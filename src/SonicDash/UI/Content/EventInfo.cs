@@ -1085,7 +1085,7 @@ namespace SonicDash.UI.Content
         {
             // m_character must be assigned. Only the portrait for the required character is
             // active, and the generic default one is hidden.
-            if (theEvent.Def.RequiredCharacter != SonicDash.Constants.CharacterDefines.Type.Invalid)
+            if (theEvent.Def.RequiredCharacter != SonicDash.Constants.CharacterDefines.Type.None)
             {
                 m_character.SetActive(true);
                 if (m_top != null)

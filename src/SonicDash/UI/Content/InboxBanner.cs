@@ -433,7 +433,7 @@ namespace SonicDash.UI.Content
             {
                 MenuSystem.Instance.MoveToPage((MenuPageIdentifier)m_myItem.MenuPage);
             }
-            else if (m_myItem.MessageType == (int)InboxManager.MessageType.InboxLeagueRankMessage)
+            else if (m_myItem.MessageType == InboxManager.PromotionMessageType)
             {
                 // Need to show league ranking dialog
                 DialogSystem.Instance.ShowPage(DialogPageIdentifier.league_ranking, null, (DialogPage page) =>

@@ -134,7 +134,7 @@ namespace SonicDash.UI.Content
 
         public void Buy()
         {
-            MonoSingleton<Vendor>.Instance.AttemptPurchase(ProductId, 0, true);
+            MonoSingleton<Vendor>.Instance.AttemptPurchase(ProductId, 0, true, null);
         }
     }
 }
