@@ -28,6 +28,16 @@ public class HLLanguage
         set;
     }
 
+    /// <summary>
+    /// Points State, Strings and Utilities at the language behaviours loaded at boot.
+    /// </summary>
+    public static void FindLanguageBehaviours()
+    {
+        State = FindLanguageBehaviour<HLLanguageState>();
+        Strings = FindLanguageBehaviour<HLLanguageStrings>();
+        Utilities = FindLanguageBehaviour<HLLanguageUtilities>();
+    }
+
     static BehaviourType FindLanguageBehaviour<BehaviourType>() where BehaviourType : MonoBehaviour
     {
         BehaviourType behaviour = null;
