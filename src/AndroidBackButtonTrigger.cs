@@ -40,7 +40,7 @@ public class AndroidBackButtonTrigger : MonoBehaviour
         if (overlay != null)
         {
             // Overlays with no associated page and the debug overlay never handle the back button.
-            if ((overlay.Target == OverlayPage.AssociatedPage.None) || (overlay.name == "Debug Display"))
+            if ((overlay.Target == OverlayPage.OverlayTarget.Background) || (overlay.name == "Debug Display"))
             {
                 return false;
             }

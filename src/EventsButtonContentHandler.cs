@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections;
 using SonicDash;
 using SonicDash.Events;
+using Event = SonicDash.Events.Event;
 
 public class EventsButtonContentHandler : MonoBehaviour 
 {

@@ -77,7 +77,7 @@ public class PauseSystem : MonoSingleton<PauseSystem>
 		if(pause && MonoSingleton<GameFlow>.Instance.RunInProgress)
 		{
 			//Check if we are not showing any other type of menu
-			if(MenuSystem.Instance.CurrentPage == null && MenuSystem.Instance.NextPageID == MenuPageIdentifier.Invalid && DialogSystem.Instance.CurrentPage == null)
+			if(MenuSystem.Instance.CurrentPage == null && MenuSystem.Instance.NextPageID == (int)MenuPageIdentifier.Invalid && DialogSystem.Instance.CurrentPage == null)
 			{
 				if (m_unpausing != null)
 				{

@@ -46,7 +46,7 @@ public class PlayerStateUIQuery : MonoBehaviour
 			{
 				int xp = Convert.ToInt32(xpValue);
 				// NOTE: We add one because this property is used to show something "player facing"
-				int levelOffset = MonoSingleton<Progress.ProgressLadderManager>.Instance.GetLevelForXp(xp) + 1;
+				int levelOffset = MonoSingleton<SonicDash.Progress.ProgressLadderManager>.Instance.GetLevelForXp(xp) + 1;
 				return levelOffset;
 			}
 			return 0;

@@ -998,6 +998,8 @@ namespace Lorsalio.Localisation
         CREDITS_BLOCK_4_HEAD = 243802478,
         CREDITS_BLOCK_4_BODY = 1926487104,
         LABEL_RINGS = 1168710104,
+        LABEL_RINGS_X = 1964587555,
+        LABEL_RED_RINGS_X = -1398084461,
         LABEL_RSR = 1036011667,
         HUD_COMBO_SMASH = 416053466,
         HUD_COMBO_MINE = -1078162319,
@@ -1290,5 +1292,6 @@ namespace Lorsalio.Localisation
         /// might collide with an existing value or with None.
         /// </summary>
         ACTION_MANAGE_TEAM = 1428620742,
+        UNKNOWN = 1838982690,
     }
 }

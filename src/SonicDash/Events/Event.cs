@@ -185,7 +185,7 @@ namespace SonicDash.Events
 					ConcludeEvent(true);
 				}
 				// Generate a hurry up pop up shortly before the event closes
-				else if (MonoSingleton<SonicDash.UI.MenuSystem>.Instance.CurrentPage != null && MonoSingleton<SonicDash.UI.MenuSystem>.Instance.CurrentPage.Identifier.Equals(MenuPageIdentifier_event_Name) && SonicDash.UI.DialogSystem.Instance.Empty)
+				else if (SonicDash.UI.MenuSystem.Instance.CurrentPage != null && SonicDash.UI.MenuSystem.Instance.CurrentPage.Identifier.Equals(MenuPageIdentifier_event_Name) && SonicDash.UI.DialogSystem.Instance.Empty)
 				{
 					// Because this is being re-evaluated every frame, the timeRemaining value has a high precision
 					// And it wont always be exactly HURRY_UP time when this is tested.
@@ -268,7 +268,7 @@ namespace SonicDash.Events
 				HLEventDispatch.UnregisterInterest("EndRunning", this);
 				HLEventDispatch.UnregisterInterest("StartRunning", this);
 
-				if(expired && SonicDash.UI.DialogSystem.Instance.Empty && MonoSingleton<SonicDash.UI.MenuSystem>.Instance.CurrentPage != null && MonoSingleton<SonicDash.UI.MenuSystem>.Instance.CurrentPage.Identifier.Equals(SonicDash.UI.MenuPageIdentifier.Events_Info.ToString()))
+				if(expired && SonicDash.UI.DialogSystem.Instance.Empty && SonicDash.UI.MenuSystem.Instance.CurrentPage != null && SonicDash.UI.MenuSystem.Instance.CurrentPage.Identifier.Equals(SonicDash.UI.MenuPageIdentifier.Events_Info.ToString()))
 				{
 					if(SonicDash.UI.Content.EventInfo.Event == this)
 					{

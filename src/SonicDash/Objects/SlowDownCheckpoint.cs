@@ -454,7 +454,7 @@ namespace SonicDash.Objects
                             }
                             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ftue_text_box))
                             {
-                                OverlayPage guiPageIfLoaded = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>(OverlayPageIdentifier.ftue_text_box);
+                                OverlayPage guiPageIfLoaded = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.ftue_text_box);
                                 if (guiPageIfLoaded != null)
                                 {
                                     guiPageIfLoaded.Close();
@@ -462,7 +462,7 @@ namespace SonicDash.Objects
                             }
                             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_left))
                             {
-                                OverlayPage page2 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>(OverlayPageIdentifier.gesture_left);
+                                OverlayPage page2 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_left);
                                 if (page2 != null)
                                 {
                                     page2.Close();
@@ -470,7 +470,7 @@ namespace SonicDash.Objects
                             }
                             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_right))
                             {
-                                OverlayPage page3 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>(OverlayPageIdentifier.gesture_right);
+                                OverlayPage page3 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_right);
                                 if (page3 != null)
                                 {
                                     page3.Close();
@@ -478,7 +478,7 @@ namespace SonicDash.Objects
                             }
                             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_up))
                             {
-                                OverlayPage page4 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>(OverlayPageIdentifier.gesture_up);
+                                OverlayPage page4 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_up);
                                 if (page4 != null)
                                 {
                                     page4.Close();
@@ -486,7 +486,7 @@ namespace SonicDash.Objects
                             }
                             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_down))
                             {
-                                OverlayPage page5 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>(OverlayPageIdentifier.gesture_down);
+                                OverlayPage page5 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_down);
                                 if (page5 != null)
                                 {
                                     page5.Close();
@@ -513,7 +513,7 @@ namespace SonicDash.Objects
             this.m_active = false;
             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ftue_text_box))
             {
-                OverlayPage guiPageIfLoaded = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>(OverlayPageIdentifier.ftue_text_box);
+                OverlayPage guiPageIfLoaded = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.ftue_text_box);
                 if (guiPageIfLoaded != null)
                 {
                     guiPageIfLoaded.Close();
@@ -521,7 +521,7 @@ namespace SonicDash.Objects
             }
             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_left))
             {
-                OverlayPage page2 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>(OverlayPageIdentifier.gesture_left);
+                OverlayPage page2 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_left);
                 if (page2 != null)
                 {
                     page2.Close();
@@ -529,7 +529,7 @@ namespace SonicDash.Objects
             }
             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_right))
             {
-                OverlayPage page3 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>(OverlayPageIdentifier.gesture_right);
+                OverlayPage page3 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_right);
                 if (page3 != null)
                 {
                     page3.Close();
@@ -537,7 +537,7 @@ namespace SonicDash.Objects
             }
             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_up))
             {
-                OverlayPage page4 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>(OverlayPageIdentifier.gesture_up);
+                OverlayPage page4 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_up);
                 if (page4 != null)
                 {
                     page4.Close();
@@ -545,7 +545,7 @@ namespace SonicDash.Objects
             }
             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_down))
             {
-                OverlayPage page5 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>(OverlayPageIdentifier.gesture_down);
+                OverlayPage page5 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_down);
                 if (page5 != null)
                 {
                     page5.Close();

@@ -39,7 +39,7 @@ namespace SonicDash.UI
 			if (m_buyWithRedRings != null)
 			{
 				bool bHasRedRings = false;
-				if (m_product.PurchaseType == VendorProduct.ProductType.IngameCurrencyPurchase)
+				if (m_product.PurchaseType == VendorProduct.ProductType.InGame)
 				{
 					int iPriceInRedRings;
 					VendorProduct.ProductCost.Type currencyType;

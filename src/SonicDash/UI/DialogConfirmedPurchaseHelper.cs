@@ -22,10 +22,10 @@ namespace SonicDash.UI
         /// </summary>
         public static void GetCharacterAbilityStrings(CharacterDefines.Type character, ref DialogConfirmedPurchase.DisplayProperties props)
         {
-            props.m_Ability1NameID = CharacterDefines.GetLocalisedSignatureAbility(character, false);
-            props.m_Ability1DescID = CharacterDefines.GetLocalisedSignatureAbility(character, true);
-            props.m_Ability2NameID = CharacterDefines.GetLocalisedScoreBonusDescription(character, false);
-            props.m_Ability2DescID = CharacterDefines.GetLocalisedScoreBonusDescription(character, true);
+            props.m_Ability1NameID = CharacterDefines.GetLocalisedSignatureAbility(character, false, false);
+            props.m_Ability1DescID = CharacterDefines.GetLocalisedSignatureAbility(character, false, true);
+            props.m_Ability2NameID = CharacterDefines.GetLocalisedScoreBonusDescription(character, false, false);
+            props.m_Ability2DescID = CharacterDefines.GetLocalisedScoreBonusDescription(character, false, true);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace SonicDash.UI
         /// </summary>
         public void ShowPage(DialogPageIdentifier identifier, object data = null, OnPageLoaded onLoadedCallback = null)
         {
-            AddPage((int)identifier, data, onLoadedCallback);
+            AddPage((int)identifier, data, onLoadedCallback, false);
         }
 
         /// <summary>

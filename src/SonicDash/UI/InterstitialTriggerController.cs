@@ -57,7 +57,7 @@ namespace SonicDash.UI
 		[BitMask(typeof(TriggerType))]
 		[SerializeField]	public TriggerType					m_triggerType 			= TriggerType.OnceDaily;
 		[SerializeField]	public string 						m_dialogId 				= string.Empty;
-		[SerializeField]	public DialogPageIdentifier  		m_pageToOpen 			= null;
+		[SerializeField]	public DialogPageIdentifier  		m_pageToOpen 			= DialogPageIdentifier.NONE;
 		[SerializeField]	public SonicDash.UI.Content.DialogContentController 	m_contentController		= null;
 		[SerializeField]	public bool							m_killSwitch			= false;
 		[SerializeField]	public bool							m_allowInFtue			= false;

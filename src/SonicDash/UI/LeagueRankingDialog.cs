@@ -8,7 +8,7 @@ namespace SonicDash.UI
 	/// </summary>
 	public class LeagueRankingDialog : DialogPage
 	{
-		private SonicDash.Inventory.InboxManager.InboxItem	m_myItem	= null;
+		private SonicDash.Inventory.InboxManager.InboxItem	m_myItem;
 
 		[SerializeField]	private Image							m_rankIcon	= null;
 		[SerializeField]	private Text							m_infoText	= null;

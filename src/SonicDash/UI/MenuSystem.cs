@@ -86,5 +86,14 @@ namespace SonicDash.UI
         {
             HLEventDispatch.GenerateEvent("MenuSystemOpened");
         }
+
+        /// <summary>
+        /// Raised only when the last menu page leaves the stack; other stacks emptying (dialogs)
+        /// leave the menu open.
+        /// </summary>
+        protected override void OnNowEmpty()
+        {
+            HLEventDispatch.GenerateEvent("MenuSystemClosed");
+        }
     }
 }

@@ -1,10 +1,10 @@
 namespace SonicDash.UI
 {
     /// <summary>
-    /// Overlay pages. Each value is HLCRC32.GenerateInt of the member name, the same CRC that
-    /// GuiPageRegistry keys a loaded page by (GuiList.IdentifierToCRC(page.Identifier)), so a page
-    /// loaded from its scene answers to the id it was asked for. Zero means no page: it is what
-    /// CurrentPageID and NextPageID give for an empty stack, and the code spells it in several ways.
+    /// Overlay pages (the page scenes in SceneNames and the ones the code names). Each value is
+    /// HLCRC32.GenerateInt of the member name, the CRC that GuiPageRegistry keys a loaded page by
+    /// (GuiList.IdentifierToCRC(page.Identifier)). Zero means no page: it is what CurrentPageID and
+    /// NextPageID give when there is none, and the code spells it in several ways.
     /// </summary>
     public enum OverlayPageIdentifier
     {

@@ -306,7 +306,7 @@ namespace SonicDash.UI
             else
             {
                 m_state = State.Empty;
-                HLEventDispatch.GenerateEvent("MenuSystemClosed");
+                OnNowEmpty();
                 OnSystemClosed();
                 SonicDash.Analytics.Telemetry.UpdateTouchMetricsCurrentScreen();
             }
@@ -369,6 +369,10 @@ namespace SonicDash.UI
         }
 
         protected virtual void OnNoLongerEmpty()
+        {
+        }
+
+        protected virtual void OnNowEmpty()
         {
         }
     }

@@ -112,7 +112,7 @@ namespace SonicDash.UI
 				// lands on this page.
 				Content.SpriteSelectPage spriteSelectPage = UnityEngine.Object.FindObjectOfType<Content.SpriteSelectPage>();
 
-				if (MenuSystem.Instance.CurrentPageID == MenuPageIdentifier.spriteRoster)
+				if (MenuSystem.Instance.CurrentPageID == (int)MenuPageIdentifier.spriteRoster)
 				{
 					MenuSystem.Instance.MoveToPreviousPage();
 				}

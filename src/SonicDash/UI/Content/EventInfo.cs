@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System;
 using Lorsalio.Localisation;
 using SonicDash.Events;
+using Event = SonicDash.Events.Event;
 using System.Linq;
 using SonicDash.Vip;
 

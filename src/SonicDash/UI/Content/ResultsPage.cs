@@ -209,7 +209,7 @@ namespace SonicDash.UI.Content
             // Hiding to open the results page again keeps the scores as they are, so the counters
             // are skipped instead of replayed. Any other next page makes them replay on the next
             // show.
-            if(MenuSystem.Instance.NextPageID != MenuPageIdentifier.results)
+            if(MenuSystem.Instance.NextPageID != (int)MenuPageIdentifier.results)
             {
                 m_refreshScores = true;
             }

@@ -357,7 +357,7 @@ namespace SonicDash.UI.Content
 		{
 			MonoSingleton<NotificationManager>.Instance.TryPromptForNotifications ();
 
-			Utils.OpenAppSettings();
+			AlleLor.Utils.OpenAppSettings();
 		}
 
 		/// <summary>
@@ -367,7 +367,7 @@ namespace SonicDash.UI.Content
 		public void UpdateNotificationAlert()
 		{
 			if (m_NotificationAlert != null) {
-				if (Utils.AreNotificationsEnabled ()) {
+				if (AlleLor.Utils.AreNotificationsEnabled ()) {
 					m_NotificationAlert.SetActive (false);
 				} else {
 					// A toggle that is not assigned counts as off.

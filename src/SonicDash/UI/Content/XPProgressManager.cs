@@ -206,7 +206,7 @@ namespace SonicDash.UI.Content
             int currentLevel = MonoSingleton<ProgressLadderManager>.Instance.GetLevelForXp(PlayerState.Instance.XP);
             // Reopens the ladder only when earned XP is a level ahead of the animated XP and the
             // ladder is the next page anyway.
-            if(animatedLevel < currentLevel && MenuSystem.Instance.NextPageID == MenuPageIdentifier.progressLadder) 
+            if(animatedLevel < currentLevel && MenuSystem.Instance.NextPageID == (int)MenuPageIdentifier.progressLadder) 
             {
                 MenuSystem.Instance.MoveToPage(MenuPageIdentifier.progressLadder, false, null);
             }
