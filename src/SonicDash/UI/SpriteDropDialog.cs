@@ -9,6 +9,7 @@ using SonicDash.Inventory;
 using System;
 using Lorsalio.Localisation;
 using SonicDash.Analytics;
+using SpriteType = SonicDash.Constants.SpriteDefines.SpriteType;
 
 namespace SonicDash.UI
 {

@@ -503,8 +503,8 @@ namespace SonicDash.UI.Content
 
             // Static fields are read by the sprite dialog when it opens, so they are set just
             // before enqueueing.
-            SonicDash.UI.Content.SpriteDropDialog.SpriteWon = awardedSprite;
-            SonicDash.UI.Content.SpriteDropDialog.AwardingFTUESprite = false;
+            SonicDash.UI.SpriteDropDialog.SpriteWon = awardedSprite;
+            SonicDash.UI.SpriteDropDialog.AwardingFTUESprite = false;
             DialogSystem.Instance.EnqueuePage(DialogPageIdentifier.sprite_drop_dialog);
         }
 
