@@ -1,5 +1,6 @@
 using UnityEngine;
 using SonicDash.Sprites;
+using SonicDash.Constants;
 
 namespace SonicDash.UI
 { 
@@ -51,14 +52,17 @@ namespace SonicDash.UI
 				{
 					case SpriteCarouselFilter.AllSprites:
 					{
+						sprites = SpriteDatabase.Instance.GetAllEnabledSprites();
 						break;
 					}
 					case SpriteCarouselFilter.ConsumeableSprites:
 					{
+						sprites = System.Array.FindAll(SpriteDatabase.Instance.GetAllEnabledSprites(), sprite => sprite.Type == SpriteDefines.SpriteType.Consumable);
 						break;
 					}
 					case SpriteCarouselFilter.DurableSprites:
 					{
+						sprites = System.Array.FindAll(SpriteDatabase.Instance.GetAllEnabledSprites(), sprite => sprite.Type == SpriteDefines.SpriteType.Durable);
 						break;
 					}
 					// An unknown filter returns after the old buttons are destroyed, so nothing
