@@ -17,8 +17,6 @@ namespace SonicDash.UI
 		private Image m_spriteImage;
 		[SerializeField]
 		private GameObject m_lockedContent;
-		[SerializeField]
-		private DialogPageIdentifier m_slotPurchaseDialog = DialogPageIdentifier.NONE;
 
 		public int Slot
 		{
@@ -57,7 +55,7 @@ namespace SonicDash.UI
 			if ( !IsThisSlotUnlocked( m_slot ) )
 			{
 				// The dialog is handed this slot before it shows, so the purchase unlocks it.
-				DialogSystem.Instance.ShowPage( m_slotPurchaseDialog, null, page => ( (SpriteSlot)page ).PrepareDialog( m_slot, gameObject ) );
+				DialogSystem.Instance.ShowPage( DialogPageIdentifier.sprite_slot, null, page => ( (SpriteSlot)page ).PrepareDialog( m_slot, gameObject ) );
 			}
 		}
 	}

@@ -129,7 +129,7 @@ namespace SonicDash.UI.Content
             get { return m_multiplierSprite != null; }
             set { }
         }
-        public Sprite SpriteMultiplierImage
+        public UnityEngine.Sprite SpriteMultiplierImage
         {
             get { return m_multiplierSprite != null ? m_multiplierSprite.DisplayImage : null; }
             set { }
@@ -156,7 +156,7 @@ namespace SonicDash.UI.Content
             get { return m_ringsSprite != null; }
             set { }
         }
-        public Sprite SpriteRingsImage
+        public UnityEngine.Sprite SpriteRingsImage
         {
             get { return m_ringsSprite != null ? m_ringsSprite.DisplayImage : null; }
             set { }

@@ -15,8 +15,6 @@ namespace SonicDash.UI.Content
 	public class SpriteSelectPage : MenuPage
 	{
 		[SerializeField]
-		private DialogPageIdentifier m_evolveDialog = DialogPageIdentifier.NONE;
-		[SerializeField]
 		private string m_upgradeProductID = "SpriteUpgrade";
 		//! XP given each time a sprite evolves.
 		[SerializeField]
@@ -129,7 +127,7 @@ namespace SonicDash.UI.Content
 				properties.m_ability = string.Format( HLLanguage.Strings.GetString( sprite.Parent.AbilityStringIdentifier ), ( data != null ) ? data.GetDurableEffectString( sprite.GetLevel() ) : string.Empty );
 				properties.m_xpReward = xpReward;
 				properties.m_image = sprite.DisplayImage;
-				DialogSystem.Instance.ShowPage( m_evolveDialog, properties );
+				DialogSystem.Instance.ShowPage( DialogPageIdentifier.sprite_evolve_results, properties );
 
 				RefreshSlots();
 			}
