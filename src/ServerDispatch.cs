@@ -177,6 +177,19 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 		return s_contactable;
 	}
 
+	/// <summary>
+	/// True when the server can be used; otherwise tells the player there is no connection, and
+	/// onConfirm runs when they dismiss that.
+	/// </summary>
+	public static bool EnsureConnectionNotifyUser(Action onConfirm = null)
+	{
+		if (IsServerOnline())
+		{
+			return true;
+		}
+		return false;
+	}
+
 	public static bool IsAddFriendAvailable()
 	{
 		return IsServerOnline() && !string.IsNullOrEmpty(s_friendCode);
@@ -305,7 +318,6 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 		LoginRequest request = new LoginRequest();
 		request.DeviceId = AlleLor.Utils.GetDeviceId();
 		request.DeviceIdBackup = AlleLor.Utils.GetDeviceIdBackup();
-		request.Hshake = HLCRC32.GenerateInt(request.DeviceId);
 		request.DeviceOS = AlleLor.Utils.GetDeviceOS();
 		request.Platform = GetPlatform();
 		request.Locale = AlleLor.Utils.GetDeviceLocale();

@@ -1,0 +1,68 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// One game-server stand-in for the whole test run, on a free loopback port that the game's
+    /// GAME_SERVER_URL setting points at before the game reads it.
+    /// </summary>
+    public static class ServerTestScene
+    {
+        public static GameServer.Server Server { get; private set; }
+
+        [ModuleInitializer]
+        internal static void StartServer()
+        {
+            Server = new GameServer.Server();
+            Server.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.Url);
+        }
+
+        /// <summary>A server with no players and a game with no session.</summary>
+        public static void Reset()
+        {
+            Server.Reset();
+            // CTNet is internal to the game: its session statics are cleared by name.
+            System.Type ctnet = typeof(ServerDispatch).Assembly.GetType("CTNet");
+            ctnet.GetProperty("AuthenticationToken").SetValue(null, null);
+            ctnet.GetProperty("LocalPlayerId").SetValue(null, -1L);
+        }
+
+        /// <summary>Steps the loop until the condition holds, giving the server real time to answer.</summary>
+        public static bool WaitFor(Func<bool> condition, double realSeconds = 10)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.Elapsed.TotalSeconds > realSeconds)
+                {
+                    return false;
+                }
+                EngineHost.Step();
+                Thread.Sleep(1);
+            }
+            return true;
+        }
+
+        /// <summary>Builds the server front end and waits for its first login to be answered.</summary>
+        public static ServerDispatch StartDispatch(bool waitForLogin = true)
+        {
+            ServerDispatch dispatch = null;
+            EngineHost.Build(() =>
+            {
+                GameObject go = new GameObject("Server");
+                dispatch = go.AddComponent<ServerDispatch>();
+                go.AddComponent<ServerDispatchEvents>();
+            });
+            if (waitForLogin)
+            {
+                WaitFor(() => ServerDispatch.IsServerOnline());
+            }
+            return dispatch;
+        }
+    }
+}
