@@ -212,6 +212,17 @@ public class ServerDispatchMessages : MonoSingleton<ServerDispatchMessages>
         
 	void Update ()
     {
+        // The saved outbox goes out one message at a time while online, each at most once a
+        // session.
+        if (m_currentOutgoing == null && ServerDispatch.IsServerOnline())
+        {
+            m_currentOutgoing = m_outbox.Find(m => !m.m_sentAttemptThisSession);
+            if (m_currentOutgoing != null)
+            {
+                m_currentOutgoing.m_sentAttemptThisSession = true;
+                DoPostMessage();
+            }
+        }
 	}
 
     void Event_OnPropertyStoreSave(HLPropertyList propertyList)
@@ -345,7 +356,7 @@ public class ServerDispatchMessages : MonoSingleton<ServerDispatchMessages>
 
     void DoPostMessage()
     {
-        if (m_currentOutgoing.m_type == OutgoingMessage.OutgoingType.Send)
+        // A delete goes out the same way: its marker's top bits say so, and ToId names the message.
         {
             CTNetTypes.PostMessageRequest request = new CTNetTypes.PostMessageRequest();
             request.Message = new CTNetTypes.MessageItem();
@@ -388,8 +399,9 @@ public class ServerDispatchMessages : MonoSingleton<ServerDispatchMessages>
         if (status == 0)
         {
             m_outbox.Remove(m_currentOutgoing);
-            m_currentOutgoing = null;
         }
+        // A failed message stays in the outbox for the next session and no longer holds up the rest.
+        m_currentOutgoing = null;
     }
 
     private class OutgoingMessage

@@ -532,8 +532,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// A marker whose top 16 bits are 1 asks to delete the message toId from the sender's inbox;
-        /// any other message is delivered to player toId.
+        /// A marker whose top 16 bits are 1 asks to delete the message toId from the sender's inbox
+        /// (done once it is gone, even when it already was); any other message is delivered to
+        /// player toId.
         /// </summary>
         JsonObject PostMessage(Player me, JsonObject message)
         {
@@ -541,7 +542,8 @@ namespace GameServer
             long marker = (long)message["messageMarker"];
             if ((marker >> 48) == 1)
             {
-                return Status(me.Inbox.RemoveAll(m => m.Id == toId) > 0 ? OK : NotFound).With("messageId", toId);
+                me.Inbox.RemoveAll(m => m.Id == toId);
+                return Status(OK).With("messageId", toId);
             }
             if (!m_players.ContainsKey(toId))
             {

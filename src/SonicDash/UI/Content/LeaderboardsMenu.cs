@@ -469,7 +469,7 @@ namespace SonicDash.UI.Content
 										Lorsalio.Localisation.LanguageStringIdentifier.NOTIFICATION_FRIEND_LEADERBOARD_OVERTAKE), ServerDispatch.CustomName);
 								}
 
-								message.RecipientIds = notifyIds;
+								message.RecipientIds = ids;
 							
 								notificationList.Add(message);
 							});
