@@ -28,7 +28,6 @@ namespace SonicDash.Events
 		private string m_bannerImage;
 		private DateTime m_startTime;
 		private DateTime m_expiry;
-		private bool m_isOpen;
 		private bool m_isClosed;
 		private bool m_isHiddenEvent;
 		private bool m_showInterstitial;
@@ -60,7 +59,10 @@ namespace SonicDash.Events
 		public DateTime Expiry { get { return m_expiry; } }
 		public TimeSpan Duration { get { return m_expiry - m_startTime; } }
 		public TimeSpan TimeUntilStart { get { return m_startTime - HLTime.GetCurrentTime().CurrentTime; } }
-		public bool IsOpen { get { return m_isOpen; } }
+		/// <summary>
+		/// Open until closed: the server lists only the events it runs.
+		/// </summary>
+		public bool IsOpen { get { return !m_isClosed; } }
 		public bool IsClosed { get { return m_isClosed; } }
 		public bool IsHiddenEvent { get { return m_isHiddenEvent; } }
 		public bool ShowInterstitial { get { return m_showInterstitial; } }

@@ -10,6 +10,7 @@ namespace SonicDash.Events
 		public long Score { get; set; }
 		public string Name { get; set; }
 		public int Rank { get; set; }
+		public bool Vip { get; set; }
 		public long PlayerData1 { get; set; }
 		public long PlayerData2 { get; set; }
 	}
