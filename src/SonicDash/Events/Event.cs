@@ -229,6 +229,8 @@ namespace SonicDash.Events
 			if (m_definition.RequiredCharacter != SonicDash.Constants.CharacterDefines.Type.None)
 			{
 				// Swap notifications are only needed when progress is limited to one character.
+				// Enrol runs before every run, so any earlier registration is dropped first.
+				HLEventDispatch.UnregisterInterest("TeamSwapCharacterSelected", this);
 				HLEventDispatch.RegisterInterest("TeamSwapCharacterSelected", this);
 			}
 
@@ -267,6 +269,7 @@ namespace SonicDash.Events
 				m_finished = true;
 				HLEventDispatch.UnregisterInterest("EndRunning", this);
 				HLEventDispatch.UnregisterInterest("StartRunning", this);
+				HLEventDispatch.UnregisterInterest("TeamSwapCharacterSelected", this);
 
 				if(expired && SonicDash.UI.DialogSystem.Instance.Empty && MonoSingleton<SonicDash.UI.MenuSystem>.Instance.CurrentPage != null && MonoSingleton<SonicDash.UI.MenuSystem>.Instance.CurrentPage.Identifier.Equals(SonicDash.UI.MenuPageIdentifier.Events_Info.ToString()))
 				{
@@ -834,6 +837,10 @@ namespace SonicDash.Events
 
 		public bool IsUserVip(int leaderboardIndex)
 		{		
+			if (m_leaderboard != null)
+			{
+				return m_leaderboard.IsUserVip(leaderboardIndex);
+			}
 			return false;
 		}
 

@@ -444,8 +444,12 @@ namespace SonicDash.UI.Content
         }
         public void StartEvent()
         {
-            // StartEvent uses only s_myEvent. It does nothing when the page was opened on the last
-            // run event fallback without SetEvent.
+            // Like Setup and Update, falls back to the last event run when the page was opened
+            // without SetEvent, so the start button acts on the event the page shows.
+            if (s_myEvent == null)
+            {
+                s_myEvent = EventsController.Instance.GetLastEventRun();
+            }
             if (s_myEvent != null)
             {
                 // Check we have the tickets

@@ -67,12 +67,18 @@ namespace SonicDash.UI.Content
 		{
 			get
 			{
-				if( EventInfo.Event == null )
+				// The same event Refresh shows: the selected one, else the last event run.
+				Event theEvent = EventInfo.Event;
+				if( theEvent == null )
+				{
+					theEvent = EventsController.Instance.GetLastEventRun();
+				}
+				if( theEvent == null )
 				{
 					return 0;
 				}
 				
-				return EventInfo.Event.GetNumProgressRewards();
+				return theEvent.GetNumProgressRewards();
 			}
 			
 			// Assignments are ignored; the count always comes from EventInfo.Event.
