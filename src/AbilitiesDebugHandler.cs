@@ -42,15 +42,13 @@ public class AbilitiesDebugHandler : MonoBehaviour
 
     void OnIncreaseCharClicked()
     {
-        // The adjusted value is not assigned back, so m_selectedCharacter stays as it was.
-        EnumUtilities.AdjustValue<CharacterDefines.Type>(m_selectedCharacter, 1);
+        EnumUtilities.AdjustValue<CharacterDefines.Type>(ref m_selectedCharacter, 1);
         RefreshTextFields();
     }
 
     void OnDecreaseCharClicked()
     {
-        // As with increase, the return value is discarded here.
-        EnumUtilities.AdjustValue<CharacterDefines.Type>(m_selectedCharacter, -1);
+        EnumUtilities.AdjustValue<CharacterDefines.Type>(ref m_selectedCharacter, -1);
         // After stepping down, None wraps to the last enum value so None is never selected.
         if (m_selectedCharacter == CharacterDefines.Type.None)
         {

@@ -169,7 +169,7 @@ public class GameFlow : MonoSingleton<GameFlow>
 				// reading its templates and speed.
 				yield return StartCoroutine(BossLoader.WaitOnInstance());
 
-				yield return StartCoroutine(BossLoader.Instance.LoadBoss());
+				yield return StartCoroutine(BossLoader.Instance.LoadBoss(false));
 				TrackGeneratorTemplates templates = BossLoader.Instance.CurrentBoss.GetBossTemplates();
 				if (templates != null)
 				{
@@ -196,7 +196,7 @@ public class GameFlow : MonoSingleton<GameFlow>
 		{
 			yield return StartCoroutine(BossLoader.WaitOnInstance());
 			
-			yield return StartCoroutine(BossLoader.Instance.LoadBoss());
+			yield return StartCoroutine(BossLoader.Instance.LoadBoss(false));
 		
 			SpeedDescriptor speedDescriptor = BossLoader.Instance.CurrentBoss.GetSpeedDescriptor();
 			if(speedDescriptor != null)

@@ -75,7 +75,7 @@ namespace SonicDash.Gameplay
 					{
 						CharacterDefines.Type type = Team.Instance.GetCharacterType(i);
 
-						if(type != CharacterDefines.Type.NONE)
+						if(type != CharacterDefines.Type.None)
 						{
 							abilityMultiplier += CharacterAbilityLevels.Instance.GetUpgradableMultiplier(type, criteria) - 1f;
 						}
@@ -115,7 +115,7 @@ namespace SonicDash.Gameplay
 					{
 						CharacterDefines.Type type = Team.Instance.GetCharacterType(i);
 						
-						if(type != CharacterDefines.Type.NONE)
+						if(type != CharacterDefines.Type.None)
 						{
 							abilityMultiplier += CharacterAbilityLevels.Instance.GetUpgradableMultiplier(type, criteria) - 1f;
 						}

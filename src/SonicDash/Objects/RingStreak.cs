@@ -235,7 +235,7 @@ namespace SonicDash.Objects
                 return true;
             }
 
-            if (attractedTo == Magnetizer.MagneticObject.Rings && type == Ring.Type.Ring)
+            if (attractedTo == Magnetizer.MagneticObject.Rings && type == Ring.Type.Gold)
             {
                 return true;
             }

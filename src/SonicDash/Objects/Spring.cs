@@ -31,7 +31,7 @@ namespace SonicDash.Objects
         [SerializeField]
         private GameObject m_directionalTarget;
         [SerializeField]
-        private Track.Track.Type m_targetLevel;
+        private SonicDash.Track.Track.Type m_targetLevel;
         [SerializeField]
         private int m_numSegmentsToSpawn = 1;
         [SerializeField]
@@ -102,7 +102,7 @@ namespace SonicDash.Objects
             }
         }
 
-        public Track.Track.Type TargetLevel =>
+        public SonicDash.Track.Track.Type TargetLevel =>
             this.m_targetLevel;
 
         public Type SpringType =>

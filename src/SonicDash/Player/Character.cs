@@ -994,8 +994,8 @@ namespace SonicDash.Player
 		{
 			float addedTime = 0.0f;
 
-			// has an appropriate sprite? magnet all or magnet gems
-			if (magnetType == Magnetizer.MagneticObject.Gem || magnetType == Magnetizer.MagneticObject.All)
+			// has an appropriate sprite? magnet all or magnet rings
+			if (magnetType == Magnetizer.MagneticObject.Rings || magnetType == Magnetizer.MagneticObject.All)
 			{
 				SpriteInstance spriteIn;
 				RingMagnetDurationBehaviour rmdb = SpriteInventory.Instance.GetEquippedBehaviour<RingMagnetDurationBehaviour>(out spriteIn);

@@ -46,7 +46,7 @@ namespace SonicDash.Player
         {
             StringBuilder filenameBuilder = new StringBuilder(100);
 
-            if (character == CharacterDefines.Type.kCharacters_None)
+            if (character == CharacterDefines.Type.None)
             {
                 // The none type uses a fixed path. Other paths are
                 // Characters/{product}/{scene}_info under a Resources folder.

@@ -64,7 +64,7 @@ namespace SonicDash.Track
 			// A negative default activation distance still squares to a positive value, 1 for the
 			// default of -1.
 			m_squaredDistanceToActivate = Mathf.Pow(m_activationDistance, 2);
-			m_trackRunner = new TrackRunner(m_track, m_placeable.m_lane, transform.position, m_speedDescriptor);
+			m_trackRunner = new TrackRunner(m_track, m_placeable.m_lane, transform.position, m_speedDescriptor, null, null, 0f);
 
 			m_trackRunner.RecalculatePosition(m_track, transform.position, lane);
 		}

@@ -341,7 +341,7 @@ public class TrackResourcesManager : MonoBehaviour
 		CreateZoneObstaclesPools();		
 		CreateScenicsPool();
 		
-		ScenicGenerator.Instance.GenerateCurrentSegments();
+		ScenicGenerator.Instance.GenerateCurrentSegments(true, true, null);
 		
 		GlobalBendShader.Instance.StopAndRegenerate(m_zoneData.BendAnimation);
 		
@@ -663,12 +663,12 @@ public class TrackResourcesManager : MonoBehaviour
 			
 		    nwPrefabPool.PoolProperties proxyScenicPoolProperties = new nwPrefabPool.PoolProperties();
 		    proxyScenicPoolProperties.m_behaviour = proxyScenicPoolProperties.m_behaviour | nwPrefabPool.PoolProperties.Behaviour.ExpandIfFull;
-		    // Scenic pools also use ActiveForOneFrame, unlike the piece and obstacle pools. Ground
+		    // Scenic pools also use ActiveForOneFrame, unlike the piece and obstacle pools. Straight
 		    // segments start with 4 instances, all other types with 1.
 		    proxyScenicPoolProperties.m_behaviour = proxyScenicPoolProperties.m_behaviour | nwPrefabPool.PoolProperties.Behaviour.ActiveForOneFrame;
 		    proxyScenicPoolProperties.m_poolSource = nwPrefabPool.PoolProperties.Source.Prefab;
 		    proxyScenicPoolProperties.m_prefab = proxyObject;
-			proxyScenicPoolProperties.m_initialSize = ZoneScenicPieces[i].m_type == ScenicSegment.Type.Ground ? 4 : 1;			
+			proxyScenicPoolProperties.m_initialSize = ZoneScenicPieces[i].m_type == ScenicSegment.Type.Straight ? 4 : 1;			
 			
 			string poolName = string.Format("{0}", proxyObject.name);
 			proxyScenicPoolProperties.m_poolName = poolName.Trim().ToLowerInvariant();

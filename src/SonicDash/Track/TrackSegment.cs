@@ -68,7 +68,7 @@ namespace SonicDash.Track
       {
         Spring s = TrackObjects[i].GetComponent<Spring>();
 
-        if (s != null && s.SpringType == Spring.Type.TrackSwitcher && s.TargetLevel == otherTrackType)
+        if (s != null && s.SpringType == Spring.Type.Arcing && s.TargetLevel == otherTrackType)
         {
           return s;
         }
@@ -306,7 +306,7 @@ namespace SonicDash.Track
       Spring script = (Spring) element;
       // A rail switcher spring is left out when the tracks manager refuses another rail, so no
       // spring leads to a rail track that will not exist.
-      if (script.SpringType == Spring.Type.TrackSwitcher && script.TargetLevel == Track.Type.Rails && !TracksManager.Instance.CanSpawnRail())
+      if (script.SpringType == Spring.Type.Arcing && script.TargetLevel == Track.Type.Rails && !TracksManager.Instance.CanSpawnRail())
       {
         return;
       }
@@ -711,8 +711,8 @@ namespace SonicDash.Track
       s_validPieces.Clear();
 
       // Gap template pieces are never spawned as real gaps when restrictGaps is true; they become
-      // Normal pieces instead. A non-gap template keeps its own type either way.
-      TrackPiece.Type pieceType = (restrictGaps)? TrackPiece.Type.Normal : TrackPiece.Type.Gap;
+      // Straight pieces instead. A non-gap template keeps its own type either way.
+      TrackPiece.Type pieceType = (restrictGaps)? TrackPiece.Type.Straight : TrackPiece.Type.Gap;
       TrackPiece.Type altPieceType = (templatePiece.PieceType == TrackPiece.Type.Gap) ? pieceType : templatePiece.PieceType;
       bool isOverGround;
       bool isSecondLevel;

@@ -1315,7 +1315,7 @@ namespace SonicDash.Track
 			int totalSegmentsCoveredOutsideTunnel = 0;
 			for (int i = 0; i < m_scenicTrack.Count; i++)
 			{
-				if(m_scenicTrack[i].m_type == ScenicSegment.Type.Normal)
+				if(m_scenicTrack[i].m_type == ScenicSegment.Type.Straight)
 				{
 					totalSegmentsCoveredOutsideTunnel += 4;
 				}
@@ -1335,7 +1335,7 @@ namespace SonicDash.Track
 			// are despawned.
 			while (totalSegmentsCoveredOutsideTunnel > numVisibleSegmentsRequired + 6) // 4 standard + 2 for complex scenics
 			{
-				if(m_scenicTrack[0].m_type == ScenicSegment.Type.Normal)
+				if(m_scenicTrack[0].m_type == ScenicSegment.Type.Straight)
 				{
 					totalSegmentsCoveredOutsideTunnel -= 4;
 				}

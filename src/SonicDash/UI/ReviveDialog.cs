@@ -160,7 +160,7 @@ namespace SonicDash.UI
 			DialogSystem.Instance.CloseAllPages();
 			if (IsVipReviveAvailable)
 			{
-				Team.Instance.Revive(false);
+				Team.Instance.Revive(false, null, 0);
 			}
 			else
 			{
@@ -181,7 +181,7 @@ namespace SonicDash.UI
 							var purchaseContext = (Vendor.PurchaseContext)c;
 							if (purchaseContext.PayWithIncentivisedAd)
 							{
-								Team.Instance.Revive(true);
+								Team.Instance.Revive(true, null, 0);
 							}
 							else
 							{

@@ -190,7 +190,7 @@ namespace SonicDash.Player.Components
                 float value                     = m_parameters.m_leanCurve.Evaluate(progress);
                 // The curve is written for a rightward change. Negating it for Left gives a
                 // mirrored lean: for example, a curve value of 0.6 becomes -0.6.
-                if(m_character.TrackRunner.ChangingLanesDirection == SonicDash.Track.TrackPiece.LaneDirection.Left)
+                if(m_character.TrackRunner.ChangingLanesDirection == TrackRunner.Direction.Left)
                 {
                     value                       = -value;
                 }

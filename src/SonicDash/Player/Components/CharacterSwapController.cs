@@ -141,7 +141,7 @@ namespace SonicDash.Player.Components
         #region State Leaving
         void Enter_Leaving()
         {
-            m_leavingPattern.Reset();
+            m_leavingPattern.Reset(0f);
         }
 
         void Update_Leaving()
@@ -193,7 +193,7 @@ namespace SonicDash.Player.Components
             {
                 m_character.AnimationController.Enabled = false;
             }
-            m_arrivingPattern.Reset();
+            m_arrivingPattern.Reset(0f);
         }
 
         void Update_Arriving()

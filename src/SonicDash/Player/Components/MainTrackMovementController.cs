@@ -673,7 +673,7 @@ public class MainTrackMovementController
         if (IsRollPossible() == true)
         {
             m_stateMachine.SetState(State.Rolling, true);
-		    PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.UsedRoll);
+		    PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.UsedRoll, 1);
         }
 	}
 
@@ -752,7 +752,7 @@ public class MainTrackMovementController
 		}
 
         m_stateMachine.SetState(State.Jumping);
-        PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.JumpedInTheAir);
+        PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.JumpedInTheAir, 1);
     }
     
     private void SlamIfPossible()
@@ -1185,7 +1185,7 @@ public class MainTrackMovementController
 		m_fallingVelocity = m_initialFallVelocity;
 		m_initialFallVelocity = 0f;
 		m_character.AnimationController.SetFall( 0f );
-		PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.Deaths );
+		PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.Deaths, 1 );
 		FTUE.FTUEManager.Instance.FirstRunTelemetry();
 	}
 	
@@ -1236,7 +1236,7 @@ public class MainTrackMovementController
 	{
 		m_character.AnimationController.TriggerDeathFinish();
         m_character.AnimationController.SetFall( 0f );
-		PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.Deaths );
+		PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.Deaths, 1 );
 		FTUE.FTUEManager.Instance.FirstRunTelemetry();
 	}
 	
@@ -1388,8 +1388,8 @@ public class MainTrackMovementController
 		{
 			//trigger free revive
 			m_stateMachine.SetState( State.AnimatedResurrecting );
-			PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.FreeCharacterAbilityRevive );
-			PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.UsedRevive );
+			PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.FreeCharacterAbilityRevive, 1 );
+			PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.UsedRevive, 1 );
 			Analytics.Telemetry.A24_RunRevive( "Free", "CharacterAbility", 0 );
             UI.OverlaySystem.Instance.ShowPage(UI.OverlayPageIdentifier.ingame_freerevive);
         }
@@ -1402,7 +1402,7 @@ public class MainTrackMovementController
 			if( spriteBehaviour && spriteBehaviour.HasFreeRevive() )
 			{
 				spriteBehaviour.UseFreeRevive();
-				PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.FreeSpriteRevive );
+				PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.FreeSpriteRevive, 1 );
 				Team.Instance.FreeRevive("Sprite Ability");
 
 				int revivesUsed = spriteBehaviour.InitialNumRevives - spriteBehaviour.RevivesRemaining;
@@ -2227,8 +2227,8 @@ public class MainTrackMovementController
 	private GameObject GetClosestObjectToRollUnder( Vector3 direction, float angle )
 	{
 		Utils.BitFlags32 flags2 = new Utils.BitFlags32();
-		flags2.setIndex( (int)TrackObstacle.BehaviourFlags.Bee, true );
-		flags2.setIndex( (int)TrackObstacle.BehaviourFlags.RollUnderAssist, true );
+		flags2.setIndex( (int)TrackObstacle.Type.Medium, true );
+		flags2.setIndex( (int)TrackObstacle.Type.High, true );
 		float assistDist = m_trackRunner.CurrentSpeed * m_parameters.m_rollUnderAssistTime;
 		float beeDist;
 		
@@ -2328,7 +2328,7 @@ public class MainTrackMovementController
 		m_deathFallTimer = 0f;
 		m_character.AnimationController.SetFall( 0f );
 		m_character.AnimationController.TriggerFallIntoGap();
-		PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.Deaths );
+		PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.Deaths, 1 );
 		FTUE.FTUEManager.Instance.FirstRunTelemetry();
 	}
 	

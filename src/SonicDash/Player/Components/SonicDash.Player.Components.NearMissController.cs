@@ -111,8 +111,8 @@ namespace SonicDash.Player.Components
 
 		private void OnTriggerEnter_IsMiss(Visitable element, Visitor visitor)
 		{
-			MonoSingleton<Scoring>.Instance.AddScore(Scoring.ScoreCriteria.NearMiss);
-			MonoSingleton<PlayerStats>.Instance.IncreaseStatBy(PlayerStats.GenericStat.NearMiss);
+			MonoSingleton<Scoring>.Instance.AddScore(Scoring.ScoreCriteria.NearMiss, 1f);
+			MonoSingleton<PlayerStats>.Instance.IncreaseStatBy(PlayerStats.GenericStat.NearMiss, 1);
 			// Starts the cooldown so several hazards passed at once score only once.
 			m_timer = MonoSingleton<Team>.Instance.CurrentCharacter.CooldownTimeBetweenNearMisses;
 		}

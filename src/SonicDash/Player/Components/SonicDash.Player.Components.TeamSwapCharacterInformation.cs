@@ -159,11 +159,11 @@ namespace SonicDash.Player.Components
 			if (character != 0)
 			{
 				m_name = CharacterDefines.GetLocalisedName(character);
-				m_abilityDescription = CharacterDefines.GetLocalisedSignatureAbility(character);
-				m_abilityShortDescription = CharacterDefines.GetLocalisedSignatureAbility(character, shortened: true);
-				m_abilityLongDescription = CharacterDefines.GetLocalisedSignatureAbility(character, shortened: false, longened: true);
-				m_scoreBonusShortDescription = CharacterDefines.GetLocalisedScoreBonusDescription(character, shortened: true);
-				m_scoreBonusLongDescription = CharacterDefines.GetLocalisedScoreBonusDescription(character, shortened: false, longened: true);
+				m_abilityDescription = CharacterDefines.GetLocalisedSignatureAbility(character, false, false);
+				m_abilityShortDescription = CharacterDefines.GetLocalisedSignatureAbility(character, true, false);
+				m_abilityLongDescription = CharacterDefines.GetLocalisedSignatureAbility(character, false, true);
+				m_scoreBonusShortDescription = CharacterDefines.GetLocalisedScoreBonusDescription(character, true, false);
+				m_scoreBonusLongDescription = CharacterDefines.GetLocalisedScoreBonusDescription(character, false, true);
 			}
 		}
 

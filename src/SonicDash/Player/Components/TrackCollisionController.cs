@@ -248,7 +248,7 @@ namespace SonicDash.Player.Components
 			{
 				m_character.MainTrackMovementController.TriggerJumpToRails();
 			}
-			else if(targetType == Track.Track.Type.Ground)
+			else if(targetType == Track.Track.Type.Main)
 			{
 				m_character.MainTrackMovementController.TriggerSpringJump();
 			}
@@ -381,7 +381,7 @@ namespace SonicDash.Player.Components
 				// enemy dies instead of dealing a hit.
 				if(m_character.MainTrackMovementController.isVulnerabletoEnemies() && !m_character.ProtectedAgainst(enemy))
 				{
-					m_character.TakeSoftHit();
+					m_character.TakeSoftHit(false);
 				}
 				else
 				{
@@ -491,7 +491,7 @@ namespace SonicDash.Player.Components
 
 				// The soft hit lands even if the object is not a mine; only a mine is removed.
 				if (obstacleData == null || !m_character.ProtectedAgainst(obstacleData.m_type))
-				    m_character.TakeSoftHit();
+				    m_character.TakeSoftHit(false);
 				
 				if(obstacleData != null)
 				{
@@ -515,7 +515,7 @@ namespace SonicDash.Player.Components
 			{
 				if (CanTakeSoftDamage())
 				{
-					m_character.TakeSoftHit();
+					m_character.TakeSoftHit(false);
 					m_character.AnimationController.TriggerKillMine();
 					bossMine.OnHitCharacter();
 				}
@@ -536,7 +536,7 @@ namespace SonicDash.Player.Components
 
 			if (CanTakeSoftDamage())
 			{
-				m_character.TakeSoftHit();
+				m_character.TakeSoftHit(false);
 				m_character.AnimationController.TriggerKillMine();
 				bossMine.OnHitCharacter();
 			}
@@ -631,7 +631,7 @@ namespace SonicDash.Player.Components
 			}
 			else
 			{
-				m_character.TakeSoftHit();
+				m_character.TakeSoftHit(false);
 			}
 		}
 	}
