@@ -53,6 +53,12 @@ namespace SonicDash.Gameplay
 					scoreModifier *= 2f;
 				}
 
+				// The stage bonus picked at the last tunnel multiplies its criterion while it lasts.
+				if(StageScoreMultiplier.Instance != null)
+				{
+					scoreModifier *= StageScoreMultiplier.Instance.GetCurrentMultiplier(criteria);
+				}
+
 				SpriteInstance spriteInstance;
 				GlobalMultiplierBehaviour globalMultiplier = SpriteInventory.Instance.GetEquippedBehaviour<GlobalMultiplierBehaviour>(out spriteInstance);
 				
@@ -95,6 +101,12 @@ namespace SonicDash.Gameplay
 				if(Team.Instance.CurrentCharacter.IsInScoreDoublerMode())
 				{
 					scoreModifier *= 2f;
+				}
+
+				// The stage bonus picked at the last tunnel multiplies its criterion while it lasts.
+				if(StageScoreMultiplier.Instance != null)
+				{
+					scoreModifier *= StageScoreMultiplier.Instance.GetCurrentMultiplier(criteria);
 				}
 
 				SpriteInstance spriteInstance;

@@ -371,7 +371,8 @@ namespace SonicDash.Objects
         /// </summary>
         bool IsObstacleInStreak(Vector3 obstaclePos)
         {
-            if (m_streakSections.Count == 0)
+            // Fewer than two references span nothing.
+            if (m_streakSections.Count < 2)
             {
                 return false;
             }

@@ -46,8 +46,10 @@ namespace SonicDash.Objects
             m_collisionVisitor.AddVisitor(typeof(BossInteractableMineController), new Visitor.VisitDelegate(OnTriggerEnter_InteractableBossMine));
             m_collisionVisitor.AddVisitor(typeof(BossPermanentMineController), new Visitor.VisitDelegate(OnTriggerEnter_PermanentBossMine));
 
+            // Early in a lane change, or with none under way (progress 1), the shot keeps the
+            // current lane.
             if(MonoSingleton<Team>.Instance.CurrentCharacter.TrackRunner.ChangingLaneProgress < 0.4f
-               && MonoSingleton<Team>.Instance.CurrentCharacter.TrackRunner.ChangingLaneProgress >= 1.0f)
+               || MonoSingleton<Team>.Instance.CurrentCharacter.TrackRunner.ChangingLaneProgress >= 1.0f)
             {
                 m_lane = MonoSingleton<Team>.Instance.CurrentCharacter.CurrentLane.GetValueOrDefault();
                 m_spline = MonoSingleton<Team>.Instance.CurrentCharacter.CurrentPiece.Spline;
@@ -82,10 +84,11 @@ namespace SonicDash.Objects
         void Update()
         {
             // The distance travelled builds up from the speed descriptor each frame, and then the
-            // shot fades out at the limit.
+            // shot fades out at the limit, once, on the frame it is reached.
+            float previousDistance = m_currentDistance;
             m_currentDistance += GetComponent<SpeedDescriptor>().GetSpeed() * Time.deltaTime;
 
-            if (m_currentDistance >= m_maxDistance)
+            if (previousDistance < m_maxDistance && m_currentDistance >= m_maxDistance)
             {
                 StartCoroutine(DestroyAttack(explode: false, fade: true));
             }

@@ -916,6 +916,8 @@ namespace SonicDash.Player
 		{
 			m_MainTrackMovementController.Enabled = true;
 			DisableBeamController();
+			// The track runner picks up where the spring put the runner.
+			m_MainTrackMovementController.TrackRunner.RecalculatePosition(transform.position);
 		}
 
 		public void EnerbeamFinished()
@@ -1080,6 +1082,14 @@ namespace SonicDash.Player
 			}
 		}
 
+
+		/// <summary>
+		/// In smash mode the runner breaks through what it hits instead of being hurt.
+		/// </summary>
+		public void SetSmashMode(bool activate)
+		{
+			m_flags.set((int)Flags.SmashMode, activate);
+		}
 
 		public bool IsInSmashMode()
 		{

@@ -148,7 +148,9 @@ namespace SonicDash.Player
 
         public void FinishedTransitionAnim()
         {
-            // This is used as a notification that the in-run animation has finished.
+            // This is used as a notification that the in-run animation has finished: the swap is
+            // over and the runners take input again.
+            HLEventDispatch.GenerateEvent( "FinishTeamSwap" );
         }
 
         public void retrieveCameraDummy()

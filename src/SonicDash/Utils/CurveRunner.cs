@@ -20,14 +20,17 @@ namespace SonicDash.Utils
         }
         public CurveRunner(AnimationCurve pattern, float clampEndFrameValue) : this(pattern)
         {
+            // Keyframe is a struct, so the changed copy is written back into the curve.
             Keyframe endKeyFrame = pattern[pattern.length - 1];
             endKeyFrame.value = clampEndFrameValue;
+            pattern.MoveKey(pattern.length - 1, endKeyFrame);
         }
 
         public CurveRunner(AnimationCurve pattern, float clampStartFrameValue, float clampEndFrameValue) : this(pattern, clampEndFrameValue)
         {
             Keyframe startKeyFrame = pattern[0];
             startKeyFrame.value = clampStartFrameValue;
+            pattern.MoveKey(0, startKeyFrame);
         }
 
         public bool Finished

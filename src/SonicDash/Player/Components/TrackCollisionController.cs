@@ -256,6 +256,14 @@ namespace SonicDash.Player.Components
 			// lane. This happens for every target type, not only Rails and Ground.
 			Track.Track targetTrack = Track.TracksManager.Instance.GetTrack(targetType);
 			m_character.TrackRunner.RecalculatePosition(targetTrack, m_character.transform.position, TrackPiece.Lane.Any);
+
+			// A directional spring carries the runner to its target itself; track movement is
+			// off until the spring reports the traversal finished.
+			if(spring.SpringType == Spring.Type.Directional)
+			{
+				m_character.RemoveMainTrackMovementController(targetType);
+				spring.BounceObject(m_character.gameObject);
+			}
 		}
 
 		private void OnTriggerEnter_Powerup(Visitable element, Visitor visitor)
