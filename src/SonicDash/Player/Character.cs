@@ -916,6 +916,8 @@ namespace SonicDash.Player
 		{
 			m_MainTrackMovementController.Enabled = true;
 			DisableBeamController();
+			// The track runner picks up where the spring put the runner.
+			m_MainTrackMovementController.TrackRunner.RecalculatePosition(transform.position);
 		}
 
 		public void EnerbeamFinished()
@@ -994,8 +996,8 @@ namespace SonicDash.Player
 		{
 			float addedTime = 0.0f;
 
-			// has an appropriate sprite? magnet all or magnet gems
-			if (magnetType == Magnetizer.MagneticObject.Gem || magnetType == Magnetizer.MagneticObject.All)
+			// has an appropriate sprite? magnet all or magnet rings
+			if (magnetType == Magnetizer.MagneticObject.Rings || magnetType == Magnetizer.MagneticObject.All)
 			{
 				SpriteInstance spriteIn;
 				RingMagnetDurationBehaviour rmdb = SpriteInventory.Instance.GetEquippedBehaviour<RingMagnetDurationBehaviour>(out spriteIn);
@@ -1080,6 +1082,14 @@ namespace SonicDash.Player
 			}
 		}
 
+
+		/// <summary>
+		/// In smash mode the runner breaks through what it hits instead of being hurt.
+		/// </summary>
+		public void SetSmashMode(bool activate)
+		{
+			m_flags.set((int)Flags.SmashMode, activate);
+		}
 
 		public bool IsInSmashMode()
 		{

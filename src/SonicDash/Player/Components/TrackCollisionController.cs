@@ -248,7 +248,7 @@ namespace SonicDash.Player.Components
 			{
 				m_character.MainTrackMovementController.TriggerJumpToRails();
 			}
-			else if(targetType == Track.Track.Type.Ground)
+			else if(targetType == Track.Track.Type.Main)
 			{
 				m_character.MainTrackMovementController.TriggerSpringJump();
 			}
@@ -256,6 +256,14 @@ namespace SonicDash.Player.Components
 			// lane. This happens for every target type, not only Rails and Ground.
 			Track.Track targetTrack = Track.TracksManager.Instance.GetTrack(targetType);
 			m_character.TrackRunner.RecalculatePosition(targetTrack, m_character.transform.position, TrackPiece.Lane.Any);
+
+			// A directional spring carries the runner to its target itself; track movement is
+			// off until the spring reports the traversal finished.
+			if(spring.SpringType == Spring.Type.Directional)
+			{
+				m_character.RemoveMainTrackMovementController(targetType);
+				spring.BounceObject(m_character.gameObject);
+			}
 		}
 
 		private void OnTriggerEnter_Powerup(Visitable element, Visitor visitor)
@@ -381,7 +389,7 @@ namespace SonicDash.Player.Components
 				// enemy dies instead of dealing a hit.
 				if(m_character.MainTrackMovementController.isVulnerabletoEnemies() && !m_character.ProtectedAgainst(enemy))
 				{
-					m_character.TakeSoftHit();
+					m_character.TakeSoftHit(false);
 				}
 				else
 				{
@@ -491,7 +499,7 @@ namespace SonicDash.Player.Components
 
 				// The soft hit lands even if the object is not a mine; only a mine is removed.
 				if (obstacleData == null || !m_character.ProtectedAgainst(obstacleData.m_type))
-				    m_character.TakeSoftHit();
+				    m_character.TakeSoftHit(false);
 				
 				if(obstacleData != null)
 				{
@@ -515,7 +523,7 @@ namespace SonicDash.Player.Components
 			{
 				if (CanTakeSoftDamage())
 				{
-					m_character.TakeSoftHit();
+					m_character.TakeSoftHit(false);
 					m_character.AnimationController.TriggerKillMine();
 					bossMine.OnHitCharacter();
 				}
@@ -536,7 +544,7 @@ namespace SonicDash.Player.Components
 
 			if (CanTakeSoftDamage())
 			{
-				m_character.TakeSoftHit();
+				m_character.TakeSoftHit(false);
 				m_character.AnimationController.TriggerKillMine();
 				bossMine.OnHitCharacter();
 			}
@@ -631,7 +639,7 @@ namespace SonicDash.Player.Components
 			}
 			else
 			{
-				m_character.TakeSoftHit();
+				m_character.TakeSoftHit(false);
 			}
 		}
 	}
