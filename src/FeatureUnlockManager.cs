@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Lorsalio.Localisation;
+using SonicDash;
 using SonicDash.FTUE;
 using SonicDash.UI;
 using UnityEngine;

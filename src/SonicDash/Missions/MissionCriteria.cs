@@ -26,7 +26,7 @@ namespace SonicDash.Missions
         public string Key { get { return(m_key); } set { m_key = value; } }
 
         [SerializeField] Sprite m_image = null;        
-        [SerializeField] LanguageStringIdentifier m_infoText = null;
+        [SerializeField] LanguageStringIdentifier m_infoText;
 
 
         

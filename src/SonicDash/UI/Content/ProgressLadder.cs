@@ -498,7 +498,7 @@ namespace SonicDash.UI.Content
 						
 						// wait until any popup has closed
 						currentState = DialogSystem.Instance.CurrentState;
-						while(currentState != PageStackSystem<DialogPage>.State.Closed)
+						while(currentState != PageStackSystem<DialogPage>.State.Empty)
 						{
 							yield return null;
 							currentState = DialogSystem.Instance.CurrentState;

@@ -10,6 +10,7 @@ using SonicDash.Events;
 using SonicDash.Gameplay;
 using SonicDash.Inventory;
 using SonicDash.Player;
+using Sprite = UnityEngine.Sprite;
 
 namespace SonicDash.UI.Content
 {
