@@ -44,7 +44,7 @@ namespace SonicDash.FTUE
 			}
 		}
 
-		protected void OnDestroy()
+		protected void OnDisable()
 		{
 			HLEventDispatch.UnregisterAllInterests(this);
 		}

@@ -9,8 +9,7 @@ namespace SonicDash.Missions
     /// <summary>
     /// One mission of a chain, placed in the missions scene. Its target is a criteria from
     /// MissionManager's table reaching m_target, and its prize is the Reward on the same object.
-    /// Progress of the chain's current mission is kept in PlayerState; a one-run mission starts
-    /// from zero each run.
+    /// A one-run mission starts from zero each run.
     /// </summary>
     public class Mission : MonoBehaviour
     {
@@ -78,10 +77,6 @@ namespace SonicDash.Missions
             }
         }
 
-        /// <summary>
-        /// The chain the chain A and tutorial missions share their saved progress with.
-        /// </summary>
-        bool UsesChainA { get { return m_IsChainA || m_IsFTUEMission; } }
 
         /// <summary>
         /// MissionManager creates its lists in its Start, so registering waits a frame.
@@ -144,8 +139,9 @@ namespace SonicDash.Missions
         }
 
         /// <summary>
-        /// Folds the run into the saved progress and counts the run against the chain. A one-run
-        /// mission keeps its progress in memory only.
+        /// Folds the run into the mission's progress and counts the run against its chain. Only a
+        /// regular chain's mission that spans runs keeps its progress in PlayerState; tutorial and
+        /// one-run missions keep theirs in memory.
         /// </summary>
         public void StoreProgress(PlayerStateWriter writer)
         {
@@ -153,7 +149,10 @@ namespace SonicDash.Missions
             m_runProgress = 0;
             m_running = false;
 
-            if (UsesChainA)
+            if (m_IsFTUEMission)
+                return;
+
+            if (m_IsChainA)
             {
                 writer.PlayerState.IncChainAMissionRuns();
                 if (!m_InOneRun)
@@ -179,24 +178,18 @@ namespace SonicDash.Missions
             Complete = index < 0 || m_ID < index;
             if (m_ID != index)
                 m_progress = Complete ? m_target : 0;
-            else if (!m_InOneRun)
-                m_progress = UsesChainA ? state.ChainAMissionProgress : state.ChainBMissionProgress;
+            else if (!m_InOneRun && !m_IsFTUEMission)
+                m_progress = m_IsChainA ? state.ChainAMissionProgress : state.ChainBMissionProgress;
         }
 
         /// <summary>
-        /// Counts the mission as done, clears the chain's saved progress for the next mission and
-        /// sends the prize to the inbox.
+        /// Counts the mission as done and sends the prize to the inbox.
         /// </summary>
         public void Award(PlayerStateWriter writer)
         {
             PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.MissionsCompleted, 1);
             if (m_skipped)
                 PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.MissionSkipped, 1);
-
-            if (UsesChainA)
-                writer.PlayerState.SetChainAMissionProgress(0);
-            else
-                writer.PlayerState.SetChainBMissionProgress(0);
 
             AwardReward(writer);
 
