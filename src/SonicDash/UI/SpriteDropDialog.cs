@@ -9,6 +9,7 @@ using SonicDash.Inventory;
 using System;
 using Lorsalio.Localisation;
 using SonicDash.Analytics;
+using SpriteType = SonicDash.Constants.SpriteDefines.SpriteType;
 
 namespace SonicDash.UI
 {
@@ -112,7 +113,7 @@ namespace SonicDash.UI
 				// lands on this page.
 				Content.SpriteSelectPage spriteSelectPage = UnityEngine.Object.FindObjectOfType<Content.SpriteSelectPage>();
 
-				if (MenuSystem.Instance.CurrentPageID == MenuPageIdentifier.spriteRoster)
+				if (MenuSystem.Instance.CurrentPageID == (int)MenuPageIdentifier.spriteRoster)
 				{
 					MenuSystem.Instance.MoveToPreviousPage();
 				}

@@ -10,6 +10,7 @@ using SonicDash.Events;
 using SonicDash.Gameplay;
 using SonicDash.Inventory;
 using SonicDash.Player;
+using Sprite = UnityEngine.Sprite;
 
 namespace SonicDash.UI.Content
 {
@@ -129,7 +130,7 @@ namespace SonicDash.UI.Content
             get { return m_multiplierSprite != null; }
             set { }
         }
-        public Sprite SpriteMultiplierImage
+        public UnityEngine.Sprite SpriteMultiplierImage
         {
             get { return m_multiplierSprite != null ? m_multiplierSprite.DisplayImage : null; }
             set { }
@@ -156,7 +157,7 @@ namespace SonicDash.UI.Content
             get { return m_ringsSprite != null; }
             set { }
         }
-        public Sprite SpriteRingsImage
+        public UnityEngine.Sprite SpriteRingsImage
         {
             get { return m_ringsSprite != null ? m_ringsSprite.DisplayImage : null; }
             set { }
@@ -209,7 +210,7 @@ namespace SonicDash.UI.Content
             // Hiding to open the results page again keeps the scores as they are, so the counters
             // are skipped instead of replayed. Any other next page makes them replay on the next
             // show.
-            if(MenuSystem.Instance.NextPageID != MenuPageIdentifier.results)
+            if(MenuSystem.Instance.NextPageID != (int)MenuPageIdentifier.results)
             {
                 m_refreshScores = true;
             }
