@@ -1061,7 +1061,7 @@ namespace SonicDash
 			HLPropertyStore.DebugWipeSaveFile();
 			HLPropertyStore.Reset();
 			// Add gold to starting amount
-			SonicDash.Vendor.RewardContext context = new SonicDash.Vendor.RewardContext("GoldRing");
+			Vendor.RewardContext context = new Vendor.RewardContext("GoldRing");
 			using (PlayerStateWriter writer = new PlayerStateWriter("Debug reset"))
 			{
 				Vendor.Instance.RewardContent(context, writer, null, "DebugReset");
