@@ -430,7 +430,7 @@ public class ABTesting : MonoBehaviour
             // If component isn't present, it probably wasn't in the prefab - add it now
             if ( component == null )
             {
-                Type componentType = Type.GetType(abComponent.m_componentType);
+                Type componentType = Array.Find(typeof(ABTesting).Assembly.GetTypes(), t => t.Name == abComponent.m_componentType && t.IsSubclassOf(typeof(MonoBehaviour)));
                 component = this.gameObject.AddComponent(componentType) as MonoBehaviour;
                 // Re-cache these components - tres dodgy but rarely happens
                 m_cachedComponents = transform.GetComponents<MonoBehaviour>();

@@ -591,7 +591,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
     static IEnumerator PrepareBundle(AssetBundleRef assetBundleRef, int crc, bool localCheckOnly)
     {
         assetBundleRef.m_crc = crc;
-        assetBundleRef.m_url = string.Format("{0}{1}", "http://bundles.example/android/", assetBundleRef.CacheFileName);
+        assetBundleRef.m_url = string.Format("{0}android/{1}", ServerURLs.BundleAddress, assetBundleRef.CacheFileName);
 
         if (m_embeddedBundles.Exists(assetBundleRef.CacheFileName))
         {
@@ -641,6 +641,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
 
         assetBundleRef.m_loadSource = AssetBundleRef.LoadSource.Cache;
         assetBundleRef.m_loadInProgress = false;
+        assetBundleRef.m_errorOccurred = false;
     }
 
     /// <summary>

@@ -55,10 +55,35 @@ public class AssetManager : MonoSingleton<AssetManager> {
 	}
 
 	/// <summary>
-	/// Currently finishes immediately without setting the asset or the loaded CRC.
+	/// Finds the bundle that lists the asset once the catalog is ready, loads the bundle and then
+	/// the asset from it, recording the bundle CRC it came from. An asset no bundle lists is
+	/// loaded from the Resources at its path.
 	/// </summary>
 	private static IEnumerator LoadAsset(AssetRef assetRef) {
-	    yield break;
+		while (!AssetBundleManager.IsReady) {
+			yield return null;
+		}
+
+		if (assetRef.m_assetBundle == null) {
+			assetRef.m_assetBundle = AssetBundleManager.LoadAssetBundleForAsset(assetRef.m_assetName);
+		}
+
+		if (assetRef.m_assetBundle == null) {
+			string path = string.IsNullOrEmpty(assetRef.m_assetPath) ? assetRef.m_assetName : assetRef.m_assetPath + "/" + assetRef.m_assetName;
+			assetRef.m_asset = Resources.Load(path, assetRef.m_assetType);
+			yield break;
+		}
+
+		while (!assetRef.m_assetBundle.IsReady) {
+			yield return null;
+		}
+
+		yield return Instance.StartCoroutine(assetRef.m_assetBundle.Load());
+
+		if (assetRef.m_assetBundle.IsLoaded) {
+			assetRef.m_asset = assetRef.m_assetBundle.Bundle.LoadAsset(assetRef.m_assetName, assetRef.m_assetType);
+			assetRef.m_loadedCRC = assetRef.m_assetBundle.CRC;
+		}
 	}
 
 	/// <summary>

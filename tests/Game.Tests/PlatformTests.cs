@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class PlatformTests : EngineTest
+    {
+        static string NewFolder()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "platform-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        static AssetBundleCatalog.AssetBundleData BundleData(string name, int crc, params string[] assets)
+        {
+            AssetBundleCatalog.AssetBundleData data = new AssetBundleCatalog.AssetBundleData();
+            data.BundleName = name;
+            data.CRC = crc;
+            foreach (string asset in assets)
+            {
+                data.Assets.Add(asset);
+            }
+            return data;
+        }
+
+        /// <summary>A shipped catalog with the given bundles, the embedded ones listed in the resource list, and the bundle managers.</summary>
+        static void BuildBundleScene(AssetBundleCatalog.AssetBundleData[] bundles, string[] embedded)
+        {
+            // The managers keep their bundles in statics, as for one run of the game: start afresh.
+            foreach (string field in new[] { "m_isReady", "m_overrideCatalog", "m_assetBundleContents", "m_assetBundleUpgrades" })
+            {
+                System.Reflection.FieldInfo info = typeof(AssetBundleManager).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+                info.SetValue(null, info.FieldType == typeof(bool) ? (object)false : info.FieldType == typeof(AssetBundleCatalog) ? null : Activator.CreateInstance(info.FieldType));
+            }
+            System.Reflection.FieldInfo contents = typeof(AssetManager).GetField("m_contents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            contents.SetValue(null, Activator.CreateInstance(contents.FieldType));
+            Application.persistentDataPath = NewFolder();
+            Application.streamingAssetsPath = NewFolder();
+            AssetBundleCatalog catalog = ScriptableObject.CreateInstance<AssetBundleCatalog>();
+            catalog.Bundles.AddRange(bundles);
+            AssetBundle.RegisterContent("catalog.unity3d", catalog);
+            ResourceList list = ScriptableObject.CreateInstance<ResourceList>();
+            list.Items.AddRange(embedded);
+            EngineHost.RegisterResource("AssetBundles/resourcelist", list);
+            EngineHost.Build(() => new GameObject("Assets").AddComponent<AssetManager>());
+        }
+
+        [Fact]
+        public void AssetLoadsFromItsEmbeddedBundle()
+        {
+            GameObject prefab = EngineHost.CreatePrefab("RingPickup");
+            AssetBundle.RegisterContent("ringsAB12.unity3d", null, prefab);
+            BuildBundleScene(new[] { BundleData("rings", 0xAB12, "RingPickup") }, new[] { "ringsAB12.unity3d" });
+
+            Assert.True(EngineHost.RunUntil(() => AssetBundleManager.IsReady, 2.0f));
+            List<AssetBundleCatalog.AssetBundleData> found;
+            Assert.Equal(1, AssetBundleManager.GetAssetBundlesForBaseName("rings", out found));
+
+            AssetHandle handle = AssetManager.LoadAsset("RingPickup", null, typeof(GameObject));
+            Assert.True(EngineHost.RunUntil(() => handle.IsReady, 2.0f));
+            Assert.Same(prefab, handle.Asset);
+            Assert.True(handle.IsLatest);
+            AssetBundleManager.AssetBundleRef bundle = AssetBundleManager.Contents["rings"];
+            Assert.True(bundle.IsReady && bundle.IsLoaded);
+            Assert.Equal(AssetBundleManager.AssetBundleRef.LoadSource.Package, bundle.m_loadSource);
+        }
+
+        [Fact]
+        public void BundleNotShippedIsDownloadedFromTheBundleAddress()
+        {
+            ServerURLs.BundleAddress = "http://127.0.0.1:1/bundles/";
+            Material material = new Material((Shader)null);
+            material.name = "Skin";
+            AssetBundle.RegisterContent("skins7.unity3d", null, material);
+            BuildBundleScene(new[] { BundleData("skins", 7, "Skin") }, new string[0]);
+
+            AssetHandle handle = AssetManager.LoadAsset("Skin", null, typeof(Material));
+            Assert.True(EngineHost.RunUntil(() => handle.IsReady, 2.0f));
+
+            AssetBundleManager.AssetBundleRef bundle = AssetBundleManager.Contents["skins"];
+            Assert.Equal("http://127.0.0.1:1/bundles/android/skins7.unity3d", bundle.m_url);
+            Assert.Equal(AssetBundleManager.AssetBundleRef.LoadSource.Cache, bundle.m_loadSource);
+            Assert.Same(material, handle.Asset);
+        }
+    }
+}
