@@ -86,5 +86,28 @@ namespace Game.Tests
             Assert.Equal(AssetBundleManager.AssetBundleRef.LoadSource.Cache, bundle.m_loadSource);
             Assert.Same(material, handle.Asset);
         }
+
+        /// <summary>The ad services as the game starts them, with the ad network's SDK up.</summary>
+        static void StartAds()
+        {
+            EngineHost.Build(() => new GameObject("Ads").AddComponent<FyberAdsManager>());
+            typeof(Lorsalio.Ads).GetField("m_enabled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            Lorsalio.Ads.Initialise();
+        }
+
+        [Fact]
+        public void RewardedVideoPaysItsCallbackAndInterstitialsReachTheNetwork()
+        {
+            StartAds();
+            List<bool> results = new List<bool>();
+
+            Assert.True(Lorsalio.Ads.IsRewardedReady());
+            Lorsalio.Ads.ShowRewarded((success, provider) => results.Add(success));
+            Lorsalio.Ads.ShowInterstitial();
+
+            Assert.Equal(new[] { true }, results);
+            Assert.True(Lorsalio.Ads.RewardedFullyWatched());
+            Assert.Equal(1, AdNetwork.Sdk.InterstitialsShown);
+        }
     }
 }

@@ -185,6 +185,7 @@ namespace SonicDash.Loaders
 
             HLPropertyStore.Key = "PROPERTY_STORE_KEY";
             HLPropertyStore.Load();
+            Lorsalio.Ads.Initialise();
 
             // Listeners of this event run before the pages open, and listeners of the next one run
             // after.

@@ -78,6 +78,12 @@ namespace UnityEngine
             Resources.Register(path, asset);
         }
 
+        /// <summary>A device plugin's Java class played by a stand-in; every other class stays refused as off a device.</summary>
+        public static void RegisterJavaClass(string className, AndroidJavaMethod methods)
+        {
+            AndroidJavaObject.RegisterClass(className, methods);
+        }
+
         /// <summary>A GameObject that lives outside the scenes, as a prefab asset: it gets no messages until instantiated.</summary>
         public static GameObject CreatePrefab(string name)
         {

@@ -6,7 +6,7 @@ namespace UnityEngine
         /// <summary>
         /// Forgets what the game and the host set in static state outside Core: URLs opened, the
         /// quit request, reachability, quality level, shader globals, render settings, layer
-        /// names, the download cache, registered asset bundles, the current EventSystem. The data
+        /// names, the download cache, registered asset bundles and Java classes, the current EventSystem. The data
         /// folders set on Application stay.
         /// </summary>
         internal static void Reset()
@@ -15,6 +15,7 @@ namespace UnityEngine
             Screen.ResetStatics();
             QualitySettings.ResetStatics();
             Caching.ResetStatics();
+            AndroidJavaObject.ResetStatics();
             AssetBundle.ResetStatics();
             Shader.ResetStatics();
             Graphics.ResetStatics();
