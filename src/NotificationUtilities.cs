@@ -103,8 +103,8 @@ public class NotificationUtilities
 	}
 
 	/// <summary>
-	/// Returns milliseconds since the Unix epoch. A Local-kind time is converted to UTC by the
-	/// subtraction's handling only if already UTC, so callers pass times as they are.
+	/// Returns milliseconds since the Unix epoch. The subtraction ignores the time's kind, so
+	/// callers pass UTC times.
 	/// </summary>
 	private static long DateTimeToUnixTimestamp(DateTime time)
 	{

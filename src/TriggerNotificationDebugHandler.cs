@@ -27,7 +27,7 @@ public class TriggerNotificationDebugHandler : MonoBehaviour
 			{"action", "GoToPage"},
 			{"pageName", "sprite_drop"}
 		};
-		// Uses UTC, unlike the scheduler, which passes local DateTime.Now.
+		// UTC, as the scheduler passes it.
 		DateTime refreshTime = DateTime.UtcNow.AddSeconds(10);
 		NotificationManager.Instance.ScheduleNotification("Test Notification!", refreshTime,
 		                                                 m_notificationType, string.Empty, actionDictionary);

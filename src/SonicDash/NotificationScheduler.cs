@@ -48,9 +48,9 @@ namespace SonicDash
 			// Schedule new reminders based on settings
 			for (int i = 0; i < m_playReminderNotifications.Length; i++)
 			{
-				// Uses local time, so a trigger of 3 days fires 72 hours from now in device-local
-				// terms.
-				DateTime triggerNotificationDate = DateTime.Now.Add(TimeSpan.FromDays(m_playReminderNotifications[i].m_triggerAfterDays));
+				// UTC, as the notification timestamp takes it: a trigger of 3 days fires 72 hours
+				// from now.
+				DateTime triggerNotificationDate = DateTime.UtcNow.Add(TimeSpan.FromDays(m_playReminderNotifications[i].m_triggerAfterDays));
 				
 				int notificationsNum = m_playReminderNotifications[i].m_notificationTextPool.Length;
 				// An entry with an empty text pool schedules nothing, but still costs nothing
@@ -87,7 +87,7 @@ namespace SonicDash
 			// stale notification behind.
 			if (PlayerState.Instance.IsNotificationEnabled(NotificationManager.NotificationType.FreeSpriteDrop))
 			{
-				DateTime refreshTime = System.DateTime.Now.Add(SpriteDropManager.Instance.GetTimeUntilNextSpriteDrop());
+				DateTime refreshTime = System.DateTime.UtcNow.Add(SpriteDropManager.Instance.GetTimeUntilNextSpriteDrop());
 				Dictionary<string, string> actionDictionary = new Dictionary<string, string>
 				{
 					{"action", "GoToPage"},
@@ -117,7 +117,7 @@ namespace SonicDash
 				int remainingTicketsToFill = Math.Max(TicketManager.Instance.MaxPlayerTickets - PlayerState.Instance.Tickets - 1, 0);
 				time = time.Add(TimeSpan.FromSeconds(remainingTicketsToFill * TicketManager.Instance.TicketRefreshTime));
 				
-				DateTime refreshTime = System.DateTime.Now.Add(time);
+				DateTime refreshTime = System.DateTime.UtcNow.Add(time);
 	
 				Dictionary<string, string> actionDictionary = new Dictionary<string, string>
 				{

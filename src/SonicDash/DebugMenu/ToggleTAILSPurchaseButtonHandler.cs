@@ -40,7 +40,7 @@ namespace SonicDash.DebugMenu
 			} 
             else if (CanAffordPurchase())
 		        {
-				using (var playerStateWriter = new PlayerStateWriter("Unlock Knuckles"))
+				using (var playerStateWriter = new PlayerStateWriter("Unlock Tails"))
 				{
 					MonoSingleton<CharacterUnLocks>.Instance.UnLock (CharacterDefines.Type.Tails);
 					playerStateWriter.PlayerState.SpendRedStarRings (characterCostRedStarRings);
