@@ -29,13 +29,15 @@ public static class ABFileParser
 		// Create an AesManaged object with the specified key and IV.
 		using (AesManaged aesAlg = new AesManaged())
 		{
+			// The block size goes first: setting it afterwards would replace the IV with a random
+			// one.
+			aesAlg.BlockSize = 128;
 			aesAlg.Key = Key;
 			aesAlg.IV = InitialisationVector;
 
 			// These settings must match EncryptABTest exactly, or decryption throws or returns
 			// garbage.
 			aesAlg.Mode = CipherMode.CBC;
-			aesAlg.BlockSize = 128;
 			aesAlg.Padding = PaddingMode.PKCS7;
 
 			// Create a decryptor to perform the stream transform.
@@ -59,11 +61,11 @@ public static class ABFileParser
 		
 		using (AesManaged aesAlg = new AesManaged())
 		{
+			aesAlg.BlockSize = 128;
 			aesAlg.Key = Key;
 			aesAlg.IV = InitialisationVector;
 			
 			aesAlg.Mode = CipherMode.CBC;
-			aesAlg.BlockSize = 128;
 			aesAlg.Padding = PaddingMode.PKCS7;
 			
 			// Encrypt the string to an array of bytes.
