@@ -42,5 +42,101 @@ namespace Game.Tests
             EngineHost.Run(ServerDispatch.LoginRetryInterval);
             Assert.True(ServerTestScene.WaitFor(() => ServerDispatch.IsServerOnline()));
         }
+        /// <summary>Records the server replies the game raises.</summary>
+        class Replies
+        {
+            public readonly List<object> Values = new List<object>();
+            public Replies(params string[] events)
+            {
+                foreach (string name in events)
+                {
+                    HLEventDispatch.RegisterInterest(name, this);
+                }
+            }
+            void Event_AddCustomFriendResponse(CTNetTypes.CustomFriendResponse r) { Values.Add(r); }
+            void Event_RemoveCustomFriendResponse(CTNetTypes.CustomFriendResponse r) { Values.Add(r); }
+            void Event_ChangeNameResponse(CTNetTypes.CheckNameResponse r) { Values.Add(r); }
+            void Event_FriendLeaderboardResponse(CTNetTypes.GetFriendLeaderboardResponse r) { Values.Add(r); }
+            void Event_EnterEventResponse(int status) { Values.Add(status); }
+        }
+
+        static T Await<T>(Replies replies, System.Action request)
+        {
+            int count = replies.Values.Count;
+            request();
+            Assert.True(ServerTestScene.WaitFor(() => replies.Values.Count > count));
+            return (T)replies.Values[count];
+        }
+
+        [Fact]
+        public void FriendCodesAddAndRemoveFriends()
+        {
+            ServerDispatch dispatch = ServerTestScene.StartDispatch();
+            Replies replies = new Replies("AddCustomFriendResponse", "RemoveCustomFriendResponse");
+            GameServer.Server.Player friend = ServerTestScene.Server.AddPlayer("Friend");
+            GameServer.Server.Player other = ServerTestScene.Server.AddPlayer("Other");
+            ServerTestScene.Server.MaxCustomFriends = 1;
+
+            Assert.Equal(1, Await<CTNetTypes.CustomFriendResponse>(replies, () => dispatch.RequestAddCustomFriend(friend.FriendCode.ToLower())).Result);
+            Assert.Equal(4, Await<CTNetTypes.CustomFriendResponse>(replies, () => dispatch.RequestAddCustomFriend(friend.FriendCode)).Result);
+            Assert.Equal(3, Await<CTNetTypes.CustomFriendResponse>(replies, () => dispatch.RequestAddCustomFriend(other.FriendCode)).Result);
+            Assert.Equal(2, Await<CTNetTypes.CustomFriendResponse>(replies, () => dispatch.RequestAddCustomFriend("NOSUCH")).Result);
+            Assert.Equal(2, Await<CTNetTypes.CustomFriendResponse>(replies, () => dispatch.RequestAddCustomFriend(ServerDispatch.FriendCode)).Result);
+
+            Assert.Equal(1, Await<CTNetTypes.CustomFriendResponse>(replies, () => dispatch.RequestRemoveCustomFriend(friend.Id)).Result);
+            Assert.Equal(2, Await<CTNetTypes.CustomFriendResponse>(replies, () => dispatch.RequestRemoveCustomFriend(friend.Id)).Result);
+            Assert.Empty(friend.Friends);
+        }
+
+        [Fact]
+        public void ChangeNameIsAcceptedTakenOrRefused()
+        {
+            ServerTestScene.StartDispatch();
+            Replies replies = new Replies("ChangeNameResponse");
+            ServerTestScene.Server.AddPlayer("Taken");
+
+            Assert.Equal(0, Await<CTNetTypes.CheckNameResponse>(replies, () => ServerDispatch.RequestChangeName("Runner")).Result);
+            Assert.Equal("Runner", ServerDispatch.CustomName);
+            Assert.Equal(1, Await<CTNetTypes.CheckNameResponse>(replies, () => ServerDispatch.RequestChangeName("taken")).Result);
+            Assert.Equal(2, Await<CTNetTypes.CheckNameResponse>(replies, () => ServerDispatch.RequestChangeName("<script>")).Result);
+            Assert.Equal("Runner", ServerDispatch.CustomName);
+        }
+
+        [Fact]
+        public void FriendsLeaderboardAndOvertakeNotices()
+        {
+            ServerDispatch dispatch = ServerTestScene.StartDispatch();
+            Replies replies = new Replies("AddCustomFriendResponse", "FriendLeaderboardResponse");
+            GameServer.Server.Player friend = ServerTestScene.Server.AddPlayer("Friend");
+            friend.HiScore = 5000;
+            Await<CTNetTypes.CustomFriendResponse>(replies, () => dispatch.RequestAddCustomFriend(friend.FriendCode));
+
+            CTNetTypes.GetFriendLeaderboardResponse board = Await<CTNetTypes.GetFriendLeaderboardResponse>(replies, () => dispatch.FetchFriendsLeaderboard());
+            Assert.Equal(new[] { friend.Id, ServerDispatch.LocalPlayerID }, System.Array.ConvertAll(board.Leaderboard, e => e.PlayerId));
+            Assert.Equal(5000, board.Leaderboard[0].Score);
+            Assert.Equal(1, ServerDispatch.FriendsDispatch.FindUser(friend.Id).Type);
+
+            // A custom friend has no social network: the notice goes out under Max.
+            CTNetTypes.PostNotificationMessage message = null;
+            ServerDispatch.FriendsDispatch.SplitFriendsIntoSocialGroups(new[] { friend.Id }, (network, ids) =>
+            {
+                Assert.Equal(SLSocialNetworkType.Max, network);
+                message = new CTNetTypes.PostNotificationMessage { Message = "overtaken", RecipientIds = ids };
+            });
+            bool sent = false;
+            dispatch.DoPostNotification(new[] { message }, (status, value) => sent = status == 0);
+            Assert.True(ServerTestScene.WaitFor(() => sent));
+            Assert.Equal(new[] { "overtaken" }, friend.Notifications);
+        }
+
+        [Fact]
+        public void EnteringAnEventAnswersWithTheStatus()
+        {
+            ServerTestScene.StartDispatch();
+            Replies replies = new Replies("EnterEventResponse");
+
+            Assert.Equal(0, Await<int>(replies, () => ServerDispatchEvents.Instance.EnterEvent(101)));
+            Assert.Equal(5, Await<int>(replies, () => ServerDispatchEvents.Instance.EnterEvent(106)));
+        }
     }
 }
