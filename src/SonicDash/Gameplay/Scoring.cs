@@ -53,6 +53,12 @@ namespace SonicDash.Gameplay
 					scoreModifier *= 2f;
 				}
 
+				// The stage bonus picked at the last tunnel multiplies its criterion while it lasts.
+				if(StageScoreMultiplier.Instance != null)
+				{
+					scoreModifier *= StageScoreMultiplier.Instance.GetCurrentMultiplier(criteria);
+				}
+
 				SpriteInstance spriteInstance;
 				GlobalMultiplierBehaviour globalMultiplier = SpriteInventory.Instance.GetEquippedBehaviour<GlobalMultiplierBehaviour>(out spriteInstance);
 				
@@ -75,7 +81,7 @@ namespace SonicDash.Gameplay
 					{
 						CharacterDefines.Type type = Team.Instance.GetCharacterType(i);
 
-						if(type != CharacterDefines.Type.NONE)
+						if(type != CharacterDefines.Type.None)
 						{
 							abilityMultiplier += CharacterAbilityLevels.Instance.GetUpgradableMultiplier(type, criteria) - 1f;
 						}
@@ -97,6 +103,12 @@ namespace SonicDash.Gameplay
 					scoreModifier *= 2f;
 				}
 
+				// The stage bonus picked at the last tunnel multiplies its criterion while it lasts.
+				if(StageScoreMultiplier.Instance != null)
+				{
+					scoreModifier *= StageScoreMultiplier.Instance.GetCurrentMultiplier(criteria);
+				}
+
 				SpriteInstance spriteInstance;
 				GlobalMultiplierBehaviour globalMultiplier = SpriteInventory.Instance.GetEquippedBehaviour<GlobalMultiplierBehaviour>(out spriteInstance);
 
@@ -115,7 +127,7 @@ namespace SonicDash.Gameplay
 					{
 						CharacterDefines.Type type = Team.Instance.GetCharacterType(i);
 						
-						if(type != CharacterDefines.Type.NONE)
+						if(type != CharacterDefines.Type.None)
 						{
 							abilityMultiplier += CharacterAbilityLevels.Instance.GetUpgradableMultiplier(type, criteria) - 1f;
 						}
