@@ -109,5 +109,34 @@ namespace Game.Tests
             Assert.True(Lorsalio.Ads.RewardedFullyWatched());
             Assert.Equal(1, AdNetwork.Sdk.InterstitialsShown);
         }
+
+        [Fact]
+        public void DownloadedOverrideFileSetsAFieldUntilItExpires()
+        {
+            HLTime.SetServerTime(DateTime.UtcNow);
+            string folder = NewFolder();
+            Application.persistentDataPath = folder;
+            string endTime = DateTime.UtcNow.AddMinutes(10).ToString("dd/MM/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+            string json = "{\"credits\":{\"0\":{\"component_type\":\"CreditsScroller\",\"component_index\":0,"
+                + "\"m_scrollSpeed\":{\"value\":\"2.5\",\"endTime\":\"" + endTime + "\",\"expiredValue\":\"0.5\"}}}}";
+            File.WriteAllBytes(Path.Combine(folder, "cohort A.json"), ABFileParser.EncryptABTest(json));
+            GameObject credits = null;
+            EngineHost.Build(() =>
+            {
+                new GameObject("AB").AddComponent<ABFileUpdater>();
+                credits = new GameObject("Credits");
+                credits.AddComponent<ABTesting>().ObjectIdentifier = "credits";
+            });
+
+            ABFileUpdater.Instance.StartCoroutine(ABFileUpdater.RequestFileFromServer(new Uri(folder).AbsoluteUri + "/", "cohort A"));
+            Assert.True(EngineHost.RunUntil(() => ABFileUpdater.IsUpToDate, 2.0f));
+            SonicDash.UI.CreditsScroller scroller = credits.GetComponent<SonicDash.UI.CreditsScroller>();
+            Assert.Equal(2.5f, scroller.m_scrollSpeed);
+
+            HLTime.SetServerTime(DateTime.UtcNow.AddHours(1));
+            EngineHost.Step();
+            HLTime.SetServerTime(DateTime.UtcNow);
+            Assert.Equal(0.5f, scroller.m_scrollSpeed);
+        }
     }
 }
