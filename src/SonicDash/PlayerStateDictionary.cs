@@ -983,7 +983,7 @@ namespace SonicDash
 				string playerStateValue = propertyList.AsString(PlayerStateBase);
 				HLNetObjectMap playerStateMap = HLNetJSONSerializer.Decode<HLNetObjectMap>(playerStateValue);
 				PlayerStateDataPairArray encodedBase = new PlayerStateDataPairArray();
-				bool success = encodedBase.deserialize(playerStateMap);
+				bool success = playerStateMap != null && encodedBase.deserialize(playerStateMap);
 				if (!success)
 				{
 					// We couldn't decode the player state. Reset state to default.
