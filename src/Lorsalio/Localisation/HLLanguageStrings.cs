@@ -9,7 +9,8 @@ namespace Lorsalio.Localisation
     /// The string table of the current language, read at boot from the data file shipped with the
     /// game (StreamingAssets/Localisation/&lt;Language&gt;.txt, one "IDENTIFIER=text" a line, '#'
     /// starts a comment, "\n" in a text is a line break). Keyed by the identifier's value, so the
-    /// enum and a name give the same entry. An identifier with no entry gives its own name.
+    /// enum and a name give the same entry. An identifier with no entry gives its own name, and
+    /// None (no identifier set) gives an empty string, which is how callers leave a label out.
     /// </summary>
     public class HLLanguageStrings : MonoBehaviour
     {
@@ -74,6 +75,10 @@ namespace Lorsalio.Localisation
         public string GetString(LanguageStringIdentifier id)
         {
             string text;
+            if (id == LanguageStringIdentifier.None)
+            {
+                return string.Empty;
+            }
             return m_strings.TryGetValue((int)id, out text) ? text : id.ToString();
         }
 
