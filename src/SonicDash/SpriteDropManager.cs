@@ -2,8 +2,9 @@ using System;
 using UnityEngine;
 using Lorsalio.Localisation;
 using SonicDash.Constants;
+using SonicDash.Inventory;
 
-namespace SonicDash.Inventory
+namespace SonicDash
 {
 	/// <summary>
 	/// Hands out a free sprite every m_spriteDropRefreshTime seconds: when one comes due a sprite
