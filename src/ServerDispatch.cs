@@ -389,9 +389,25 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 		HLTime.SetServerTime(DateTimeOffset.FromUnixTimeSeconds(response.ServerTime).UtcDateTime);
 	}
 
+	/// <summary>
+	/// The strings the server has for the device's locale join the string table.
+	/// </summary>
 	private void LiveStringsCallback(int status, object value)
 	{
 		OnReply(status);
+		GetLiveStringsResponse response = value as GetLiveStringsResponse;
+		if (response == null || Lorsalio.Localisation.HLLanguage.Strings == null)
+		{
+			// Asked for again at the next login.
+			m_liveStringsHash = null;
+			return;
+		}
+		Dictionary<string, string> strings = new Dictionary<string, string>();
+		foreach (PlayerStateDataPair pair in response.Strings)
+		{
+			strings[pair.K] = pair.V;
+		}
+		Lorsalio.Localisation.HLLanguage.Strings.AddStrings(strings);
 	}
 
 	private void ChangeNameCallback(int status, object value)

@@ -138,5 +138,17 @@ namespace Game.Tests
             Assert.Equal(0, Await<int>(replies, () => ServerDispatchEvents.Instance.EnterEvent(101)));
             Assert.Equal(5, Await<int>(replies, () => ServerDispatchEvents.Instance.EnterEvent(106)));
         }
+        [Fact]
+        public void LiveStringsForTheDeviceLocaleReachTheStringTable()
+        {
+            EngineHost.Build(() => UITestScene.BuildLanguage());
+            ServerTestScene.Server.SetLiveStrings(AlleLor.Utils.GetDeviceLocale(), new Dictionary<string, string> { { "NO_INTERNET_TITLE", "T1" } });
+            ServerTestScene.Server.SetLiveStrings("fr_FR", new Dictionary<string, string> { { "NO_INTERNET_BODY", "T2" } });
+
+            ServerTestScene.StartDispatch();
+
+            Assert.True(ServerTestScene.WaitFor(() => Lorsalio.Localisation.HLLanguage.Strings.GetString(Lorsalio.Localisation.LanguageStringIdentifier.NO_INTERNET_TITLE) == "T1"));
+            Assert.Equal("NO_INTERNET_BODY", Lorsalio.Localisation.HLLanguage.Strings.GetString(Lorsalio.Localisation.LanguageStringIdentifier.NO_INTERNET_BODY));
+        }
     }
 }
