@@ -278,6 +278,38 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 		m_autoSelectDevice = true;
 	}
 
+	private const string SaveProperty_PlayerId = "ServerDispatch_PlayerId";
+	private const string SaveProperty_CustomName = "ServerDispatch_CustomName";
+	private const string SaveProperty_FriendCode = "ServerDispatch_FriendCode";
+
+	protected override void Awake()
+	{
+		base.Awake();
+
+		HLEventDispatch.RegisterInterest("OnPropertyStoreSave", this);
+		HLEventDispatch.RegisterInterest("OnPropertyStoreLoad", this);
+	}
+
+	/// <summary>
+	/// The player's id, name and friend code are kept, so the game knows them offline.
+	/// </summary>
+	void Event_OnPropertyStoreSave(HLPropertyList propertyList)
+	{
+		propertyList.AddProperty(SaveProperty_PlayerId, s_playerId);
+		propertyList.AddProperty(SaveProperty_CustomName, s_customName);
+		propertyList.AddProperty(SaveProperty_FriendCode, s_friendCode);
+	}
+
+	void Event_OnPropertyStoreLoad(HLPropertyList propertyList)
+	{
+		if (propertyList.PropertyValid(SaveProperty_PlayerId))
+		{
+			s_playerId = propertyList.AsLong(SaveProperty_PlayerId);
+			s_customName = propertyList.AsString(SaveProperty_CustomName);
+			s_friendCode = propertyList.AsString(SaveProperty_FriendCode);
+		}
+	}
+
 	void Update()
 	{
 		if (m_busy)
@@ -375,6 +407,7 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 			m_liveStringsHash = response.LiveStringsHash;
 			StartCoroutine(CTNetGetLiveStrings.send(LiveStringsCallback));
 		}
+		HLPropertyStore.Save();
 		HLEventDispatch.GenerateEvent("CTNETLoginComplete");
 	}
 
