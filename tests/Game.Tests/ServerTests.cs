@@ -150,5 +150,25 @@ namespace Game.Tests
             Assert.True(ServerTestScene.WaitFor(() => Lorsalio.Localisation.HLLanguage.Strings.GetString(Lorsalio.Localisation.LanguageStringIdentifier.NO_INTERNET_TITLE) == "T1"));
             Assert.Equal("NO_INTERNET_BODY", Lorsalio.Localisation.HLLanguage.Strings.GetString(Lorsalio.Localisation.LanguageStringIdentifier.NO_INTERNET_BODY));
         }
+        [Fact]
+        public void WireObjectsKeepOptionalAndRequiredFieldsApart()
+        {
+            CTNetTypes.MessageItem item = new CTNetTypes.MessageItem { MessageId = 7, MessageBody = null, GiftProductId = null };
+            string json = HLNetJSONSerializer.Encode(item.toObject());
+            Assert.DoesNotContain("giftProductId", json);
+            Assert.Contains("\"messageBody\":null", json);
+            Assert.Equal(7, CTNetTypes.MessageItem.fromObject(HLNetJSONSerializer.Decode<HLNetObjectMap>(json)).MessageId);
+
+            // A required field missing, of the wrong type or out of range fails the whole read.
+            Assert.Null(CTNetTypes.MessageItem.fromObject(HLNetJSONSerializer.Decode<HLNetObjectMap>(json.Replace("\"messageId\":7,", ""))));
+            Assert.Null(CTNetTypes.PlayerSnapshot.fromObject(HLNetJSONSerializer.Decode<HLNetObjectMap>("{\"playerData1\":\"1\",\"playerData2\":1}")));
+            Assert.Null(CTNetTypes.MessageItem.fromObject(HLNetJSONSerializer.Decode<HLNetObjectMap>(json.Replace("\"giftQuantity\":0", "\"giftQuantity\":4294967296"))));
+            Assert.Null(HLNetJSONSerializer.Decode<HLNetObjectMap>("{\"status\":"));
+
+            // Nested arrays of wire objects come back whole.
+            CTNetTypes.PlayerStateDataPairArray pairs = new CTNetTypes.PlayerStateDataPairArray { PlayerStateData = new[] { new CTNetTypes.PlayerStateDataPair { K = "Rings", V = "10" } } };
+            CTNetTypes.PlayerStateDataPairArray back = CTNetTypes.PlayerStateDataPairArray.fromObject(HLNetJSONSerializer.Decode<HLNetObjectMap>(HLNetJSONSerializer.Encode(pairs.toObject())));
+            Assert.Equal("10", back.PlayerStateData[0].V);
+        }
     }
 }
