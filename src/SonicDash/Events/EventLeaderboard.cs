@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using SonicDash.Constants;
 using UnityEngine;
 
 namespace SonicDash.Events
@@ -74,6 +75,71 @@ namespace SonicDash.Events
 		{
 			EventLeaderboardScore entry = GetEntry(index);
 			return (entry != null) ? entry.Rank : 0;
+		}
+
+		/// <summary>
+		/// The player's picture from the social network they are known on, when it has arrived.
+		/// </summary>
+		public Texture2D GetUserImage(int index)
+		{
+			EventLeaderboardScore entry = GetEntry(index);
+			if (entry == null)
+			{
+				return null;
+			}
+			SLSocialUser user = null;
+			if (entry.PlayerId == ServerDispatch.SafeLocalPlayerID)
+			{
+				user = SLPluginSocial.Me;
+			}
+			else
+			{
+				CTNetTypes.ActiveFriend friend = ServerDispatch.FriendsDispatch.FindUser(entry.PlayerId);
+				if (friend != null)
+				{
+					user = ServerDispatch.FriendsDispatch.FindSocialUser(friend.FacebookId ?? friend.GamecenterId);
+				}
+			}
+			return (user != null) ? user.avatarImage : null;
+		}
+
+		private TeamSnapshot GetSnapshot(int index)
+		{
+			EventLeaderboardScore entry = GetEntry(index);
+			if (entry == null)
+			{
+				return new TeamSnapshot();
+			}
+			CTNetTypes.PlayerSnapshot snapshot = new CTNetTypes.PlayerSnapshot();
+			snapshot.PlayerData1 = entry.PlayerData1;
+			snapshot.PlayerData2 = entry.PlayerData2;
+			return TeamSnapshot.fromServerSnapshot(snapshot);
+		}
+
+		public bool IsUserVip(int index)
+		{
+			EventLeaderboardScore entry = GetEntry(index);
+			return (entry != null) && entry.Vip;
+		}
+
+		public int GetUserXP(int index)
+		{
+			return GetSnapshot(index).XP;
+		}
+
+		public CharacterDefines.Type GetCharacter(int index, int slot)
+		{
+			return GetSnapshot(index).CharacterForSlot(slot);
+		}
+
+		public int GetSprite(int index, int slot)
+		{
+			return GetSnapshot(index).SpriteForSlot(slot);
+		}
+
+		public int GetSpriteLevel(int index, int slot)
+		{
+			return GetSnapshot(index).SpriteLevelForSlot(slot);
 		}
 
 		/// <summary>
@@ -153,6 +219,94 @@ namespace SonicDash.Events
 		{
 			int index = FindIndex(playerId);
 			return (index < 0) ? null : m_scores.GetRange(index + 1, m_scores.Count - index - 1).ToArray();
+		}
+
+		public void CreateFromServerData(CTNetTypes.EventLeaderboardEntry[] entries, int rankUpThreshold)
+		{
+			m_promotionRank = rankUpThreshold;
+			SetEntries(entries);
+		}
+
+		public void CreateFromFriendLeaderboardResponse(CTNetTypes.GetFriendLeaderboardResponse response)
+		{
+			SetEntries(response.Leaderboard);
+		}
+
+		private void SetEntries(CTNetTypes.EventLeaderboardEntry[] entries)
+		{
+			m_scores.Clear();
+			if (entries != null)
+			{
+				for (int i = 0; i < entries.Length; ++i)
+				{
+					EventLeaderboardScore entry = new EventLeaderboardScore();
+					entry.PlayerId = entries[i].PlayerId;
+					entry.Score = entries[i].Score;
+					entry.Rank = entries[i].Rank;
+					entry.Vip = entries[i].Vip;
+					entry.Name = string.IsNullOrEmpty(entries[i].Name) ? ServerDispatch.FriendsDispatch.GetFakeNameFor(entries[i].PlayerId) : entries[i].Name;
+					if (entries[i].Snapshot != null)
+					{
+						entry.PlayerData1 = entries[i].Snapshot.PlayerData1;
+						entry.PlayerData2 = entries[i].Snapshot.PlayerData2;
+					}
+					m_scores.Add(entry);
+				}
+			}
+			Sort(m_lowestFirst);
+		}
+
+		private static string SaveProperty_Count = "_Leaderboard_Count";
+		private static string SaveProperty_PromotionRank = "_Leaderboard_PromotionRank";
+		private static string SaveProperty_Entry = "_Leaderboard_{0}_";
+
+		/// <summary>
+		/// Static so a missing board saves as nothing and loads back as null.
+		/// </summary>
+		public static void OnPropertyStoreSave(EventLeaderboard leaderboard, HLPropertyList propertyList, string name)
+		{
+			if (leaderboard != null)
+			{
+				propertyList.AddProperty(name + SaveProperty_Count, leaderboard.m_scores.Count);
+				propertyList.AddProperty(name + SaveProperty_PromotionRank, leaderboard.m_promotionRank);
+				for (int i = 0; i < leaderboard.m_scores.Count; ++i)
+				{
+					EventLeaderboardScore entry = leaderboard.m_scores[i];
+					string key = name + string.Format(SaveProperty_Entry, i);
+					propertyList.AddProperty(key + "PlayerId", entry.PlayerId);
+					propertyList.AddProperty(key + "Score", entry.Score);
+					propertyList.AddProperty(key + "Name", entry.Name ?? string.Empty);
+					propertyList.AddProperty(key + "Rank", entry.Rank);
+					propertyList.AddProperty(key + "Vip", entry.Vip);
+					propertyList.AddProperty(key + "PlayerData1", entry.PlayerData1);
+					propertyList.AddProperty(key + "PlayerData2", entry.PlayerData2);
+				}
+			}
+		}
+
+		public static EventLeaderboard OnPropertyStoreLoad(HLPropertyList propertyList, string name)
+		{
+			if (!propertyList.PropertyValid(name + SaveProperty_Count))
+			{
+				return null;
+			}
+			EventLeaderboard leaderboard = new EventLeaderboard();
+			leaderboard.m_promotionRank = propertyList.AsInt(name + SaveProperty_PromotionRank);
+			int count = propertyList.AsInt(name + SaveProperty_Count);
+			for (int i = 0; i < count; ++i)
+			{
+				string key = name + string.Format(SaveProperty_Entry, i);
+				EventLeaderboardScore entry = new EventLeaderboardScore();
+				entry.PlayerId = propertyList.AsLong(key + "PlayerId");
+				entry.Score = propertyList.AsLong(key + "Score");
+				entry.Name = propertyList.AsString(key + "Name");
+				entry.Rank = propertyList.AsInt(key + "Rank");
+				entry.Vip = propertyList.AsBool(key + "Vip");
+				entry.PlayerData1 = propertyList.AsLong(key + "PlayerData1");
+				entry.PlayerData2 = propertyList.AsLong(key + "PlayerData2");
+				leaderboard.m_scores.Add(entry);
+			}
+			return leaderboard;
 		}
 	}
 }
