@@ -271,6 +271,12 @@ namespace SonicDash
 
 				if (extractedKeyString != null)
 				{
+					// A class member still unset (a date never stored) is made here, so the
+					// recursion has an object to fill; the write-back below stores it.
+					if (propertyObject == null)
+					{
+						propertyObject = CreateInstance(property.PropertyType);
+					}
 					DecodePropertyAndSet(propertyObject, extractedKeyString, valueToSet);
 					// Writes the sub-object back after recursion so value-type members (structs)
 					// modified on a boxed copy are stored.
