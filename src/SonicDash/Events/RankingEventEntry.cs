@@ -1,4 +1,5 @@
 using Lorsalio.Localisation;
+using SonicDash.Inventory;
 using UnityEngine;
 using UnityEngine.UI;
 
