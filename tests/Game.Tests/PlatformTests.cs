@@ -138,5 +138,47 @@ namespace Game.Tests
             HLTime.SetServerTime(DateTime.UtcNow);
             Assert.Equal(0.5f, scroller.m_scrollSpeed);
         }
+
+        static T DebugButton<T>(string name) where T : MonoBehaviour
+        {
+            GameObject button = new GameObject(name);
+            button.AddComponent<UnityEngine.UI.Button>();
+            return button.AddComponent<T>();
+        }
+
+        [Fact]
+        public void DebugTogglesSwitchWhatTheirLabelsSay()
+        {
+            SonicDash.DebugMenu.ToggleInvincibilityHandler invincibility = null;
+            SonicDash.DebugMenu.ToggleGyroDebug gyro = null;
+            SonicDash.DebugMenu.ToggleHUDInvisibleHandler hud = null;
+            Canvas hudCanvas = null;
+            EngineHost.Build(() =>
+            {
+                new GameObject("Parameters").AddComponent<SonicDash.Player.CharacterDefaultParameters>();
+                hudCanvas = new GameObject("HUD").AddComponent<Canvas>();
+                new GameObject("Hud").AddComponent<SonicDash.UI.Content.GameplayHud>().transform.SetParent(hudCanvas.transform);
+                invincibility = DebugButton<SonicDash.DebugMenu.ToggleInvincibilityHandler>("Invincible");
+                gyro = DebugButton<SonicDash.DebugMenu.ToggleGyroDebug>("Gyro");
+                hud = DebugButton<SonicDash.DebugMenu.ToggleHUDInvisibleHandler>("HudToggle");
+            });
+            bool gyroWas = Input.gyro.enabled;
+
+            foreach (MonoBehaviour handler in new MonoBehaviour[] { invincibility, gyro, hud })
+            {
+                handler.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            }
+
+            Assert.True(SonicDash.Player.CharacterDefaultParameters.Instance.m_characterParameters.m_debugInvincible);
+            Assert.Equal("Invincibility: ON", invincibility.ButtonText);
+            Assert.Equal(!gyroWas, Input.gyro.enabled);
+            Assert.Equal("Gyro: " + (gyroWas ? "Disabled" : "Enabled"), gyro.ButtonText);
+            Assert.False(hudCanvas.enabled);
+            Assert.Equal("HUD Invisible: ON", hud.ButtonText);
+
+            hud.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(hudCanvas.enabled);
+            Input.gyro.enabled = gyroWas;
+        }
     }
 }

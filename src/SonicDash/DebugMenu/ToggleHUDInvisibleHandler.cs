@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using SonicDash.Player;
+using SonicDash.UI.Content;
 
 namespace SonicDash.DebugMenu
 {
@@ -11,10 +12,22 @@ namespace SonicDash.DebugMenu
 		[DefaultPropertyValue("HUD Invisible: OFF")]
 		public string ButtonText { get; set; }
 		
+		private bool m_hudInvisible;
+
+		/// <summary>
+		/// Hides or shows the in-game HUD by switching its canvas, and relabels the button.
+		/// </summary>
 		public void Toggle ()
 		{
-			// The click only refreshes the label, and RedoButtonText does nothing, so the button
-			// changes nothing.
+			m_hudInvisible = !m_hudInvisible;
+
+			GameplayHud hud = Object.FindObjectOfType<GameplayHud>();
+			Canvas canvas = (hud != null) ? hud.GetComponentInParent<Canvas>() : null;
+			if (canvas != null)
+			{
+				canvas.enabled = !m_hudInvisible;
+			}
+
 			UpdateButtonText ();
 		}
 		
@@ -27,6 +40,7 @@ namespace SonicDash.DebugMenu
 
 		public void RedoButtonText()
 		{
+			ButtonText = "HUD Invisible: " + (m_hudInvisible ? "ON" : "OFF");
 		}
 		
 		public void UpdateButtonText()

@@ -13,11 +13,23 @@ namespace SonicDash.DebugMenu
 		{ get; set; }
 		
 		/// <summary>
-		/// Changes no tutorial state; it only re-reads whether the gameplay tutorial is in
-		/// progress.
+		/// Does what the label says: completes the tutorials while the gameplay tutorial is in
+		/// progress, else resets them to be played again.
 		/// </summary>
 		public void Toggle ()
 		{
+			if (MonoSingleton<FTUEManager>.Instance)
+			{
+				if (MonoSingleton<FTUEManager>.Instance.GameplayTutorialInProgress)
+				{
+					MonoSingleton<FTUEManager>.Instance.SkipFTUETutorials ();
+				}
+				else
+				{
+					MonoSingleton<FTUEManager>.Instance.ResetFTUETutorials ();
+				}
+			}
+
 			UpdateButtonText ();
 		}
 
