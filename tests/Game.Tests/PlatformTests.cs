@@ -180,5 +180,24 @@ namespace Game.Tests
             Assert.True(hudCanvas.enabled);
             Input.gyro.enabled = gyroWas;
         }
+
+        [Fact]
+        public void EmailLogsOpensAMailtoWithTheIdsSaveFileAndNetworkLog()
+        {
+            Application.persistentDataPath = NewFolder();
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "ctnet_log.txt"), "[Login] ===\n{\"token\":1}\n");
+            SonicDash.DebugMenu.DebugEmailLogs logs = null;
+            EngineHost.Build(() => logs = DebugButton<SonicDash.DebugMenu.DebugEmailLogs>("EmailLogs"));
+
+            logs.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+            string mail = Assert.Single(Application.openedURLs);
+            Assert.StartsWith("mailto:debuglogs@mail.example?subject=SonicBoom%20IDs%20and%20Logs&body=Player%20ID%3A%20", mail);
+            Assert.Contains("SAVE%20FILE%3A%20%0A", mail);
+            string log = WWW.UnEscapeURL(mail.Substring(mail.IndexOf("%0ACTNet%20LOG", StringComparison.Ordinal)));
+            Assert.Contains("[Login] ", log);
+            Assert.Contains("{\"token\":1}", log);
+            Assert.DoesNotContain(" ", mail);
+        }
     }
 }
