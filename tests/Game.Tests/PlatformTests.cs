@@ -138,5 +138,66 @@ namespace Game.Tests
             HLTime.SetServerTime(DateTime.UtcNow);
             Assert.Equal(0.5f, scroller.m_scrollSpeed);
         }
+
+        static T DebugButton<T>(string name) where T : MonoBehaviour
+        {
+            GameObject button = new GameObject(name);
+            button.AddComponent<UnityEngine.UI.Button>();
+            return button.AddComponent<T>();
+        }
+
+        [Fact]
+        public void DebugTogglesSwitchWhatTheirLabelsSay()
+        {
+            SonicDash.DebugMenu.ToggleInvincibilityHandler invincibility = null;
+            SonicDash.DebugMenu.ToggleGyroDebug gyro = null;
+            SonicDash.DebugMenu.ToggleHUDInvisibleHandler hud = null;
+            Canvas hudCanvas = null;
+            EngineHost.Build(() =>
+            {
+                new GameObject("Parameters").AddComponent<SonicDash.Player.CharacterDefaultParameters>();
+                hudCanvas = new GameObject("HUD").AddComponent<Canvas>();
+                new GameObject("Hud").AddComponent<SonicDash.UI.Content.GameplayHud>().transform.SetParent(hudCanvas.transform);
+                invincibility = DebugButton<SonicDash.DebugMenu.ToggleInvincibilityHandler>("Invincible");
+                gyro = DebugButton<SonicDash.DebugMenu.ToggleGyroDebug>("Gyro");
+                hud = DebugButton<SonicDash.DebugMenu.ToggleHUDInvisibleHandler>("HudToggle");
+            });
+            bool gyroWas = Input.gyro.enabled;
+
+            foreach (MonoBehaviour handler in new MonoBehaviour[] { invincibility, gyro, hud })
+            {
+                handler.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            }
+
+            Assert.True(SonicDash.Player.CharacterDefaultParameters.Instance.m_characterParameters.m_debugInvincible);
+            Assert.Equal("Invincibility: ON", invincibility.ButtonText);
+            Assert.Equal(!gyroWas, Input.gyro.enabled);
+            Assert.Equal("Gyro: " + (gyroWas ? "Disabled" : "Enabled"), gyro.ButtonText);
+            Assert.False(hudCanvas.enabled);
+            Assert.Equal("HUD Invisible: ON", hud.ButtonText);
+
+            hud.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(hudCanvas.enabled);
+            Input.gyro.enabled = gyroWas;
+        }
+
+        [Fact]
+        public void EmailLogsOpensAMailtoWithTheIdsSaveFileAndNetworkLog()
+        {
+            Application.persistentDataPath = NewFolder();
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "ctnet_log.txt"), "[Login] ===\n{\"token\":1}\n");
+            SonicDash.DebugMenu.DebugEmailLogs logs = null;
+            EngineHost.Build(() => logs = DebugButton<SonicDash.DebugMenu.DebugEmailLogs>("EmailLogs"));
+
+            logs.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+            string mail = Assert.Single(Application.openedURLs);
+            Assert.StartsWith("mailto:debuglogs@mail.example?subject=SonicBoom%20IDs%20and%20Logs&body=Player%20ID%3A%20", mail);
+            Assert.Contains("SAVE%20FILE%3A%20%0A", mail);
+            string log = WWW.UnEscapeURL(mail.Substring(mail.IndexOf("%0ACTNet%20LOG", StringComparison.Ordinal)));
+            Assert.Contains("[Login] ", log);
+            Assert.Contains("{\"token\":1}", log);
+            Assert.DoesNotContain(" ", mail);
+        }
     }
 }
