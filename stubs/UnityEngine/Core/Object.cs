@@ -195,6 +195,7 @@ namespace UnityEngine
             return found.ToArray();
         }
 
+        /// <summary>As the engine does, the array's own element type is the type asked for, so callers may cast it (as T[]).</summary>
         public static Object[] FindObjectsOfType(Type type)
         {
             List<Object> found = new List<Object>();
@@ -202,7 +203,9 @@ namespace UnityEngine
             {
                 found.Add(o);
             }
-            return found.ToArray();
+            Object[] result = typeof(Object).IsAssignableFrom(type) ? (Object[])Array.CreateInstance(type, found.Count) : new Object[found.Count];
+            found.CopyTo(result);
+            return result;
         }
     }
 }
