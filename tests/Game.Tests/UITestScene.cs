@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Lorsalio.Localisation;
+using SonicDash;
+using SonicDash.UI;
+using UnityEngine.UI;
 using UnityEngine;
 
 namespace Game.Tests
@@ -9,16 +13,18 @@ namespace Game.Tests
     /// <summary>Scene pieces the page and localisation tests share.</summary>
     public static class UITestScene
     {
-        /// <summary>Sets a serialized field as the inspector would.</summary>
+        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+        /// <summary>Sets a serialized (or static) field as the inspector, or a fresh run, would.</summary>
         public static void Set(object target, string field, object value)
         {
-            Type type = target.GetType();
+            Type type = target as Type ?? target.GetType();
             FieldInfo info = null;
             for (; info == null && type != null; type = type.BaseType)
             {
-                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                info = type.GetField(field, Fields);
             }
-            info.SetValue(target, value);
+            info.SetValue(target is Type ? null : target, value);
         }
 
         /// <summary>
@@ -39,5 +45,122 @@ namespace Game.Tests
             language.AddComponent<HLLanguageUtilities>();
             return language;
         }
+
+        /// <summary>
+        /// The page systems live for the whole app: each test starts them afresh, then builds the
+        /// boot objects pages rely on (back key manager, fade, bloom, language).
+        /// </summary>
+        public static void BuildPageBase()
+        {
+            Renew(MenuSystem.Instance);
+            Renew(DialogSystem.Instance);
+            Renew(OverlaySystem.Instance);
+            Renew(GuiPageRegistry.Instance);
+            Set(typeof(GuiPageLoader), "s_permanentPages", new HashSet<int>());
+            Set(typeof(GuiPageLoader), "s_sceneNames", null);
+            Set(typeof(GuiInitializer), "canOpen", false);
+            Set(typeof(GuiInitializer), "open", false);
+            Set(typeof(GuiInitializer), "s_initialMenuPage", MenuPageIdentifier.NONE);
+            Set(typeof(GuiInitializer), "s_initialDialogPage", DialogPageIdentifier.NONE);
+            Set(typeof(GuiInitializer), "s_initialOverlayPage", OverlayPageIdentifier.NONE);
+            GameObject gui = new GameObject("Gui");
+            gui.AddComponent<AndroidBackButtonManager>();
+            gui.AddComponent<FadeTransition>();
+            gui.AddComponent<MenuBloomTransition>();
+            gui.AddComponent<SonicDash.Analytics.Telemetry>();
+            BuildLanguage();
+        }
+
+        /// <summary>
+        /// The profile managers the settings, age gate and pause screens write through; call
+        /// StartProfile once they have started.
+        /// </summary>
+        public static GameObject BuildProfile()
+        {
+            GameObject profile = new GameObject("Profile");
+            profile.AddComponent<PlayerStateManager>();
+            profile.AddComponent<PlayerStats>();
+            profile.AddComponent<SonicDash.FTUE.FTUEManager>();
+            profile.AddComponent<SonicDash.AgeLimit.AgeLimitManager>();
+            profile.AddComponent<GlobalSettings>();
+            profile.AddComponent<NotificationManager>();
+            profile.AddComponent<TimeScaler>();
+            Set(profile.AddComponent<SonicDash.Audio.MusicManager>(), "m_audioPlayer", profile.AddComponent<AudioSource>());
+            return profile;
+        }
+
+        /// <summary>A new player's profile, with the first-time tutorial done or not.</summary>
+        public static void StartProfile(bool tutorialDone)
+        {
+            EngineHost.Step();
+            PlayerState.Submit(new PlayerStateDictionary());
+            if (tutorialDone)
+            {
+                using (PlayerStateWriter writer = new PlayerStateWriter("test: tutorial done"))
+                {
+                    writer.PlayerState.SetCompletedFTUEPhases(-1);
+                }
+            }
+        }
+
+        /// <summary>Registers the page's scene (s_&lt;type&gt;_&lt;identifier&gt;) holding one page.</summary>
+        public static void RegisterPage<T>(string identifier, Action<T> setup = null) where T : GuiPage
+        {
+            PageType type = typeof(MenuPage).IsAssignableFrom(typeof(T)) ? PageType.Menu : typeof(DialogPage).IsAssignableFrom(typeof(T)) ? PageType.Dialog : PageType.Overlay;
+            EngineHost.RegisterScene(GuiList.IdentifierToSceneName(identifier, type), () =>
+            {
+                T page = new GameObject(identifier).AddComponent<T>();
+                page.Identifier = identifier;
+                if (setup != null)
+                {
+                    setup(page);
+                }
+            });
+        }
+
+        /// <summary>A button under the page; the back key presses buttons named close or cancel.</summary>
+        public static Button AddButton(Component page, string name, UnityEngine.Events.UnityAction onClick)
+        {
+            GameObject button = new GameObject(name);
+            button.transform.SetParent(page.transform);
+            Button result = button.AddComponent<Button>();
+            result.onClick.AddListener(onClick);
+            return result;
+        }
+
+        static void Renew(object instance)
+        {
+            object fresh = Activator.CreateInstance(instance.GetType(), true);
+            for (Type type = instance.GetType(); type != null; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    field.SetValue(instance, field.GetValue(fresh));
+                }
+            }
+        }
+    }
+
+    /// <summary>Records the page events raised through HLEventDispatch.</summary>
+    public class PageEventLog
+    {
+        public readonly List<string> Heard = new List<string>();
+
+        public PageEventLog()
+        {
+            foreach (string name in new[] { "MenuSystemOpened", "MenuSystemClosed", "MenuSystemPageOpened", "MenuSystemPageClosed", "PlayersAgeSet", "OnGamePause", "OnGameUnpause", "EndRunning" })
+            {
+                HLEventDispatch.RegisterInterest(name, this);
+            }
+        }
+
+        void Event_MenuSystemOpened() { Heard.Add("MenuSystemOpened"); }
+        void Event_MenuSystemClosed() { Heard.Add("MenuSystemClosed"); }
+        void Event_MenuSystemPageOpened(MenuPage page) { Heard.Add("opened:" + page.Identifier); }
+        void Event_MenuSystemPageClosed(MenuPage page) { Heard.Add("closed:" + page.Identifier); }
+        void Event_PlayersAgeSet(PlayerStateWriter writer) { Heard.Add("PlayersAgeSet"); }
+        void Event_OnGamePause() { Heard.Add("OnGamePause"); }
+        void Event_OnGameUnpause() { Heard.Add("OnGameUnpause"); }
+        void Event_EndRunning(PlayerStateWriter writer, string reason) { Heard.Add("EndRunning:" + reason); }
     }
 }

@@ -195,7 +195,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        /// <summary>As the engine does, the array's own element type is the type asked for, so callers may cast it (as T[]).</summary>
         public static Object[] FindObjectsOfType(Type type)
         {
             List<Object> found = new List<Object>();
@@ -203,9 +202,13 @@ namespace UnityEngine
             {
                 found.Add(o);
             }
-            Object[] result = typeof(Object).IsAssignableFrom(type) ? (Object[])Array.CreateInstance(type, found.Count) : new Object[found.Count];
-            found.CopyTo(result);
-            return result;
+            // Typed as the type asked for, as the engine's is, so "as AudioSource[]" works.
+            Array typed = Array.CreateInstance(type, found.Count);
+            for (int i = 0; i < found.Count; i++)
+            {
+                typed.SetValue(found[i], i);
+            }
+            return (Object[])typed;
         }
     }
 }
