@@ -22,8 +22,8 @@ public static class HLPropertyStore
 	public static int ClientVersion { get; set; } = Version.PlayerStateVersion;
 
 	/// <summary>
-	/// False until the store has been loaded (so a save can't overwrite a file not yet read) and
-	/// while a save is being written.
+	/// False until every listener has loaded (so a save can't write defaults over values not yet
+	/// read) and while a save is being written.
 	/// </summary>
 	public static bool CanSave
 	{
@@ -58,8 +58,8 @@ public static class HLPropertyStore
 				Debug.LogWarning("HLPropertyStore: save file of another version ignored");
 			}
 		}
-		s_loaded = true;
 		HLEventDispatch.GenerateEvent("OnPropertyStoreLoad", propertyList);
+		s_loaded = true;
 	}
 
 	public static void Save()
