@@ -16,9 +16,6 @@ namespace SonicDash.UI.Content
 	{
 		[SerializeField]
 		private string m_upgradeProductID = "SpriteUpgrade";
-		//! XP given each time a sprite evolves.
-		[SerializeField]
-		private int m_evolveXPReward;
 
 		public static SpriteSelectPage Instance { get; private set; }
 
@@ -107,11 +104,8 @@ namespace SonicDash.UI.Content
 				SpriteInventory.Instance.Save( writer );
 				Telemetry.A9_SpriteUpgrade( sprite, context );
 
-				int xpReward = 0;
 				if ( sprite.EvolvedLastLevel() )
 				{
-					xpReward = m_evolveXPReward;
-					writer.PlayerState.AddXP( xpReward );
 					PlayerStats.Instance.IncreaseStatBy( PlayerStats.GenericStat.SpritesEvolved, 1 );
 					if ( sprite.Parent.GetStage( sprite.GetAbstractLevel() ) == 2 )
 					{
@@ -125,7 +119,6 @@ namespace SonicDash.UI.Content
 				properties.m_name = HLLanguage.Strings.GetString( sprite.Parent.NameStringIdentifier );
 				SpriteUIData data = sprite.Parent.GetComponent<SpriteUIData>();
 				properties.m_ability = string.Format( HLLanguage.Strings.GetString( sprite.Parent.AbilityStringIdentifier ), ( data != null ) ? data.GetDurableEffectString( sprite.GetLevel() ) : string.Empty );
-				properties.m_xpReward = xpReward;
 				properties.m_image = sprite.DisplayImage;
 				DialogSystem.Instance.ShowPage( DialogPageIdentifier.sprite_evolve_results, properties );
 
