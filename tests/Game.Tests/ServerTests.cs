@@ -58,6 +58,7 @@ namespace Game.Tests
             void Event_ChangeNameResponse(CTNetTypes.CheckNameResponse r) { Values.Add(r); }
             void Event_FriendLeaderboardResponse(CTNetTypes.GetFriendLeaderboardResponse r) { Values.Add(r); }
             void Event_EnterEventResponse(int status) { Values.Add(status); }
+            void Event_EventDataUpdated(CTNetTypes.EventDataResponse r) { Values.Add(r); }
         }
 
         static T Await<T>(Replies replies, System.Action request)
@@ -137,6 +138,25 @@ namespace Game.Tests
 
             Assert.Equal(0, Await<int>(replies, () => ServerDispatchEvents.Instance.EnterEvent(101)));
             Assert.Equal(5, Await<int>(replies, () => ServerDispatchEvents.Instance.EnterEvent(106)));
+        }
+
+        [Fact]
+        public void EventDataCarriesStandingsAndSegments()
+        {
+            ServerTestScene.StartDispatch();
+            Replies replies = new Replies("EnterEventResponse", "EventDataUpdated");
+            Await<int>(replies, () => ServerDispatchEvents.Instance.EnterEvent(102));
+            ServerTestScene.Server.FindPlayer(ServerDispatch.LocalPlayerID).EventProgress[102] = 30000;
+
+            CTNetTypes.EventDataResponse ranking = Await<CTNetTypes.EventDataResponse>(replies, () => ServerDispatchEvents.Instance.RequestEventData(102));
+            Assert.Equal(30000, ranking.Progress);
+            Assert.False(ranking.EventClosed);
+            Assert.Equal(new long[] { 90000, 45000, 30000, 20000, 8000 }, System.Array.ConvertAll(ranking.Leaderboard, e => e.Score));
+            Assert.Equal(ServerDispatch.LocalPlayerID, ranking.Leaderboard[2].PlayerId);
+
+            CTNetTypes.EventDataResponse daily = Await<CTNetTypes.EventDataResponse>(replies, () => ServerDispatchEvents.Instance.RequestEventData(104));
+            Assert.Equal(new[] { 1, 10, 50, 100 }, System.Array.ConvertAll(daily.Segments, s => s.Percentage));
+            Assert.Equal(new long[] { 40, 40, 25, 12 }, System.Array.ConvertAll(daily.Segments, s => s.MinScore));
         }
         [Fact]
         public void LiveStringsForTheDeviceLocaleReachTheStringTable()
