@@ -72,10 +72,11 @@ namespace SonicDash.Track
 		/// <param name="type">The specific scenic type to re-randomise</param>		
 		public void GenerateCurrentSegments(bool changedZone, bool changeAll, ScenicSegment.Type? type)
 		{
-			// Remember the start segment in case we are about to swap zones.
+			// Remember the start segment in case we are about to swap zones. None has been served
+			// yet when no straight was used since the lists were last filled.
 			int index = m_currentSegmentIndex[(int)ScenicSegment.Type.Straight] - 1;
 			ScenicSegment start_segment = null;
-			if (!changedZone)
+			if (!changedZone && index >= 0)
 			{
 				start_segment = m_currentZoneAvailableSegments[(int)ScenicSegment.Type.Straight][index];
 			}
