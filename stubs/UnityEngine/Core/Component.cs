@@ -7,8 +7,8 @@ namespace UnityEngine
 {
     public class Component : Object
     {
-        internal GameObject m_gameObject;
-        internal bool m_awoken;
+        internal GameObject m_gameObject { get; set; }
+        internal bool m_awoken { get; set; }
 
         public GameObject gameObject
         {
@@ -96,8 +96,8 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        internal bool m_enabled = true;
-        internal bool m_enabledInLoop;
+        internal bool m_enabled { get; set; } = true;
+        internal bool m_enabledInLoop { get; set; }
 
         public bool enabled
         {
@@ -121,8 +121,8 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool m_started;
-        internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
+        internal bool m_started { get; set; }
+        internal List<Coroutine> m_coroutines { get; } = new List<Coroutine>();
 
         public bool useGUILayout { get; set; }
 

@@ -21,8 +21,10 @@ namespace UnityEngine
     {
         static int s_nextInstanceId = 1;
 
-        internal int m_instanceId;
-        internal bool m_destroyed;
+        // Engine-side state is kept in properties, so like the engine's own it is not among the
+        // fields a game's reflection finds on its components (Utilities.ShallowCopy copies those).
+        internal int m_instanceId { get; set; }
+        internal bool m_destroyed { get; set; }
         string m_name = "";
 
         public Object()
