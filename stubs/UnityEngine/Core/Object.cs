@@ -204,7 +204,13 @@ namespace UnityEngine
             {
                 found.Add(o);
             }
-            return found.ToArray();
+            // Typed as the type asked for, as the engine's is, so "as AudioSource[]" works.
+            Array typed = Array.CreateInstance(type, found.Count);
+            for (int i = 0; i < found.Count; i++)
+            {
+                typed.SetValue(found[i], i);
+            }
+            return (Object[])typed;
         }
     }
 }
