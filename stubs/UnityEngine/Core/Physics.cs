@@ -26,7 +26,11 @@ namespace UnityEngine
 
     public class Collider : Component
     {
+        // The settings a scene or prefab stores are serialized fields, so Instantiate copies them.
+        [SerializeField]
         bool m_enabled = true;
+        [SerializeField]
+        bool m_IsTrigger;
 
         public bool enabled
         {
@@ -34,7 +38,11 @@ namespace UnityEngine
             set { m_enabled = value; }
         }
 
-        public bool isTrigger { get; set; }
+        public bool isTrigger
+        {
+            get { return m_IsTrigger; }
+            set { m_IsTrigger = value; }
+        }
 
         public Rigidbody attachedRigidbody
         {
@@ -103,8 +111,13 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public Vector3 size { get; set; } = Vector3.one;
+        [SerializeField]
+        Vector3 m_Center = Vector3.zero;
+        [SerializeField]
+        Vector3 m_Size = Vector3.one;
+
+        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+        public Vector3 size { get { return m_Size; } set { m_Size = value; } }
 
         internal override Bounds LocalBounds
         {
@@ -114,8 +127,13 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public float radius { get; set; } = 0.5f;
+        [SerializeField]
+        Vector3 m_Center = Vector3.zero;
+        [SerializeField]
+        float m_Radius = 0.5f;
+
+        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+        public float radius { get { return m_Radius; } set { m_Radius = value; } }
 
         internal override Bounds LocalBounds
         {
@@ -125,11 +143,20 @@ namespace UnityEngine
 
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2.0f;
+        [SerializeField]
+        Vector3 m_Center = Vector3.zero;
+        [SerializeField]
+        float m_Radius = 0.5f;
+        [SerializeField]
+        float m_Height = 2.0f;
+        [SerializeField]
+        int m_Direction = 1;
+
+        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+        public float radius { get { return m_Radius; } set { m_Radius = value; } }
+        public float height { get { return m_Height; } set { m_Height = value; } }
         /// <summary>0 = X, 1 = Y, 2 = Z.</summary>
-        public int direction { get; set; } = 1;
+        public int direction { get { return m_Direction; } set { m_Direction = value; } }
 
         internal override Bounds LocalBounds
         {
@@ -147,11 +174,20 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public bool detectCollisions { get; set; } = true;
+        [SerializeField]
+        bool m_IsKinematic;
+        [SerializeField]
+        bool m_UseGravity = true;
+        [SerializeField]
+        bool m_DetectCollisions = true;
+        [SerializeField]
+        RigidbodyInterpolation m_Interpolate;
+
+        public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
+        public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
+        public bool detectCollisions { get { return m_DetectCollisions; } set { m_DetectCollisions = value; } }
         public Vector3 velocity { get; set; }
-        public RigidbodyInterpolation interpolation { get; set; }
+        public RigidbodyInterpolation interpolation { get { return m_Interpolate; } set { m_Interpolate = value; } }
 
         public Vector3 position
         {
