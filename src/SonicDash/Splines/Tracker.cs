@@ -36,8 +36,8 @@ namespace SonicDash.Splines
         }
 
         /// <summary>
-        /// Moves speed times the frame time along the spline. Returns true when the move carried
-        /// the tracker onto next; without a next spline it stops at the end.
+        /// Moves speed times the frame time along the spline. Returns true when the move ran off
+        /// the end: the tracker carries on along next, or without a next spline stays at the end.
         /// </summary>
         public bool AdvanceAlongSpline(float speed, BaseSpline next)
         {
@@ -49,19 +49,12 @@ namespace SonicDash.Splines
 
             float distance = speed * Time.deltaTime;
             float along = m_position.m_splineDistance + (IsReverse ? -distance : distance);
-            bool movedOn = false;
+            bool movedOn = IsReverse ? along < 0f : along > spline.TotalLength;
 
-            if (!IsReverse && along > spline.TotalLength && next != null)
+            if (movedOn && next != null)
             {
-                along -= spline.TotalLength;
+                along = IsReverse ? along + next.TotalLength : along - spline.TotalLength;
                 spline = next;
-                movedOn = true;
-            }
-            else if (IsReverse && along < 0f && next != null)
-            {
-                spline = next;
-                along += next.TotalLength;
-                movedOn = true;
             }
 
             m_position = PositionAt(spline, along, m_position.m_offset);
