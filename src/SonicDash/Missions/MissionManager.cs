@@ -65,6 +65,7 @@ namespace SonicDash.Missions
         public void SetFTUEMission(int index, PlayerStateWriter writer)
         {
             writer.PlayerState.SetFTUEMission(index);
+            UpdateIndicies(0);
 
             // If we have set the mission to zero we assume this is a reset
             if(index == 0)
