@@ -83,6 +83,12 @@ namespace SonicDash.UI.Content
       HLEventDispatch.RegisterInterest ("OnPropertyStoreLoad",
                                         this);
 
+      // Saved under LeaderboardsMenu's key too, so the board it loads is still there after a
+      // session in which the leaderboards page never loaded. High priority lets the page's own
+      // save, when it is loaded, be the one kept.
+      HLEventDispatch.RegisterInterest ("OnPropertyStoreSave",
+                                        this, HLEventDispatch.Priority.High);
+
       HLEventDispatch.RegisterInterest ("FriendLeaderboardResponse",
                                         this);
 
@@ -256,6 +262,13 @@ namespace SonicDash.UI.Content
       {
         m_scoreLeaderboard = new EventLeaderboard ();
       }
+    }
+
+    private void Event_OnPropertyStoreSave (HLPropertyList propertyList)
+    {
+      EventLeaderboard.OnPropertyStoreSave (m_scoreLeaderboard,
+                                            propertyList,
+                                            SaveProperty_LeaderboardsMenu_Leaderboard);
     }
 
     private void Event_FriendLeaderboardResponse (GetFriendLeaderboardResponse response)
