@@ -1,0 +1,240 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using SonicDash.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// The start: plays the engine's part and no more. It points the save folder at a folder,
+    /// starts the game-server stand-in, registers each scene's content, loads the first scene
+    /// (whose EntryPoint loads the rest) and runs the player loop, reading one input line at a time
+    /// as a touch screen and the device would give it.
+    /// </summary>
+    public static class Program
+    {
+        const float BootSeconds = 60.0f;
+        static string s_lastPages = "";
+
+        public static int Main(string[] args)
+        {
+            string dataFolder = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "data");
+            Directory.CreateDirectory(dataFolder);
+
+            using (GameServer.Server server = new GameServer.Server())
+            {
+                server.Start();
+                Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
+                Boot(dataFolder);
+                Console.WriteLine(SonicDash.Loaders.EntryPoint.LoadingComplete ? "[host] booted" : "[host] boot did not finish");
+
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                {
+                    line = line.Trim();
+                    if (line.Length == 0 || line.StartsWith("#"))
+                    {
+                        continue;
+                    }
+                    Console.WriteLine("> " + line);
+                    if (line == "quit")
+                    {
+                        break;
+                    }
+                    Command(line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+                }
+                EngineHost.ApplicationQuit();
+            }
+            return 0;
+        }
+
+        /// <summary>Sets the folders, registers the scenes, loads the boot scene and runs until the first page is up.</summary>
+        public static void Boot(string dataFolder)
+        {
+            Application.persistentDataPath = dataFolder;
+            Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+            EngineHost.FrameTime = 1.0f / 30.0f;
+            Scenes.Register();
+            SceneManager.LoadScene("s_boot");
+            EngineHost.RunUntil(() => MenuSystem.Instance.CurrentPage != null && SonicDash.Loaders.EntryPoint.LoadingComplete, BootSeconds);
+            Step(1);
+        }
+
+        /// <summary>Runs one typed command: swipe, doubletap, back, press, wait.</summary>
+        public static void Command(string[] words)
+        {
+            switch (words[0])
+            {
+                case "swipe":
+                    Swipe(words.Length > 1 ? words[1] : "");
+                    break;
+                case "doubletap":
+                    Tap(1);
+                    Tap(2);
+                    break;
+                case "back":
+                    EngineHost.PressKey(KeyCode.Escape);
+                    Step(1);
+                    break;
+                case "press":
+                    if (words.Length < 3 || !Press(words[1], words[2]))
+                    {
+                        Console.WriteLine("[host] nothing to press: " + string.Join(" ", words));
+                    }
+                    Step(1);
+                    break;
+                case "wait":
+                    float seconds;
+                    if (words.Length > 1 && float.TryParse(words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
+                    {
+                        Step(Mathf.Max(1, Mathf.RoundToInt(seconds / EngineHost.FrameTime)));
+                    }
+                    break;
+                default:
+                    Console.WriteLine("[host] commands: swipe left|right|up|down, doubletap, back, press <page or object> <method>, wait <seconds>, quit");
+                    break;
+            }
+        }
+
+        static readonly Vector2 s_centre = new Vector2(540.0f, 960.0f);
+
+        static void Swipe(string direction)
+        {
+            Vector2 travel;
+            switch (direction)
+            {
+                case "left": travel = new Vector2(-300.0f, 0.0f); break;
+                case "right": travel = new Vector2(300.0f, 0.0f); break;
+                case "up": travel = new Vector2(0.0f, 300.0f); break;
+                case "down": travel = new Vector2(0.0f, -300.0f); break;
+                default:
+                    Console.WriteLine("[host] swipe left|right|up|down");
+                    return;
+            }
+            EngineHost.Touch(0, TouchPhase.Began, s_centre);
+            Step(1);
+            EngineHost.Touch(0, TouchPhase.Moved, s_centre + travel * 0.5f);
+            Step(1);
+            EngineHost.Touch(0, TouchPhase.Ended, s_centre + travel);
+            Step(1);
+        }
+
+        static void Tap(int tapCount)
+        {
+            EngineHost.Touch(0, TouchPhase.Began, s_centre, tapCount);
+            Step(1);
+            EngineHost.Touch(0, TouchPhase.Ended, s_centre, tapCount);
+            Step(1);
+        }
+
+        /// <summary>
+        /// Presses the active button under the named page or object whose onClick calls the method.
+        /// </summary>
+        public static bool Press(string objectName, string method)
+        {
+            foreach (GameObject root in FindActive(objectName))
+            {
+                foreach (Button button in root.GetComponentsInChildren<Button>())
+                {
+                    if (Calls(button.onClick, method) && button.IsInteractable())
+                    {
+                        button.onClick.Invoke();
+                        return true;
+                    }
+                }
+                foreach (Toggle toggle in root.GetComponentsInChildren<Toggle>())
+                {
+                    if (Calls(toggle.onValueChanged, method) && toggle.IsInteractable())
+                    {
+                        toggle.isOn = !toggle.isOn;
+                        Console.WriteLine("[host] " + toggle.name + " " + (toggle.isOn ? "on" : "off"));
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        static bool Calls(UnityEngine.Events.UnityEventBase onClick, string method)
+        {
+            for (int i = 0; i < onClick.GetPersistentEventCount(); i++)
+            {
+                if (onClick.GetPersistentMethodName(i) == method)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        static List<GameObject> FindActive(string name)
+        {
+            List<GameObject> found = new List<GameObject>();
+            foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+            {
+                if (t.name == name && t.gameObject.activeInHierarchy)
+                {
+                    found.Add(t.gameObject);
+                }
+            }
+            return found;
+        }
+
+        /// <summary>Steps frames, reporting the pages that open.</summary>
+        public static void Step(int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                EngineHost.Step();
+                ReportPages();
+            }
+        }
+
+        static void ReportPages()
+        {
+            string pages = "menu " + Name(MenuSystem.Instance.CurrentPage) + ", dialog " + Name(DialogSystem.Instance.CurrentPage);
+            if (pages != s_lastPages)
+            {
+                s_lastPages = pages;
+                Console.WriteLine("[pages] " + pages);
+                Describe(MenuSystem.Instance.CurrentPage);
+            }
+        }
+
+        /// <summary>What a page shows: its public values of plain types.</summary>
+        static void Describe(GuiPage page)
+        {
+            if (page == null)
+            {
+                return;
+            }
+            List<string> values = new List<string>();
+            foreach (System.Reflection.PropertyInfo property in page.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly))
+            {
+                if ((property.PropertyType.IsPrimitive || property.PropertyType == typeof(string)) && property.GetIndexParameters().Length == 0)
+                {
+                    try
+                    {
+                        values.Add(property.Name + "=" + property.GetValue(page));
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+            if (values.Count > 0)
+            {
+                Console.WriteLine("[" + page.Identifier + "] " + string.Join(" ", values));
+            }
+        }
+
+        static string Name(GuiPage page)
+        {
+            return page == null ? "-" : page.Identifier;
+        }
+    }
+}

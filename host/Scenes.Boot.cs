@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using SonicDash.Constants;
+using SonicDash.Loaders;
+using SonicDash.Progress;
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        /// <summary>The first scene: the entry point, the language and the boot screen.</summary>
+        static void BuildBoot()
+        {
+            GameObject entry = Object("EntryPoint", "EntryPoint");
+            Set(Get(entry, "EntryPoint"), "m_entryMode", EntryPoint.Mode.Boot);
+
+            Object("Language", "HLLanguageState", "HLLanguageStrings", "HLLanguageUtilities");
+
+            GameObject boot = Object("BootFlow", "BootFlow");
+            Set(Get(boot, "BootFlow"), "m_canvas", boot.AddComponent<Canvas>());
+
+            Object("Devices", "SupportedDevices", "SupportedFeatures");
+        }
+
+        /// <summary>The managers that live for the whole app: profile, server, rewards, settings.</summary>
+        static void BuildCommon()
+        {
+            Object("Profile", "PlayerStateManager", "PlayerStats", "GlobalSettings", "TimeScaler", "FrameTime", "AgeLimitManager", "RateUs", "AchievementsManager");
+            GameObject music = Object("Music", "MusicManager");
+            Set(Get(music, "MusicManager"), "m_audioPlayer", music.AddComponent<AudioSource>());
+            Object("Social", "SLPluginSocial");
+            Object("CharacterInformation", "CharacterInformationController");
+            CharacterInformation();
+            GameObject ladder = Object("ProgressLadder", "ProgressLadderManager");
+            Set(Get(ladder, "ProgressLadderManager"), "m_progressLadderItemList", Ladder());
+            Object("Tutorial", "FTUEManager");
+            Object("Server", "ServerDispatch", "ServerDispatchEvents", "ServerDispatchMessages");
+            Object("Inbox", "InboxManager");
+            Object("Tickets", "TicketManager", "VipManager", "DailyVipUpsellManager");
+            Object("Notifications", "NotificationManager", "NotificationScheduler");
+            Object("Progress", "FeatureUnlockManager", "XPProgressManager", "ProgressLadderFriendsListManager");
+            Object("Events", "EventsController", "EventThemeController");
+            // The catalog of downloadable bundles that ships with the game: no bundles.
+            AssetBundle.RegisterContent("catalog.unity3d", ScriptableObject.CreateInstance<AssetBundleCatalog>());
+            Object("Services", "Telemetry", "ABFileUpdater", "AssetBundleManager", "AssetManager", "FyberAdsManager", "AlleLorController");
+            Object("Characters", "CharacterUnLocks", "CharacterAbilityLevels", "CharacterSelectedInfo", "Currency", "DistancePrizeManager");
+            Object("Sprites", "SpriteInventory", "SpriteDropManager", "SpriteLoader");
+            Object("Offers", "InterstitialTriggerManager", "TargettedOfferManager");
+            Object("Audio", "UISoundEffectManager");
+        }
+
+        /// <summary>The page systems and the boot-time page settings.</summary>
+        static void BuildGui()
+        {
+            GameObject gui = Object("Gui", "GuiInitializer", "AndroidBackButtonManager", "FadeTransition", "MenuBloomTransition", "FloatingScoreManager");
+            Set(Get(gui, "GuiInitializer"), "m_defaultMenuPageIdentifier", SonicDash.UI.MenuPageIdentifier.landing);
+        }
+
+        /// <summary>The information prefab each character's pages show, as Resources holds it.</summary>
+        static void CharacterInformation()
+        {
+            foreach (CharacterDefines.Type character in Enum.GetValues(typeof(CharacterDefines.Type)))
+            {
+                string path = character == CharacterDefines.Type.None ? "Characters/None_info"
+                    : "Characters/" + CharacterDefines.GetProductName(character) + "/" + CharacterDefines.GetSceneName(character) + "_info";
+                GameObject info = EngineHost.CreatePrefab(path);
+                info.AddComponent(TypeOf("TeamSwapCharacterInformation"));
+                EngineHost.RegisterResource(path, info);
+            }
+        }
+
+        /// <summary>The XP ladder: ten levels, each needing more XP than the last.</summary>
+        static List<ProgressLadderItem> Ladder()
+        {
+            List<ProgressLadderItem> items = new List<ProgressLadderItem>();
+            for (int level = 0; level < 10; level++)
+            {
+                items.Add(new ProgressLadderItem { m_xpThreshold = level * 1000, m_levelMultiplier = 1 });
+            }
+            return items;
+        }
+
+        static void BuildSprites()
+        {
+            Object("SpriteDatabase", "SpriteDatabase");
+        }
+
+        static void BuildVendor()
+        {
+            Object("Vendor", "Vendor");
+        }
+
+        static void BuildMissions()
+        {
+            Object("Missions", "MissionManager");
+        }
+
+        static void BuildDailyLoginBonuses()
+        {
+            Object("DailyLoginBonuses", "DailyLoginBonusManager");
+        }
+
+        static void BuildPrizes()
+        {
+            Object("Prizes", "PrizeManager", "PrizeBoxManager");
+        }
+    }
+}
