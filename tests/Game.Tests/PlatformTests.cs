@@ -96,21 +96,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RewardedVideoPaysItsCallbackAndInterstitialsReachTheNetwork()
-        {
-            StartAds();
-            List<bool> results = new List<bool>();
-
-            Assert.True(Lorsalio.Ads.IsRewardedReady());
-            Lorsalio.Ads.ShowRewarded((success, provider) => results.Add(success));
-            Lorsalio.Ads.ShowInterstitial();
-
-            Assert.Equal(new[] { true }, results);
-            Assert.True(Lorsalio.Ads.RewardedFullyWatched());
-            Assert.Equal(1, AdNetwork.Sdk.InterstitialsShown);
-        }
-
-        [Fact]
         public void DownloadedOverrideFileSetsAFieldUntilItExpires()
         {
             HLTime.SetServerTime(DateTime.UtcNow);
@@ -198,6 +183,474 @@ namespace Game.Tests
             Assert.Contains("[Login] ", log);
             Assert.Contains("{\"token\":1}", log);
             Assert.DoesNotContain(" ", mail);
+        }
+
+        /// <summary>A fresh profile loaded from an empty save, as at boot.</summary>
+        static void LoadProfile()
+        {
+            Application.persistentDataPath = NewFolder();
+            EngineHost.Build(() =>
+            {
+                GameObject profile = new GameObject("Profile");
+                profile.AddComponent<SonicDash.PlayerStateManager>();
+                profile.AddComponent<SonicDash.PlayerStats>();
+                profile.AddComponent<SonicDash.FTUE.FTUEManager>();
+            });
+            EngineHost.Step();
+            HLPropertyStore.Load();
+        }
+
+        /// <summary>The device's notification plugin as a test plays it: what was scheduled, and the notification it was opened from.</summary>
+        class NotificationPlugin
+        {
+            public readonly List<string> Scheduled = new List<string>();
+            public readonly Dictionary<string, long> FireTimes = new Dictionary<string, long>();
+            public readonly List<KeyValuePair<string, string>> Received = new List<KeyValuePair<string, string>>();
+            readonly List<string> m_params = new List<string>();
+
+            public NotificationPlugin()
+            {
+                EngineHost.RegisterJavaClass("com.dorbetor.sonicboomandroid.plugin.notifications.HLNotificationInterface", Call);
+            }
+
+            object Call(AndroidJavaObject target, string method, object[] args)
+            {
+                switch (method)
+                {
+                    case "ScheduleNotificationParams":
+                        m_params.Add(args[0] + "=" + args[1]);
+                        return null;
+                    case "ScheduleNotification":
+                        Scheduled.Add(args[2] + ":" + args[0] + (m_params.Count > 0 ? "?" + string.Join("&", m_params) : ""));
+                        FireTimes[(string)args[2]] = (long)args[1];
+                        m_params.Clear();
+                        return null;
+                    case "GetNotificationsSize":
+                        return Received.Count;
+                    case "GetNotificationsKey":
+                        return Received[(int)args[0]].Key;
+                    case "GetNotificationsValue":
+                        return Received[(int)args[0]].Value;
+                    default:
+                        return null;
+                }
+            }
+        }
+
+        static long UnixMilliseconds(DateTime utc)
+        {
+            return (long)(utc - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+        }
+
+        /// <summary>Runs the test body on a device clock away from UTC, so local and UTC times differ.</summary>
+        static void OnDeviceClockAwayFromUtc(Action body)
+        {
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                body();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
+        public void SchedulerAsksForRemindersAndRefillNoticesAtTheirTimes()
+        {
+            OnDeviceClockAwayFromUtc(SchedulerAsksForRemindersAndRefillNotices);
+        }
+
+        static void SchedulerAsksForRemindersAndRefillNotices()
+        {
+            NotificationPlugin plugin = new NotificationPlugin();
+            SonicDash.NotificationScheduler scheduler = null;
+            EngineHost.Build(() =>
+            {
+                UITestScene.BuildLanguage("# test table", "REMINDER=Come back");
+                GameObject services = new GameObject("Notifications");
+                services.AddComponent<SonicDash.NotificationManager>();
+                scheduler = services.AddComponent<SonicDash.NotificationScheduler>();
+                SonicDash.NotificationScheduler.PlayReminderNotification reminder = new SonicDash.NotificationScheduler.PlayReminderNotification();
+                reminder.m_notificationTextPool = new[] { (Lorsalio.Localisation.LanguageStringIdentifier)HLCRC32.GenerateInt("REMINDER") };
+                UITestScene.Set(scheduler, "m_playReminderNotifications", new[] { reminder });
+                GameObject tickets = new GameObject("Tickets");
+                tickets.AddComponent<SonicDash.TicketManager>();
+                tickets.AddComponent<SonicDash.SpriteDropManager>();
+            });
+            LoadProfile();
+            DateTime lastRefill = DateTime.Now;
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("test"))
+            {
+                writer.PlayerState.SetNotificationEnabled(SonicDash.NotificationManager.NotificationType.TicketsRefilled, true);
+                writer.PlayerState.SetTickets(SonicDash.TicketManager.Instance.MaxPlayerTickets - 3);
+                writer.PlayerState.SetLastTicketRefresh(lastRefill);
+                writer.PlayerState.SetNotificationEnabled(SonicDash.NotificationManager.NotificationType.FreeSpriteDrop, true);
+            }
+            SonicDash.NotificationManager.Instance.TryPromptForNotifications();
+
+            long now = UnixMilliseconds(DateTime.UtcNow);
+            HLEventDispatch.GenerateEvent("InitialGameLoadComplete");
+            HLEventDispatch.GenerateEvent("OnTicketsRefreshed");
+            HLEventDispatch.GenerateEvent("OnSpriteDropRefresh");
+
+            Assert.Equal(new[] { "PlayReminder:Come back", "TicketsRefilled:NOTIFICATION_TICKETS_REFILLED?action=GoToPage&pageName=events",
+                "FreeSpriteDrop:NOTIFICATION_NEW_SPRITE_AVAILABLE?action=GoToPage&pageName=sprite_drop" }, plugin.Scheduled);
+            Assert.InRange(plugin.FireTimes["PlayReminder"] - now, 3 * 86400000L - 5000, 3 * 86400000L + 5000);
+            long refill = (long)((SonicDash.TicketManager.Instance.TicketRefreshTime * 3) * 1000);
+            Assert.InRange(plugin.FireTimes["TicketsRefilled"] - now, refill - 5000, refill + 5000);
+            Assert.InRange(plugin.FireTimes["FreeSpriteDrop"] - now, -5000, 5000);
+        }
+
+        [Fact]
+        public void NotificationOpenedAtBootOpensItsPage()
+        {
+            NotificationPlugin plugin = new NotificationPlugin();
+            plugin.Received.Add(new KeyValuePair<string, string>("action", "GoToPage"));
+            plugin.Received.Add(new KeyValuePair<string, string>("pageName", "sprite_drop"));
+            EngineHost.Build(() => new GameObject("Notifications").AddComponent<SonicDash.NotificationManager>());
+            LoadProfile();
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("tutorial done"))
+            {
+                writer.PlayerState.SetCompletedFTUEPhases(-1);
+            }
+            SonicDash.NotificationManager.Instance.TryPromptForNotifications();
+
+            HLEventDispatch.GenerateEvent("InitialGameLoadCompletePreGui");
+
+            System.Reflection.FieldInfo initialPage = typeof(SonicDash.UI.GuiInitializer).GetField("s_initialMenuPage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.Equal(SonicDash.UI.MenuPageIdentifier.sprite_drop, initialPage.GetValue(null));
+            initialPage.SetValue(null, SonicDash.UI.MenuPageIdentifier.NONE);
+        }
+
+        /// <summary>The device's analytics plugin as a test plays it: each event sent, as "type: name=value, ...".</summary>
+        class AnalyticsPlugin
+        {
+            public readonly List<string> Sent = new List<string>();
+            readonly Dictionary<AndroidJavaObject, List<string>> m_events = new Dictionary<AndroidJavaObject, List<string>>();
+
+            public AnalyticsPlugin()
+            {
+                EngineHost.RegisterJavaClass("com.dorbetor.sonicboomandroid.plugin.analytics.AnalyticsEvent", (target, method, args) =>
+                {
+                    if (method == "<init>")
+                    {
+                        m_events[target] = new List<string> { (string)args[0] };
+                    }
+                    else if (method == "AddParameter")
+                    {
+                        m_events[target].Add(args[0] + "=" + args[1]);
+                    }
+                    return null;
+                });
+                EngineHost.RegisterJavaClass("com.dorbetor.sonicboomandroid.plugin.analytics.HLAnalyticsInterface", (target, method, args) =>
+                {
+                    if (method == "SendEvent")
+                    {
+                        List<string> e = m_events[(AndroidJavaObject)args[0]];
+                        Sent.Add(e[0] + ": " + string.Join(", ", e.GetRange(1, e.Count - 1)));
+                    }
+                    return null;
+                });
+            }
+
+            public string Find(string type)
+            {
+                return Sent.Find(e => e.StartsWith(type + ": ", StringComparison.Ordinal));
+            }
+        }
+
+        static VendorProduct Product(Transform vendor, string id, string item, int quantity)
+        {
+            VendorProduct product = new GameObject(id).AddComponent<VendorProduct>();
+            product.transform.SetParent(vendor);
+            UITestScene.Set(product, "m_id", id);
+            VendorProduct.ProductItem productItem = new VendorProduct.ProductItem();
+            UITestScene.Set(productItem, "m_inventoryId", item);
+            UITestScene.Set(productItem, "m_quantity", quantity);
+            UITestScene.Set(product, "m_items", new[] { productItem });
+            return product;
+        }
+
+        [Fact]
+        public void RewardedAdPaysForAPurchase()
+        {
+            AnalyticsPlugin analytics = new AnalyticsPlugin();
+            EngineHost.Build(() =>
+            {
+                GameObject features = new GameObject("Features");
+                features.AddComponent<SonicDash.SupportedDevices>();
+                SonicDash.SupportedFeatures supported = features.AddComponent<SonicDash.SupportedFeatures>();
+                Type featureType = typeof(SonicDash.SupportedFeatures).GetNestedType("Feature", System.Reflection.BindingFlags.NonPublic);
+                object ads = Activator.CreateInstance(featureType);
+                UITestScene.Set(ads, "m_featureType", SonicDash.SupportedFeatures.FeatureType.Ads);
+                System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(featureType));
+                list.Add(ads);
+                UITestScene.Set(supported, "m_features", list);
+                Transform vendor = new GameObject("Vendor").AddComponent<Vendor>().transform;
+                Product(vendor, "RedStarRing", "RedStarRings", 1);
+            });
+            LoadProfile();
+            StartAds();
+            int before = SonicDash.PlayerState.Instance.RedStarRings;
+            List<bool> paid = new List<bool>();
+
+            Vendor.PurchaseContext context = new Vendor.PurchaseContext("RedStarRing");
+            context.Quantity = 100;
+            context.PayWithIncentivisedAd = true;
+            Vendor.Instance.AttemptPurchase(context, (success, writer, purchase) => { paid.Add(success); return true; });
+
+            Assert.True(EngineHost.RunUntil(() => paid.Count > 0, 2.0f));
+            Assert.Equal(new[] { true }, paid);
+            Assert.Equal(before + 100, SonicDash.PlayerState.Instance.RedStarRings);
+            Assert.Equal(1, AdNetwork.Sdk.VideosShown);
+            Assert.Equal("IncentivisedAdRewarded: AdProvider=, RewardCurrency=RedStarRing, RewardValue=100", analytics.Find("IncentivisedAdRewarded"));
+        }
+
+        [Fact]
+        public void InterstitialShowsAfterARunWhenDue()
+        {
+            SonicDash.UI.Content.ResultsPage results = null;
+            EngineHost.Build(() =>
+            {
+                GameObject page = new GameObject("Results");
+                page.SetActive(false);
+                results = page.AddComponent<SonicDash.UI.Content.ResultsPage>();
+                UITestScene.Set(results, "m_visitsBetweenAds", 1);
+            });
+            LoadProfile();
+            StartAds();
+
+            results.TryToTriggerInterstitalAd();
+            Assert.Equal(0, AdNetwork.Sdk.InterstitialsShown);
+
+            SonicDash.PlayerStats.Instance.IncreaseStatBy(SonicDash.PlayerStats.GenericStat.NumberOfRuns, 1);
+            for (int visit = 0; visit < 3; visit++)
+            {
+                results.TryToTriggerInterstitalAd();
+            }
+            Assert.Equal(2, AdNetwork.Sdk.InterstitialsShown);
+        }
+
+        static void Click(MonoBehaviour handler)
+        {
+            handler.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        }
+
+        [Fact]
+        public void DebugCheatsChangeTheProfile()
+        {
+            SonicDash.DebugMenu.DebugGainRingsHandler rings = null;
+            SonicDash.DebugMenu.DebugResetAllXP resetXP = null;
+            SonicDash.DebugMenu.DebugUnlockCharsHandler unlock = null;
+            SonicDash.DebugMenu.DebugResetToOneChar oneChar = null;
+            SonicDash.DebugMenu.DebugAddInboxRewards inbox = null;
+            SonicDash.DebugMenu.ResetSaveButtonHandler resetSave = null;
+            EngineHost.Build(() =>
+            {
+                Transform vendor = new GameObject("Vendor").AddComponent<Vendor>().transform;
+                Product(vendor, "GoldRing", "GoldRings", 1);
+                Product(vendor, "RedStarRing", "RedStarRings", 1);
+                GameObject inventory = new GameObject("Inventory");
+                inventory.AddComponent<SonicDash.Inventory.CharacterUnLocks>();
+                inventory.AddComponent<SonicDash.Inventory.InboxManager>();
+                inventory.AddComponent<SonicDash.Progress.ProgressLadderManager>();
+                rings = DebugButton<SonicDash.DebugMenu.DebugGainRingsHandler>("Rings");
+                resetXP = DebugButton<SonicDash.DebugMenu.DebugResetAllXP>("ResetXP");
+                unlock = DebugButton<SonicDash.DebugMenu.DebugUnlockCharsHandler>("Unlock");
+                oneChar = DebugButton<SonicDash.DebugMenu.DebugResetToOneChar>("OneChar");
+                inbox = DebugButton<SonicDash.DebugMenu.DebugAddInboxRewards>("Inbox");
+                resetSave = DebugButton<SonicDash.DebugMenu.ResetSaveButtonHandler>("ResetSave");
+            });
+            LoadProfile();
+            EngineHost.Step();
+            UITestScene.Set(SonicDash.Progress.ProgressLadderManager.Instance, "m_xpTotal", 5000);
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("played"))
+            {
+                writer.PlayerState.SetXP(1200);
+            }
+            int rings0 = SonicDash.PlayerState.Instance.Rings;
+            int redRings0 = SonicDash.PlayerState.Instance.RedStarRings;
+            int unlocks0 = SonicDash.PlayerState.Instance.CharacterUnlocks;
+
+            Click(rings);
+            Click(resetXP);
+            Click(unlock);
+            Click(oneChar);
+            Click(inbox);
+
+            SonicDash.PlayerState state = SonicDash.PlayerState.Instance;
+            Assert.Equal(rings0 + 500, state.Rings);
+            Assert.Equal(redRings0 + 10, state.RedStarRings);
+            Assert.Equal(0, state.XP);
+            foreach (SonicDash.Constants.CharacterDefines.Type type in Enum.GetValues(typeof(SonicDash.Constants.CharacterDefines.Type)))
+            {
+                if (type != SonicDash.Constants.CharacterDefines.Type.None && SonicDash.Constants.CharacterDefines.GetCharacterID(type) >= 0)
+                {
+                    Assert.True(SonicDash.Inventory.CharacterUnLocks.Instance.GetIsUnlocked(type), type.ToString());
+                }
+            }
+            Assert.Equal(new[] { 0, (int)SonicDash.Constants.CharacterDefines.Type.Sonic, 0 }, state.CharacterSlots);
+            Assert.Equal(4, state.LocalInboxItems.Count);
+
+            Click(resetSave);
+            Assert.Empty(SonicDash.PlayerState.Instance.LocalInboxItems);
+            Assert.Equal(unlocks0, SonicDash.PlayerState.Instance.CharacterUnlocks);
+        }
+
+        class SocialListener
+        {
+            public readonly List<string> LoggedIn = new List<string>();
+
+            void Event_OnSocialLoginSuccess(SLSocialUser user)
+            {
+                LoggedIn.Add(user.network + ":" + user.id + ":" + user.name);
+            }
+        }
+
+        [Fact]
+        public void SocialLoginSuccessGrantsTheFacebookRewardAndSwitchesThePanel()
+        {
+            AnalyticsPlugin analytics = new AnalyticsPlugin();
+            // The device's social plugin: signing in answers through the object's OnLoginSuccess, as the plugin does.
+            EngineHost.RegisterJavaClass("com.dorbetor.sonicboomandroid.plugin.social.HLSocialInterface", (target, method, args) =>
+            {
+                if (method == "SocialAuthenticate")
+                {
+                    GameObject.Find("SocialPlugin").SendMessage("OnLoginSuccess", "fb\n1001\nPlayer One");
+                }
+                return null;
+            });
+            SocialListener listener = new SocialListener();
+            HLEventDispatch.RegisterInterest("OnSocialLoginSuccess", listener);
+            GameObject reward = null, plain = null, bar = null;
+            DialogFacebookLoginConfirm confirm = null;
+            EngineHost.Build(() =>
+            {
+                new GameObject("SocialPlugin").AddComponent<SLPluginSocial>();
+                GameObject settings = new GameObject("Settings");
+                settings.AddComponent<SonicDash.AgeLimit.AgeLimitManager>();
+                settings.AddComponent<SonicDash.GlobalSettings>();
+                new GameObject("Vendor").AddComponent<Vendor>();
+                new GameObject("Inbox").AddComponent<SonicDash.Inventory.InboxManager>();
+                bar = new GameObject("SocialBar");
+                bar.SetActive(false);
+                SocialBarFacebookContent content = bar.AddComponent<SocialBarFacebookContent>();
+                reward = new GameObject("Reward");
+                plain = new GameObject("Plain");
+                UITestScene.Set(content, "m_rewardContent", reward);
+                UITestScene.Set(content, "m_nonRewardContent", plain);
+                GameObject dialog = new GameObject("FacebookConfirm");
+                dialog.SetActive(false);
+                confirm = dialog.AddComponent<DialogFacebookLoginConfirm>();
+            });
+            LoadProfile();
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("age"))
+            {
+                writer.PlayerState.SetPlayersAge(20);
+            }
+            bar.SetActive(true);
+            EngineHost.Step(2);
+            Assert.True(reward.activeSelf);
+
+            SLPluginSocial.Login();
+            confirm.AwardFacebookLogin();
+            EngineHost.Step();
+
+            Assert.Equal(new[] { "Facebook:1001:Player One" }, listener.LoggedIn);
+            Assert.True(SLPluginSocial.IsSocialLoggedIn());
+            Assert.StartsWith("PlayerIDChange: IDType=Facebook, OldID=, NewID=1001", analytics.Find("PlayerIDChange"));
+            Assert.True(SonicDash.PlayerState.Instance.FacebookLoginRewarded);
+            Assert.Equal("FacebookBox", Assert.Single(SonicDash.PlayerState.Instance.LocalInboxItems).ProductId);
+            Assert.False(reward.activeSelf);
+            Assert.True(plain.activeSelf);
+            HLEventDispatch.UnregisterAllInterests(listener);
+        }
+
+        [Fact]
+        public void PurchaseAndLevelUpHandTheirEventsToAnalytics()
+        {
+            AnalyticsPlugin analytics = new AnalyticsPlugin();
+            EngineHost.Build(() =>
+            {
+                Transform vendor = new GameObject("Vendor").AddComponent<Vendor>().transform;
+                VendorProduct pack = Product(vendor, "GoldRingPack", "GoldRings", 1000);
+                VendorProduct.ProductCost cost = new VendorProduct.ProductCost();
+                cost.m_type = VendorProduct.ProductCost.Type.RedStarRings;
+                cost.m_cost = 5;
+                UITestScene.Set(pack, "m_cost", new[] { cost });
+                SonicDash.Progress.ProgressLadderManager ladder = new GameObject("Ladder").AddComponent<SonicDash.Progress.ProgressLadderManager>();
+                List<SonicDash.Progress.ProgressLadderItem> levels = new List<SonicDash.Progress.ProgressLadderItem>();
+                foreach (int threshold in new[] { 0, 100, 200 })
+                {
+                    SonicDash.Progress.ProgressLadderItem level = new SonicDash.Progress.ProgressLadderItem();
+                    level.m_xpThreshold = threshold;
+                    level.m_levelMultiplier = 1 + threshold / 100;
+                    levels.Add(level);
+                }
+                UITestScene.Set(ladder, "m_progressLadderItemList", levels);
+            });
+            LoadProfile();
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("funds"))
+            {
+                writer.PlayerState.AddFreeRedStarRings(20 - SonicDash.PlayerState.Instance.RedStarRings);
+            }
+
+            Vendor.Instance.AttemptPurchase("GoldRingPack", 0, false, null);
+            Assert.True(EngineHost.RunUntil(() => analytics.Find("BenefitUsed") != null, 2.0f));
+            SonicDash.Progress.ProgressLadderManager.Instance.ProgressLevelAchieved(100, 0, 1);
+
+            Assert.Equal(15, SonicDash.PlayerState.Instance.RedStarRings);
+            string used = analytics.Find("BenefitUsed");
+            Assert.Equal("BenefitUsed: BenefitGivenType=Currency, BenefitGivenID=Gold Rings, BenefitGivenLevel=0, QuantityGiven=1000, QuantityTotal=1000, Source=ShopPurchase, "
+                + "BenefitUsedType=Currency, BenefitUsedID=Red Star Rings, BenefitUsedLevel=0, QuantityUsed=5, QuantityLeft=15, "
+                + "XP=0, PlaysTotal=0, MissionsCompletedTotal=0, RunDistanceTotal=0, RunDurationTotal=0, CurrentLeague=", used);
+            string levelUp = analytics.Find("PlayerLevelUp");
+            Assert.StartsWith("PlayerLevelUp: NewLevel=2, ", levelUp);
+            Assert.Contains(", GRBalance=1000, RSRBalance=15, LevelUpRewardItem=, LevelUpRewardQuantity=, XP=0, ", levelUp);
+        }
+
+        [Fact]
+        public void DebugCharacterButtonsBuyReturnAndLockAsLabelled()
+        {
+            EngineHost.Build(() => new GameObject("Inventory").AddComponent<SonicDash.Inventory.CharacterUnLocks>());
+            LoadProfile();
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("funds"))
+            {
+                writer.PlayerState.AddFreeRedStarRings(30 - SonicDash.PlayerState.Instance.RedStarRings);
+            }
+            SonicDash.DebugMenu.ToggleTAILSPurchaseButtonHandler buyTails = null;
+            SonicDash.DebugMenu.ToggleTAILSLockButtonHandler lockTails = null;
+            SonicDash.DebugMenu.ToggleKNUCKLESPurchaseButtonHandler buyKnuckles = null;
+            EngineHost.Build(() =>
+            {
+                buyTails = DebugButton<SonicDash.DebugMenu.ToggleTAILSPurchaseButtonHandler>("BuyTails");
+                lockTails = DebugButton<SonicDash.DebugMenu.ToggleTAILSLockButtonHandler>("LockTails");
+                buyKnuckles = DebugButton<SonicDash.DebugMenu.ToggleKNUCKLESPurchaseButtonHandler>("BuyKnuckles");
+                DebugButton<SonicDash.DebugMenu.ToggleKNUCKLESLockButtonHandler>("LockKnuckles");
+            });
+            SonicDash.Inventory.CharacterUnLocks unlocks = SonicDash.Inventory.CharacterUnLocks.Instance;
+            SonicDash.Constants.CharacterDefines.Type tails = SonicDash.Constants.CharacterDefines.Type.Tails;
+
+            Click(buyTails);
+            Assert.True(unlocks.GetIsUnlocked(tails));
+            Assert.Equal(10, SonicDash.PlayerState.Instance.RedStarRings);
+            Assert.Equal("RETURN TAILS 20 RSR", buyTails.ButtonText);
+            Assert.Equal("LOCK TAILS", lockTails.ButtonText);
+            CTNetTypes.PlayerStateDataTransaction[] transactions = SonicDash.PlayerStateManager.Instance.PlayerStateDataTransactions;
+            Assert.Equal("Unlock Tails", transactions[transactions.Length - 1].TransactionName);
+
+            Click(buyKnuckles);
+            Assert.Equal(0, SonicDash.PlayerState.Instance.RedStarRings);
+
+            Click(lockTails);
+            Assert.False(unlocks.GetIsUnlocked(tails));
+            Assert.Equal("UNLOCK TAILS - for FREE!!!", lockTails.ButtonText);
+            Assert.Equal("TAILS UNAFFORDABLE 20 RSR", buyTails.ButtonText);
         }
     }
 }
