@@ -96,15 +96,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DownloadedOverrideFileSetsAFieldUntilItExpires()
+        public void CohortOverrideFileFromTheServerSetsAFieldUntilItExpires()
         {
+            ServerTestScene.Reset();
+            ServerURLs.ABTestServer = ServerTestScene.Server.Url + "abtests/";
+            Application.persistentDataPath = NewFolder();
             HLTime.SetServerTime(DateTime.UtcNow);
-            string folder = NewFolder();
-            Application.persistentDataPath = folder;
             string endTime = DateTime.UtcNow.AddMinutes(10).ToString("dd/MM/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
-            string json = "{\"credits\":{\"0\":{\"component_type\":\"CreditsScroller\",\"component_index\":0,"
-                + "\"m_scrollSpeed\":{\"value\":\"2.5\",\"endTime\":\"" + endTime + "\",\"expiredValue\":\"0.5\"}}}}";
-            File.WriteAllBytes(Path.Combine(folder, "cohort A.json"), ABFileParser.EncryptABTest(json));
+            ServerTestScene.Server.SetABFile(ServerTestScene.Server.NewPlayerCohort, "{\"credits\":{\"0\":{\"component_type\":\"CreditsScroller\",\"component_index\":0,"
+                + "\"m_scrollSpeed\":{\"value\":\"2.5\",\"endTime\":\"" + endTime + "\",\"expiredValue\":\"0.5\"}}}}");
             GameObject credits = null;
             EngineHost.Build(() =>
             {
@@ -113,8 +113,8 @@ namespace Game.Tests
                 credits.AddComponent<ABTesting>().ObjectIdentifier = "credits";
             });
 
-            ABFileUpdater.Instance.StartCoroutine(ABFileUpdater.RequestFileFromServer(new Uri(folder).AbsoluteUri + "/", "cohort A"));
-            Assert.True(EngineHost.RunUntil(() => ABFileUpdater.IsUpToDate, 2.0f));
+            ServerTestScene.StartDispatch();
+            Assert.True(ServerTestScene.WaitFor(() => ABFileUpdater.IsUpToDate && credits.GetComponent<SonicDash.UI.CreditsScroller>() != null));
             SonicDash.UI.CreditsScroller scroller = credits.GetComponent<SonicDash.UI.CreditsScroller>();
             Assert.Equal(2.5f, scroller.m_scrollSpeed);
 
