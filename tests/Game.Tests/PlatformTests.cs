@@ -652,5 +652,25 @@ namespace Game.Tests
             Assert.Equal("UNLOCK TAILS - for FREE!!!", lockTails.ButtonText);
             Assert.Equal("TAILS UNAFFORDABLE 20 RSR", buyTails.ButtonText);
         }
+
+        [Fact]
+        public void DebugTutorialToggleCompletesTheTutorialInProgress()
+        {
+            EngineHost.Build(() => new GameObject("Missions").AddComponent<SonicDash.Missions.MissionManager>());
+            LoadProfile();
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("tutorial"))
+            {
+                writer.PlayerState.SetActiveFTUEPhases((int)SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
+            }
+            SonicDash.DebugMenu.ToggleTutorialButtonHandler tutorial = null;
+            EngineHost.Build(() => tutorial = DebugButton<SonicDash.DebugMenu.ToggleTutorialButtonHandler>("Tutorial"));
+            Assert.Equal("Complete Tutorials", tutorial.ButtonText);
+
+            Click(tutorial);
+
+            Assert.False(SonicDash.FTUE.FTUEManager.Instance.GameplayTutorialInProgress);
+            Assert.True(SonicDash.FTUE.FTUEManager.Instance.IsPhaseComplete(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Boss));
+            Assert.Equal("Reset Tutorials", tutorial.ButtonText);
+        }
     }
 }
