@@ -59,6 +59,7 @@ namespace Host
             Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             EngineHost.FrameTime = 1.0f / 30.0f;
             Scenes.Register();
+            s_reporter = new Reporter();
             SceneManager.LoadScene("s_boot");
             EngineHost.RunUntil(() => MenuSystem.Instance.CurrentPage != null && SonicDash.Loaders.EntryPoint.LoadingComplete, BootSeconds);
             Step(1);
@@ -98,6 +99,52 @@ namespace Host
                     Console.WriteLine("[host] commands: swipe left|right|up|down, doubletap, back, press <page or object> <method>, wait <seconds>, quit");
                     break;
             }
+        }
+
+        static Reporter s_reporter;
+
+        /// <summary>Prints the run's moments as the game raises them.</summary>
+        class Reporter
+        {
+            public Reporter()
+            {
+                foreach (string name in new[] { "StartRunning", "OnPlayerDeath", "EndRunning", "InitialGameLoadComplete", "OnMagnetActivated" })
+                {
+                    HLEventDispatch.RegisterInterest(name, this);
+                }
+            }
+
+            void Event_InitialGameLoadComplete()
+            {
+                Console.WriteLine("[game] loaded");
+            }
+
+            void Event_StartRunning()
+            {
+                Console.WriteLine("[game] run started");
+            }
+
+            void Event_OnMagnetActivated()
+            {
+                Console.WriteLine("[game] magnet");
+            }
+
+            void Event_OnPlayerDeath()
+            {
+                Console.WriteLine("[game] runner down: " + RunFigures());
+            }
+
+            void Event_EndRunning(SonicDash.PlayerStateWriter writer, string reason)
+            {
+                Console.WriteLine("[game] run ended (" + reason + "): " + RunFigures());
+            }
+        }
+
+        static string RunFigures()
+        {
+            SonicDash.Gameplay.Scoring scoring = SonicDash.Gameplay.Scoring.Instance;
+            SonicDash.PlayerStats stats = SonicDash.PlayerStats.Instance;
+            return "score " + scoring.GetTotalScore() + ", rings " + scoring.CurrentHeldRings + ", distance " + stats.GetStat(SonicDash.PlayerStats.Stat.DistanceRun_Run);
         }
 
         static readonly Vector2 s_centre = new Vector2(540.0f, 960.0f);

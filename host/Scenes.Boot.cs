@@ -86,9 +86,35 @@ namespace Host
             Object("SpriteDatabase", "SpriteDatabase");
         }
 
+        /// <summary>The store: the currencies, and the revive paid with red star rings (1, 2, then 4).</summary>
         static void BuildVendor()
         {
-            Object("Vendor", "Vendor");
+            GameObject vendor = Object("Vendor", "Vendor");
+            Product(vendor, "GoldRing", VendorProduct.ProductCategory.GoldRing, Vendor.ProductItems.GoldRingsItemName, 1, VendorProduct.ProductCost.Type.GoldRings);
+            Product(vendor, "RedStarRing", VendorProduct.ProductCategory.RedRing, Vendor.ProductItems.RedStarRingsItemName, 1, VendorProduct.ProductCost.Type.RedStarRings);
+            Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);
+            Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 0, 2, 4);
+        }
+
+        static void Product(GameObject vendor, string id, VendorProduct.ProductCategory category, string item, int quantity, VendorProduct.ProductCost.Type costType, params int[] costs)
+        {
+            VendorProduct product = Child(vendor, id).AddComponent<VendorProduct>();
+            VendorProduct.ProductItem[] items = new VendorProduct.ProductItem[item == null ? 0 : 1];
+            if (item != null)
+            {
+                items[0] = new VendorProduct.ProductItem();
+                Set(items[0], "m_inventoryId", item);
+                Set(items[0], "m_quantity", quantity);
+            }
+            VendorProduct.ProductCost[] costList = new VendorProduct.ProductCost[costs.Length];
+            for (int i = 0; i < costs.Length; i++)
+            {
+                costList[i] = new VendorProduct.ProductCost { m_type = costType, m_cost = costs[i] };
+            }
+            Set(product, "m_id", id);
+            Set(product, "m_productCategory", category);
+            Set(product, "m_items", items);
+            Set(product, "m_cost", costList);
         }
 
         static void BuildMissions()

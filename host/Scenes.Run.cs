@@ -125,8 +125,25 @@ namespace Host
         {
             GameObject go = At(segment.gameObject, "Obstacle", new Vector3(((int)lane - 1) * TrackPiece.Width, 0f, z));
             TrackObstacle obstacle = go.AddComponent<TrackObstacle>();
+            obstacle.m_type = TrackObstacle.Type.Block;
             obstacle.m_lane = lane;
             segment.Obstacles.Add(go);
+        }
+
+        /// <summary>A zone's obstacle prefab: a hard block across a lane.</summary>
+        static TrackObstacle ZoneObstacle(string name, TrackObstacle.Type type)
+        {
+            GameObject go = EngineHost.CreatePrefab(name);
+            TrackObstacle obstacle = go.AddComponent<TrackObstacle>();
+            obstacle.m_type = type;
+            obstacle.m_lane = TrackPiece.Lane.Any;
+            GameObject collision = Child(go, "Collision");
+            BoxCollider box = collision.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(TrackPiece.Width * 0.8f, 2f, 1f);
+            box.center = new Vector3(0f, 1f, 0f);
+            Set(collision.AddComponent<ObstacleCollision>(), "m_collisionType", ObstacleCollision.Density.Hard);
+            return obstacle;
         }
 
         static GameObject PooledObject<T>(string name) where T : Component
@@ -149,9 +166,10 @@ namespace Host
             return properties;
         }
 
-        static void RegisterZoneData(string zone, TrackPiece[] pieces)
+        static void RegisterZoneData(string zone, TrackPiece[] pieces, TrackObstacle[] obstacles)
         {
             TrackResourcesZoneData zoneData = ScriptableObject.CreateInstance<TrackResourcesZoneData>();
+            Set(zoneData, "m_zoneObstacles", obstacles);
             GameObject skybox = EngineHost.CreatePrefab("Skybox");
             Child(skybox, "Rotator");
             SkyboxController skyboxController = skybox.AddComponent<SkyboxController>();
@@ -263,10 +281,11 @@ namespace Host
             TrackPiece tunnel = Piece("Tunnel", TrackPiece.Type.Tunnel);
             TrackPiece rail = Piece("Rail", TrackPiece.Type.Straight, true);
             TrackPiece beamPiece = Piece("Beam", TrackPiece.Type.Straight, false, true);
-            RegisterZoneData("Common", new[] { straight, gap, tunnel, rail, beamPiece });
+            TrackObstacle[] obstacles = { ZoneObstacle("Block", TrackObstacle.Type.Block) };
+            RegisterZoneData("Common", new[] { straight, gap, tunnel, rail, beamPiece }, obstacles);
             foreach (string zone in TrackResourcesManager.s_normalZones)
             {
-                RegisterZoneData(zone, new TrackPiece[0]);
+                RegisterZoneData(zone, new TrackPiece[0], obstacles);
             }
 
             TemplateSection start = Section("Start", TrackSegment.Type.Normal, 2);
@@ -291,6 +310,14 @@ namespace Host
             }
 
             GameObject root = Object("Tracks");
+            // Lighting and the bend start before the track resources load the first zone.
+            GameObject lighting = Child(root, "Lighting");
+            Set(lighting.AddComponent<LightingManager>(), "m_tunnelLight", EngineHost.CreatePrefab("Tunnel light").AddComponent<ZoneLighting>());
+            GameObject bend = Child(root, "Bend");
+            bend.AddComponent<Animation>();
+            Animation bends = EngineHost.CreatePrefab("Bends").AddComponent<Animation>();
+            bends.AddClip(new AnimationClip { name = "Bend_X" }, "Bend_X");
+            Set(bend.AddComponent<GlobalBendShader>(), "m_defaultAnim", bends);
             nwPrefabPool trackPools = Child(root, "Track pools").AddComponent<nwPrefabPool>();
             GameObject pooledSegment = EngineHost.CreatePrefab("PooledSegment");
             pooledSegment.AddComponent<TrackSegment>();
@@ -356,13 +383,6 @@ namespace Host
             Set(ringAudio.AddComponent<nwPrefabPool>(), "m_poolProperties", new List<nwPrefabPool.PoolProperties> { Pool("AudioSource", audioSource) });
             ringAudio.AddComponent<SonicDash.Rings.Audio>();
 
-            GameObject lighting = Child(root, "Lighting");
-            Set(lighting.AddComponent<LightingManager>(), "m_tunnelLight", EngineHost.CreatePrefab("Tunnel light").AddComponent<ZoneLighting>());
-            GameObject bend = Child(root, "Bend");
-            bend.AddComponent<Animation>();
-            Animation bends = EngineHost.CreatePrefab("Bends").AddComponent<Animation>();
-            bends.AddClip(new AnimationClip { name = "Bend_X" }, "Bend_X");
-            Set(bend.AddComponent<GlobalBendShader>(), "m_defaultAnim", bends);
 
             GameObject team = Child(root, "Team");
             Set(team.AddComponent<Team>(), "m_cameraDummy", Child(team, "Camera dummy").transform);
