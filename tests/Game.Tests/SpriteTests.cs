@@ -183,10 +183,11 @@ namespace Game.Tests
             revive.UseFreeRevive();
             Assert.False(revive.HasFreeRevive());
 
+            consumable.SetEffectActive(true);
             loader.StartCoroutine(loader.PerformSpriteUnloading());
             EngineHost.Step();
 
-            Assert.Null(SpriteInventory.Instance.GetEquippedBehaviour<FreeReviveBehaviour>(out found));
+            Assert.False(consumable.EffectActive);
             Assert.Empty(EngineHost.Exceptions);
         }
     }

@@ -11,8 +11,8 @@ namespace SonicDash.Inventory
 	/// player state (SpriteInventoryState holds each sprite's definition and packed state,
 	/// SpriteSlots the inventory index in each slot, -1 for none); this keeps the instances built
 	/// from it and writes the whole inventory back on every change.
-	/// While a run is loaded the equipped sprites are also kept as the running sprites, so a
-	/// consumable still works after the run has used it up.
+	/// When a run is loaded the equipped sprites are also kept as the running sprites, so a
+	/// consumable still works (and shows in the run's results) after the run has used it up.
 	/// </summary>
 	public class SpriteInventory : MonoSingleton<SpriteInventory>
 	{
@@ -234,6 +234,8 @@ namespace SonicDash.Inventory
 			}
 		}
 
+		//! Switches the running sprites' effects off; they stay as the last run's sprites (its
+		//! results and snapshot read them) until the next run is loaded.
 		public void EndRun()
 		{
 			for ( int slot = 0; slot < NumSlots; ++slot )
@@ -242,7 +244,6 @@ namespace SonicDash.Inventory
 				{
 					m_runningSprites[ slot ].SetEffectActive( false );
 				}
-				m_runningSprites[ slot ] = null;
 			}
 		}
 	}
