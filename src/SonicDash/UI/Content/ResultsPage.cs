@@ -130,7 +130,7 @@ namespace SonicDash.UI.Content
             get { return m_multiplierSprite != null; }
             set { }
         }
-        public UnityEngine.Sprite SpriteMultiplierImage
+        public Sprite SpriteMultiplierImage
         {
             get { return m_multiplierSprite != null ? m_multiplierSprite.DisplayImage : null; }
             set { }
@@ -157,7 +157,7 @@ namespace SonicDash.UI.Content
             get { return m_ringsSprite != null; }
             set { }
         }
-        public UnityEngine.Sprite SpriteRingsImage
+        public Sprite SpriteRingsImage
         {
             get { return m_ringsSprite != null ? m_ringsSprite.DisplayImage : null; }
             set { }
