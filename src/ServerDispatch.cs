@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CTNetTypes;
+using SonicDash;
 using UnityEngine;
 
 /// <summary>
@@ -44,7 +45,7 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 			{
 				return null;
 			}
-			List<SLSocialUser> friends = null; // SLPluginSocial.Friends() once it builds
+			List<SLSocialUser> friends = SLPluginSocial.Friends();
 			return (friends != null) ? friends.Find(u => u.id == userId) : null;
 		}
 
@@ -116,6 +117,10 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 	public const float UploadInterval = 5f;
 	public const int MaxTransactionsPerUpload = 10;
 
+	private const string SaveProperty_PlayerId = "ServerDispatch_PlayerId";
+	private const string SaveProperty_CustomName = "ServerDispatch_CustomName";
+	private const string SaveProperty_FriendCode = "ServerDispatch_FriendCode";
+
 	private static long s_playerId = 0L;
 	private static string s_customName = string.Empty;
 	private static string s_friendCode = string.Empty;
@@ -129,6 +134,7 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 	private bool m_busy = false;
 	private bool m_autoSelectDevice = false;
 	private string m_liveStringsHash = null;
+	private int m_loginStateVersion = -1;
 
 	/// <summary>The logged-in player's id, -1 before the first login.</summary>
 	public static long LocalPlayerID
@@ -181,12 +187,21 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 	/// True when the server can be used; otherwise tells the player there is no connection, and
 	/// onConfirm runs when they dismiss that.
 	/// </summary>
-	public static bool EnsureConnectionNotifyUser(Action onConfirm = null)
+	public static bool EnsureConnectionNotifyUser(DialogGeneralInformation.DialogOperation onConfirm = null)
 	{
 		if (IsServerOnline())
 		{
 			return true;
 		}
+		DialogGeneralInformation.DisplayProperties properties = new DialogGeneralInformation.DisplayProperties();
+		properties.m_titleID = Lorsalio.Localisation.LanguageStringIdentifier.NO_INTERNET_TITLE;
+		properties.m_informationLabelID = Lorsalio.Localisation.LanguageStringIdentifier.NO_INTERNET_BODY;
+		properties.m_confirmationLabelID = Lorsalio.Localisation.LanguageStringIdentifier.None;
+		properties.m_positiveButtonLabelID = Lorsalio.Localisation.LanguageStringIdentifier.ACTION_OK;
+		properties.m_negativeButtonEnabled = false;
+		properties.m_closeButtonEnabled = false;
+		properties.m_confirmationCallback = onConfirm;
+		SonicDash.UI.DialogGeneralInformationHelper.OpenDialogGeneralInformation(properties, true);
 		return false;
 	}
 
@@ -226,6 +241,11 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 
 	public SynchState GetSynchState()
 	{
+		PlayerStateManager manager = MonoSingleton<PlayerStateManager>.Instance;
+		if (manager != null && manager.IsInConflict)
+		{
+			return SynchState.Conflict;
+		}
 		return m_synchState;
 	}
 
@@ -278,16 +298,42 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 		m_autoSelectDevice = true;
 	}
 
-	private const string SaveProperty_PlayerId = "ServerDispatch_PlayerId";
-	private const string SaveProperty_CustomName = "ServerDispatch_CustomName";
-	private const string SaveProperty_FriendCode = "ServerDispatch_FriendCode";
-
 	protected override void Awake()
 	{
 		base.Awake();
 
 		HLEventDispatch.RegisterInterest("OnPropertyStoreSave", this);
 		HLEventDispatch.RegisterInterest("OnPropertyStoreLoad", this);
+		HLEventDispatch.RegisterInterest("OnSocialLoginSuccess", this);
+		HLEventDispatch.RegisterInterest("OnSocialLogoutSuccess", this);
+	}
+
+	/// <summary>
+	/// A social sign-in logs in again, so the server ties the network's id to the account.
+	/// </summary>
+	void Event_OnSocialLoginSuccess(SLSocialUser user)
+	{
+		CTNet.AuthenticationToken = null;
+		m_loginTimer = 0f;
+	}
+
+	/// <summary>
+	/// A social sign-out ends the session for that id; the device then logs in on its own.
+	/// </summary>
+	void Event_OnSocialLogoutSuccess(SLSocialUser user)
+	{
+		LogoutRequest request = new LogoutRequest();
+		request.DeviceId = AlleLor.Utils.GetDeviceId();
+		if (user != null && user.network == SLSocialNetworkType.Facebook)
+		{
+			request.FacebookId = user.id;
+		}
+		if (user != null && user.network == SLSocialNetworkType.GameCenter)
+		{
+			request.GamecenterId = user.id;
+		}
+		m_loginTimer = 0f;
+		StartCoroutine(Run(CTNetLogout.send(request, (status, value) => OnReply(status))));
 	}
 
 	/// <summary>
@@ -332,6 +378,13 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 		{
 			m_keepAliveTimer = KeepAliveInterval;
 			StartCoroutine(Run(CTNetKeepAlive.send(KeepAliveCallback)));
+			return;
+		}
+		PlayerStateManager manager = MonoSingleton<PlayerStateManager>.Instance;
+		if (m_uploadTimer <= 0f && manager != null && !manager.IsInConflict && manager.HasTransactionsPending)
+		{
+			m_uploadTimer = UploadInterval;
+			StartCoroutine(Run(UploadTransactions(manager)));
 		}
 	}
 
@@ -357,7 +410,79 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 		request.ClientVersion = Version.Number;
 		request.ClientBuild = Version.BundleNumber;
 		request.ClientCode = AlleLor.Utils.GetClientCode();
+		if (SLPluginSocial.LocalLoggedIn(SLSocialNetworkType.Facebook))
+		{
+			request.FacebookId = SLPluginSocial.LocalUser(SLSocialNetworkType.Facebook).id;
+		}
+		if (SLPluginSocial.LocalLoggedIn(SLSocialNetworkType.GameCenter))
+		{
+			request.GamecenterId = SLPluginSocial.LocalUser(SLSocialNetworkType.GameCenter).id;
+		}
+		m_loginStateVersion = -1;
 		yield return StartCoroutine(CTNetLogin.send(request, LoginCallback));
+
+		// A newer state saved from another device replaces this one when nothing here waits to
+		// go up; otherwise the upload meets the conflict.
+		PlayerStateManager manager = MonoSingleton<PlayerStateManager>.Instance;
+		if (manager != null && m_loginStateVersion > manager.GetInitialStateVersion() && !manager.HasTransactionsPending)
+		{
+			yield return StartCoroutine(DownloadState(manager, false));
+		}
+	}
+
+	/// <summary>
+	/// Sends the oldest pending transactions; the server applies them on top of the version this
+	/// device last had, or answers that the state has moved on elsewhere.
+	/// </summary>
+	private IEnumerator UploadTransactions(PlayerStateManager manager)
+	{
+		m_synchState = SynchState.Uploading;
+		PlayerStateUploadRequest request = new PlayerStateUploadRequest();
+		request.BaseVersion = manager.GetInitialStateVersion();
+		request.Transactions = manager.GetPlayerStateDataTransactions(MaxTransactionsPerUpload);
+		int status = HLNetEvent.Status.NullRequest;
+		PlayerStateUploadResponse response = null;
+		yield return StartCoroutine(CTNetUploadPlayerState.send(request, (s, value) => { status = s; response = value as PlayerStateUploadResponse; }));
+		OnReply(status);
+		m_synchState = SynchState.Synched;
+		if (response != null)
+		{
+			manager.OnSeverTransactionUploadComplete(response.TransactionCount, response.PlayerStateVersion);
+		}
+		else if (status == CTNet.Status.PlayerStateConflict)
+		{
+			yield return StartCoroutine(DownloadState(manager, true));
+		}
+	}
+
+	/// <summary>
+	/// Fetches the server's state: it becomes the player's state, or the other side of a conflict.
+	/// </summary>
+	private IEnumerator DownloadState(PlayerStateManager manager, bool conflict)
+	{
+		GetPlayerStateResponse response = null;
+		int status = HLNetEvent.Status.NullRequest;
+		yield return StartCoroutine(CTNetGetPlayerState.send((s, value) => { status = s; response = value as GetPlayerStateResponse; }));
+		OnReply(status);
+		if (response == null)
+		{
+			yield break;
+		}
+		SonicDash.PlayerStateDictionary serverState = SonicDash.PlayerStateDictionary.FromPlayerStateDataDictionary(response.PlayerState);
+		if (!conflict)
+		{
+			manager.OnDownloadedNewState(serverState, response.PlayerStateVersion);
+			yield break;
+		}
+		manager.OnConflict(serverState, response.PlayerStateVersion);
+		if (m_autoSelectDevice)
+		{
+			manager.ResolveConflictAcceptLocalVersion();
+		}
+		else
+		{
+			manager.AutoResolveConflict();
+		}
 	}
 
 	private void OnReply(int status)
@@ -393,6 +518,7 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 		s_customName = response.PlayerName ?? string.Empty;
 		s_friendCode = response.FriendCode ?? string.Empty;
 		s_cohortId = response.CohortId;
+		m_loginStateVersion = response.PlayerStateVersion;
 		m_keepAliveTimer = KeepAliveInterval;
 		m_uploadTimer = 0f;
 		m_synchState = SynchState.Synched;
@@ -402,6 +528,10 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 			MonoSingleton<ServerDispatchEvents>.Instance.SetPlayerRank(response.PlayerRank);
 		}
 		StartCoroutine(ABFileUpdater.RequestFileFromServer(ServerURLs.ABTestServer, CohortID));
+		if (MonoSingleton<ServerDispatchMessages>.Instance != null)
+		{
+			MonoSingleton<ServerDispatchMessages>.Instance.OnLogin(response);
+		}
 		if (response.LiveStringsHash != m_liveStringsHash)
 		{
 			m_liveStringsHash = response.LiveStringsHash;
@@ -420,6 +550,10 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 			return;
 		}
 		HLTime.SetServerTime(DateTimeOffset.FromUnixTimeSeconds(response.ServerTime).UtcDateTime);
+		if (MonoSingleton<ServerDispatchMessages>.Instance != null)
+		{
+			MonoSingleton<ServerDispatchMessages>.Instance.OnKeepAlive(response);
+		}
 	}
 
 	/// <summary>

@@ -55,8 +55,10 @@ namespace Game.Tests
             EngineHost.Build(() =>
             {
                 GameObject go = new GameObject("Server");
+                go.AddComponent<SLPluginSocial>();
                 dispatch = go.AddComponent<ServerDispatch>();
                 go.AddComponent<ServerDispatchEvents>();
+                go.AddComponent<ServerDispatchMessages>();
             });
             if (waitForLogin)
             {
