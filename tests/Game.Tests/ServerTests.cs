@@ -190,5 +190,37 @@ namespace Game.Tests
             CTNetTypes.PlayerStateDataPairArray back = CTNetTypes.PlayerStateDataPairArray.fromObject(HLNetJSONSerializer.Decode<HLNetObjectMap>(HLNetJSONSerializer.Encode(pairs.toObject())));
             Assert.Equal("10", back.PlayerStateData[0].V);
         }
+        [Fact]
+        public void PlayerStateGoesUpAndAConflictingStateTakesTheConflictPath()
+        {
+            ProfileTestScene.NewSaveFolder();
+            ProfileTestScene.Boot();
+            ServerTestScene.StartDispatch();
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("Test"))
+            {
+                Vendor.Instance.RewardContent(new Vendor.RewardContext("GoldRing") { Quantity = 500 }, writer, null, "Test");
+            }
+            SonicDash.PlayerStateManager manager = SonicDash.PlayerStateManager.Instance;
+            Assert.True(manager.HasTransactionsPending);
+
+            Assert.True(ServerTestScene.WaitFor(() => !manager.HasTransactionsPending));
+            GameServer.Server.Player player = ServerTestScene.Server.FindPlayer(ServerDispatch.LocalPlayerID);
+            Assert.Equal(player.StateVersion, manager.GetInitialStateVersion());
+            Assert.Contains(player.Transactions, t => (string)t["transactionName"] == "Test" && (int)t["goldRingsDelta"] == 500);
+            Assert.Equal(SonicDash.PlayerState.Instance.Rings.ToString(), player.State["Rings"]);
+
+            // Another device moves the server's state on: the next upload meets the conflict, and
+            // before the tutorial is done the server's copy wins.
+            Dictionary<string, string> cloud = new Dictionary<string, string>(player.State);
+            cloud["Rings"] = "12345";
+            ServerTestScene.Server.SetPlayerState(player.Id, cloud);
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("Test"))
+            {
+                Vendor.Instance.RewardContent(new Vendor.RewardContext("GoldRing") { Quantity = 1 }, writer, null, "Test");
+            }
+            Assert.True(ServerTestScene.WaitFor(() => SonicDash.PlayerState.Instance.Rings == 12345));
+            Assert.Equal(player.StateVersion, manager.GetInitialStateVersion());
+            Assert.False(manager.HasTransactionsPending);
+        }
     }
 }
