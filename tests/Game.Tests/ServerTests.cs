@@ -222,5 +222,28 @@ namespace Game.Tests
             Assert.Equal(player.StateVersion, manager.GetInitialStateVersion());
             Assert.False(manager.HasTransactionsPending);
         }
+        [Fact]
+        public void InboxMessagesArriveAfterLoginAndDeletesGoThroughTheOutbox()
+        {
+            ProfileTestScene.NewSaveFolder();
+            ProfileTestScene.Boot();
+            GameServer.Server.Player me = ServerTestScene.Server.AddPlayer("Me");
+            me.DeviceId = AlleLor.Utils.GetDeviceId();
+            GameServer.Server.Message gift = ServerTestScene.Server.AddMessage(me.Id, 0, 1, "C", "B", "GoldRing", 100);
+
+            ServerTestScene.StartDispatch();
+            Assert.True(ServerTestScene.WaitFor(() => ServerDispatchMessages.Messages != null));
+            Assert.Equal(gift.Id, ServerDispatchMessages.Messages[0].MessageID);
+            Assert.Equal("GoldRing", ServerDispatchMessages.Messages[0].GiftProductId);
+
+            // A new message is noticed at the next keep-alive.
+            GameServer.Server.Message next = ServerTestScene.Server.AddMessage(me.Id, 0, 1, "C2", "B2", null, 0);
+            EngineHost.Run(ServerDispatch.KeepAliveInterval);
+            Assert.True(ServerTestScene.WaitFor(() => ServerDispatchMessages.LastFetchedMessageId == next.Id));
+
+            ServerDispatchMessages.Instance.DeleteMessage(gift.Id);
+            Assert.True(ServerTestScene.WaitFor(() => me.Inbox.Count == 1));
+            Assert.Equal(next.Id, me.Inbox[0].Id);
+        }
     }
 }
