@@ -49,7 +49,8 @@ namespace SonicDash.Events
 		/// </summary>
 		public string Info { get { return m_info; } }
 		/// <summary>
-		/// The mission criteria whose progress counts for this event (MissionManager's, by key).
+		/// The mission criteria whose progress counts for this event: MissionManager's criteria of
+		/// that key, else the first of that type when the key names a criteria type.
 		/// </summary>
 		public MissionCriteria Criteria
 		{
@@ -59,7 +60,13 @@ namespace SonicDash.Events
 				{
 					return null;
 				}
-				return MissionManager.Instance.FindMissionCriteria(m_criteriaKey);
+				MissionCriteria criteria = MissionManager.Instance.FindMissionCriteria(m_criteriaKey);
+				MissionCriteria.CriteriaType type;
+				if (criteria == null && Enum.TryParse(m_criteriaKey, out type))
+				{
+					criteria = MissionManager.Instance.FindMissionCriteriaByType(type);
+				}
+				return criteria;
 			}
 		}
 		public long Target { get { return m_target; } }

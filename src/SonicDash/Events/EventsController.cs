@@ -230,7 +230,7 @@ namespace SonicDash.Events
 				evnt.SetRankImage(m_rankDisplayData[rank].m_sprite);
 			}
 
-			if (response.EventClosed && !evnt.HasFinished())
+			if (response.EventClosed && !evnt.Def.IsClosed)
 			{
 				evnt.CloseEvent();
 			}
