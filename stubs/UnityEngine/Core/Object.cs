@@ -21,8 +21,10 @@ namespace UnityEngine
     {
         static int s_nextInstanceId = 1;
 
-        internal int m_instanceId;
-        internal bool m_destroyed;
+        // Engine-side state is kept in properties, so like the engine's own it is not among the
+        // fields a game's reflection finds on its components (Utilities.ShallowCopy copies those).
+        internal int m_instanceId { get; set; }
+        internal bool m_destroyed { get; set; }
         string m_name = "";
 
         public Object()
@@ -202,7 +204,13 @@ namespace UnityEngine
             {
                 found.Add(o);
             }
-            return found.ToArray();
+            // Typed as the type asked for, as the engine's is, so "as AudioSource[]" works.
+            Array typed = Array.CreateInstance(type, found.Count);
+            for (int i = 0; i < found.Count; i++)
+            {
+                typed.SetValue(found[i], i);
+            }
+            return (Object[])typed;
         }
     }
 }
