@@ -1,0 +1,563 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using SonicDash;
+using SonicDash.Boss;
+using SonicDash.Cameras;
+using SonicDash.Constants;
+using SonicDash.FTUE;
+using SonicDash.Gameplay;
+using SonicDash.Inventory;
+using SonicDash.Player;
+using SonicDash.Player.Components;
+using SonicDash.Objects;
+using SonicDash.Progress;
+using SonicDash.Rings;
+using SonicDash.Skybox;
+using SonicDash.Splines;
+using SonicDash.Templates;
+using SonicDash.Track;
+using SonicDash.Utils;
+using SonicDash.UI;
+using SonicDash.Vip;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The run's scene for tests: the managers of the game scene, one zone whose track is straight
+    /// pieces of 10 units with a spline per lane, the start and a template section of three plain
+    /// segments, and a character prefab for the one-runner team.
+    /// </summary>
+    public static class RunTestScene
+    {
+        public const float PieceLength = 10.0f;
+
+        public static GameObject Root;
+
+        /// <summary>Sets a serialized field as the inspector would.</summary>
+        public static void Set(object target, string field, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new ArgumentException(target.GetType().Name + " has no field " + field);
+        }
+
+        public static T Get<T>(object target, string field)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    return (T)info.GetValue(target);
+                }
+            }
+            throw new ArgumentException(target.GetType().Name + " has no field " + field);
+        }
+
+        public static GameObject Child(GameObject parent, string name, Vector3 localPosition = default(Vector3))
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            go.transform.localPosition = localPosition;
+            return go;
+        }
+
+        static AnimationCurve Line(float endTime, float from, float to)
+        {
+            return AnimationCurve.Linear(0f, from, endTime, to);
+        }
+
+        /// <summary>A track piece prefab: its spline runs 10 units straight ahead; a gap piece's spline is gap from the first knot.</summary>
+        public static TrackPiece Piece(string name, TrackPiece.Type type, bool rail = false, bool enerbeam = false)
+        {
+            GameObject go = EngineHost.CreatePrefab(name);
+            TrackPiece piece = go.AddComponent<TrackPiece>();
+            Spline spline = Child(go, "Spline").AddComponent<Spline>();
+            for (int i = 0; i < 3; i++)
+            {
+                GameObject knot = Child(spline.gameObject, "Knot" + i, new Vector3(0f, 0f, i * PieceLength * 0.5f));
+                if (type == TrackPiece.Type.Gap && i < 2)
+                {
+                    knot.AddComponent<KnotTrackType>().m_type = KnotTrackType.Type.Gap;
+                }
+            }
+            Set(piece, "m_type", type);
+            Set(piece, "m_lane", TrackPiece.Lane.Any);
+            Set(piece, "m_spline", spline);
+            Set(piece, "m_isRail", rail);
+            Set(piece, "m_isEnerbeam", enerbeam);
+            return piece;
+        }
+
+        /// <summary>A template segment prefab with a template piece of this type in each lane.</summary>
+        public static TemplateSegment Segment(string name, TrackSegment.Type type, params TrackPiece.Type[] lanes)
+        {
+            return Segment(name, type, false, false, lanes);
+        }
+
+        public static TemplateSegment Segment(string name, TrackSegment.Type type, bool rail, bool enerbeam, params TrackPiece.Type[] lanes)
+        {
+            GameObject go = EngineHost.CreatePrefab(name);
+            TemplateSegment segment = go.AddComponent<TemplateSegment>();
+            segment.m_type = type;
+            for (int lane = 0; lane < 3; lane++)
+            {
+                TrackPiece piece = Child(go, "Piece" + lane, new Vector3((lane - 1) * TrackPiece.Width, 0f, 0f)).AddComponent<TrackPiece>();
+                Set(piece, "m_type", lanes.Length > lane ? lanes[lane] : lanes[0]);
+                Set(piece, "m_lane", (TrackPiece.Lane)lane);
+                Set(piece, "m_isRail", rail);
+                Set(piece, "m_isEnerbeam", enerbeam);
+                segment.Pieces[lane] = piece;
+            }
+            return segment;
+        }
+
+        public static TemplateSection Section(string name, float difficultyMin, float difficultyMax, params TemplateSegment[] segments)
+        {
+            TemplateSection section = EngineHost.CreatePrefab(name).AddComponent<TemplateSection>();
+            section.m_templateSegments = segments;
+            section.m_difficultyMin = difficultyMin;
+            section.m_difficultyMax = difficultyMax;
+            return section;
+        }
+
+        /// <summary>Adds an object of the template's to a template segment, in a lane, some way along it.</summary>
+        public static T AddObject<T>(TemplateSegment segment, string name, TrackPiece.Lane lane, float z) where T : Component
+        {
+            GameObject go = Child(segment.gameObject, name, new Vector3(((int)lane - 1) * TrackPiece.Width, 0f, z));
+            go.AddComponent<TrackObject>().m_lane = lane;
+            T component = go.AddComponent<T>();
+            segment.Objects.Add(go);
+            return component;
+        }
+
+        /// <summary>
+        /// A ring streak in a lane of a template segment: its rings (gold, or blue orbs) a unit and
+        /// a half apart from its reference at z.
+        /// </summary>
+        public static RingStreak AddRingStreak(TemplateSegment segment, TrackPiece.Lane lane, float z, params Ring.Type[] rings)
+        {
+            RingStreak streak = AddObject<RingStreak>(segment, "Streak", lane, z);
+            Reference start = AddObject<Reference>(segment, "Streak start", lane, z);
+            streak.StreakSections = new List<Reference> { start };
+            Ring[] points = new Ring[rings.Length];
+            for (int i = 0; i < rings.Length; i++)
+            {
+                points[i] = new Ring(rings[i], new Vector3(0f, 0f, i * 1.5f), Vector3.up, Vector3.zero);
+            }
+            Set(streak, "m_ringPoints", points);
+            return streak;
+        }
+
+        public static PowerUp AddPowerUp(TemplateSegment segment, PowerUp.Type type, TrackPiece.Lane lane, float z)
+        {
+            PowerUp powerUp = AddObject<PowerUp>(segment, type.ToString(), lane, z);
+            Set(powerUp, "m_type", type);
+            return powerUp;
+        }
+
+        /// <summary>A pooled object prefab for the object pools: a trigger box with the component.</summary>
+        public static GameObject PooledObject<T>(string name) where T : Component
+        {
+            GameObject go = EngineHost.CreatePrefab(name);
+            go.AddComponent<TrackObject>();
+            go.AddComponent<BoxCollider>().isTrigger = true;
+            go.AddComponent<T>();
+            return go;
+        }
+
+        static nwPrefabPool.PoolProperties Pool(string name, GameObject prefab)
+        {
+            nwPrefabPool.PoolProperties properties = new nwPrefabPool.PoolProperties();
+            properties.m_poolName = name;
+            properties.m_prefab = prefab;
+            properties.m_poolSource = nwPrefabPool.PoolProperties.Source.Prefab;
+            properties.m_behaviour = nwPrefabPool.PoolProperties.Behaviour.ExpandIfFull;
+            properties.m_initialSize = 1;
+            return properties;
+        }
+
+        static void RegisterZoneData(string zone, TrackPiece[] pieces)
+        {
+            TrackResourcesZoneData zoneData = ScriptableObject.CreateInstance<TrackResourcesZoneData>();
+            GameObject skybox = EngineHost.CreatePrefab("Skybox");
+            Child(skybox, "Rotator");
+            SkyboxController skyboxController = skybox.AddComponent<SkyboxController>();
+            Set(skyboxController, "m_verticalRotator", skybox.transform.GetChild(0).gameObject);
+            Set(skyboxController, "m_model", skybox.transform.GetChild(0).gameObject);
+            Set(zoneData, "m_skyboxController", skyboxController);
+            Set(zoneData, "m_zoneLighting", EngineHost.CreatePrefab("Light " + zone).AddComponent<ZoneLighting>());
+
+            TrackResourcesTrackData trackData = ScriptableObject.CreateInstance<TrackResourcesTrackData>();
+            Set(trackData, "m_zonePieces", pieces);
+
+            TrackResourcesScenicData scenicData = ScriptableObject.CreateInstance<TrackResourcesScenicData>();
+            List<ScenicSegment> scenics = new List<ScenicSegment>();
+            foreach (ScenicSegment.Type type in Enum.GetValues(typeof(ScenicSegment.Type)))
+            {
+                ScenicSegment scenic = EngineHost.CreatePrefab(zone + " scenic " + type).AddComponent<ScenicSegment>();
+                scenic.m_type = type;
+                scenics.Add(scenic);
+            }
+            Set(scenicData, "m_zoneScenics", scenics.ToArray());
+
+            foreach (string suffix in new[] { "", "_low", "_ultralow" })
+            {
+                EngineHost.RegisterResource("zones/" + zone + "_data" + suffix, zoneData);
+                EngineHost.RegisterResource("zones/" + zone + "_tracks_data" + suffix, trackData);
+                EngineHost.RegisterResource("zones/" + zone + "_scenic_data" + suffix, scenicData);
+            }
+        }
+
+        static Track BuildTrack(GameObject parent, Track.Type type, string templateFolder)
+        {
+            GameObject go = Child(parent, type + " track");
+            go.AddComponent<TrackGeneratorTemplates>();
+            Set(go.GetComponent<TrackGeneratorTemplates>(), "m_subFolder", templateFolder);
+            Track track = go.AddComponent<Track>();
+            Set(track, "m_trackType", type);
+            go.AddComponent<TrackGenerator>();
+            return track;
+        }
+
+        /// <summary>The runner prefab CharacterLoader finds for this character.</summary>
+        public static GameObject CharacterPrefab(CharacterDefines.Type type)
+        {
+            GameObject go = EngineHost.CreatePrefab(type.ToString());
+            Rigidbody body = go.AddComponent<Rigidbody>();
+            body.isKinematic = true;
+            go.AddComponent<Animator>();
+            GameObject renderable = Child(go, "Renderable");
+            GameObject skeleton = Child(renderable, "Skeleton");
+            Child(skeleton, "Head", new Vector3(0f, 1.5f, 0f));
+            Child(skeleton, "Hand", new Vector3(0.5f, 1f, 0f));
+            Character character = go.AddComponent<Character>();
+            go.AddComponent<CharacterSwapController>();
+            Set(character, "m_renderableGameObject", renderable);
+            Set(character, "m_skeletonRoot", skeleton);
+            Set(character, "m_headBone", skeleton.transform.GetChild(0).gameObject);
+            Set(character, "m_handBone", skeleton.transform.GetChild(1).gameObject);
+            Set(character, "m_shieldObject", Child(go, "Shield"));
+            GameObject nearMiss = Child(go, "Near miss");
+            Set(nearMiss.AddComponent<NearMissController>(), "m_collider", nearMiss.AddComponent<BoxCollider>());
+            nearMiss.GetComponent<BoxCollider>().isTrigger = true;
+            Set(character, "m_nearMissDetector", nearMiss.GetComponent<NearMissController>());
+            GameObject jumpDetector = Child(go, "Jump detector", new Vector3(0f, -1f, 0f));
+            jumpDetector.AddComponent<BoxCollider>().isTrigger = true;
+            Set(character, "m_jumpDetector", jumpDetector.AddComponent<JumpDetectionController>());
+            AnimationController animation = new AnimationController();
+            Set(animation, "m_animator", new List<Animator> { go.GetComponent<Animator>() });
+            Set(character, "m_animationController", animation);
+            Set(character, "m_MainTrackMovementController", new MainTrackMovementController());
+            EngineHost.RegisterResource("Characters/" + CharacterDefines.GetProductName(type) + "/" + CharacterDefines.GetSceneName(type), go);
+            return go;
+        }
+
+        static CharacterDefaultParameters BuildParameters(GameObject parent)
+        {
+            CharacterDefaultParameters defaults = Child(parent, "Character parameters").AddComponent<CharacterDefaultParameters>();
+            MainTrackMovementControllerParameters movement = new MainTrackMovementControllerParameters();
+            movement.m_laneChangeRatio = Line(0.25f, 0f, 1f);
+            movement.m_laneChangeRatioRails = Line(0.25f, 0f, 1f);
+            movement.m_jumpingHeight = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f), new Keyframe(0.6f, 0f));
+            movement.m_slamSpeed = Line(0.3f, 20f, 20f);
+            movement.m_rollingSpeedMultiplier = Line(0.6f, 1f, 1f);
+            movement.m_dashpaddingSpeedMultiplier = Line(1f, 2f, 1f);
+            movement.m_postEventAcceleration = Line(0.5f, 0f, 1f);
+            movement.m_jumpGradientMultiplier = Line(1f, 1f, 1f);
+            movement.m_deathReboundVelocityY = Line(0.5f, 4f, -4f);
+            movement.m_deathTripVelocityY = Line(0.5f, 2f, -4f);
+            movement.m_railsLaneChangeJumpHeight = Line(1f, 0f, 0f);
+            movement.m_animatedReviveHorizontalMovement = Line(1f, 0f, 1f);
+            movement.m_speedMultiplierOnRevive = new SpeedDescriptor.SpeedHolder { m_ProgressCurve = Line(1f, 0f, 1f), m_minSpeed = 1f, m_MaxSpeed = 1f, m_Duration = 1f };
+            defaults.m_mainTrackMovementControllerParameters = movement;
+            defaults.m_characterParameters = new CharacterParameters();
+            defaults.m_animationControllerParameters = new AnimationControllerParameters { m_leanCurve = Line(1f, 0f, 1f), m_gradientAnimationMultiplier = Line(360f, 1f, 1f) };
+            defaults.m_characterSwapControllerParameters = new CharacterSwapControllerParameters();
+            defaults.m_enerbeamControllerParameters = new EnerbeamControllerParameters();
+            GameObject whip = EngineHost.CreatePrefab("Whip");
+            Child(whip, "enerbeam_mesh").AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+            defaults.m_enerbeamControllerParameters.m_enerbeamWhipModel = whip;
+            defaults.m_invincibilityParameters = new InvincibilityParameters();
+            GameObject collidables = Child(parent, "Collidables");
+            collidables.AddComponent<CapsuleCollider>().isTrigger = true;
+            collidables.AddComponent<SphereCollider>().isTrigger = true;
+            collidables.SetActive(false);
+            defaults.m_characterCollidables = collidables;
+            return defaults;
+        }
+
+        public static TemplateSection PlainSection(string name, float difficultyMin = 1f, float difficultyMax = 10f)
+        {
+            return Section(name, difficultyMin, difficultyMax, Segment(name + "-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight), Segment(name + "-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight), Segment(name + "-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+        }
+
+        /// <summary>
+        /// Builds the scene: call inside EngineHost.Build. The main track's templates are the
+        /// given sections (one plain section when none are given); the speed has one level per
+        /// entry of levelSeconds (20 units a second, one level of 1000 seconds by default).
+        /// </summary>
+        public static void Build(TemplateSection[] sections = null, float[] levelSeconds = null)
+        {
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "run-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Application.persistentDataPath);
+
+            TrackPiece straight = Piece("Straight", TrackPiece.Type.Straight);
+            TrackPiece gap = Piece("Gap", TrackPiece.Type.Gap);
+            TrackPiece tunnel = Piece("Tunnel", TrackPiece.Type.Tunnel);
+            TrackPiece rail = Piece("Rail", TrackPiece.Type.Straight, true);
+            TrackPiece beamPiece = Piece("Beam", TrackPiece.Type.Straight, false, true);
+            RegisterZoneData("Common", new[] { straight, gap, tunnel, rail, beamPiece });
+            foreach (string zone in TrackResourcesManager.s_normalZones)
+            {
+                RegisterZoneData(zone, new TrackPiece[0]);
+            }
+
+            TemplateSection start = Section("Start", 1f, 10f, Segment("Start-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight), Segment("Start-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            TemplateSection tunnelSection = Section("Tunnel", 1f, 10f, Segment("Tunnel-0", TrackSegment.Type.Tunnel, TrackPiece.Type.Tunnel), Segment("Tunnel-1", TrackSegment.Type.Tunnel, TrackPiece.Type.Tunnel));
+            // The generation difficulty is shared by all generators and outlives a scene.
+            TrackGenerator.ChangeDifficulty(1f);
+            EngineHost.RegisterResource("Track/Rails/Rails", Section("Rails", 1f, 10f,
+                Segment("Rails-0", TrackSegment.Type.Rail, true, false, TrackPiece.Type.Straight), Segment("Rails-1", TrackSegment.Type.Rail, true, false, TrackPiece.Type.Straight), Segment("Rails-2", TrackSegment.Type.Rail, true, false, TrackPiece.Type.Straight)));
+            List<TemplateSegment> beamSegments = new List<TemplateSegment>();
+            for (int i = 0; i < 6; i++)
+            {
+                beamSegments.Add(Segment("Beam-" + i, TrackSegment.Type.Energy, false, true, TrackPiece.Type.Straight));
+            }
+            EngineHost.RegisterResource("Track/Enerbeam/Beam", Section("Beam", 1f, 10f, beamSegments.ToArray()));
+            foreach (TemplateSection section in sections ?? new[] { PlainSection("Plain") })
+            {
+                EngineHost.RegisterResource("Track/Main/" + section.name, section);
+            }
+
+            CharacterPrefab(CharacterDefines.Type.Sonic);
+            foreach (CharacterDefines.Type type in Enum.GetValues(typeof(CharacterDefines.Type)))
+            {
+                GameObject info = EngineHost.CreatePrefab(type + " info");
+                info.AddComponent<TeamSwapCharacterInformation>().m_character = type;
+                EngineHost.RegisterResource(type == CharacterDefines.Type.None ? "Characters/None_info" : "Characters/" + CharacterDefines.GetProductName(type) + "/" + CharacterDefines.GetSceneName(type) + "_info", info);
+            }
+
+            UITestScene.BuildPageBase();
+            Root = new GameObject("Game");
+            GameObject device = Child(Root, "Device");
+            device.AddComponent<SupportedDevices>();
+            device.AddComponent<SupportedFeatures>();
+            Child(Root, "Time").AddComponent<TimeScaler>();
+            Root.transform.GetChild(0).gameObject.AddComponent<TimeDelta>();
+            Child(Root, "Pause").AddComponent<PauseSystem>();
+            Child(Root, "Gestures").AddComponent<SimpleGestureMonitor>();
+            Child(Root, "Profile").AddComponent<PlayerStateManager>();
+            Child(Root, "Stats").AddComponent<PlayerStats>();
+            Child(Root, "Vip").AddComponent<VipManager>();
+            Child(Root, "Character information").AddComponent<CharacterInformationController>();
+            Child(Root, "Features").AddComponent<FeatureUnlockManager>();
+            ProgressLadderManager ladder = Child(Root, "Progress").AddComponent<ProgressLadderManager>();
+            Set(ladder, "m_progressLadderItemList", new List<ProgressLadderItem>
+            {
+                new ProgressLadderItem { m_levelXpMin = 0, m_levelXpMax = 1000, m_levelMultiplier = 1f },
+                new ProgressLadderItem { m_levelXpMin = 1000, m_levelXpMax = 2000, m_levelMultiplier = 2f },
+            });
+            BuildParameters(Root);
+
+            GameObject camera = Child(Root, "Camera");
+            CameraController cameraController = camera.AddComponent<CameraController>();
+            Set(cameraController, "m_mainCamera", camera.AddComponent<Camera>());
+            CameraStateMachine cameras = Child(Root, "Camera states").AddComponent<CameraStateMachine>();
+            GameObject follow = Child(Root, "Follow camera");
+            follow.AddComponent<CameraFollow>();
+            CameraStateMachine.StateCamera following = new CameraStateMachine.StateCamera { m_state = CameraStates.Following, m_proxies = new[] { follow.AddComponent<CameraProxy>() } };
+            Set(cameras, "m_stateCameras", new[] { following });
+
+            GameObject ringAudio = Child(Root, "Ring audio");
+            GameObject audioSource = EngineHost.CreatePrefab("AudioSource");
+            audioSource.AddComponent<AudioSource>();
+            Set(ringAudio.AddComponent<nwPrefabPool>(), "m_poolProperties", new List<nwPrefabPool.PoolProperties> { Pool("AudioSource", audioSource) });
+            ringAudio.AddComponent<SonicDash.Rings.Audio>();
+            Child(Root, "Settings").AddComponent<GlobalSettings>();
+            GameObject music = Child(Root, "Music");
+            Set(music.AddComponent<SonicDash.Audio.MusicManager>(), "m_audioPlayer", music.AddComponent<AudioSource>());
+
+            GameObject lighting = Child(Root, "Lighting");
+            Set(lighting.AddComponent<LightingManager>(), "m_tunnelLight", EngineHost.CreatePrefab("Tunnel light").AddComponent<ZoneLighting>());
+            GameObject bend = Child(Root, "Bend");
+            bend.AddComponent<Animation>();
+            Animation bends = EngineHost.CreatePrefab("Bends").AddComponent<Animation>();
+            bends.AddClip(new AnimationClip { name = "Bend_X" }, "Bend_X");
+            Set(bend.AddComponent<GlobalBendShader>(), "m_defaultAnim", bends);
+
+            // The pools start before the resources manager fills them, as the game's script order has it.
+            nwPrefabPool trackPools = Child(Root, "Track pools").AddComponent<nwPrefabPool>();
+            GameObject pooledSegment = EngineHost.CreatePrefab("PooledSegment");
+            pooledSegment.AddComponent<TrackSegment>();
+            GameObject pooledSection = EngineHost.CreatePrefab("PooledSection");
+            pooledSection.AddComponent<TrackSection>();
+            Set(trackPools, "m_poolProperties", new List<nwPrefabPool.PoolProperties> { Pool(TrackResourcesManager.PooledSegmentPoolName, pooledSegment), Pool(TrackResourcesManager.PooledSectionPoolName, pooledSection) });
+            nwPrefabPool objectPools = Child(Root, "Object pools").AddComponent<nwPrefabPool>();
+            List<nwPrefabPool.PoolProperties> objectPoolList = new List<nwPrefabPool.PoolProperties>
+            {
+                Pool("Ring Streak", PooledObject<RingStreak>("Ring Streak")),
+                Pool("Reference", PooledObject<Reference>("Reference")),
+                Pool("Dashpad", PooledObject<Dashpad>("Dashpad")),
+                Pool("Spring", PooledObject<Spring>("Spring")),
+            };
+            foreach (PowerUp.Type type in Enum.GetValues(typeof(PowerUp.Type)))
+            {
+                objectPoolList.Add(Pool("PowerUp" + type, PooledObject<PowerUp>("PowerUp" + type)));
+            }
+            Set(objectPools, "m_poolProperties", objectPoolList);
+            GameObject resources = Child(Root, "Track resources");
+            TrackResourcesManager trackResources = resources.AddComponent<TrackResourcesManager>();
+            Set(trackResources, "m_trackPools", trackPools);
+            Set(trackResources, "m_objectPools", objectPools);
+            SpeedDescriptor speed = resources.AddComponent<SpeedDescriptor>();
+            List<SpeedDescriptor.SpeedHolder> levels = new List<SpeedDescriptor.SpeedHolder>();
+            foreach (float seconds in levelSeconds ?? new[] { 1000f })
+            {
+                levels.Add(new SpeedDescriptor.SpeedHolder { m_ProgressCurve = Line(1f, 0f, 1f), m_minSpeed = 20f, m_MaxSpeed = 20f, m_Duration = seconds });
+            }
+            Set(speed, "m_speeds", levels.ToArray());
+            Set(trackResources, "m_speedDescriptor", speed);
+
+            GameObject tracks = Child(Root, "Tracks");
+            ScenicGenerator scenicGenerator = Child(tracks, "Scenics").AddComponent<ScenicGenerator>();
+            Track main = BuildTrack(tracks, Track.Type.Main, "Main/");
+            Track rails = BuildTrack(tracks, Track.Type.Rails, "Rails/");
+            Track beam = BuildTrack(tracks, Track.Type.Enerbeam, "Enerbeam/");
+            TracksManager tracksManager = tracks.AddComponent<TracksManager>();
+            Set(tracksManager, "m_tracks", new[] { main, rails, beam });
+            Set(tracksManager, "m_trackGenerators", new[] { main.GetComponent<TrackGenerator>(), rails.GetComponent<TrackGenerator>(), beam.GetComponent<TrackGenerator>() });
+            Set(tracksManager, "m_numSegmentsVisible", new[] { 5, 3, 3 });
+            Set(tracksManager, "m_startSection", start);
+            Set(tracksManager, "m_tunnelSection", tunnelSection);
+            Set(tracksManager, "m_scenicGenerator", scenicGenerator);
+            Set(tracksManager, "m_segmentRatioToDespawnPrevious", 0.5f);
+            Set(tracksManager, "m_minTimeBeforeJuntcions", 1000f);
+            Set(tracksManager, "m_maxTimeBeforeJuntcions", 1000f);
+            Set(tracksManager, "m_minTimeBeforeGroundRails", 1000f);
+            Set(tracksManager, "m_maxTimeBeforeGroundRails", 1000f);
+
+            GameObject team = Child(Root, "Team");
+            Set(team.AddComponent<Team>(), "m_cameraDummy", Child(team, "Camera dummy").transform);
+            team.AddComponent<CharacterLoader>();
+            Child(Root, "Boss").AddComponent<BossLoader>();
+
+            GameObject gameplay = Child(Root, "Gameplay");
+            float[] scoreValues = new float[Enum.GetValues(typeof(Scoring.ScoreCriteria)).Length];
+            for (int i = 0; i < scoreValues.Length; i++)
+            {
+                scoreValues[i] = 10f;
+            }
+            scoreValues[(int)Scoring.ScoreCriteria.DistanceCovered] = 1f;
+            Set(gameplay.AddComponent<Scoring>(), "m_baseScoreValues", scoreValues);
+            bool[] comboCriteria = new bool[Enum.GetValues(typeof(Scoring.ScoreCriteria)).Length];
+            comboCriteria[(int)Scoring.ScoreCriteria.OrbsCollected] = true;
+            comboCriteria[(int)Scoring.ScoreCriteria.EnemiesDestroyed] = true;
+            Set(gameplay.AddComponent<Combo>(), "m_isComboCriteria", comboCriteria);
+            gameplay.AddComponent<Dashing>();
+            gameplay.AddComponent<Magnetizer>();
+            Set(gameplay.AddComponent<StageScoreMultiplier>(), "m_possibleCriteriasDescriptions", new Lorsalio.Localisation.LanguageStringIdentifier[4]);
+            gameplay.AddComponent<SonicDash.Missions.MissionManager>();
+            gameplay.AddComponent<Vendor>();
+            gameplay.AddComponent<TicketManager>();
+            gameplay.AddComponent<SonicDash.Events.EventsController>();
+            Child(gameplay, "Mission A").AddComponent<SonicDash.Missions.Mission>().m_IsChainA = true;
+            Child(gameplay, "Mission B").AddComponent<SonicDash.Missions.Mission>();
+            gameplay.AddComponent<ServerDispatchEvents>();
+            gameplay.AddComponent<SLPluginSocial>();
+            gameplay.AddComponent<SonicDash.Flow.BootFlow>();
+            gameplay.AddComponent<SonicDash.Sprites.SpriteLoader>();
+            gameplay.AddComponent<GameFlow>();
+
+            GameObject menus = Child(Root, "Menus");
+            MenuPage landing = Child(menus, "Landing page").AddComponent<MenuPage>();
+            landing.Identifier = MenuPageIdentifier.landing.ToString();
+            Child(menus, "Results page").AddComponent<MenuPage>().Identifier = MenuPageIdentifier.results.ToString();
+            gameplay.AddComponent<PowerUpManager>();
+            gameplay.AddComponent<BonusReviveController>();
+            gameplay.AddComponent<SonicDash.UI.Content.FloatingScoreManager>();
+            gameplay.AddComponent<FTUEManager>();
+            gameplay.AddComponent<SpriteInventory>();
+        }
+
+        /// <summary>
+        /// Boots as the game does: the (empty) profile loads, the first track is laid and the
+        /// landing page opens.
+        /// </summary>
+        public static void Boot()
+        {
+            EngineHost.Step();
+            // The time scales are statics that outlive a scene (a paused game's among them).
+            TimeScaler.Pause = 1f;
+            TimeScaler.Game = 1f;
+            HLPropertyStore.Load();
+            EngineHost.Step();
+            HLEventDispatch.GenerateEvent("InitialGameLoadComplete");
+            MenuSystem.Instance.MoveToPage(MenuPageIdentifier.landing);
+            if (!EngineHost.RunUntil(() => TracksManager.Instance.IsReadyForRun && MenuSystem.Instance.IsOpen, 10f))
+            {
+                throw new InvalidOperationException("the game never finished booting");
+            }
+        }
+
+        public static Character Runner
+        {
+            get { return Team.Instance != null ? Team.Instance.CurrentCharacter : null; }
+        }
+
+        /// <summary>
+        /// Starts a free run from the landing page as the play button does; the swipe animation's
+        /// end is reported as its animation event would.
+        /// </summary>
+        public static void StartRun()
+        {
+            GameFlow.Instance.GameStartSelected(RunType.FreeRun);
+            EngineHost.Step();
+            GameFlow.Instance.OnGameSwipeComplete();
+            if (!EngineHost.RunUntil(() => GameFlow.Instance.RunInProgress, 10f))
+            {
+                throw new InvalidOperationException("the run never started");
+            }
+        }
+
+        /// <summary>Leaves no page of this scene on the page systems, which outlive it.</summary>
+        public static void ClosePages()
+        {
+            MenuSystem.Instance.CloseAllPages();
+            DialogSystem.Instance.CloseAllPages();
+            EngineHost.Step();
+        }
+
+        /// <summary>A second tap: the screen reports a tap count of two.</summary>
+        public static void DoubleTap()
+        {
+            Vector2 at = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
+            EngineHost.Touch(0, TouchPhase.Began, at, 2);
+            EngineHost.Step();
+            EngineHost.Touch(0, TouchPhase.Ended, at, 2);
+            EngineHost.Step();
+        }
+
+        /// <summary>A swipe as a finger gives it: down, moved, up over three frames.</summary>
+        public static void Swipe(Vector2 direction)
+        {
+            Vector2 start = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
+            EngineHost.Touch(0, TouchPhase.Began, start);
+            EngineHost.Step();
+            EngineHost.Touch(0, TouchPhase.Moved, start + direction * 300f);
+            EngineHost.Step();
+            EngineHost.Touch(0, TouchPhase.Ended, start + direction * 300f);
+            EngineHost.Step();
+        }
+    }
+}

@@ -1,0 +1,255 @@
+using System.Collections.Generic;
+using SonicDash;
+using SonicDash.Cameras;
+using SonicDash.Gameplay;
+using SonicDash.Objects;
+using SonicDash.Player;
+using SonicDash.Rings;
+using SonicDash.Templates;
+using SonicDash.Track;
+using SonicDash.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class RunTests : EngineTest
+    {
+        public override void Dispose()
+        {
+            RunTestScene.ClosePages();
+            base.Dispose();
+        }
+
+        /// <summary>Hears the events a test waits on.</summary>
+        class Heard
+        {
+            public readonly List<string> Names = new List<string>();
+
+            public Heard(params string[] events)
+            {
+                foreach (string name in events)
+                {
+                    HLEventDispatch.RegisterInterest(name, this);
+                }
+            }
+
+            void Event_EnterTunnel() { Names.Add("EnterTunnel"); }
+            void Event_ExitTunnel() { Names.Add("ExitTunnel"); }
+        }
+
+        static Character StartedRun(TemplateSection[] sections = null, float[] levelSeconds = null)
+        {
+            EngineHost.Build(() => RunTestScene.Build(sections, levelSeconds));
+            RunTestScene.Boot();
+            RunTestScene.StartRun();
+            return RunTestScene.Runner;
+        }
+
+        [Fact]
+        public void ARunStartsFromTheLandingPageAndEndsOnTheResults()
+        {
+            Character runner = StartedRun();
+            Assert.True(TracksManager.Instance.IsRunning);
+            SonicDash.Missions.Mission mission = SonicDash.Missions.MissionManager.Instance.GetCurrentMission(true);
+            Assert.True(mission.gameObject.activeSelf);
+            Assert.True(CameraStateMachine.Instance.IsInState(CameraStates.Following));
+            Assert.Equal(CameraStateMachine.Instance.transform.parent.Find("Follow camera").GetComponent<CameraProxy>(), CameraController.Instance.MainProxy);
+            EngineHost.Run(1f);
+            Assert.True(SonicDash.Gameplay.Scoring.Instance.GetTotalScore() > 0);
+
+            runner.KillPlayer();
+            Assert.False(GameFlow.Instance.RunInProgress);
+            Assert.False(TracksManager.Instance.IsRunning);
+            Assert.False(mission.gameObject.activeSelf);
+            Assert.True(EngineHost.RunUntil(() => MenuSystem.Instance.CurrentPageID == (int)MenuPageIdentifier.results, 5f));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void RunsAlongTheTrackAndActsOnSwipes()
+        {
+            Character runner = StartedRun();
+            float startZ = runner.transform.position.z;
+            EngineHost.Run(0.5f);
+            Assert.True(runner.transform.position.z > startZ + 5f);
+
+            RunTestScene.Swipe(Vector2.left);
+            EngineHost.Run(0.5f);
+            Assert.Equal(TrackPiece.Lane.Left, runner.CurrentLane);
+            Assert.Equal(-TrackPiece.Width, runner.transform.position.x, 2);
+
+            RunTestScene.Swipe(Vector2.up);
+            EngineHost.Step(3);
+            Assert.True(runner.MainTrackMovementController.IsJumping);
+            Assert.True(runner.transform.position.y > 0.5f);
+
+            // Down in the air slams to the ground and rolls on.
+            RunTestScene.Swipe(Vector2.down);
+            Assert.Equal("Slamming", runner.StateText);
+            EngineHost.Step(3);
+            Assert.Equal("Rolling", runner.StateText);
+            Assert.Equal(0f, runner.transform.position.y, 2);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+    
+
+        [Fact]
+        public void TrackStreamsSectionsByDifficultyThroughATunnelAndChangesZone()
+        {
+            TemplateSection easy = RunTestScene.PlainSection("Easy", 1f, 1f);
+            TemplateSection hard = RunTestScene.Section("Hard", 2f, 10f,
+                RunTestScene.Segment("Hard-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight),
+                RunTestScene.Segment("Hard-1", TrackSegment.Type.Tunnel, TrackPiece.Type.Tunnel),
+                RunTestScene.Segment("Hard-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRun(new[] { easy, hard }, new[] { 6f, 1000f });
+            Heard heard = new Heard("EnterTunnel", "ExitTunnel");
+            Track main = TracksManager.Instance.GetTrack(Track.Type.Main);
+            List<string> sections = new List<string>();
+            for (int i = 0; i < 300; i++)
+            {
+                foreach (TrackSegment segment in main.m_segments)
+                {
+                    string section = segment.name.Substring(segment.name.LastIndexOf('-') + 1);
+                    if (!sections.Contains(section))
+                    {
+                        sections.Add(section);
+                    }
+                }
+                EngineHost.Step();
+                Assert.True(main.m_segments.Count <= 6);
+            }
+            // Behind the runner segments went back to their pools; ahead new ones came.
+            Assert.True(main.m_segments[0].SegmentNumber > 10);
+            Assert.Equal(new[] { "Start", "Easy", "Hard" }, sections.ToArray());
+            Assert.Contains("EnterTunnel", heard.Names);
+            Assert.Contains("ExitTunnel", heard.Names);
+
+            Assert.Equal("Zone1", TrackResourcesManager.Instance.CurrentZoneID);
+            HLEventDispatch.GenerateEvent("ChangeZone");
+            Assert.True(EngineHost.RunUntil(() => !TracksManager.Instance.IsLoading, 5f));
+            Assert.Equal("Zone3", TrackResourcesManager.Instance.CurrentZoneID);
+            Assert.Equal(0f, main.m_segments[0].transform.position.z, 2);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+    
+
+        [Fact]
+        public void CollectsRingsAndOrbsAndBanksTheRingsAtTheEnd()
+        {
+            TemplateSegment rings = RunTestScene.Segment("Rings-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddRingStreak(rings, TrackPiece.Lane.Middle, 2f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Blue, Ring.Type.Blue);
+            Character runner = StartedRun(new[] { RunTestScene.Section("Rings", 1f, 10f, rings) });
+            float charge = Dashing.Instance.GetChargeProgress();
+            EngineHost.Run(2f);
+
+            Assert.True(Scoring.Instance.CurrentHeldRings >= 3);
+            Assert.Equal(Scoring.Instance.CurrentHeldRings, PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_Run));
+            Assert.True(PlayerStats.Instance.GetStat(PlayerStats.Stat.OrbsCollected_Run) >= 2);
+            Assert.True(Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.RingsCollected) > 0);
+            Assert.True(Combo.Instance.ComboCount >= 2);
+            Assert.True(Dashing.Instance.GetChargeProgress() > charge);
+
+            int held = Scoring.Instance.CurrentHeldRings;
+            runner.KillPlayer();
+            Assert.Equal(held, PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsBanked_Run));
+            Assert.Equal(0, Scoring.Instance.CurrentHeldRings);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+    
+
+        [Fact]
+        public void PowerUpsGiveTheirModesAndARedStarRing()
+        {
+            TemplateSegment first = RunTestScene.Segment("PowerUps-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddPowerUp(first, PowerUp.Type.Magnet, TrackPiece.Lane.Middle, 2f);
+            RunTestScene.AddPowerUp(first, PowerUp.Type.Shield, TrackPiece.Lane.Middle, 5f);
+            RunTestScene.AddPowerUp(first, PowerUp.Type.ScoreDoubler, TrackPiece.Lane.Middle, 8f);
+            TemplateSegment second = RunTestScene.Segment("PowerUps-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddPowerUp(second, PowerUp.Type.RedStarRing, TrackPiece.Lane.Middle, 5f);
+            Character runner = StartedRun(new[] { RunTestScene.Section("PowerUps", 1f, 1f, first, second), RunTestScene.PlainSection("Plain", 2f, 10f) }, new[] { 6f, 1000f });
+            int redStarRings = PlayerState.Instance.RedStarRings;
+
+            EngineHost.Run(2f);
+            Assert.True(runner.IsInMagnetMode());
+            Assert.True(runner.IsInShieldMode());
+            Assert.True(runner.IsInScoreDoublerMode());
+            Assert.Equal(redStarRings + 1, PlayerState.Instance.RedStarRings);
+            Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.RSRCollected_Run));
+            Assert.Equal(3, PlayerStats.Instance.GetStat(PlayerStats.Stat.CollectedPowerup_Run));
+
+            // Past the power-up sections the modes run out after their time.
+            EngineHost.Run(16f);
+            Assert.False(runner.IsInMagnetMode());
+            Assert.False(runner.IsInShieldMode());
+            Assert.False(runner.IsInScoreDoublerMode());
+            Assert.Empty(EngineHost.Exceptions);
+        }
+    
+
+        [Fact]
+        public void DashpadsSpeedUpAndASpringLaunchesOntoTheRails()
+        {
+            TemplateSegment dashpad = RunTestScene.Segment("Launch-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddObject<Dashpad>(dashpad, "Dashpad", TrackPiece.Lane.Middle, 5f);
+            TemplateSegment spring = RunTestScene.Segment("Launch-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            Spring springObject = RunTestScene.AddObject<Spring>(spring, "Spring", TrackPiece.Lane.Middle, 5f);
+            RunTestScene.Set(springObject, "m_type", Spring.Type.Arcing);
+            RunTestScene.Set(springObject, "m_targetLevel", Track.Type.Rails);
+            RunTestScene.Set(springObject, "m_numSegmentsToSpawn", 3);
+            Character runner = StartedRun(new[] { RunTestScene.Section("Launch", 1f, 10f, dashpad, spring, RunTestScene.Segment("Launch-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
+
+            Assert.True(EngineHost.RunUntil(() => runner.StateText == "DashPadding", 5f));
+            Assert.True(runner.MainTrackMovementController.SpeedMultiplier > 1f);
+            Assert.True(EngineHost.RunUntil(() => runner.StateText == "JumpingToRails", 5f));
+            Assert.True(EngineHost.RunUntil(() => runner.isOnRails(), 5f));
+            Assert.Equal(Track.Type.Rails, runner.CurrentTrack.TrackType);
+            Assert.True(EngineHost.RunUntil(() => runner.CurrentTrack.TrackType == Track.Type.Main && !runner.isInAir(), 10f));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+    
+
+        [Fact]
+        public void TheEnerbeamCarriesTheRunnerHighAboveTheTrackAndDropsItBack()
+        {
+            TemplateSegment beam = RunTestScene.Segment("Beam-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddPowerUp(beam, PowerUp.Type.Enerbeam, TrackPiece.Lane.Middle, 5f);
+            Character runner = StartedRun(new[] { RunTestScene.Section("BeamUp", 1f, 10f, beam, RunTestScene.Segment("Beam-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight), RunTestScene.Segment("Beam-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
+
+            Assert.True(EngineHost.RunUntil(() => runner.isOnEnerbeam(), 5f));
+            Assert.Equal(Track.Type.Enerbeam, runner.CurrentTrack.TrackType);
+            Assert.True(EngineHost.RunUntil(() => runner.transform.position.y > 20f, 5f));
+            Assert.True(EngineHost.RunUntil(() => !runner.isOnEnerbeam() && runner.StateText == "Running", 10f));
+            Assert.Equal(Track.Type.Main, runner.CurrentTrack.TrackType);
+            Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.UsedEnerbeam_Run));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+    
+
+        [Fact]
+        public void OrbsFillTheDashMeterADoubleTapDashesAndTheDashEndsOffTheGaps()
+        {
+            TemplateSegment orbs = RunTestScene.Segment("Orbs-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddRingStreak(orbs, TrackPiece.Lane.Middle, 1f, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue);
+            TemplateSection gaps = RunTestScene.Section("Gaps", 2f, 10f,
+                RunTestScene.Segment("Gaps-0", TrackSegment.Type.Normal, TrackPiece.Type.Gap),
+                RunTestScene.Segment("Gaps-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRun(new[] { RunTestScene.Section("Orbs", 1f, 1f, orbs), gaps }, new[] { 4f, 1000f });
+
+            Assert.True(EngineHost.RunUntil(() => Dashing.Instance.GetChargeProgress() >= 1f, 5f));
+            EngineHost.Step();
+            Assert.False(Dashing.Instance.IsDashing);
+            RunTestScene.DoubleTap();
+            Assert.True(EngineHost.RunUntil(() => Dashing.Instance.IsDashing, 1f));
+            EngineHost.Step();
+            Assert.True(CameraStateMachine.Instance.IsInState(CameraStates.Dashing));
+            Assert.Equal(runner.DashingSpeedMultiplier, runner.MainTrackMovementController.SpeedMultiplier, 2);
+
+            Assert.True(EngineHost.RunUntil(() => !Dashing.Instance.IsDashing, 10f));
+            Assert.NotEqual(TrackPiece.Type.Gap, runner.CurrentPiece.PieceType);
+            Assert.True(CameraStateMachine.Instance.IsInState(CameraStates.Following));
+            Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.UsedDash_Run));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+    }
+}
