@@ -18,7 +18,7 @@ namespace Host
     public static class Program
     {
         const float BootSeconds = 60.0f;
-        static string s_lastPages = "";
+        static string s_lastPages = "menu -, dialog -";
 
         public static int Main(string[] args)
         {
@@ -29,6 +29,7 @@ namespace Host
             {
                 server.Start();
                 Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
+                Environment.SetEnvironmentVariable("AB_TEST_SERVER_URL", server.Url + "abtests/");
                 Boot(dataFolder);
                 Console.WriteLine(SonicDash.Loaders.EntryPoint.LoadingComplete ? "[host] booted" : "[host] boot did not finish");
 
@@ -46,6 +47,11 @@ namespace Host
                         break;
                     }
                     Command(line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+                    if (Application.quitRequested)
+                    {
+                        Console.WriteLine("[host] the game quit");
+                        break;
+                    }
                 }
                 EngineHost.ApplicationQuit();
             }
@@ -61,8 +67,11 @@ namespace Host
             Scenes.Register();
             s_reporter = new Reporter();
             SceneManager.LoadScene("s_boot");
-            EngineHost.RunUntil(() => MenuSystem.Instance.CurrentPage != null && SonicDash.Loaders.EntryPoint.LoadingComplete, BootSeconds);
-            Step(1);
+            int frames = 0;
+            while (!(MenuSystem.Instance.IsOpen && SonicDash.Loaders.EntryPoint.LoadingComplete) && frames++ < BootSeconds / EngineHost.FrameTime)
+            {
+                Step(1);
+            }
         }
 
         /// <summary>Runs one typed command: swipe, doubletap, back, press, wait.</summary>
@@ -108,7 +117,7 @@ namespace Host
         {
             public Reporter()
             {
-                foreach (string name in new[] { "StartRunning", "OnPlayerDeath", "EndRunning", "InitialGameLoadComplete", "OnMagnetActivated" })
+                foreach (string name in new[] { "StartRunning", "OnPlayerDeath", "EndRunning", "InitialGameLoadComplete", "OnMagnetActivated", "CTNETLoginComplete" })
                 {
                     HLEventDispatch.RegisterInterest(name, this);
                 }
@@ -117,6 +126,11 @@ namespace Host
             void Event_InitialGameLoadComplete()
             {
                 Console.WriteLine("[game] loaded");
+            }
+
+            void Event_CTNETLoginComplete()
+            {
+                Console.WriteLine("[game] logged in to the server as player " + ServerDispatch.LocalPlayerID);
             }
 
             void Event_StartRunning()
@@ -144,7 +158,7 @@ namespace Host
         {
             SonicDash.Gameplay.Scoring scoring = SonicDash.Gameplay.Scoring.Instance;
             SonicDash.PlayerStats stats = SonicDash.PlayerStats.Instance;
-            return "score " + scoring.GetTotalScore() + ", rings " + scoring.CurrentHeldRings + ", distance " + stats.GetStat(SonicDash.PlayerStats.Stat.DistanceRun_Run);
+            return "score " + scoring.GetTotalScore() + ", rings " + stats.GetStat(SonicDash.PlayerStats.Stat.RingsCollected_Run) + ", distance " + stats.GetStat(SonicDash.PlayerStats.Stat.DistanceRun_Run);
         }
 
         static readonly Vector2 s_centre = new Vector2(540.0f, 960.0f);
@@ -238,6 +252,8 @@ namespace Host
             {
                 EngineHost.Step();
                 ReportPages();
+                // The server's answers come in real time: each frame leaves them a moment.
+                Thread.Sleep(1);
             }
         }
 

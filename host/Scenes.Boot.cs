@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using SonicDash.Constants;
+using Lorsalio.Localisation;
+using SonicDash;
+using SonicDash.Inventory;
 using SonicDash.Loaders;
+using SonicDash.Missions;
 using SonicDash.Progress;
 using UnityEngine;
 
@@ -54,7 +58,8 @@ namespace Host
         static void BuildGui()
         {
             GameObject gui = Object("Gui", "GuiInitializer", "AndroidBackButtonManager", "FadeTransition", "MenuBloomTransition", "FloatingScoreManager");
-            Set(Get(gui, "GuiInitializer"), "m_defaultMenuPageIdentifier", SonicDash.UI.MenuPageIdentifier.landing);
+            Set(Get(gui, "GuiInitializer"), "m_defaultMenuPageIdentifier", SonicDash.UI.MenuPageIdentifier.splash);
+            Child(gui, "Back key", "AndroidBackButtonTrigger");
         }
 
         /// <summary>The information prefab each character's pages show, as Resources holds it.</summary>
@@ -92,6 +97,8 @@ namespace Host
             GameObject vendor = Object("Vendor", "Vendor");
             Product(vendor, "GoldRing", VendorProduct.ProductCategory.GoldRing, Vendor.ProductItems.GoldRingsItemName, 1, VendorProduct.ProductCost.Type.GoldRings);
             Product(vendor, "RedStarRing", VendorProduct.ProductCategory.RedRing, Vendor.ProductItems.RedStarRingsItemName, 1, VendorProduct.ProductCost.Type.RedStarRings);
+            Product(vendor, "XP", VendorProduct.ProductCategory.XP, Vendor.ProductItems.XPItemName, 1, VendorProduct.ProductCost.Type.GoldRings);
+            Product(vendor, Vendor.ProductNames.SkipMission, VendorProduct.ProductCategory.GoldRing, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 10);
             Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);
             Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 0, 2, 4);
         }
@@ -117,9 +124,36 @@ namespace Host
             Set(product, "m_cost", costList);
         }
 
+        /// <summary>
+        /// The missions: one criterion (distance run in a run), two missions in chain A and one in
+        /// chain B, each rewarding XP.
+        /// </summary>
         static void BuildMissions()
         {
-            Object("Missions", "MissionManager");
+            const string distanceKey = "RunDistance";
+            GameObject missions = Object("Missions", "MissionManager");
+            MissionCriteria distance = new MissionCriteria(distanceKey);
+            distance.UsePlayerStat = true;
+            distance.PlayerStat = PlayerStats.Stat.DistanceRun_Run;
+            distance.InfoStringId = LanguageStringIdentifier.MISSION_RUN_DISTANCE;
+            Set(Get(missions, "MissionManager"), "m_criteria", new[] { distance });
+            Mission(missions, 0, true, true, distanceKey, 100);
+            Mission(missions, 1, true, false, distanceKey, 300);
+            Mission(missions, 0, false, false, distanceKey, 1000);
+        }
+
+        static void Mission(GameObject parent, int id, bool chainA, bool inOneRun, string criteria, long target)
+        {
+            GameObject go = Child(parent, (chainA ? "A" : "B") + id);
+            Mission mission = go.AddComponent<Mission>();
+            mission.m_ID = id;
+            mission.m_IsChainA = chainA;
+            mission.m_InOneRun = inOneRun;
+            Set(mission, "m_criteriaKey", criteria);
+            Set(mission, "m_target", target);
+            Reward reward = go.AddComponent<Reward>();
+            Set(reward, "m_productID", "XP");
+            Set(reward, "m_rewardInteger", 50);
         }
 
         static void BuildDailyLoginBonuses()

@@ -11,6 +11,18 @@ namespace Host
         /// <summary>Each page's scene (s_&lt;type&gt;_&lt;identifier&gt;): the page and the widgets its code looks up.</summary>
         static void RegisterPages()
         {
+            Page("splash", PageType.Menu, "MenuPage", page =>
+            {
+                OpenPage(page, "Play", MenuPageIdentifier.landing);
+            });
+
+            Page("general_information", PageType.Dialog, "DialogPage", page =>
+            {
+                Component information = page.AddComponent(TypeOf("DialogGeneralInformation"));
+                Button(page, "Confirm", information, "Confirm");
+                Button(page, "Cancel", information, "Decline");
+            });
+
             Page("landing", PageType.Menu, "LandingPage", page =>
             {
                 Component landing = Get(page, "LandingPage");
