@@ -176,6 +176,19 @@ namespace Game.Tests
             return go;
         }
 
+        /// <summary>A vendor product giving one item for one price.</summary>
+        static void Product(GameObject vendor, string id, VendorProduct.ProductCategory category, string item, int quantity, VendorProduct.ProductCost.Type costType, int cost)
+        {
+            VendorProduct product = Child(vendor, id).AddComponent<VendorProduct>();
+            VendorProduct.ProductItem productItem = new VendorProduct.ProductItem();
+            Set(productItem, "m_inventoryId", item);
+            Set(productItem, "m_quantity", quantity);
+            Set(product, "m_id", id);
+            Set(product, "m_productCategory", category);
+            Set(product, "m_items", new[] { productItem });
+            Set(product, "m_cost", new[] { new VendorProduct.ProductCost { m_type = costType, m_cost = cost } });
+        }
+
         static nwPrefabPool.PoolProperties Pool(string name, GameObject prefab)
         {
             nwPrefabPool.PoolProperties properties = new nwPrefabPool.PoolProperties();
@@ -187,9 +200,32 @@ namespace Game.Tests
             return properties;
         }
 
-        static void RegisterZoneData(string zone, TrackPiece[] pieces)
+        /// <summary>An obstacle prefab: a one-unit box that hurts softly or hard.</summary>
+        public static TrackObstacle Obstacle(string name, TrackObstacle.Type type, ObstacleCollision.Density density)
+        {
+            GameObject go = EngineHost.CreatePrefab(name);
+            TrackObstacle obstacle = go.AddComponent<TrackObstacle>();
+            obstacle.m_type = type;
+            obstacle.m_lane = TrackPiece.Lane.Any;
+            GameObject collision = Child(go, "Collision", new Vector3(0f, 0.5f, 0f));
+            collision.AddComponent<BoxCollider>().isTrigger = true;
+            Set(collision.AddComponent<ObstacleCollision>(), "m_collisionType", density);
+            return obstacle;
+        }
+
+        /// <summary>An obstacle of the template's in a lane of a template segment, some way along it.</summary>
+        public static void AddObstacle(TemplateSegment segment, TrackObstacle.Type type, TrackPiece.Lane lane, float z)
+        {
+            TrackObstacle obstacle = Child(segment.gameObject, type.ToString(), new Vector3(((int)lane - 1) * TrackPiece.Width, 0f, z)).AddComponent<TrackObstacle>();
+            obstacle.m_type = type;
+            obstacle.m_lane = lane;
+            segment.Obstacles.Add(obstacle.gameObject);
+        }
+
+        static void RegisterZoneData(string zone, TrackPiece[] pieces, params TrackObstacle[] obstacles)
         {
             TrackResourcesZoneData zoneData = ScriptableObject.CreateInstance<TrackResourcesZoneData>();
+            Set(zoneData, "m_zoneObstacles", obstacles);
             GameObject skybox = EngineHost.CreatePrefab("Skybox");
             Child(skybox, "Rotator");
             SkyboxController skyboxController = skybox.AddComponent<SkyboxController>();
@@ -288,7 +324,7 @@ namespace Game.Tests
             GameObject whip = EngineHost.CreatePrefab("Whip");
             Child(whip, "enerbeam_mesh").AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
             defaults.m_enerbeamControllerParameters.m_enerbeamWhipModel = whip;
-            defaults.m_invincibilityParameters = new InvincibilityParameters();
+            defaults.m_invincibilityParameters = new InvincibilityParameters { m_invincibleDuration = 0.5f, m_respawnInvincibleDuration = 1f };
             GameObject collidables = Child(parent, "Collidables");
             collidables.AddComponent<CapsuleCollider>().isTrigger = true;
             collidables.AddComponent<SphereCollider>().isTrigger = true;
@@ -317,7 +353,8 @@ namespace Game.Tests
             TrackPiece tunnel = Piece("Tunnel", TrackPiece.Type.Tunnel);
             TrackPiece rail = Piece("Rail", TrackPiece.Type.Straight, true);
             TrackPiece beamPiece = Piece("Beam", TrackPiece.Type.Straight, false, true);
-            RegisterZoneData("Common", new[] { straight, gap, tunnel, rail, beamPiece });
+            RegisterZoneData("Common", new[] { straight, gap, tunnel, rail, beamPiece },
+                Obstacle("Mine", TrackObstacle.Type.Mine, ObstacleCollision.Density.Soft), Obstacle("Wall", TrackObstacle.Type.Block, ObstacleCollision.Density.Hard));
             foreach (string zone in TrackResourcesManager.s_normalZones)
             {
                 RegisterZoneData(zone, new TrackPiece[0]);
@@ -466,9 +503,16 @@ namespace Game.Tests
             Set(gameplay.AddComponent<Combo>(), "m_isComboCriteria", comboCriteria);
             gameplay.AddComponent<Dashing>();
             gameplay.AddComponent<Magnetizer>();
+            gameplay.AddComponent<DashAttackController>();
+            gameplay.AddComponent<UnbreakableComboController>();
+            Set(gameplay.AddComponent<RingExplosion>(), "m_ringParticles", gameplay.AddComponent<ParticleSystem>());
             Set(gameplay.AddComponent<StageScoreMultiplier>(), "m_possibleCriteriasDescriptions", new Lorsalio.Localisation.LanguageStringIdentifier[4]);
             gameplay.AddComponent<SonicDash.Missions.MissionManager>();
-            gameplay.AddComponent<Vendor>();
+            GameObject vendor = Child(Root, "Vendor");
+            vendor.AddComponent<Vendor>();
+            Product(vendor, "GoldRing", VendorProduct.ProductCategory.GoldRing, "GoldRings", 1, VendorProduct.ProductCost.Type.GoldRings, 0);
+            Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, "Revive", 1, VendorProduct.ProductCost.Type.RedStarRings, 1);
+            Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, "Revive", 1, VendorProduct.ProductCost.Type.RedStarRings, 1);
             gameplay.AddComponent<TicketManager>();
             gameplay.AddComponent<SonicDash.Events.EventsController>();
             Child(gameplay, "Mission A").AddComponent<SonicDash.Missions.Mission>().m_IsChainA = true;
@@ -480,6 +524,7 @@ namespace Game.Tests
             gameplay.AddComponent<GameFlow>();
 
             GameObject menus = Child(Root, "Menus");
+            UITestScene.RegisterPage<DialogPage>(DialogPageIdentifier.revive.ToString());
             MenuPage landing = Child(menus, "Landing page").AddComponent<MenuPage>();
             landing.Identifier = MenuPageIdentifier.landing.ToString();
             Child(menus, "Results page").AddComponent<MenuPage>().Identifier = MenuPageIdentifier.results.ToString();

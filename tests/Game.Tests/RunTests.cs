@@ -251,5 +251,49 @@ namespace Game.Tests
             Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.UsedDash_Run));
             Assert.Empty(EngineHost.Exceptions);
         }
+    
+
+        [Fact]
+        public void SoftHitsDropRingsOrBreakTheShieldAndAHardHitKillsToTheReviveChoice()
+        {
+            TemplateSegment rings = RunTestScene.Segment("Hits-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddRingStreak(rings, TrackPiece.Lane.Middle, 1f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold);
+            TemplateSegment mine = RunTestScene.Segment("Hits-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddObstacle(mine, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 5f);
+            TemplateSegment shield = RunTestScene.Segment("Hits-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddRingStreak(shield, TrackPiece.Lane.Middle, 1f, Ring.Type.Gold);
+            RunTestScene.AddPowerUp(shield, PowerUp.Type.Shield, TrackPiece.Lane.Middle, 3f);
+            RunTestScene.AddObstacle(shield, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 8f);
+            TemplateSegment wall = RunTestScene.Segment("Hits-3", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddObstacle(wall, TrackObstacle.Type.Block, TrackPiece.Lane.Middle, 5f);
+            Character runner = StartedRun(new[] { RunTestScene.Section("Hits", 1f, 10f, rings, mine, shield, wall) });
+
+            // The mine costs the held rings and the runner stumbles on, briefly untouchable.
+            Assert.True(EngineHost.RunUntil(() => Scoring.Instance.CurrentHeldRings == 3, 3f));
+            Assert.True(EngineHost.RunUntil(() => Scoring.Instance.CurrentHeldRings == 0, 2f));
+            Assert.True(runner.Invincibility.Invincible);
+            Assert.True(runner.IsAlive);
+            Assert.Equal(3, PlayerStats.Instance.GetStat(PlayerStats.Stat.DroppedRings_Run));
+
+            // With a shield the mine breaks the shield and the ring is kept.
+            Assert.True(EngineHost.RunUntil(() => runner.IsInShieldMode(), 2f));
+            Assert.True(EngineHost.RunUntil(() => !runner.IsInShieldMode(), 1f));
+            Assert.Equal(1, Scoring.Instance.CurrentHeldRings);
+
+            // The wall kills; the revive dialog is offered and a paid revive runs on.
+            Assert.True(EngineHost.RunUntil(() => runner.MainTrackMovementController.IsDeadState, 2f));
+            Assert.True(EngineHost.RunUntil(() => DialogSystem.Instance.CurrentPageID == (int)DialogPageIdentifier.revive, 5f));
+            Assert.True(GameFlow.Instance.RunInProgress);
+            Team.Instance.Revive(false, VendorProduct.ProductCost.Type.RedStarRings, 1);
+            Assert.True(EngineHost.RunUntil(() => runner.StateText == "Running", 5f));
+            Assert.True(runner.Invincibility.JustRespawned);
+            Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.PaidRevive_Run));
+
+            // With no revive left the next death ends the run.
+            Assert.True(EngineHost.RunUntil(() => runner.MainTrackMovementController.IsDeadState, 5f));
+            Assert.True(EngineHost.RunUntil(() => !GameFlow.Instance.RunInProgress, 5f));
+            Assert.False(runner.IsAlive);
+            Assert.Empty(EngineHost.Exceptions);
+        }
     }
 }

@@ -54,6 +54,7 @@ namespace SonicDash.Player
 
 		private Vector3 m_previousPosition;
 
+		private float m_smashModeTimer;
 		private float m_magnetModeTimer;
 		private float m_shieldModeTimer;
 		private float m_scoreDoublerModeTimer;
@@ -637,6 +638,14 @@ namespace SonicDash.Player
 					HLEventDispatch.GenerateEvent("OnMagnetEnded");
 				}
 			}
+			if (m_flags.isSet((int)Flags.SmashMode))
+			{
+				m_smashModeTimer -= Time.deltaTime;
+				if (m_smashModeTimer < 0.0f)
+				{
+					SetSmashMode(false);
+				}
+			}
 			if (m_flags.isSet((int)Flags.ShieldMode))
 			{
 				m_shieldModeTimer -= Time.deltaTime;
@@ -1084,11 +1093,16 @@ namespace SonicDash.Player
 
 
 		/// <summary>
-		/// In smash mode the runner breaks through what it hits instead of being hurt.
+		/// In smash mode the runner breaks through what it hits instead of being hurt, for the
+		/// smash mode time.
 		/// </summary>
 		public void SetSmashMode(bool activate)
 		{
 			m_flags.set((int)Flags.SmashMode, activate);
+			if (activate)
+			{
+				m_smashModeTimer = m_parameters.m_smashModeDuration;
+			}
 		}
 
 		public bool IsInSmashMode()
