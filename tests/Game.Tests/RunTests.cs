@@ -295,5 +295,38 @@ namespace Game.Tests
             Assert.False(runner.IsAlive);
             Assert.Empty(EngineHost.Exceptions);
         }
+    
+
+        [Fact]
+        public void PausingStopsTheRunResumingCountsDownAndQuittingEndsIt()
+        {
+            UITestScene.RegisterPage<MenuPage>(MenuPageIdentifier.pause.ToString());
+            Character runner = StartedRun();
+            EngineHost.Run(0.5f);
+
+            PauseSystem.Instance.RequestPause(true);
+            float z = runner.transform.position.z;
+            EngineHost.Run(1f);
+            Assert.True(PauseSystem.Instance.IsPaused);
+            Assert.False(runner.EnableInput);
+            Assert.Equal(z, runner.transform.position.z);
+            Assert.True(EngineHost.RunUntil(() => MenuSystem.Instance.CurrentPageID == (int)MenuPageIdentifier.pause, 1f));
+
+            // Resuming waits out the countdown before time runs again.
+            PauseSystem.Instance.RequestUnpause();
+            Assert.True(PauseSystem.Instance.IsUnpausing);
+            Assert.True(EngineHost.RunUntil(() => !PauseSystem.Instance.IsPaused, 2f));
+            EngineHost.Run(0.5f);
+            Assert.True(runner.transform.position.z > z + 5f);
+
+            PauseSystem.Instance.RequestPause(true);
+            EngineHost.Step();
+            PauseSystem.Instance.RequestQuit();
+            Assert.False(GameFlow.Instance.RunInProgress);
+            Assert.True(GameFlow.Instance.HasQuitFromRun);
+            Assert.False(PauseSystem.Instance.IsPaused);
+            Assert.True(EngineHost.RunUntil(() => Time.timeScale == 1f, 2f));
+            Assert.Empty(EngineHost.Exceptions);
+        }
     }
 }
