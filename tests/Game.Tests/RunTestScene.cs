@@ -447,6 +447,9 @@ namespace Game.Tests
                 Pool("Reference", PooledObject<Reference>("Reference")),
                 Pool("Dashpad", PooledObject<Dashpad>("Dashpad")),
                 Pool("Spring", PooledObject<Spring>("Spring")),
+                Pool("SlowdownCheckpoint", PooledObject<SlowdownCheckpoint>("SlowdownCheckpoint")),
+                Pool("RewindCheckpoint", PooledObject<RewindCheckpoint>("RewindCheckpoint")),
+                Pool("OverlayTrigger", PooledObject<OverlayTrigger>("OverlayTrigger")),
             };
             foreach (PowerUp.Type type in Enum.GetValues(typeof(PowerUp.Type)))
             {

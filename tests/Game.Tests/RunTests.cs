@@ -328,5 +328,29 @@ namespace Game.Tests
             Assert.True(EngineHost.RunUntil(() => Time.timeScale == 1f, 2f));
             Assert.Empty(EngineHost.Exceptions);
         }
+    
+
+        [Fact]
+        public void ASlowDownCheckpointStopsTimeUntilTheAskedSwipeAndForcesTheMove()
+        {
+            TemplateSegment tutorial = RunTestScene.Segment("Tutorial-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            SlowdownCheckpoint checkpoint = RunTestScene.AddObject<SlowdownCheckpoint>(tutorial, "Checkpoint", TrackPiece.Lane.Middle, 5f);
+            checkpoint.EndOnDash = false;
+            checkpoint.EndOnSwipeUp = true;
+            checkpoint.SlowDownTime = 0.5f;
+            Character runner = StartedRun(new[] { RunTestScene.Section("Tutorial", 1f, 10f, tutorial, RunTestScene.Segment("Tutorial-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
+
+            Assert.True(EngineHost.RunUntil(() => TimeScaler.Game <= 0f, 5f));
+            float z = runner.transform.position.z;
+            EngineHost.Run(1f);
+            Assert.Equal(z, runner.transform.position.z);
+            Assert.False(runner.MainTrackMovementController.IsJumping);
+
+            RunTestScene.Swipe(Vector2.up);
+            Assert.Equal(1f, TimeScaler.Game);
+            Assert.True(EngineHost.RunUntil(() => runner.MainTrackMovementController.IsJumping, 0.5f));
+            Assert.True(runner.transform.position.z > z);
+            Assert.Empty(EngineHost.Exceptions);
+        }
     }
 }
