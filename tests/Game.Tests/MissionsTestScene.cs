@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Lorsalio.Localisation;
 using SonicDash;
 using SonicDash.Analytics;
@@ -30,6 +31,28 @@ namespace Game.Tests
         public static void Set(object target, string field, object value)
         {
             UITestScene.Set(target, field, value);
+        }
+
+        /// <summary>
+        /// A singleton's Instance outlives the world it woke in: once the world is reset, the
+        /// destroyed ones are forgotten so later tests don't read this scene's managers.
+        /// </summary>
+        public static void ForgetDestroyedSingletons()
+        {
+            foreach (Type type in typeof(MissionManager).Assembly.GetTypes())
+            {
+                Type baseType = type.BaseType;
+                if (baseType == null || !baseType.IsGenericType || baseType.GetGenericTypeDefinition() != typeof(MonoSingleton<>))
+                {
+                    continue;
+                }
+                PropertyInfo instance = baseType.GetProperty("Instance");
+                UnityEngine.Object current = instance.GetValue(null) as UnityEngine.Object;
+                if (!ReferenceEquals(current, null) && current == null)
+                {
+                    instance.SetValue(null, null);
+                }
+            }
         }
 
         public static string NewSaveFolder()

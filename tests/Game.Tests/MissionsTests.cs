@@ -14,6 +14,12 @@ namespace Game.Tests
 {
     public class MissionsTests : EngineTest
     {
+        public override void Dispose()
+        {
+            base.Dispose();
+            MissionsTestScene.ForgetDestroyedSingletons();
+        }
+
         static void RunDistance(long metres)
         {
             PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.DistanceRun, metres);
