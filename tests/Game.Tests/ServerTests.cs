@@ -190,5 +190,60 @@ namespace Game.Tests
             CTNetTypes.PlayerStateDataPairArray back = CTNetTypes.PlayerStateDataPairArray.fromObject(HLNetJSONSerializer.Decode<HLNetObjectMap>(HLNetJSONSerializer.Encode(pairs.toObject())));
             Assert.Equal("10", back.PlayerStateData[0].V);
         }
+        [Fact]
+        public void PlayerStateGoesUpAndAConflictingStateTakesTheConflictPath()
+        {
+            ProfileTestScene.NewSaveFolder();
+            ProfileTestScene.Boot();
+            ServerTestScene.StartDispatch();
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("Test"))
+            {
+                Vendor.Instance.RewardContent(new Vendor.RewardContext("GoldRing") { Quantity = 500 }, writer, null, "Test");
+            }
+            SonicDash.PlayerStateManager manager = SonicDash.PlayerStateManager.Instance;
+            Assert.True(manager.HasTransactionsPending);
+
+            Assert.True(ServerTestScene.WaitFor(() => !manager.HasTransactionsPending));
+            GameServer.Server.Player player = ServerTestScene.Server.FindPlayer(ServerDispatch.LocalPlayerID);
+            Assert.Equal(player.StateVersion, manager.GetInitialStateVersion());
+            Assert.Contains(player.Transactions, t => (string)t["transactionName"] == "Test" && (int)t["goldRingsDelta"] == 500);
+            Assert.Equal(SonicDash.PlayerState.Instance.Rings.ToString(), player.State["Rings"]);
+
+            // Another device moves the server's state on: the next upload meets the conflict, and
+            // before the tutorial is done the server's copy wins.
+            Dictionary<string, string> cloud = new Dictionary<string, string>(player.State);
+            cloud["Rings"] = "12345";
+            ServerTestScene.Server.SetPlayerState(player.Id, cloud);
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("Test"))
+            {
+                Vendor.Instance.RewardContent(new Vendor.RewardContext("GoldRing") { Quantity = 1 }, writer, null, "Test");
+            }
+            Assert.True(ServerTestScene.WaitFor(() => SonicDash.PlayerState.Instance.Rings == 12345));
+            Assert.Equal(player.StateVersion, manager.GetInitialStateVersion());
+            Assert.False(manager.HasTransactionsPending);
+        }
+        [Fact]
+        public void InboxMessagesArriveAfterLoginAndDeletesGoThroughTheOutbox()
+        {
+            ProfileTestScene.NewSaveFolder();
+            ProfileTestScene.Boot();
+            GameServer.Server.Player me = ServerTestScene.Server.AddPlayer("Me");
+            me.DeviceId = AlleLor.Utils.GetDeviceId();
+            GameServer.Server.Message gift = ServerTestScene.Server.AddMessage(me.Id, 0, 1, "C", "B", "GoldRing", 100);
+
+            ServerTestScene.StartDispatch();
+            Assert.True(ServerTestScene.WaitFor(() => ServerDispatchMessages.Messages != null));
+            Assert.Equal(gift.Id, ServerDispatchMessages.Messages[0].MessageID);
+            Assert.Equal("GoldRing", ServerDispatchMessages.Messages[0].GiftProductId);
+
+            // A new message is noticed at the next keep-alive.
+            GameServer.Server.Message next = ServerTestScene.Server.AddMessage(me.Id, 0, 1, "C2", "B2", null, 0);
+            EngineHost.Run(ServerDispatch.KeepAliveInterval);
+            Assert.True(ServerTestScene.WaitFor(() => ServerDispatchMessages.LastFetchedMessageId == next.Id));
+
+            ServerDispatchMessages.Instance.DeleteMessage(gift.Id);
+            Assert.True(ServerTestScene.WaitFor(() => me.Inbox.Count == 1));
+            Assert.Equal(next.Id, me.Inbox[0].Id);
+        }
     }
 }
