@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using Lorsalio.Localisation;
 using SonicDash;
-using SonicDash.Analytics;
 using SonicDash.Constants;
 using SonicDash.FTUE;
 using SonicDash.Inventory;
@@ -19,7 +18,7 @@ using UnityEngine;
 namespace Game.Tests
 {
     /// <summary>
-    /// The managers a profile and the missions need, with two mission chains: chain A runs 100m
+    /// The page systems, the managers a profile and the missions need, with two mission chains: chain A runs 100m
     /// in one run then 300m, chain B runs 1000m over several runs.
     /// </summary>
     public static class MissionsTestScene
@@ -77,9 +76,7 @@ namespace Game.Tests
                 managers.AddComponent<InboxManager>();
                 managers.AddComponent<Team>();
                 managers.AddComponent<ServerDispatchEvents>();
-                managers.AddComponent<Telemetry>();
-                managers.AddComponent<MenuBloomTransition>();
-                managers.AddComponent<AndroidBackButtonManager>();
+                UITestScene.BuildPageBase();
                 AddVendor();
 
                 MissionManager missionManager = new GameObject("MissionManager").AddComponent<MissionManager>();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using SonicDash;
 using SonicDash.FTUE;
 using SonicDash.Missions;
@@ -198,11 +199,7 @@ namespace Game.Tests
         {
             Text[] dialogTexts = new Text[2];
             RegisterLevelUpDialog(dialogTexts);
-            MissionsTestScene.Build(MissionsTestScene.NewSaveFolder(), managers =>
-            {
-                UITestScene.BuildLanguage();
-                MissionsTestScene.AddLadder();
-            });
+            MissionsTestScene.Build(MissionsTestScene.NewSaveFolder(), managers => MissionsTestScene.AddLadder());
             using (PlayerStateWriter writer = new PlayerStateWriter("XP prize"))
             {
                 writer.PlayerState.AddXP(150);
@@ -233,11 +230,8 @@ namespace Game.Tests
             events.m_localisationId = LanguageStringIdentifier.FEATURE_UNLOCK_EVENTS;
             events.m_showMeTargetPage = MenuPageIdentifier.events;
             RegisterLevelUpDialog(new Text[2]);
-            MissionsTestScene.Build(MissionsTestScene.NewSaveFolder(), managers =>
-            {
-                UITestScene.BuildLanguage("LABEL_LEVEL=Unlocks at level {0}");
-                MissionsTestScene.AddLadder(events);
-            });
+            MissionsTestScene.Build(MissionsTestScene.NewSaveFolder(), managers => MissionsTestScene.AddLadder(events));
+            HLLanguage.Strings.AddStrings(new Dictionary<string, string> { { "LABEL_LEVEL", "Unlocks at level {0}" } });
             Text label = null;
             EngineHost.Build(() =>
             {
