@@ -1,0 +1,361 @@
+using System.Collections.Generic;
+using SonicDash;
+using SonicDash.Events;
+using SonicDash.UI;
+using SonicDash.UI.Content;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class EventsTests : EngineTest
+    {
+        [Fact]
+        public void EventsListShowsABannerPerVisibleEventInItsState()
+        {
+            EventsTestScene.Boot();
+            EventsTestScene.RegisterEventsMenu();
+            EngineHost.Build(() =>
+            {
+                EventThemeController themes = new GameObject("Themes").AddComponent<EventThemeController>();
+                themes.Themes.Add(new EventThemeController.EventTheme());
+                themes.Themes[0].m_stateSettings.Add(new EventStateThemeSetting { m_stateId = "active", m_banner_textColour = Color.white });
+                themes.Themes[0].m_stateSettings.Add(new EventStateThemeSetting { m_stateId = "finishing", m_banner_textColour = Color.red });
+            });
+            EventsMenu menu = EventsTestScene.OpenPage<EventsMenu>(MenuPageIdentifier.events);
+
+            // The hidden event gets no banner.
+            Dictionary<string, EventBanner> banners = EventsTestScene.Banners(menu);
+            Assert.Equal(new[] { "Coming Soon", "Daily Dash", "Everyone Together", "Last Week's League", "League Race", "Ring Collector" }, new SortedSet<string>(banners.Keys));
+            Assert.True(EventsTestScene.Shows(banners["Ring Collector"], "m_runButton"));
+            Assert.True(EventsTestScene.Shows(banners["Last Week's League"], "m_finishedRibbon"));
+            Assert.True(EventsTestScene.Shows(banners["League Race"], "m_lockedUntilLevelRibbon"));
+            Assert.True(EventsTestScene.Shows(banners["Coming Soon"], "m_lockedUntilLevelRibbon"));
+
+            // At level 5 both become eligible: one runs, the other has not started.
+            EventsTestScene.SetLevel(5);
+            EngineHost.Step();
+            Assert.True(EventsTestScene.Shows(banners["League Race"], "m_runButton"));
+            Assert.True(EventsTestScene.Shows(banners["Coming Soon"], "m_comingSoonRibbon"));
+            Assert.False(EventsTestScene.Shows(banners["Coming Soon"], "m_runButton"));
+
+            // Under an hour before its end the daily event takes the finishing theme.
+            Text dailyTitle = banners["Daily Dash"].transform.Find("m_titleText").GetComponent<Text>();
+            Assert.Equal(Color.white, dailyTitle.color);
+            HLTime.SetServerTime(System.DateTime.UtcNow.AddHours(22.5));
+            EngineHost.Step();
+            Assert.Equal(Color.red, dailyTitle.color);
+            Assert.True(EventsTestScene.Shows(banners["Daily Dash"], "m_runButton"));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void EventInfoShowsTimeCostPrizeBoxesAndStandings()
+        {
+            EventsTestScene.Boot("LABEL_1DAY_LEFT=1 day {0}h left");
+            EventsTestScene.RegisterEventsMenu();
+            EventsTestScene.RegisterEventInfo();
+            EventsMenu menu = EventsTestScene.OpenPage<EventsMenu>(MenuPageIdentifier.events);
+
+            // A progress event: its time left, cost and one locked prize box per reward.
+            EventInfo info = EventsTestScene.ShowInfo(menu, "Ring Collector");
+            Assert.Equal("Ring Collector", info.Label.GetComponent<Text>().text);
+            Assert.Equal("1 day 23h left", info.TimeLeft.GetComponent<Text>().text);
+            Assert.Equal("1", EventsTestScene.Text(info, "Cost"));
+            EventPrizebox[] boxes = info.EventRewardParent.GetComponentsInChildren<EventPrizebox>();
+            Assert.Equal(new[] { 0, 1 }, System.Array.ConvertAll(boxes, b => b.Prize));
+            Assert.All(boxes, b => Assert.True(EventsTestScene.Shows(b, "Locked")));
+
+            // A ranking event: its standings, best first, with the prize of each rewarded place.
+            MenuSystem.Instance.MoveToPreviousPage();
+            menu = EventsTestScene.WaitForPage<EventsMenu>();
+            info = EventsTestScene.ShowInfo(menu, "League Race");
+            List<RankingEventEntry> rows = EventsTestScene.Rows(info.Ranking);
+            Assert.Equal(new[] { "Runner A", "Runner B", "Runner C", "Runner D" }, rows.ConvertAll(r => EventsTestScene.Text(r, "m_nameText")));
+            Assert.Equal("90000", EventsTestScene.Text(rows[0], "m_scoreText"));
+            Assert.Equal(new[] { true, true, true, false }, rows.ConvertAll(r => EventsTestScene.Shows(r, "m_prize")));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void EnteringAnEventSpendsTicketsOrOffersMore()
+        {
+            EventsTestScene.Boot();
+            EventsTestScene.RegisterEventsMenu();
+            EventsTestScene.RegisterEventInfo();
+            EventsTestScene.RegisterDialog<EventEnterDialog>("event_enter", true);
+            EventsTestScene.RegisterDialog<TicketsDialog>("tickets");
+            EngineHost.Build(() => new GameObject("Flow").AddComponent<GameFlow>());
+            using (PlayerStateWriter writer = new PlayerStateWriter("Test notifications asked"))
+            {
+                writer.PlayerState.SetNotificationEnabled(NotificationManager.NotificationType.TicketsRefilled, false);
+            }
+            EventInfo info = EventsTestScene.ShowInfo(EventsTestScene.OpenPage<EventsMenu>(MenuPageIdentifier.events), "Ring Collector");
+            Event ringCollector = EventsTestScene.Find(101);
+
+            // One ticket pays the cost: the server lets the player in and the event run starts.
+            Assert.Equal(1, PlayerState.Instance.Tickets);
+            info.StartEvent();
+            Assert.True(ServerTestScene.WaitFor(() => ringCollector.Enrolled));
+            Assert.Equal(0, PlayerState.Instance.Tickets);
+            Assert.True(EngineHost.RunUntil(() => DialogSystem.Instance.Empty, 5f));
+
+            // With none left the tickets dialog is offered for this event.
+            info.StartEvent();
+            Assert.True(EngineHost.RunUntil(() => DialogSystem.Instance.CurrentPage is TicketsDialog, 5f));
+            Assert.Same(ringCollector, TicketsDialog.CurrentEvent);
+            Assert.Equal(0, PlayerState.Instance.Tickets);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        class MessageDialog : DialogPage
+        {
+            public object Shown { get; private set; }
+
+            public override void Show(object parameters)
+            {
+                base.Show(parameters);
+                Shown = parameters;
+            }
+        }
+
+        [Fact]
+        public void AnEntryTheServerRefusesChargesNothingAndSaysSo()
+        {
+            EventsTestScene.Boot();
+            EventsTestScene.RegisterEventsMenu();
+            EventsTestScene.RegisterEventInfo();
+            EventsTestScene.RegisterDialog<EventEnterDialog>("event_enter", true);
+            EventsTestScene.RegisterDialog<MessageDialog>("general_information");
+            EventInfo info = EventsTestScene.ShowInfo(EventsTestScene.OpenPage<EventsMenu>(MenuPageIdentifier.events), "Last Week's League");
+
+            info.StartEvent();
+            Assert.True(ServerTestScene.WaitFor(() => DialogSystem.Instance.CurrentPage is MessageDialog));
+            DialogGeneralInformation.DisplayProperties shown = (DialogGeneralInformation.DisplayProperties)((MessageDialog)DialogSystem.Instance.CurrentPage).Shown;
+            Assert.Equal(Lorsalio.Localisation.LanguageStringIdentifier.EVENT_ENTER_NOT_OPEN_TITLE, shown.m_titleID);
+            Assert.False(EventsTestScene.Find(105).Enrolled);
+            Assert.Equal(1, PlayerState.Instance.Tickets);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        class Heard
+        {
+            public List<string> Events = new List<string>();
+
+            void Event_ShowEventCompleted(string title, string info)
+            {
+                Events.Add("ShowEventCompleted");
+            }
+
+            void Event_OnEventCompleted()
+            {
+                Events.Add("OnEventCompleted");
+            }
+
+            void Event_EventDataUpdated(CTNetTypes.EventDataResponse response)
+            {
+                Events.Add("EventDataUpdated");
+            }
+        }
+
+        [Fact]
+        public void AnEventRunReportsItsScoreAndMovesProgressAndRewards()
+        {
+            EventsTestScene.Boot();
+            EventsTestScene.BuildRun();
+            Event rings = EventsTestScene.Find(101);
+            Heard heard = new Heard();
+            HLEventDispatch.RegisterInterest("ShowEventCompleted", heard);
+            HLEventDispatch.RegisterInterest("OnEventCompleted", heard);
+
+            // The run is entered for the event; during it the first reward's threshold is passed.
+            EventsTestScene.Controller.StartEventRun(rings);
+            HLEventDispatch.GenerateEvent("StartRunning");
+            Assert.Same(rings, EventsTestScene.Controller.LastActiveEvent);
+            PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.RingsCollected, 600);
+            EngineHost.Step();
+            Assert.Equal(new[] { "ShowEventCompleted" }, heard.Events);
+            Assert.Equal(1, ServerDispatchEvents.Instance.GoalsReached);
+
+            // The run ends: the score goes with the run's transaction and the event moves on.
+            CTNetTypes.EventScoreReport report;
+            using (PlayerStateWriter writer = new PlayerStateWriter("End of Run"))
+            {
+                HLEventDispatch.GenerateEvent("EndRunning", writer, "Completed");
+                report = writer.EventScoreData;
+            }
+            Assert.Equal(101, report.EventId);
+            Assert.Equal(600, report.Score);
+            Assert.Equal(600, rings.Progress);
+            Assert.True(rings.IsProgressRewardAwarded(0));
+            Assert.False(rings.IsProgressRewardAwarded(1));
+            Assert.Contains(101, PlayerState.Instance.EnteredEvents);
+            Assert.Same(rings, EventsTestScene.Controller.EventRunEnded);
+            Assert.False(rings.Enrolled);
+            Assert.Equal(new[] { "ShowEventCompleted", "OnEventCompleted" }, heard.Events);
+            HLEventDispatch.UnregisterAllInterests(heard);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void ARunMovesThePlayerUpTheStandingsAndAnOlderServerBoardKeepsIt()
+        {
+            EventsTestScene.Boot();
+            EventsTestScene.BuildRun();
+            Event daily = EventsTestScene.Find(104);
+            int position, total;
+            daily.LocalPlayerRanking(out position, out total);
+            Assert.Equal(0, position);
+            Assert.Equal(3, total);
+
+            // 30 dashes places the player second, behind 40 and ahead of 25 and 12.
+            EventsTestScene.PlayRun(daily, PlayerStats.GenericStat.UsedDash, 30);
+            daily.LocalPlayerRanking(out position, out total);
+            Assert.Equal(2, position);
+            Assert.Equal(4, total);
+            Assert.Equal(30, daily.GetLocalPlayerScore());
+            Assert.Equal(1, daily.RankingChange());
+
+            // The server's board does not have the run yet: the player's own score stays.
+            Heard heard = new Heard();
+            HLEventDispatch.RegisterInterest("EventDataUpdated", heard);
+            EventsTestScene.Controller.DelayedRefreshEventData(104);
+            Assert.True(ServerTestScene.WaitFor(() => heard.Events.Count > 0));
+            HLEventDispatch.UnregisterAllInterests(heard);
+            daily.LocalPlayerRanking(out position, out total);
+            Assert.Equal(2, position);
+            Assert.Equal(30, daily.GetLocalPlayerScore());
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        /// <summary>
+        /// What the events show, one line each; a global event's total is left out, as it is not
+        /// kept but asked of the server again.
+        /// </summary>
+        static List<string> Describe()
+        {
+            List<Event> events = new List<Event>();
+            EventsTestScene.Controller.GetVisibleEvents(events);
+            return events.ConvertAll(e =>
+            {
+                string line = string.Join("|", e.EventId, e.Title, e.EventClassification, e.Cost, e.Def.Expiry.Ticks, e.Def.IsHiddenEvent, e.EventClassification == EventDefinition.Classification.Global ? 0 : e.Progress, e.HasFinished(), e.GetNumEntriesInLeaderboard());
+                for (int i = 0; i < e.GetNumProgressRewards(); i++)
+                {
+                    line += "|" + e.GetProgressReward(i).Threshold + ":" + e.GetProgressReward(i).ProductId + ":" + e.GetProgressReward(i).Quantity;
+                }
+                for (int i = 0; i < e.GetNumEntriesInLeaderboard(); i++)
+                {
+                    line += "|" + e.GetUserName(i) + ":" + e.GetUserScore(i);
+                }
+                return line;
+            });
+        }
+
+        [Fact]
+        public void EventsAreKeptAcrossStarts()
+        {
+            EventsTestScene.Boot();
+            EventsTestScene.BuildRun();
+            EventsTestScene.PlayRun(EventsTestScene.Find(104), PlayerStats.GenericStat.UsedDash, 30);
+            List<string> before = Describe();
+            HLPropertyList saved = new HLPropertyList();
+            HLEventDispatch.GenerateEvent("OnPropertyStoreSave", saved);
+
+            HLEventDispatch.GenerateEvent("OnPropertyStoreLoad", saved);
+            Assert.Equal(before, Describe());
+            Assert.Contains("104|Daily Dash|Daily|1|", before[3]);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        /// <summary>The pop-up overlay as loaded now: it is unloaded each time it hides.</summary>
+        static EventPopUp PopUp()
+        {
+            return (EventPopUp)GuiPageRegistry.Instance.GetGuiPageIfLoaded((int)OverlayPageIdentifier.event_pop_up);
+        }
+
+        [Fact]
+        public void HurryUpAndTimesUpPopUpsAsAnEventEnds()
+        {
+            EventsTestScene.Boot();
+            EventsTestScene.RegisterEventsMenu();
+            EventsTestScene.RegisterEventInfo();
+            EventsTestScene.RegisterPopUp();
+            EventsMenu menu = EventsTestScene.OpenPage<EventsMenu>(MenuPageIdentifier.events);
+            System.DateTime end = EventsTestScene.Find(104).Def.Expiry;
+
+            // Just inside the warning time, on the events page, the hurry-up pop-up shows.
+            HLTime.SetServerTime(end.AddSeconds(0.1 - EventsTestScene.Controller.EventHurryUpWarningTime));
+            EngineHost.Step();
+            Assert.True(EngineHost.RunUntil(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.event_pop_up), 1f));
+            EventPopUp popUp = PopUp();
+            Assert.True(EventsTestScene.Shows(popUp, "HurryUp"));
+            Assert.False(EventsTestScene.Shows(popUp, "TimesUp"));
+            Assert.True(EngineHost.RunUntil(() => PopUp() == null || PopUp().IsHidden, 10f));
+
+            // Once it has passed its end while its page is open, the times-up pop-up shows.
+            // (Opening the page inside the warning time shows the hurry-up again: it is let close.)
+            EventsTestScene.ShowInfo(menu, "Daily Dash");
+            Assert.True(EngineHost.RunUntil(() => PopUp() == null || PopUp().IsHidden, 10f));
+            HLTime.SetServerTime(end.AddSeconds(1));
+            EngineHost.Step();
+            Assert.True(EventsTestScene.Find(104).HasFinished());
+            Assert.True(EngineHost.RunUntil(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.event_pop_up), 5f));
+            Assert.True(EventsTestScene.Shows(PopUp(), "TimesUp"));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void LandingEventButtonCyclesItsContentAndOpensTheEvents()
+        {
+            EventsTestScene.Boot("LABEL_TIME_LEFT={0}h left");
+            EventsTestScene.RegisterEventsMenu();
+            Button button = null;
+            EngineHost.Build(() =>
+            {
+                GameObject go = new GameObject("EventsButton");
+                button = go.AddComponent<Button>();
+                EventButton eventButton = go.AddComponent<EventButton>();
+                eventButton.Index = -1;
+                OpenMenuPage open = go.AddComponent<OpenMenuPage>();
+                UITestScene.Set(open, "m_pageToOpen", MenuPageIdentifier.events);
+                button.onClick.AddListener(eventButton.OnClick);
+                button.onClick.AddListener(open.OpenPage);
+                go.SetActive(false);
+                EventsButtonContentHandler content = go.AddComponent<EventsButtonContentHandler>();
+                foreach (string part in new[] { "m_winRSR", "m_eventNameDetails", "m_eventTimerDetails" })
+                {
+                    GameObject child = new GameObject(part);
+                    child.transform.SetParent(go.transform, false);
+                    UITestScene.Set(content, part, child);
+                    if (part != "m_winRSR")
+                    {
+                        UITestScene.Set(content, part + "Text", child.AddComponent<Text>());
+                    }
+                }
+                UITestScene.Set(content, "m_scrollRect", go.AddComponent<ScrollRect>());
+            });
+            Event daily = EventsTestScene.Find(104);
+            EventInfo.SetEvent(EventsTestScene.Find(101));
+
+            // Win red star rings, then the name of the event ending soonest, then its time left.
+            button.gameObject.SetActive(true);
+            EngineHost.Step();
+            Assert.True(EventsTestScene.Shows(button, "m_winRSR"));
+            EngineHost.Run(3.5f);
+            Assert.True(EventsTestScene.Shows(button, "m_eventNameDetails"));
+            Assert.Equal("Daily Dash", EventsTestScene.Text(button, "m_eventNameDetails"));
+            Assert.True(EngineHost.RunUntil(() => EventsTestScene.Shows(button, "m_eventTimerDetails"), 15f));
+            EngineHost.Step();
+            Assert.Equal(daily.TimeStatus(), EventsTestScene.Text(button, "m_eventTimerDetails"));
+            EngineHost.Run(3.5f);
+            Assert.True(EventsTestScene.Shows(button, "m_winRSR"));
+
+            // Pressing it opens the events page with no event chosen.
+            button.onClick.Invoke();
+            EventsTestScene.WaitForPage<EventsMenu>();
+            Assert.Null(EventInfo.Event);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+    }
+}
