@@ -45,14 +45,12 @@ namespace Game.Tests
                 UITestScene.Set(ladder, "m_progressLadderItemList", levels);
                 new GameObject("Tracks").AddComponent<SonicDash.Track.TracksManager>();
                 Controller = new GameObject("Events").AddComponent<EventsController>();
-                GameObject server = new GameObject("Server");
-                server.AddComponent<ServerDispatch>();
-                server.AddComponent<ServerDispatchEvents>();
             });
             // Time scales are static: an earlier test may have left the game paused.
             TimeScaler.Pause = 1f;
             TimeScaler.Game = 1f;
             UITestScene.StartProfile(true);
+            ServerTestScene.StartDispatch(false);
             Dictionary<string, string> table = new Dictionary<string, string>();
             foreach (string line in strings)
             {

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using Lorsalio.Localisation;
 using UnityEngine;
@@ -170,7 +169,6 @@ namespace SonicDash.Events
 				else
 				{
 					evnt = new Event(definition);
-					m_events.Add(evnt);
 					m_numNewEvents++;
 				}
 				if (!string.IsNullOrEmpty(definition.BannerImage))
