@@ -194,6 +194,14 @@ namespace Game.Tests
             Assert.Same(rings, EventsTestScene.Controller.EventRunEnded);
             Assert.False(rings.Enrolled);
             Assert.Equal(new[] { "ShowEventCompleted", "OnEventCompleted" }, heard.Events);
+
+            // The score goes up with the run's transaction: the server's progress is the run's.
+            Assert.True(ServerTestScene.WaitFor(() => !PlayerStateManager.Instance.HasTransactionsPending));
+            HLEventDispatch.RegisterInterest("EventDataUpdated", heard);
+            EventsTestScene.Controller.DelayedRefreshEventData(101);
+            Assert.True(ServerTestScene.WaitFor(() => heard.Events.Contains("EventDataUpdated")));
+            Assert.Equal(600, rings.Progress);
+            Assert.Equal("GoldRing", rings.LatestReward);
             HLEventDispatch.UnregisterAllInterests(heard);
             Assert.Empty(EngineHost.Exceptions);
         }
@@ -217,14 +225,18 @@ namespace Game.Tests
             Assert.Equal(30, daily.GetLocalPlayerScore());
             Assert.Equal(1, daily.RankingChange());
 
-            // The server's board does not have the run yet: the player's own score stays.
-            Heard heard = new Heard();
-            HLEventDispatch.RegisterInterest("EventDataUpdated", heard);
-            EventsTestScene.Controller.DelayedRefreshEventData(104);
-            Assert.True(ServerTestScene.WaitFor(() => heard.Events.Count > 0));
-            HLEventDispatch.UnregisterAllInterests(heard);
+            // A board from the server that does not have the run yet keeps the player's own score.
+            CTNetTypes.EventLeaderboardEntry[] older = new CTNetTypes.EventLeaderboardEntry[3];
+            string[] names = { "Runner E", "Runner F", "Runner G" };
+            long[] scores = { 40, 25, 12 };
+            for (int i = 0; i < 3; i++)
+            {
+                older[i] = new CTNetTypes.EventLeaderboardEntry { PlayerId = -(i + 1), Name = names[i], Score = scores[i] };
+            }
+            daily.SetLeaderboard(older, 0, false);
             daily.LocalPlayerRanking(out position, out total);
             Assert.Equal(2, position);
+            Assert.Equal(4, total);
             Assert.Equal(30, daily.GetLocalPlayerScore());
             Assert.Empty(EngineHost.Exceptions);
         }
