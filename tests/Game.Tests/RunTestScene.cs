@@ -295,8 +295,43 @@ namespace Game.Tests
             Set(animation, "m_animator", new List<Animator> { go.GetComponent<Animator>() });
             Set(character, "m_animationController", animation);
             Set(character, "m_MainTrackMovementController", new MainTrackMovementController());
-            EngineHost.RegisterResource("Characters/" + CharacterDefines.GetProductName(type) + "/" + CharacterDefines.GetSceneName(type), go);
+            string path = "Characters/" + CharacterDefines.GetProductName(type) + "/" + CharacterDefines.GetSceneName(type);
+            EngineHost.RegisterResource(path, go);
+            EngineHost.RegisterResource(path + "_SideRunner", go);
             return go;
+        }
+
+        /// <summary>Puts these runners in the profile's team slots (left, middle, right).</summary>
+        public static void SetTeam(params CharacterDefines.Type[] slots)
+        {
+            foreach (CharacterDefines.Type type in slots)
+            {
+                if (type != CharacterDefines.Type.None && type != CharacterDefines.Type.Sonic)
+                {
+                    CharacterPrefab(type);
+                }
+            }
+            using (PlayerStateWriter writer = new PlayerStateWriter("Test team"))
+            {
+                writer.PlayerState.SetCharacterSlots(slots);
+            }
+        }
+
+        /// <summary>
+        /// Call inside EngineHost.Build after Build: a junction comes every few seconds, a straight
+        /// segment and a split fork whose side lanes lead into the tunnel, and a tunnel exit section.
+        /// </summary>
+        public static void AddJunction(float secondsBetween)
+        {
+            TemplateSegment fork = Segment("Junction-1", TrackSegment.Type.ForkSplit, TrackPiece.Type.Straight);
+            Set(fork, "m_goingToTunnels", new[] { true, false, true });
+            EngineHost.RegisterResource("Track/Junctions/Junction", Section("Junction", 1f, 10f, Segment("Junction-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight), fork));
+            TemplateSection exit = PlainSection("Exit");
+            Set(exit, "m_isTunnelExit", true);
+            EngineHost.RegisterResource("Track/Main/Exit", exit);
+            TracksManager tracks = Root.GetComponentInChildren<TracksManager>();
+            Set(tracks, "m_minTimeBeforeJuntcions", secondsBetween);
+            Set(tracks, "m_maxTimeBeforeJuntcions", secondsBetween);
         }
 
         static CharacterDefaultParameters BuildParameters(GameObject parent)
@@ -581,9 +616,19 @@ namespace Game.Tests
         /// <summary>Leaves no page of this scene on the page systems, which outlive it.</summary>
         public static void ClosePages()
         {
-            MenuSystem.Instance.CloseAllPages();
-            DialogSystem.Instance.CloseAllPages();
-            EngineHost.Step();
+            for (int frame = 0; frame < 600 && !(MenuSystem.Instance.CurrentState == PageStackSystem<MenuPage>.State.Empty && DialogSystem.Instance.CurrentState == PageStackSystem<DialogPage>.State.Empty); frame++)
+            {
+                // A page still opening or closing is let finish first.
+                if (MenuSystem.Instance.IsOpen)
+                {
+                    MenuSystem.Instance.CloseAllPages();
+                }
+                if (DialogSystem.Instance.IsOpen)
+                {
+                    DialogSystem.Instance.CloseAllPages();
+                }
+                EngineHost.Step();
+            }
         }
 
         /// <summary>A second tap: the screen reports a tap count of two.</summary>

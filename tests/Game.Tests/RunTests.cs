@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using SonicDash;
 using SonicDash.Cameras;
+using SonicDash.Constants;
 using SonicDash.Gameplay;
 using SonicDash.Objects;
 using SonicDash.Player;
@@ -92,7 +93,7 @@ namespace Game.Tests
             Assert.Equal(0f, runner.transform.position.y, 2);
             Assert.Empty(EngineHost.Exceptions);
         }
-    
+
 
         [Fact]
         public void TrackStreamsSectionsByDifficultyThroughATunnelAndChangesZone()
@@ -132,7 +133,7 @@ namespace Game.Tests
             Assert.Equal(0f, main.m_segments[0].transform.position.z, 2);
             Assert.Empty(EngineHost.Exceptions);
         }
-    
+
 
         [Fact]
         public void CollectsRingsAndOrbsAndBanksTheRingsAtTheEnd()
@@ -156,7 +157,7 @@ namespace Game.Tests
             Assert.Equal(0, Scoring.Instance.CurrentHeldRings);
             Assert.Empty(EngineHost.Exceptions);
         }
-    
+
 
         [Fact]
         public void PowerUpsGiveTheirModesAndARedStarRing()
@@ -185,7 +186,7 @@ namespace Game.Tests
             Assert.False(runner.IsInScoreDoublerMode());
             Assert.Empty(EngineHost.Exceptions);
         }
-    
+
 
         [Fact]
         public void DashpadsSpeedUpAndASpringLaunchesOntoTheRails()
@@ -207,7 +208,7 @@ namespace Game.Tests
             Assert.True(EngineHost.RunUntil(() => runner.CurrentTrack.TrackType == Track.Type.Main && !runner.isInAir(), 10f));
             Assert.Empty(EngineHost.Exceptions);
         }
-    
+
 
         [Fact]
         public void TheEnerbeamCarriesTheRunnerHighAboveTheTrackAndDropsItBack()
@@ -224,7 +225,7 @@ namespace Game.Tests
             Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.UsedEnerbeam_Run));
             Assert.Empty(EngineHost.Exceptions);
         }
-    
+
 
         [Fact]
         public void OrbsFillTheDashMeterADoubleTapDashesAndTheDashEndsOffTheGaps()
@@ -251,7 +252,7 @@ namespace Game.Tests
             Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.UsedDash_Run));
             Assert.Empty(EngineHost.Exceptions);
         }
-    
+
 
         [Fact]
         public void SoftHitsDropRingsOrBreakTheShieldAndAHardHitKillsToTheReviveChoice()
@@ -295,7 +296,7 @@ namespace Game.Tests
             Assert.False(runner.IsAlive);
             Assert.Empty(EngineHost.Exceptions);
         }
-    
+
 
         [Fact]
         public void PausingStopsTheRunResumingCountsDownAndQuittingEndsIt()
@@ -328,7 +329,7 @@ namespace Game.Tests
             Assert.True(EngineHost.RunUntil(() => Time.timeScale == 1f, 2f));
             Assert.Empty(EngineHost.Exceptions);
         }
-    
+
 
         [Fact]
         public void ASlowDownCheckpointStopsTimeUntilTheAskedSwipeAndForcesTheMove()
@@ -350,6 +351,41 @@ namespace Game.Tests
             Assert.Equal(1f, TimeScaler.Game);
             Assert.True(EngineHost.RunUntil(() => runner.MainTrackMovementController.IsJumping, 0.5f));
             Assert.True(runner.transform.position.z > z);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void AtAJunctionThePickedRunnerTakesTheMiddleInTheNextZone()
+        {
+            EngineHost.Build(() => { RunTestScene.Build(); RunTestScene.AddJunction(2f); });
+            RunTestScene.Boot();
+            RunTestScene.SetTeam(CharacterDefines.Type.Tails, CharacterDefines.Type.Sonic, CharacterDefines.Type.Knuckles);
+            RunTestScene.StartRun();
+            Character sonic = RunTestScene.Runner;
+            Assert.Equal(CharacterDefines.Type.Sonic, sonic.GetCharacterType());
+            string zone = TrackResourcesManager.Instance.CurrentZoneID;
+
+            // The left lane of the fork leads into the tunnel, where the team spreads out to be picked from.
+            RunTestScene.Swipe(Vector2.left);
+            Assert.True(EngineHost.RunUntil(() => Team.Instance.TeamSwapState == Team.SwapState.Selecting, 15f));
+            Team.SwitchCharacter(TrackPiece.Lane.Right);
+            // The swap animation's freeze frame, then its end, as their animation events report them.
+            EngineHost.Run(0.5f);
+            Team.Instance.FreezeGame();
+            Assert.True(EngineHost.RunUntil(() => Team.Instance.TeamSwapState == Team.SwapState.None, 10f));
+            Team.Instance.FinishedTransitionAnim();
+
+            Character knuckles = RunTestScene.Runner;
+            Assert.Equal(CharacterDefines.Type.Knuckles, Team.Instance.CurrentCharacterType);
+            Assert.Equal(CharacterDefines.Type.Knuckles, knuckles.GetCharacterType());
+            Assert.NotEqual(zone, TrackResourcesManager.Instance.CurrentZoneID);
+            Assert.True(knuckles.EnableInput);
+            Assert.True(sonic.Hibernate);
+            float z = knuckles.transform.position.z;
+            EngineHost.Run(1f);
+            Assert.Equal(TrackPiece.Lane.Middle, knuckles.CurrentLane);
+            Assert.True(knuckles.transform.position.z > z + 5f);
+            Assert.Equal(0f, knuckles.transform.position.x, 2);
             Assert.Empty(EngineHost.Exceptions);
         }
     }
