@@ -318,6 +318,49 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Call inside EngineHost.Build after Build: the boss scene a boss event loads, Eggman with
+        /// a hand that fires interactable mines onto the spots of his track section (a spot in the
+        /// middle lane of its first segment). His animator's "Fire" state releases a mine as it is left.
+        /// </summary>
+        public static void AddBoss()
+        {
+            TemplateSegment spots = Segment("Boss-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            Set(AddObject<BossMine>(spots, "Spot", TrackPiece.Lane.Middle, 5f), "m_type", BossMine.MineType.Interactable);
+            EngineHost.RegisterResource("Track/Boss/Mines", Section("Boss", 1f, 10f, spots, Segment("Boss-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight)));
+            GameObject mine = EngineHost.CreatePrefab("Boss mine");
+            mine.AddComponent<SphereCollider>().isTrigger = true;
+            BossInteractableMineController mineController = mine.AddComponent<BossInteractableMineController>();
+            Set(mineController, "m_renderableGameObject", Child(mine, "Renderable"));
+            Set(mineController, "m_returnSpeed", 60f);
+            EngineHost.RegisterScene("s_eggmanBoss", () =>
+            {
+                GameObject boss = new GameObject("Eggman");
+                boss.tag = "Boss";
+                boss.AddComponent<Rigidbody>().isKinematic = true;
+                Animator animator = boss.AddComponent<Animator>();
+                animator.AddStateBehaviour("Fire", ScriptableObject.CreateInstance<SMBMineFiring>());
+                Set(boss.AddComponent<BossEggmanAnimationController>(), "m_animator", animator);
+                boss.AddComponent<BossEggmanEffectsController>();
+                boss.AddComponent<BossMovementController>();
+                BossEggmanWeaponController weapon = boss.AddComponent<BossEggmanWeaponController>();
+                Set(weapon, "m_interactableMineObjectPrefab", mineController);
+                Set(weapon, "m_permanentMineObjectPrefab", mineController);
+                Set(weapon, "m_mineEmittingBone", Child(boss, "Hand", new Vector3(0f, 2f, 0f)));
+                Set(weapon, "m_rotationCurve", Line(1f, 0f, 1f));
+                Set(weapon, "m_rotationCurve2", Line(1f, 0f, 1f));
+                // Mines are primed 20 to 30 units ahead: within reach of the track laid ahead.
+                Set(weapon, "m_firingDuration", 0.5f);
+                Set(weapon, "m_fallToGroundDuration", 0.25f);
+                Set(weapon, "m_timeToDodgeMine", 0.5f);
+                Set(weapon, "m_stagingPauseDuration", 0.25f);
+                Set(weapon, "m_invalidTimeToDodgeMine", 0.5f);
+                Set(boss.AddComponent<BossEggmanBehaviour>(), "m_introInitialPause", 0.5f);
+                Set(boss.AddComponent<TrackGeneratorTemplates>(), "m_subFolder", "Boss/");
+                boss.AddComponent<BossController>();
+            });
+        }
+
+        /// <summary>
         /// Call inside EngineHost.Build after Build: a junction comes every few seconds, a straight
         /// segment and a split fork whose side lanes lead into the tunnel, and a tunnel exit section.
         /// </summary>
@@ -485,6 +528,8 @@ namespace Game.Tests
                 Pool("SlowdownCheckpoint", PooledObject<SlowdownCheckpoint>("SlowdownCheckpoint")),
                 Pool("RewindCheckpoint", PooledObject<RewindCheckpoint>("RewindCheckpoint")),
                 Pool("OverlayTrigger", PooledObject<OverlayTrigger>("OverlayTrigger")),
+                Pool("BossMine", PooledObject<BossMine>("BossMine")),
+                Pool("EnemyBee", PooledObject<Enemy>("EnemyBee")),
             };
             foreach (PowerUp.Type type in Enum.GetValues(typeof(PowerUp.Type)))
             {
@@ -602,9 +647,9 @@ namespace Game.Tests
         /// Starts a free run from the landing page as the play button does; the swipe animation's
         /// end is reported as its animation event would.
         /// </summary>
-        public static void StartRun()
+        public static void StartRun(SonicDash.Events.Event runEvent = null)
         {
-            GameFlow.Instance.GameStartSelected(RunType.FreeRun);
+            GameFlow.Instance.GameStartSelected(runEvent != null ? RunType.Event : RunType.FreeRun, runEvent);
             EngineHost.Step();
             GameFlow.Instance.OnGameSwipeComplete();
             if (!EngineHost.RunUntil(() => GameFlow.Instance.RunInProgress, 10f))

@@ -388,5 +388,36 @@ namespace Game.Tests
             Assert.Equal(0f, knuckles.transform.position.x, 2);
             Assert.Empty(EngineHost.Exceptions);
         }
+
+        [Fact]
+        public void ABossEventLoadsEggmanWhoseMinesTheRunnerKnocksBackIntoHim()
+        {
+            EngineHost.Build(() => { RunTestScene.Build(); RunTestScene.AddBoss(); });
+            RunTestScene.Boot();
+            SonicDash.Events.EventDefinition bossEvent = new SonicDash.Events.EventDefinition();
+            RunTestScene.Set(bossEvent, "m_specialBoss", "Eggman");
+            RunTestScene.StartRun(new SonicDash.Events.Event(bossEvent));
+            Character runner = RunTestScene.Runner;
+            Assert.True(SonicDash.Boss.BossLoader.Instance.IsBossLoaded());
+            SonicDash.Boss.BossController boss = SonicDash.Boss.BossLoader.Instance.CurrentBoss;
+            Animator animator = boss.GetComponent<Animator>();
+
+            // Once a mine spot is in reach the boss may fire; leaving the animator's fire state lets the mine go.
+            Assert.True(EngineHost.RunUntil(() => animator.GetBool("CanFire"), 10f));
+            animator.Play("Fire");
+            animator.Play("Idle");
+            SonicDash.Boss.BossMineController mine = SonicDash.Boss.BossLoader.Instance.ProjectilesHolder.GetComponentInChildren<SonicDash.Boss.BossMineController>();
+            Assert.NotNull(mine);
+            Assert.True(EngineHost.RunUntil(() => mine.GetComponent<Collider>().enabled, 5f));
+            Assert.Equal(TrackPiece.Lane.Middle, mine.Lane);
+
+            // Rolling into the landed mine sends it back into the boss.
+            RunTestScene.Swipe(Vector2.down);
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.BossHit_Run) == 1, 5f));
+            Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.EggmanHit_Run));
+            Assert.True(Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.BossMine) > 0);
+            Assert.True(runner.IsAlive);
+            Assert.Empty(EngineHost.Exceptions);
+        }
     }
 }
