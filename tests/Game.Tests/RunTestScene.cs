@@ -295,8 +295,86 @@ namespace Game.Tests
             Set(animation, "m_animator", new List<Animator> { go.GetComponent<Animator>() });
             Set(character, "m_animationController", animation);
             Set(character, "m_MainTrackMovementController", new MainTrackMovementController());
-            EngineHost.RegisterResource("Characters/" + CharacterDefines.GetProductName(type) + "/" + CharacterDefines.GetSceneName(type), go);
+            string path = "Characters/" + CharacterDefines.GetProductName(type) + "/" + CharacterDefines.GetSceneName(type);
+            EngineHost.RegisterResource(path, go);
+            EngineHost.RegisterResource(path + "_SideRunner", go);
             return go;
+        }
+
+        /// <summary>Puts these runners in the profile's team slots (left, middle, right).</summary>
+        public static void SetTeam(params CharacterDefines.Type[] slots)
+        {
+            foreach (CharacterDefines.Type type in slots)
+            {
+                if (type != CharacterDefines.Type.None && type != CharacterDefines.Type.Sonic)
+                {
+                    CharacterPrefab(type);
+                }
+            }
+            using (PlayerStateWriter writer = new PlayerStateWriter("Test team"))
+            {
+                writer.PlayerState.SetCharacterSlots(slots);
+            }
+        }
+
+        /// <summary>
+        /// Call inside EngineHost.Build after Build: the boss scene a boss event loads, Eggman with
+        /// a hand that fires interactable mines onto the spots of his track section (a spot in the
+        /// middle lane of its first segment). His animator's "Fire" state releases a mine as it is left.
+        /// </summary>
+        public static void AddBoss()
+        {
+            TemplateSegment spots = Segment("Boss-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            Set(AddObject<BossMine>(spots, "Spot", TrackPiece.Lane.Middle, 5f), "m_type", BossMine.MineType.Interactable);
+            EngineHost.RegisterResource("Track/Boss/Mines", Section("Boss", 1f, 10f, spots, Segment("Boss-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight)));
+            GameObject mine = EngineHost.CreatePrefab("Boss mine");
+            mine.AddComponent<SphereCollider>().isTrigger = true;
+            BossInteractableMineController mineController = mine.AddComponent<BossInteractableMineController>();
+            Set(mineController, "m_renderableGameObject", Child(mine, "Renderable"));
+            Set(mineController, "m_returnSpeed", 60f);
+            EngineHost.RegisterScene("s_eggmanBoss", () =>
+            {
+                GameObject boss = new GameObject("Eggman");
+                boss.tag = "Boss";
+                boss.AddComponent<Rigidbody>().isKinematic = true;
+                Animator animator = boss.AddComponent<Animator>();
+                animator.AddStateBehaviour("Fire", ScriptableObject.CreateInstance<SMBMineFiring>());
+                Set(boss.AddComponent<BossEggmanAnimationController>(), "m_animator", animator);
+                boss.AddComponent<BossEggmanEffectsController>();
+                boss.AddComponent<BossMovementController>();
+                BossEggmanWeaponController weapon = boss.AddComponent<BossEggmanWeaponController>();
+                Set(weapon, "m_interactableMineObjectPrefab", mineController);
+                Set(weapon, "m_permanentMineObjectPrefab", mineController);
+                Set(weapon, "m_mineEmittingBone", Child(boss, "Hand", new Vector3(0f, 2f, 0f)));
+                Set(weapon, "m_rotationCurve", Line(1f, 0f, 1f));
+                Set(weapon, "m_rotationCurve2", Line(1f, 0f, 1f));
+                // Mines are primed 20 to 30 units ahead: within reach of the track laid ahead.
+                Set(weapon, "m_firingDuration", 0.5f);
+                Set(weapon, "m_fallToGroundDuration", 0.25f);
+                Set(weapon, "m_timeToDodgeMine", 0.5f);
+                Set(weapon, "m_stagingPauseDuration", 0.25f);
+                Set(weapon, "m_invalidTimeToDodgeMine", 0.5f);
+                Set(boss.AddComponent<BossEggmanBehaviour>(), "m_introInitialPause", 0.5f);
+                Set(boss.AddComponent<TrackGeneratorTemplates>(), "m_subFolder", "Boss/");
+                boss.AddComponent<BossController>();
+            });
+        }
+
+        /// <summary>
+        /// Call inside EngineHost.Build after Build: a junction comes every few seconds, a straight
+        /// segment and a split fork whose side lanes lead into the tunnel, and a tunnel exit section.
+        /// </summary>
+        public static void AddJunction(float secondsBetween)
+        {
+            TemplateSegment fork = Segment("Junction-1", TrackSegment.Type.ForkSplit, TrackPiece.Type.Straight);
+            Set(fork, "m_goingToTunnels", new[] { true, false, true });
+            EngineHost.RegisterResource("Track/Junctions/Junction", Section("Junction", 1f, 10f, Segment("Junction-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight), fork));
+            TemplateSection exit = PlainSection("Exit");
+            Set(exit, "m_isTunnelExit", true);
+            EngineHost.RegisterResource("Track/Main/Exit", exit);
+            TracksManager tracks = Root.GetComponentInChildren<TracksManager>();
+            Set(tracks, "m_minTimeBeforeJuntcions", secondsBetween);
+            Set(tracks, "m_maxTimeBeforeJuntcions", secondsBetween);
         }
 
         static CharacterDefaultParameters BuildParameters(GameObject parent)
@@ -450,6 +528,8 @@ namespace Game.Tests
                 Pool("SlowdownCheckpoint", PooledObject<SlowdownCheckpoint>("SlowdownCheckpoint")),
                 Pool("RewindCheckpoint", PooledObject<RewindCheckpoint>("RewindCheckpoint")),
                 Pool("OverlayTrigger", PooledObject<OverlayTrigger>("OverlayTrigger")),
+                Pool("BossMine", PooledObject<BossMine>("BossMine")),
+                Pool("EnemyBee", PooledObject<Enemy>("EnemyBee")),
             };
             foreach (PowerUp.Type type in Enum.GetValues(typeof(PowerUp.Type)))
             {
@@ -567,9 +647,9 @@ namespace Game.Tests
         /// Starts a free run from the landing page as the play button does; the swipe animation's
         /// end is reported as its animation event would.
         /// </summary>
-        public static void StartRun()
+        public static void StartRun(SonicDash.Events.Event runEvent = null)
         {
-            GameFlow.Instance.GameStartSelected(RunType.FreeRun);
+            GameFlow.Instance.GameStartSelected(runEvent != null ? RunType.Event : RunType.FreeRun, runEvent);
             EngineHost.Step();
             GameFlow.Instance.OnGameSwipeComplete();
             if (!EngineHost.RunUntil(() => GameFlow.Instance.RunInProgress, 10f))
@@ -581,9 +661,19 @@ namespace Game.Tests
         /// <summary>Leaves no page of this scene on the page systems, which outlive it.</summary>
         public static void ClosePages()
         {
-            MenuSystem.Instance.CloseAllPages();
-            DialogSystem.Instance.CloseAllPages();
-            EngineHost.Step();
+            for (int frame = 0; frame < 600 && !(MenuSystem.Instance.CurrentState == PageStackSystem<MenuPage>.State.Empty && DialogSystem.Instance.CurrentState == PageStackSystem<DialogPage>.State.Empty); frame++)
+            {
+                // A page still opening or closing is let finish first.
+                if (MenuSystem.Instance.IsOpen)
+                {
+                    MenuSystem.Instance.CloseAllPages();
+                }
+                if (DialogSystem.Instance.IsOpen)
+                {
+                    DialogSystem.Instance.CloseAllPages();
+                }
+                EngineHost.Step();
+            }
         }
 
         /// <summary>A second tap: the screen reports a tap count of two.</summary>
