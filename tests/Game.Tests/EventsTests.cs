@@ -297,12 +297,17 @@ namespace Game.Tests
             System.DateTime end = EventsTestScene.Find(104).Def.Expiry;
 
             // Just inside the warning time, on the events page, the hurry-up pop-up shows.
-            HLTime.SetServerTime(end.AddSeconds(0.1 - EventsTestScene.Controller.EventHurryUpWarningTime));
-            EngineHost.Step();
-            Assert.True(EngineHost.RunUntil(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.event_pop_up), 1f));
+            // The clock is set again each frame: the window is a quarter second of real time.
+            Assert.True(EngineHost.RunUntil(() =>
+            {
+                HLTime.SetServerTime(end.AddSeconds(0.1 - EventsTestScene.Controller.EventHurryUpWarningTime));
+                return OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.event_pop_up);
+            }, 1f));
             EventPopUp popUp = PopUp();
             Assert.True(EventsTestScene.Shows(popUp, "HurryUp"));
             Assert.False(EventsTestScene.Shows(popUp, "TimesUp"));
+            // Past the window the pop-up is not shown again, and closes itself.
+            HLTime.SetServerTime(end.AddSeconds(1 - EventsTestScene.Controller.EventHurryUpWarningTime));
             Assert.True(EngineHost.RunUntil(() => PopUp() == null || PopUp().IsHidden, 10f));
 
             // Once it has passed its end while its page is open, the times-up pop-up shows.

@@ -60,7 +60,7 @@ namespace Game.Tests
         /// are emptied, and objects a class keeps of itself for the whole app (the page systems)
         /// are made anew in place.
         /// </summary>
-        static void ResetGameStatics()
+        protected static void ResetGameStatics()
         {
             foreach (KeyValuePair<FieldInfo, object> fresh in s_fresh)
             {
