@@ -84,8 +84,6 @@ namespace SonicDash.UI
                     break;
                 case 2:
                     {
-                        // m_waitingTime is never reset here or in AddFriendCode, so a second
-                        // request starts with the time already used up.
                         m_waitingTime += Time.deltaTime;
 
                         if (DialogSystem.Instance.CurrentState == PageStackSystem<DialogPage>.State.Open &&
@@ -136,7 +134,7 @@ namespace SonicDash.UI
                                     displayProperties.m_positiveButtonLabelID = LanguageStringIdentifier.ACTION_OK;
                                     displayProperties.m_negativeButtonEnabled = false;
                                     displayProperties.m_closeButtonEnabled = false;
-                                    DialogGeneralInformationHelper.OpenDialogGeneralInformation(displayProperties);
+                                    DialogGeneralInformationHelper.OpenDialogGeneralInformation(displayProperties, true);
                                 }
 
                                 m_status = 0;
@@ -161,6 +159,7 @@ namespace SonicDash.UI
                 // Resets the result so that a reply left from an earlier request can't end this
                 // wait early.
                 m_result = -1;
+                m_waitingTime = 0f;
             }
         }
 
