@@ -393,7 +393,11 @@ namespace GameServer
                     int eventId = (int)eventScore["eventId"];
                     long progress;
                     me.EventProgress.TryGetValue(eventId, out progress);
+                    JsonObject e = FindEvent(eventId);
+                    bool global = e != null && (int)e["classification"] == 2;
+                    long before = global ? GlobalProgress(e) : progress;
                     me.EventProgress[eventId] = progress + (long)eventScore["score"];
+                    PostProgressRewards(e, before, global ? GlobalProgress(e) : me.EventProgress[eventId], global ? m_players.Values.Where(p => p.EventProgress.ContainsKey(eventId)) : new[] { me });
                 }
                 JsonObject claim = t["messageClaim"] as JsonObject;
                 if (claim != null)
@@ -722,9 +726,8 @@ namespace GameServer
             }
             long progress;
             me.EventProgress.TryGetValue(eventId, out progress);
-            long global = (e["globalBase"] != null ? (long)e["globalBase"] : 0L) + m_players.Values.Sum(p => p.EventProgress.TryGetValue(eventId, out long v) ? v : 0L);
             JsonObject answer = Status(OK).With("eventId", eventId).With("progress", (int)progress)
-                .With("globalProgress", global).With("globalVelocity", e["globalVelocity"] != null ? (long)e["globalVelocity"] : 0L)
+                .With("globalProgress", GlobalProgress(e)).With("globalVelocity", e["globalVelocity"] != null ? (long)e["globalVelocity"] : 0L)
                 .With("playerRank", me.Rank).With("rankUpThreshold", rankUpThreshold).With("eventClosed", closed);
             string reward = LatestReward(e, progress);
             if (reward != null)
@@ -748,6 +751,34 @@ namespace GameServer
                 }).ToArray());
             }
             return answer;
+        }
+
+        /// <summary>A global event's total: the data file's base and what every player has put in.</summary>
+        long GlobalProgress(JsonObject e)
+        {
+            int eventId = (int)e["eventId"];
+            return (e["globalBase"] != null ? (long)e["globalBase"] : 0L) + m_players.Values.Sum(p => p.EventProgress.TryGetValue(eventId, out long v) ? v : 0L);
+        }
+
+        /// <summary>
+        /// Each progress reward whose threshold the progress has just passed goes to the players'
+        /// inboxes as a gift, typed as the game reads it: EventRewardProgress (3) plus the event id
+        /// times 16, the caption the event's title as plain text (flag IsLocalised).
+        /// </summary>
+        void PostProgressRewards(JsonObject e, long before, long after, IEnumerable<Player> players)
+        {
+            JsonArray rewards = e?["progressRewards"] as JsonArray;
+            if (rewards == null)
+            {
+                return;
+            }
+            foreach (JsonNode r in rewards.Where(r => before < (long)r["threshold"] && (long)r["threshold"] <= after))
+            {
+                foreach (Player p in players.ToList())
+                {
+                    AddMessage(p.Id, 0, (int)e["eventId"] * 16 + 3, (string)e["title"], "", (string)r["productId"], (int)r["quantity"]).Flags = 1;
+                }
+            }
         }
 
         static string LatestReward(JsonObject e, long progress)

@@ -34,7 +34,9 @@ namespace Game.Tests
                 managers.AddComponent<TicketManager>();
                 managers.AddComponent<SonicDash.Vip.VipManager>();
                 managers.AddComponent<SonicDash.Inventory.PrizeManager>();
+                managers.AddComponent<SonicDash.Inventory.InboxManager>();
                 managers.AddComponent<Vendor>();
+                ProfileTestScene.Product(managers, "GoldRing", VendorProduct.ProductCategory.GoldRing, "GoldRings", 1, VendorProduct.ProductCost.Type.GoldRings, 0);
                 managers.AddComponent<SonicDash.Player.Team>();
                 ProgressLadderManager ladder = managers.AddComponent<ProgressLadderManager>();
                 List<ProgressLadderItem> levels = new List<ProgressLadderItem>();

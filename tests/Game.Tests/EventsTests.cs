@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using SonicDash;
 using SonicDash.Events;
+using SonicDash.Inventory;
 using SonicDash.UI;
 using SonicDash.UI.Content;
 using UnityEngine;
@@ -202,6 +203,14 @@ namespace Game.Tests
             Assert.True(ServerTestScene.WaitFor(() => heard.Events.Contains("EventDataUpdated")));
             Assert.Equal(600, rings.Progress);
             Assert.Equal("GoldRing", rings.LatestReward);
+
+            // The reward reached comes as the server's gift, found at the next keep-alive; claimed, it pays.
+            EngineHost.Run(ServerDispatch.KeepAliveInterval);
+            Assert.True(ServerTestScene.WaitFor(() => InboxManager.Instance.NumItems == 1));
+            Assert.Equal(101, ServerDispatchMessages.Messages[0].EventId);
+            int before = PlayerState.Instance.Rings;
+            InboxManager.Instance.ClaimPrize(InboxManager.Instance.GetItem(0));
+            Assert.Equal(before + 250, PlayerState.Instance.Rings);
             HLEventDispatch.UnregisterAllInterests(heard);
             Assert.Empty(EngineHost.Exceptions);
         }
