@@ -176,6 +176,14 @@ namespace Game.Tests
             return go;
         }
 
+        /// <summary>An enemy prefab: a trigger box with a model whose animator marks where it is smashed.</summary>
+        static GameObject EnemyPrefab(string name)
+        {
+            GameObject go = PooledObject<Enemy>(name);
+            Child(go, "Model").AddComponent<Animator>();
+            return go;
+        }
+
         /// <summary>A vendor product giving one item for one price.</summary>
         static void Product(GameObject vendor, string id, VendorProduct.ProductCategory category, string item, int quantity, VendorProduct.ProductCost.Type costType, int cost)
         {
@@ -318,6 +326,38 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Call inside EngineHost.Build after Build: this character gets the dash attack, the
+        /// magnetizer and the unbreakable combo; Knuckles' slam and Shadow's sweep get their effect
+        /// pools, the sweep a shot that runs along its lane at 40 units a second.
+        /// </summary>
+        public static void AddAbilities(CharacterDefines.Type character)
+        {
+            GameObject gameplay = Root.transform.Find("Gameplay").gameObject;
+            Set(gameplay.GetComponent<DashAttackController>(), "m_characterSetups", new[] { new DashAttackController.DashAttackCharacterSetup { m_character = character } });
+            Set(gameplay.GetComponent<Magnetizer>(), "m_characterSetups", new[] { new Magnetizer.MagnetizerCharacterSetup { m_character = character } });
+            Set(gameplay.GetComponent<UnbreakableComboController>(), "m_characterSetups", new[] { new UnbreakableComboController.UnbreakableComboCharacterSetup { m_character = character } });
+
+            GameObject shot = EngineHost.CreatePrefab("Sweep");
+            shot.AddComponent<Rigidbody>().isKinematic = true;
+            shot.AddComponent<BoxCollider>().isTrigger = true;
+            Set(shot.AddComponent<SpeedDescriptor>(), "m_speeds", new[] { new SpeedDescriptor.SpeedHolder { m_ProgressCurve = Line(1f, 0f, 1f), m_minSpeed = 40f, m_MaxSpeed = 40f, m_Duration = 1000f } });
+            shot.AddComponent<TrackMovable>();
+            ShadowAttack attack = shot.AddComponent<ShadowAttack>();
+            Set(attack, "m_attack", Child(shot, "Attack"));
+            Set(attack, "m_attackFade", Child(shot, "Fade"));
+            Set(attack, "m_attackExplosion", Child(shot, "Explosion"));
+            GameObject abilities = Child(Root, "Abilities");
+            Set(abilities.AddComponent<nwPrefabPool>(), "m_poolProperties", new List<nwPrefabPool.PoolProperties>
+            {
+                Pool("smash_enemy", EngineHost.CreatePrefab("Smash")),
+                Pool("WaveMineExplosion_PFX", EngineHost.CreatePrefab("Blast")),
+                Pool("ShadowMineSweepAttack", shot),
+            });
+            abilities.AddComponent<KnucklesSmashController>();
+            abilities.AddComponent<ShadowMineSweepController>();
+        }
+
+        /// <summary>
         /// Call inside EngineHost.Build after Build: the boss scene a boss event loads, Eggman with
         /// a hand that fires interactable mines onto the spots of his track section (a spot in the
         /// middle lane of its first segment). His animator's "Fire" state releases a mine as it is left.
@@ -440,8 +480,10 @@ namespace Game.Tests
 
             TemplateSection start = Section("Start", 1f, 10f, Segment("Start-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight), Segment("Start-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
             TemplateSection tunnelSection = Section("Tunnel", 1f, 10f, Segment("Tunnel-0", TrackSegment.Type.Tunnel, TrackPiece.Type.Tunnel), Segment("Tunnel-1", TrackSegment.Type.Tunnel, TrackPiece.Type.Tunnel));
-            // The generation difficulty is shared by all generators and outlives a scene.
+            // The generation difficulty is shared by all generators and outlives a scene; so does
+            // the list of spawned enemies.
             TrackGenerator.ChangeDifficulty(1f);
+            typeof(Enemy).GetField("s_enemyList", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<Enemy>());
             EngineHost.RegisterResource("Track/Rails/Rails", Section("Rails", 1f, 10f,
                 Segment("Rails-0", TrackSegment.Type.Rail, true, false, TrackPiece.Type.Straight), Segment("Rails-1", TrackSegment.Type.Rail, true, false, TrackPiece.Type.Straight), Segment("Rails-2", TrackSegment.Type.Rail, true, false, TrackPiece.Type.Straight)));
             List<TemplateSegment> beamSegments = new List<TemplateSegment>();
@@ -529,7 +571,7 @@ namespace Game.Tests
                 Pool("RewindCheckpoint", PooledObject<RewindCheckpoint>("RewindCheckpoint")),
                 Pool("OverlayTrigger", PooledObject<OverlayTrigger>("OverlayTrigger")),
                 Pool("BossMine", PooledObject<BossMine>("BossMine")),
-                Pool("EnemyBee", PooledObject<Enemy>("EnemyBee")),
+                Pool("EnemyBee", EnemyPrefab("EnemyBee")),
             };
             foreach (PowerUp.Type type in Enum.GetValues(typeof(PowerUp.Type)))
             {

@@ -419,5 +419,85 @@ namespace Game.Tests
             Assert.True(runner.IsAlive);
             Assert.Empty(EngineHost.Exceptions);
         }
+
+
+        static Character StartedRunWithAbilities(CharacterDefines.Type character, TemplateSection[] sections, float[] levelSeconds)
+        {
+            EngineHost.Build(() => { RunTestScene.Build(sections, levelSeconds); RunTestScene.AddAbilities(character); });
+            RunTestScene.Boot();
+            RunTestScene.SetTeam(CharacterDefines.Type.None, character, CharacterDefines.Type.None);
+            RunTestScene.StartRun();
+            Assert.Equal(character, RunTestScene.Runner.GetCharacterType());
+            return RunTestScene.Runner;
+        }
+
+        [Fact]
+        public void TheDashAttackDestroysFoesInReachAndTheMagnetizerPullsInRings()
+        {
+            TemplateSegment orbs = RunTestScene.Segment("Orbs-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddRingStreak(orbs, TrackPiece.Lane.Middle, 1f, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue);
+            TemplateSegment foes = RunTestScene.Segment("Foes-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddObject<SonicDash.Objects.Enemy>(foes, "Bee", TrackPiece.Lane.Left, 5f);
+            RunTestScene.AddRingStreak(foes, TrackPiece.Lane.Right, 2f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold);
+            TemplateSection foesSection = RunTestScene.Section("Foes", 2f, 10f, foes, RunTestScene.Segment("Foes-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Sonic, new[] { RunTestScene.Section("Orbs", 1f, 1f, orbs), foesSection }, new[] { 4f, 1000f });
+
+            Assert.True(EngineHost.RunUntil(() => Dashing.Instance.GetChargeProgress() >= 1f, 5f));
+            EngineHost.Step();
+            RunTestScene.DoubleTap();
+            Assert.True(EngineHost.RunUntil(() => Dashing.Instance.IsDashing, 1f));
+            // The foe and the rings are in the side lanes; the runner stays in the middle.
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.BeeDestroyed_Run) >= 1 && PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_Run) >= 3, 10f));
+            Assert.Equal(TrackPiece.Lane.Middle, runner.CurrentLane);
+            Assert.True(Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.EnemiesDestroyed) > 0);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void KnucklesSlamSmashesFoesAroundAndHisComboSurvivesAHit()
+        {
+            TemplateSegment foes = RunTestScene.Segment("Smash-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddObject<SonicDash.Objects.Enemy>(foes, "Bee", TrackPiece.Lane.Right, 8f);
+            TemplateSegment mine = RunTestScene.Segment("Smash-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddRingStreak(mine, TrackPiece.Lane.Middle, 1f, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Gold);
+            RunTestScene.AddObstacle(mine, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 8f);
+            TemplateSection smash = RunTestScene.Section("Smash", 2f, 10f, foes, mine, RunTestScene.Segment("Smash-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Knuckles, new[] { RunTestScene.PlainSection("Plain", 1f, 1f), smash }, new[] { 2f, 1000f });
+
+            // A slam near the foe, which is in another lane, smashes it as the wave reaches it.
+            Assert.True(EngineHost.RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<SonicDash.Objects.Enemy>(), e => e.transform.position.z - runner.transform.position.z < 10f), 10f));
+            RunTestScene.Swipe(Vector2.up);
+            EngineHost.Step(3);
+            RunTestScene.Swipe(Vector2.down);
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.BeeDestroyed_Run) == 1, 2f));
+
+            // The mine costs the held ring but not the orbs' combo.
+            Assert.True(EngineHost.RunUntil(() => Scoring.Instance.CurrentHeldRings == 1, 3f));
+            int combo = Combo.Instance.ComboCount;
+            Assert.True(combo >= 2);
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.DroppedRings_Run) == 1, 2f));
+            Assert.Equal(combo, Combo.Instance.ComboCount);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void ShadowsRollSendsASweepThatBlastsTheMinesAhead()
+        {
+            TemplateSegment mines = RunTestScene.Segment("Mines-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddObstacle(mines, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 4f);
+            RunTestScene.AddObstacle(mines, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 8f);
+            TemplateSection minesSection = RunTestScene.Section("Mines", 2f, 10f, mines, RunTestScene.Segment("Mines-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Shadow, new[] { RunTestScene.PlainSection("Plain", 1f, 1f), minesSection }, new[] { 2f, 1000f });
+
+            // Rolling a few units before the mines sends the sweep ahead along the lane.
+            Assert.True(EngineHost.RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<TrackObstacle>(), m => m.transform.position.z - runner.transform.position.z < 10f), 10f));
+            RunTestScene.Swipe(Vector2.down);
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.MinesDestroyed_Run) == 2, 2f));
+            EngineHost.Run(1f);
+            Assert.Equal(0, PlayerStats.Instance.GetStat(PlayerStats.Stat.DroppedRings_Run));
+            Assert.True(runner.IsAlive);
+            Assert.False(runner.Invincibility.Invincible);
+            Assert.Empty(EngineHost.Exceptions);
+        }
     }
 }
