@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Lorsalio.Localisation;
 using SonicDash;
-using SonicDash.Analytics;
 using SonicDash.Constants;
 using SonicDash.FTUE;
 using SonicDash.Inventory;
@@ -18,7 +18,7 @@ using UnityEngine;
 namespace Game.Tests
 {
     /// <summary>
-    /// The managers a profile and the missions need, with two mission chains: chain A runs 100m
+    /// The page systems, the managers a profile and the missions need, with two mission chains: chain A runs 100m
     /// in one run then 300m, chain B runs 1000m over several runs.
     /// </summary>
     public static class MissionsTestScene
@@ -30,6 +30,28 @@ namespace Game.Tests
         public static void Set(object target, string field, object value)
         {
             UITestScene.Set(target, field, value);
+        }
+
+        /// <summary>
+        /// A singleton's Instance outlives the world it woke in: once the world is reset, the
+        /// destroyed ones are forgotten so later tests don't read this scene's managers.
+        /// </summary>
+        public static void ForgetDestroyedSingletons()
+        {
+            foreach (Type type in typeof(MissionManager).Assembly.GetTypes())
+            {
+                Type baseType = type.BaseType;
+                if (baseType == null || !baseType.IsGenericType || baseType.GetGenericTypeDefinition() != typeof(MonoSingleton<>))
+                {
+                    continue;
+                }
+                PropertyInfo instance = baseType.GetProperty("Instance");
+                UnityEngine.Object current = instance.GetValue(null) as UnityEngine.Object;
+                if (!ReferenceEquals(current, null) && current == null)
+                {
+                    instance.SetValue(null, null);
+                }
+            }
         }
 
         public static string NewSaveFolder()
@@ -54,9 +76,7 @@ namespace Game.Tests
                 managers.AddComponent<InboxManager>();
                 managers.AddComponent<Team>();
                 managers.AddComponent<ServerDispatchEvents>();
-                managers.AddComponent<Telemetry>();
-                managers.AddComponent<MenuBloomTransition>();
-                managers.AddComponent<AndroidBackButtonManager>();
+                UITestScene.BuildPageBase();
                 AddVendor();
 
                 MissionManager missionManager = new GameObject("MissionManager").AddComponent<MissionManager>();
