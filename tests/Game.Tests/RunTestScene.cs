@@ -480,10 +480,6 @@ namespace Game.Tests
 
             TemplateSection start = Section("Start", 1f, 10f, Segment("Start-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight), Segment("Start-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
             TemplateSection tunnelSection = Section("Tunnel", 1f, 10f, Segment("Tunnel-0", TrackSegment.Type.Tunnel, TrackPiece.Type.Tunnel), Segment("Tunnel-1", TrackSegment.Type.Tunnel, TrackPiece.Type.Tunnel));
-            // The generation difficulty is shared by all generators and outlives a scene; so does
-            // the list of spawned enemies.
-            TrackGenerator.ChangeDifficulty(1f);
-            typeof(Enemy).GetField("s_enemyList", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<Enemy>());
             EngineHost.RegisterResource("Track/Rails/Rails", Section("Rails", 1f, 10f,
                 Segment("Rails-0", TrackSegment.Type.Rail, true, false, TrackPiece.Type.Straight), Segment("Rails-1", TrackSegment.Type.Rail, true, false, TrackPiece.Type.Straight), Segment("Rails-2", TrackSegment.Type.Rail, true, false, TrackPiece.Type.Straight)));
             List<TemplateSegment> beamSegments = new List<TemplateSegment>();
@@ -667,9 +663,6 @@ namespace Game.Tests
         public static void Boot()
         {
             EngineHost.Step();
-            // The time scales are statics that outlive a scene (a paused game's among them).
-            TimeScaler.Pause = 1f;
-            TimeScaler.Game = 1f;
             HLPropertyStore.Load();
             EngineHost.Step();
             HLEventDispatch.GenerateEvent("InitialGameLoadComplete");
@@ -697,24 +690,6 @@ namespace Game.Tests
             if (!EngineHost.RunUntil(() => GameFlow.Instance.RunInProgress, 10f))
             {
                 throw new InvalidOperationException("the run never started");
-            }
-        }
-
-        /// <summary>Leaves no page of this scene on the page systems, which outlive it.</summary>
-        public static void ClosePages()
-        {
-            for (int frame = 0; frame < 600 && !(MenuSystem.Instance.CurrentState == PageStackSystem<MenuPage>.State.Empty && DialogSystem.Instance.CurrentState == PageStackSystem<DialogPage>.State.Empty); frame++)
-            {
-                // A page still opening or closing is let finish first.
-                if (MenuSystem.Instance.IsOpen)
-                {
-                    MenuSystem.Instance.CloseAllPages();
-                }
-                if (DialogSystem.Instance.IsOpen)
-                {
-                    DialogSystem.Instance.CloseAllPages();
-                }
-                EngineHost.Step();
             }
         }
 

@@ -16,12 +16,6 @@ namespace Game.Tests
 {
     public class RunTests : EngineTest
     {
-        public override void Dispose()
-        {
-            RunTestScene.ClosePages();
-            base.Dispose();
-        }
-
         /// <summary>Hears the events a test waits on.</summary>
         class Heard
         {
