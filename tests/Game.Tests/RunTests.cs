@@ -90,7 +90,7 @@ namespace Game.Tests
 
 
         [Fact]
-        public void TrackStreamsSectionsByDifficultyThroughATunnelAndChangesZone()
+        public void TrackStreamsSectionsByDifficultyThroughATunnelWhichPicksTheStageBonusAndChangesZone()
         {
             TemplateSection easy = RunTestScene.PlainSection("Easy", 1f, 1f);
             TemplateSection hard = RunTestScene.Section("Hard", 2f, 10f,
@@ -99,6 +99,12 @@ namespace Game.Tests
                 RunTestScene.Segment("Hard-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
             Character runner = StartedRun(new[] { easy, hard }, new[] { 6f, 1000f });
             Heard heard = new Heard("EnterTunnel", "ExitTunnel");
+            // Each tunnel picks the next stage's score bonus: here always distance, three times over.
+            RunTestScene.Set(StageScoreMultiplier.Instance, "m_possibleCriterias", new[] { Scoring.ScoreCriteria.DistanceCovered });
+            RunTestScene.Set(StageScoreMultiplier.Instance, "m_possibleMultipliers", new[] { 3f });
+            float distanceScore = Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.DistanceCovered);
+            EngineHost.Run(1f);
+            float rate = Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.DistanceCovered) - distanceScore;
             Track main = TracksManager.Instance.GetTrack(Track.Type.Main);
             List<string> sections = new List<string>();
             for (int i = 0; i < 300; i++)
@@ -119,6 +125,10 @@ namespace Game.Tests
             Assert.Equal(new[] { "Start", "Easy", "Hard" }, sections.ToArray());
             Assert.Contains("EnterTunnel", heard.Names);
             Assert.Contains("ExitTunnel", heard.Names);
+            Assert.Equal(Scoring.ScoreCriteria.DistanceCovered, StageScoreMultiplier.Instance.GetCurrentCriteria);
+            distanceScore = Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.DistanceCovered);
+            EngineHost.Run(1f);
+            Assert.InRange(Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.DistanceCovered) - distanceScore, 3f * rate - 3f, 3f * rate + 3f);
 
             Assert.Equal("Zone1", TrackResourcesManager.Instance.CurrentZoneID);
             HLEventDispatch.GenerateEvent("ChangeZone");
@@ -203,6 +213,29 @@ namespace Game.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
+
+        [Fact]
+        public void ADirectionalSpringCarriesTheRunnerOverToItsTarget()
+        {
+            TemplateSegment bounce = RunTestScene.Segment("Bounce-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            Spring spring = RunTestScene.AddObject<Spring>(bounce, "Spring", TrackPiece.Lane.Middle, 3f);
+            Reference target = RunTestScene.AddObject<Reference>(bounce, "Target", TrackPiece.Lane.Right, 9f);
+            RunTestScene.Set(spring, "m_type", Spring.Type.Directional);
+            RunTestScene.Set(spring, "m_targetLevel", Track.Type.Main);
+            RunTestScene.Set(spring, "m_directionalTarget", target.gameObject);
+            RunTestScene.Set(spring, "m_travelPattern", AnimationCurve.Linear(0f, 30f, 1f, 30f));
+            Character runner = StartedRun(new[] { RunTestScene.Section("Bounce", 1f, 10f, bounce, RunTestScene.Segment("Bounce-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
+
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.UsedSpring_Run) == 1, 5f));
+            Assert.False(runner.MainTrackMovementController.Enabled);
+            // The spring moves the runner; at the target the track takes it back in the target's lane.
+            Assert.True(EngineHost.RunUntil(() => runner.MainTrackMovementController.Enabled, 2f));
+            EngineHost.Run(0.5f);
+            Assert.Equal(TrackPiece.Lane.Right, runner.CurrentLane);
+            Assert.Equal(TrackPiece.Width, runner.transform.position.x, 1);
+            Assert.True(runner.IsAlive);
+            Assert.Empty(EngineHost.Exceptions);
+        }
 
         [Fact]
         public void TheEnerbeamCarriesTheRunnerHighAboveTheTrackAndDropsItBack()
@@ -491,6 +524,22 @@ namespace Game.Tests
             Assert.Equal(0, PlayerStats.Instance.GetStat(PlayerStats.Stat.DroppedRings_Run));
             Assert.True(runner.IsAlive);
             Assert.False(runner.Invincibility.Invincible);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void TheDebugButtonsSmashModeLetsTheRunnerSmashFoesForItsTime()
+        {
+            TemplateSegment foe = RunTestScene.Segment("Foe-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddObject<SonicDash.Objects.Enemy>(foe, "Bee", TrackPiece.Lane.Middle, 5f);
+            Character runner = StartedRun(new[] { RunTestScene.PlainSection("Plain", 1f, 1f), RunTestScene.Section("Foe", 2f, 10f, foe) }, new[] { 2f, 1000f });
+
+            new GameObject("Debug").AddComponent<SonicDash.DebugMenu.DebugSmashMode>().TriggerSmashMode();
+            Assert.True(runner.IsInSmashMode());
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.BeeDestroyed_Run) >= 1, 8f));
+            Assert.False(runner.Invincibility.Invincible);
+            Assert.Equal("Running", runner.StateText);
+            Assert.True(EngineHost.RunUntil(() => !runner.IsInSmashMode(), 10f));
             Assert.Empty(EngineHost.Exceptions);
         }
     }

@@ -925,8 +925,8 @@ namespace SonicDash.Player
 		{
 			m_MainTrackMovementController.Enabled = true;
 			DisableBeamController();
-			// The track runner picks up where the spring put the runner.
-			m_MainTrackMovementController.TrackRunner.RecalculatePosition(transform.position);
+			// The track runner picks up where the spring put the runner, in the lane nearest to it.
+			m_MainTrackMovementController.TrackRunner.RecalculatePosition(m_MainTrackMovementController.TrackRunner.GetCurrentTrack(), transform.position, TrackPiece.Lane.Any);
 		}
 
 		public void EnerbeamFinished()
