@@ -16,12 +16,6 @@ namespace Game.Tests
 {
     public class RunTests : EngineTest
     {
-        public override void Dispose()
-        {
-            RunTestScene.ClosePages();
-            base.Dispose();
-        }
-
         /// <summary>Hears the events a test waits on.</summary>
         class Heard
         {
@@ -96,7 +90,7 @@ namespace Game.Tests
 
 
         [Fact]
-        public void TrackStreamsSectionsByDifficultyThroughATunnelAndChangesZone()
+        public void TrackStreamsSectionsByDifficultyThroughATunnelWhichPicksTheStageBonusAndChangesZone()
         {
             TemplateSection easy = RunTestScene.PlainSection("Easy", 1f, 1f);
             TemplateSection hard = RunTestScene.Section("Hard", 2f, 10f,
@@ -105,6 +99,12 @@ namespace Game.Tests
                 RunTestScene.Segment("Hard-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
             Character runner = StartedRun(new[] { easy, hard }, new[] { 6f, 1000f });
             Heard heard = new Heard("EnterTunnel", "ExitTunnel");
+            // Each tunnel picks the next stage's score bonus: here always distance, three times over.
+            RunTestScene.Set(StageScoreMultiplier.Instance, "m_possibleCriterias", new[] { Scoring.ScoreCriteria.DistanceCovered });
+            RunTestScene.Set(StageScoreMultiplier.Instance, "m_possibleMultipliers", new[] { 3f });
+            float distanceScore = Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.DistanceCovered);
+            EngineHost.Run(1f);
+            float rate = Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.DistanceCovered) - distanceScore;
             Track main = TracksManager.Instance.GetTrack(Track.Type.Main);
             List<string> sections = new List<string>();
             for (int i = 0; i < 300; i++)
@@ -125,6 +125,10 @@ namespace Game.Tests
             Assert.Equal(new[] { "Start", "Easy", "Hard" }, sections.ToArray());
             Assert.Contains("EnterTunnel", heard.Names);
             Assert.Contains("ExitTunnel", heard.Names);
+            Assert.Equal(Scoring.ScoreCriteria.DistanceCovered, StageScoreMultiplier.Instance.GetCurrentCriteria);
+            distanceScore = Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.DistanceCovered);
+            EngineHost.Run(1f);
+            Assert.InRange(Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.DistanceCovered) - distanceScore, 3f * rate - 3f, 3f * rate + 3f);
 
             Assert.Equal("Zone1", TrackResourcesManager.Instance.CurrentZoneID);
             HLEventDispatch.GenerateEvent("ChangeZone");
@@ -209,6 +213,29 @@ namespace Game.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
+
+        [Fact]
+        public void ADirectionalSpringCarriesTheRunnerOverToItsTarget()
+        {
+            TemplateSegment bounce = RunTestScene.Segment("Bounce-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            Spring spring = RunTestScene.AddObject<Spring>(bounce, "Spring", TrackPiece.Lane.Middle, 3f);
+            Reference target = RunTestScene.AddObject<Reference>(bounce, "Target", TrackPiece.Lane.Right, 9f);
+            RunTestScene.Set(spring, "m_type", Spring.Type.Directional);
+            RunTestScene.Set(spring, "m_targetLevel", Track.Type.Main);
+            RunTestScene.Set(spring, "m_directionalTarget", target.gameObject);
+            RunTestScene.Set(spring, "m_travelPattern", AnimationCurve.Linear(0f, 30f, 1f, 30f));
+            Character runner = StartedRun(new[] { RunTestScene.Section("Bounce", 1f, 10f, bounce, RunTestScene.Segment("Bounce-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
+
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.UsedSpring_Run) == 1, 5f));
+            Assert.False(runner.MainTrackMovementController.Enabled);
+            // The spring moves the runner; at the target the track takes it back in the target's lane.
+            Assert.True(EngineHost.RunUntil(() => runner.MainTrackMovementController.Enabled, 2f));
+            EngineHost.Run(0.5f);
+            Assert.Equal(TrackPiece.Lane.Right, runner.CurrentLane);
+            Assert.Equal(TrackPiece.Width, runner.transform.position.x, 1);
+            Assert.True(runner.IsAlive);
+            Assert.Empty(EngineHost.Exceptions);
+        }
 
         [Fact]
         public void TheEnerbeamCarriesTheRunnerHighAboveTheTrackAndDropsItBack()
@@ -417,6 +444,102 @@ namespace Game.Tests
             Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.EggmanHit_Run));
             Assert.True(Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.BossMine) > 0);
             Assert.True(runner.IsAlive);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+
+        static Character StartedRunWithAbilities(CharacterDefines.Type character, TemplateSection[] sections, float[] levelSeconds)
+        {
+            EngineHost.Build(() => { RunTestScene.Build(sections, levelSeconds); RunTestScene.AddAbilities(character); });
+            RunTestScene.Boot();
+            RunTestScene.SetTeam(CharacterDefines.Type.None, character, CharacterDefines.Type.None);
+            RunTestScene.StartRun();
+            Assert.Equal(character, RunTestScene.Runner.GetCharacterType());
+            return RunTestScene.Runner;
+        }
+
+        [Fact]
+        public void TheDashAttackDestroysFoesInReachAndTheMagnetizerPullsInRings()
+        {
+            TemplateSegment orbs = RunTestScene.Segment("Orbs-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddRingStreak(orbs, TrackPiece.Lane.Middle, 1f, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue);
+            TemplateSegment foes = RunTestScene.Segment("Foes-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddObject<SonicDash.Objects.Enemy>(foes, "Bee", TrackPiece.Lane.Left, 5f);
+            RunTestScene.AddRingStreak(foes, TrackPiece.Lane.Right, 2f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold);
+            TemplateSection foesSection = RunTestScene.Section("Foes", 2f, 10f, foes, RunTestScene.Segment("Foes-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Sonic, new[] { RunTestScene.Section("Orbs", 1f, 1f, orbs), foesSection }, new[] { 4f, 1000f });
+
+            Assert.True(EngineHost.RunUntil(() => Dashing.Instance.GetChargeProgress() >= 1f, 5f));
+            EngineHost.Step();
+            RunTestScene.DoubleTap();
+            Assert.True(EngineHost.RunUntil(() => Dashing.Instance.IsDashing, 1f));
+            // The foe and the rings are in the side lanes; the runner stays in the middle.
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.BeeDestroyed_Run) >= 1 && PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_Run) >= 3, 10f));
+            Assert.Equal(TrackPiece.Lane.Middle, runner.CurrentLane);
+            Assert.True(Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.EnemiesDestroyed) > 0);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void KnucklesSlamSmashesFoesAroundAndHisComboSurvivesAHit()
+        {
+            TemplateSegment foes = RunTestScene.Segment("Smash-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddObject<SonicDash.Objects.Enemy>(foes, "Bee", TrackPiece.Lane.Right, 8f);
+            TemplateSegment mine = RunTestScene.Segment("Smash-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddRingStreak(mine, TrackPiece.Lane.Middle, 1f, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Gold);
+            RunTestScene.AddObstacle(mine, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 8f);
+            TemplateSection smash = RunTestScene.Section("Smash", 2f, 10f, foes, mine, RunTestScene.Segment("Smash-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Knuckles, new[] { RunTestScene.PlainSection("Plain", 1f, 1f), smash }, new[] { 2f, 1000f });
+
+            // A slam near the foe, which is in another lane, smashes it as the wave reaches it.
+            Assert.True(EngineHost.RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<SonicDash.Objects.Enemy>(), e => e.transform.position.z - runner.transform.position.z < 10f), 10f));
+            RunTestScene.Swipe(Vector2.up);
+            EngineHost.Step(3);
+            RunTestScene.Swipe(Vector2.down);
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.BeeDestroyed_Run) == 1, 2f));
+
+            // The mine costs the held ring but not the orbs' combo.
+            Assert.True(EngineHost.RunUntil(() => Scoring.Instance.CurrentHeldRings == 1, 3f));
+            int combo = Combo.Instance.ComboCount;
+            Assert.True(combo >= 2);
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.DroppedRings_Run) == 1, 2f));
+            Assert.Equal(combo, Combo.Instance.ComboCount);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void ShadowsRollSendsASweepThatBlastsTheMinesAhead()
+        {
+            TemplateSegment mines = RunTestScene.Segment("Mines-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddObstacle(mines, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 4f);
+            RunTestScene.AddObstacle(mines, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 8f);
+            TemplateSection minesSection = RunTestScene.Section("Mines", 2f, 10f, mines, RunTestScene.Segment("Mines-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Shadow, new[] { RunTestScene.PlainSection("Plain", 1f, 1f), minesSection }, new[] { 2f, 1000f });
+
+            // Rolling a few units before the mines sends the sweep ahead along the lane.
+            Assert.True(EngineHost.RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<TrackObstacle>(), m => m.transform.position.z - runner.transform.position.z < 10f), 10f));
+            RunTestScene.Swipe(Vector2.down);
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.MinesDestroyed_Run) == 2, 2f));
+            EngineHost.Run(1f);
+            Assert.Equal(0, PlayerStats.Instance.GetStat(PlayerStats.Stat.DroppedRings_Run));
+            Assert.True(runner.IsAlive);
+            Assert.False(runner.Invincibility.Invincible);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void TheDebugButtonsSmashModeLetsTheRunnerSmashFoesForItsTime()
+        {
+            TemplateSegment foe = RunTestScene.Segment("Foe-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            RunTestScene.AddObject<SonicDash.Objects.Enemy>(foe, "Bee", TrackPiece.Lane.Middle, 5f);
+            Character runner = StartedRun(new[] { RunTestScene.PlainSection("Plain", 1f, 1f), RunTestScene.Section("Foe", 2f, 10f, foe) }, new[] { 2f, 1000f });
+
+            new GameObject("Debug").AddComponent<SonicDash.DebugMenu.DebugSmashMode>().TriggerSmashMode();
+            Assert.True(runner.IsInSmashMode());
+            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.BeeDestroyed_Run) >= 1, 8f));
+            Assert.False(runner.Invincibility.Invincible);
+            Assert.Equal("Running", runner.StateText);
+            Assert.True(EngineHost.RunUntil(() => !runner.IsInSmashMode(), 10f));
             Assert.Empty(EngineHost.Exceptions);
         }
     }
