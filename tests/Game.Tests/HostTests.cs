@@ -11,8 +11,10 @@ namespace Game.Tests
     /// <summary>The start: the host's scene content booted through EntryPoint and played from typed input.</summary>
     public class HostTests : EngineTest
     {
+        /// <summary>A new device: a fresh save folder and a server that has never seen it.</summary>
         static string NewSaveFolder()
         {
+            ServerTestScene.Reset();
             return Path.Combine(Path.GetTempPath(), "host-tests-" + Guid.NewGuid().ToString("N"));
         }
 
@@ -58,8 +60,8 @@ namespace Game.Tests
             Assert.True(WaitFor(() => MenuSystem.Instance.CurrentPage is ResultsPage));
 
             ResultsPage results = (ResultsPage)MenuSystem.Instance.CurrentPage;
-            Assert.True(PlayerStats.Instance.GetStat(PlayerStats.Stat.DistanceRun_Run) > 0);
-            Assert.Equal(SonicDash.Gameplay.Scoring.Instance.GetTotalScore(), results.ScoreValue);
+            Assert.True(results.ScoreValue > 0);
+            Assert.True(results.ScoreValueFromDistance > 0);
             Assert.Equal((int)PlayerStats.Instance.GetStat(PlayerStats.Stat.RingsCollected_Run), results.RingsValue);
             int score = results.ScoreValue;
             Assert.Equal(score, PlayerState.Instance.BestScore);

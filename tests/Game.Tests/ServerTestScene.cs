@@ -43,7 +43,9 @@ namespace Game.Tests
                     return false;
                 }
                 EngineHost.Step();
-                Thread.Sleep(1);
+                // Game time runs ahead of real time here: each frame leaves the server a few
+                // milliseconds, so its answers beat the game's own time-outs.
+                Thread.Sleep(5);
             }
             return true;
         }
