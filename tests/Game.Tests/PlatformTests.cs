@@ -615,6 +615,39 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARunsStartAndEndHandTheirEventsToAnalytics()
+        {
+            AnalyticsPlugin analytics = new AnalyticsPlugin();
+            EngineHost.Build(() =>
+            {
+                RunTestScene.Build();
+                RunTestScene.Child(RunTestScene.Root, "Telemetry").AddComponent<SonicDash.Analytics.Telemetry>();
+            });
+            RunTestScene.Boot();
+            using (SonicDash.PlayerStateWriter writer = new SonicDash.PlayerStateWriter("rings"))
+            {
+                writer.PlayerState.AddRings(250);
+            }
+
+            RunTestScene.StartRun();
+            EngineHost.Run(1f);
+            RunTestScene.Runner.KillPlayer();
+
+            string endRun = analytics.Find("EndRun");
+            string stageEnd = analytics.Find("RunStageEnd");
+            string runId = endRun.Substring(0, endRun.IndexOf(',')).Replace("EndRun: RunID=", "");
+            Assert.NotEqual(Guid.Empty, Guid.Parse(runId));
+            Assert.StartsWith("RunStageEnd: RunID=" + runId + ", ", stageEnd);
+            Assert.StartsWith("EndRun: RunID=" + runId + ", Characters=Sonic||, ", endRun);
+            Assert.Contains(", RunStatus=Completed, RunType=FreeRun, PersistentMissionID=Mission A, ", endRun);
+            Assert.Contains(", RunDistance=20, ", endRun);
+            Assert.Contains(", PlaysTotal=1, ", endRun);
+            Assert.Contains(", GoldRingsBalanceStart=250, ", endRun);
+            Assert.Contains(", StageIndex=1, ", stageEnd);
+            Assert.Contains(", RunState=Ended, RunType=FreeRun, ", stageEnd);
+        }
+
+        [Fact]
         public void DebugCharacterButtonsBuyReturnAndLockAsLabelled()
         {
             EngineHost.Build(() => new GameObject("Inventory").AddComponent<SonicDash.Inventory.CharacterUnLocks>());
@@ -651,6 +684,66 @@ namespace Game.Tests
             Assert.False(unlocks.GetIsUnlocked(tails));
             Assert.Equal("UNLOCK TAILS - for FREE!!!", lockTails.ButtonText);
             Assert.Equal("TAILS UNAFFORDABLE 20 RSR", buyTails.ButtonText);
+        }
+
+        [Fact]
+        public void DebugSpriteCheatAndPanelEditTheInventory()
+        {
+            SonicDash.DebugMenu.DebugUnlockSpritesHandler unlock = null;
+            SonicDash.DebugMenu.SpriteDebugHandler panel = null;
+            Dictionary<string, MonoBehaviour> parts = new Dictionary<string, MonoBehaviour>();
+            SpriteTestScene.Build(() =>
+            {
+                SpriteTestScene.Managers.AddComponent<SonicDash.SpriteDropManager>();
+                unlock = DebugButton<SonicDash.DebugMenu.DebugUnlockSpritesHandler>("UnlockSprites");
+                GameObject panelObject = new GameObject("SpritePanel");
+                panelObject.SetActive(false);
+                panel = panelObject.AddComponent<SonicDash.DebugMenu.SpriteDebugHandler>();
+                foreach (string name in new[] { "selectSprite", "purchaseSprite", "removeSprite", "upgradeSprite", "equipSprite", "unequipSprite", "resetSprite", "clearInventory", "decreaseDropTime" })
+                {
+                    parts[name] = new GameObject(name).AddComponent<UnityEngine.UI.Button>();
+                    UITestScene.Set(panel, "m_" + name + "Button", parts[name]);
+                }
+                foreach (string name in new[] { "spriteType", "currentSprite", "spriteLevel" })
+                {
+                    parts[name] = new GameObject(name).AddComponent<UnityEngine.UI.Text>();
+                    UITestScene.Set(panel, "m_" + name + "Text", parts[name]);
+                }
+            });
+            System.Func<string, string> text = name => ((UnityEngine.UI.Text)parts[name]).text;
+            System.Func<string, bool> shown = name => parts[name].gameObject.activeSelf;
+            Action<string> press = name => ((UnityEngine.UI.Button)parts[name]).onClick.Invoke();
+            SonicDash.Inventory.SpriteInventory inventory = SonicDash.Inventory.SpriteInventory.Instance;
+
+            Click(unlock);
+            Assert.Equal(2, inventory.GetNumSprites());
+            Assert.True(SonicDash.PlayerState.Instance.GetSpriteSlotUnlocked(2));
+
+            panel.gameObject.SetActive(true);
+            Assert.Equal(SpriteTestScene.Durable, text("currentSprite"));
+            Assert.Equal("Type: Durable", text("spriteType"));
+            Assert.False(shown("purchaseSprite"));
+            press("upgradeSprite");
+            Assert.Equal("Level2", text("spriteLevel"));
+            press("equipSprite");
+            Assert.Equal(0, SonicDash.PlayerState.Instance.GetSpriteInventoryIndexInSlot(0));
+            Assert.True(shown("unequipSprite") && !shown("equipSprite"));
+            press("unequipSprite");
+            Assert.Equal(-1, SonicDash.PlayerState.Instance.GetSpriteInventoryIndexInSlot(0));
+            press("removeSprite");
+            Assert.Equal(1, inventory.GetNumSprites());
+            Assert.True(shown("purchaseSprite"));
+            press("purchaseSprite");
+            Assert.Equal("Level1", text("spriteLevel"));
+
+            press("selectSprite");
+            Assert.Equal(SpriteTestScene.Consumable, text("currentSprite"));
+            Assert.False(shown("spriteLevel"));
+            press("clearInventory");
+            Assert.Equal(0, inventory.GetNumSprites());
+            DateTime hourAgo = HLTime.GetCurrentTime().CurrentTime.AddHours(-1);
+            press("decreaseDropTime");
+            Assert.InRange(SonicDash.PlayerState.Instance.LastSpriteDropRefresh.CurrentTime, hourAgo.AddSeconds(-5), hourAgo.AddSeconds(5));
         }
 
         [Fact]
