@@ -27,7 +27,7 @@ namespace Host
     {
         const float PieceLength = 10.0f;
 
-        static AnimationCurve Line(float endTime, float from, float to)
+        public static AnimationCurve Line(float endTime, float from, float to)
         {
             return AnimationCurve.Linear(0f, from, endTime, to);
         }
@@ -40,7 +40,7 @@ namespace Host
         }
 
         /// <summary>A track piece prefab: its spline runs 10 units straight ahead.</summary>
-        static TrackPiece Piece(string name, TrackPiece.Type type, bool rail = false, bool enerbeam = false)
+        public static TrackPiece Piece(string name, TrackPiece.Type type, bool rail = false, bool enerbeam = false)
         {
             GameObject go = EngineHost.CreatePrefab(name);
             TrackPiece piece = go.AddComponent<TrackPiece>();
@@ -146,7 +146,7 @@ namespace Host
             return obstacle;
         }
 
-        static GameObject PooledObject<T>(string name) where T : Component
+        public static GameObject PooledObject<T>(string name) where T : Component
         {
             GameObject go = EngineHost.CreatePrefab(name);
             go.AddComponent<TrackObject>();
@@ -155,7 +155,7 @@ namespace Host
             return go;
         }
 
-        static nwPrefabPool.PoolProperties Pool(string name, GameObject prefab)
+        public static nwPrefabPool.PoolProperties Pool(string name, GameObject prefab)
         {
             nwPrefabPool.PoolProperties properties = new nwPrefabPool.PoolProperties();
             properties.m_poolName = name;
@@ -166,7 +166,7 @@ namespace Host
             return properties;
         }
 
-        static void RegisterZoneData(string zone, TrackPiece[] pieces, TrackObstacle[] obstacles)
+        public static void RegisterZoneData(string zone, TrackPiece[] pieces, params TrackObstacle[] obstacles)
         {
             TrackResourcesZoneData zoneData = ScriptableObject.CreateInstance<TrackResourcesZoneData>();
             Set(zoneData, "m_zoneObstacles", obstacles);
@@ -199,7 +199,7 @@ namespace Host
             }
         }
 
-        static Track BuildTrack(GameObject parent, Track.Type type, string templateFolder)
+        public static Track BuildTrack(GameObject parent, Track.Type type, string templateFolder)
         {
             GameObject go = Child(parent, type + " track");
             Set(go.AddComponent<TrackGeneratorTemplates>(), "m_subFolder", templateFolder);
@@ -210,7 +210,7 @@ namespace Host
         }
 
         /// <summary>The runner prefab CharacterLoader finds for this character.</summary>
-        static void CharacterPrefab(CharacterDefines.Type type)
+        public static GameObject CharacterPrefab(CharacterDefines.Type type)
         {
             GameObject go = EngineHost.CreatePrefab(type.ToString());
             go.AddComponent<Rigidbody>().isKinematic = true;
@@ -238,9 +238,10 @@ namespace Host
             Set(character, "m_animationController", animation);
             Set(character, "m_MainTrackMovementController", new MainTrackMovementController());
             EngineHost.RegisterResource("Characters/" + CharacterDefines.GetProductName(type) + "/" + CharacterDefines.GetSceneName(type), go);
+            return go;
         }
 
-        static void BuildParameters(GameObject parent)
+        public static CharacterDefaultParameters BuildParameters(GameObject parent)
         {
             CharacterDefaultParameters defaults = Child(parent, "Character parameters").AddComponent<CharacterDefaultParameters>();
             MainTrackMovementControllerParameters movement = new MainTrackMovementControllerParameters();
@@ -271,6 +272,7 @@ namespace Host
             collidables.AddComponent<SphereCollider>().isTrigger = true;
             collidables.SetActive(false);
             defaults.m_characterCollidables = collidables;
+            return defaults;
         }
 
         /// <summary>The track: zone data and templates as Resources holds them, the pools, generators and tracks manager.</summary>

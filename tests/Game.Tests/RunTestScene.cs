@@ -22,17 +22,18 @@ using SonicDash.Utils;
 using SonicDash.UI;
 using SonicDash.Vip;
 using UnityEngine;
+using static Host.Scenes;
 
 namespace Game.Tests
 {
     /// <summary>
     /// The run's scene for tests: the managers of the game scene, one zone whose track is straight
     /// pieces of 10 units with a spline per lane, the start and a template section of three plain
-    /// segments, and a character prefab for the one-runner team.
+    /// segments, and a character prefab for the one-runner team. Pieces, pools, zone data, tracks,
+    /// the runner's prefab and parameters are built as the host builds them (Host.Scenes).
     /// </summary>
     public static class RunTestScene
     {
-        public const float PieceLength = 10.0f;
 
         public static GameObject Root;
 
@@ -70,33 +71,6 @@ namespace Game.Tests
             go.transform.SetParent(parent.transform, false);
             go.transform.localPosition = localPosition;
             return go;
-        }
-
-        static AnimationCurve Line(float endTime, float from, float to)
-        {
-            return AnimationCurve.Linear(0f, from, endTime, to);
-        }
-
-        /// <summary>A track piece prefab: its spline runs 10 units straight ahead; a gap piece's spline is gap from the first knot.</summary>
-        public static TrackPiece Piece(string name, TrackPiece.Type type, bool rail = false, bool enerbeam = false)
-        {
-            GameObject go = EngineHost.CreatePrefab(name);
-            TrackPiece piece = go.AddComponent<TrackPiece>();
-            Spline spline = Child(go, "Spline").AddComponent<Spline>();
-            for (int i = 0; i < 3; i++)
-            {
-                GameObject knot = Child(spline.gameObject, "Knot" + i, new Vector3(0f, 0f, i * PieceLength * 0.5f));
-                if (type == TrackPiece.Type.Gap && i < 2)
-                {
-                    knot.AddComponent<KnotTrackType>().m_type = KnotTrackType.Type.Gap;
-                }
-            }
-            Set(piece, "m_type", type);
-            Set(piece, "m_lane", TrackPiece.Lane.Any);
-            Set(piece, "m_spline", spline);
-            Set(piece, "m_isRail", rail);
-            Set(piece, "m_isEnerbeam", enerbeam);
-            return piece;
         }
 
         /// <summary>A template segment prefab with a template piece of this type in each lane.</summary>
@@ -166,16 +140,6 @@ namespace Game.Tests
             return powerUp;
         }
 
-        /// <summary>A pooled object prefab for the object pools: a trigger box with the component.</summary>
-        public static GameObject PooledObject<T>(string name) where T : Component
-        {
-            GameObject go = EngineHost.CreatePrefab(name);
-            go.AddComponent<TrackObject>();
-            go.AddComponent<BoxCollider>().isTrigger = true;
-            go.AddComponent<T>();
-            return go;
-        }
-
         /// <summary>An enemy prefab: a trigger box with a model whose animator marks where it is smashed.</summary>
         static GameObject EnemyPrefab(string name)
         {
@@ -195,17 +159,6 @@ namespace Game.Tests
             Set(product, "m_productCategory", category);
             Set(product, "m_items", new[] { productItem });
             Set(product, "m_cost", new[] { new VendorProduct.ProductCost { m_type = costType, m_cost = cost } });
-        }
-
-        static nwPrefabPool.PoolProperties Pool(string name, GameObject prefab)
-        {
-            nwPrefabPool.PoolProperties properties = new nwPrefabPool.PoolProperties();
-            properties.m_poolName = name;
-            properties.m_prefab = prefab;
-            properties.m_poolSource = nwPrefabPool.PoolProperties.Source.Prefab;
-            properties.m_behaviour = nwPrefabPool.PoolProperties.Behaviour.ExpandIfFull;
-            properties.m_initialSize = 1;
-            return properties;
         }
 
         /// <summary>An obstacle prefab: a one-unit box that hurts softly or hard.</summary>
@@ -230,82 +183,11 @@ namespace Game.Tests
             segment.Obstacles.Add(obstacle.gameObject);
         }
 
-        static void RegisterZoneData(string zone, TrackPiece[] pieces, params TrackObstacle[] obstacles)
-        {
-            TrackResourcesZoneData zoneData = ScriptableObject.CreateInstance<TrackResourcesZoneData>();
-            Set(zoneData, "m_zoneObstacles", obstacles);
-            GameObject skybox = EngineHost.CreatePrefab("Skybox");
-            Child(skybox, "Rotator");
-            SkyboxController skyboxController = skybox.AddComponent<SkyboxController>();
-            Set(skyboxController, "m_verticalRotator", skybox.transform.GetChild(0).gameObject);
-            Set(skyboxController, "m_model", skybox.transform.GetChild(0).gameObject);
-            Set(zoneData, "m_skyboxController", skyboxController);
-            Set(zoneData, "m_zoneLighting", EngineHost.CreatePrefab("Light " + zone).AddComponent<ZoneLighting>());
-
-            TrackResourcesTrackData trackData = ScriptableObject.CreateInstance<TrackResourcesTrackData>();
-            Set(trackData, "m_zonePieces", pieces);
-
-            TrackResourcesScenicData scenicData = ScriptableObject.CreateInstance<TrackResourcesScenicData>();
-            List<ScenicSegment> scenics = new List<ScenicSegment>();
-            foreach (ScenicSegment.Type type in Enum.GetValues(typeof(ScenicSegment.Type)))
-            {
-                ScenicSegment scenic = EngineHost.CreatePrefab(zone + " scenic " + type).AddComponent<ScenicSegment>();
-                scenic.m_type = type;
-                scenics.Add(scenic);
-            }
-            Set(scenicData, "m_zoneScenics", scenics.ToArray());
-
-            foreach (string suffix in new[] { "", "_low", "_ultralow" })
-            {
-                EngineHost.RegisterResource("zones/" + zone + "_data" + suffix, zoneData);
-                EngineHost.RegisterResource("zones/" + zone + "_tracks_data" + suffix, trackData);
-                EngineHost.RegisterResource("zones/" + zone + "_scenic_data" + suffix, scenicData);
-            }
-        }
-
-        static Track BuildTrack(GameObject parent, Track.Type type, string templateFolder)
-        {
-            GameObject go = Child(parent, type + " track");
-            go.AddComponent<TrackGeneratorTemplates>();
-            Set(go.GetComponent<TrackGeneratorTemplates>(), "m_subFolder", templateFolder);
-            Track track = go.AddComponent<Track>();
-            Set(track, "m_trackType", type);
-            go.AddComponent<TrackGenerator>();
-            return track;
-        }
-
         /// <summary>The runner prefab CharacterLoader finds for this character.</summary>
         public static GameObject CharacterPrefab(CharacterDefines.Type type)
         {
-            GameObject go = EngineHost.CreatePrefab(type.ToString());
-            Rigidbody body = go.AddComponent<Rigidbody>();
-            body.isKinematic = true;
-            go.AddComponent<Animator>();
-            GameObject renderable = Child(go, "Renderable");
-            GameObject skeleton = Child(renderable, "Skeleton");
-            Child(skeleton, "Head", new Vector3(0f, 1.5f, 0f));
-            Child(skeleton, "Hand", new Vector3(0.5f, 1f, 0f));
-            Character character = go.AddComponent<Character>();
-            go.AddComponent<CharacterSwapController>();
-            Set(character, "m_renderableGameObject", renderable);
-            Set(character, "m_skeletonRoot", skeleton);
-            Set(character, "m_headBone", skeleton.transform.GetChild(0).gameObject);
-            Set(character, "m_handBone", skeleton.transform.GetChild(1).gameObject);
-            Set(character, "m_shieldObject", Child(go, "Shield"));
-            GameObject nearMiss = Child(go, "Near miss");
-            Set(nearMiss.AddComponent<NearMissController>(), "m_collider", nearMiss.AddComponent<BoxCollider>());
-            nearMiss.GetComponent<BoxCollider>().isTrigger = true;
-            Set(character, "m_nearMissDetector", nearMiss.GetComponent<NearMissController>());
-            GameObject jumpDetector = Child(go, "Jump detector", new Vector3(0f, -1f, 0f));
-            jumpDetector.AddComponent<BoxCollider>().isTrigger = true;
-            Set(character, "m_jumpDetector", jumpDetector.AddComponent<JumpDetectionController>());
-            AnimationController animation = new AnimationController();
-            Set(animation, "m_animator", new List<Animator> { go.GetComponent<Animator>() });
-            Set(character, "m_animationController", animation);
-            Set(character, "m_MainTrackMovementController", new MainTrackMovementController());
-            string path = "Characters/" + CharacterDefines.GetProductName(type) + "/" + CharacterDefines.GetSceneName(type);
-            EngineHost.RegisterResource(path, go);
-            EngineHost.RegisterResource(path + "_SideRunner", go);
+            GameObject go = Host.Scenes.CharacterPrefab(type);
+            EngineHost.RegisterResource("Characters/" + CharacterDefines.GetProductName(type) + "/" + CharacterDefines.GetSceneName(type) + "_SideRunner", go);
             return go;
         }
 
@@ -417,40 +299,6 @@ namespace Game.Tests
             Set(tracks, "m_maxTimeBeforeJuntcions", secondsBetween);
         }
 
-        static CharacterDefaultParameters BuildParameters(GameObject parent)
-        {
-            CharacterDefaultParameters defaults = Child(parent, "Character parameters").AddComponent<CharacterDefaultParameters>();
-            MainTrackMovementControllerParameters movement = new MainTrackMovementControllerParameters();
-            movement.m_laneChangeRatio = Line(0.25f, 0f, 1f);
-            movement.m_laneChangeRatioRails = Line(0.25f, 0f, 1f);
-            movement.m_jumpingHeight = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.3f, 1f), new Keyframe(0.6f, 0f));
-            movement.m_slamSpeed = Line(0.3f, 20f, 20f);
-            movement.m_rollingSpeedMultiplier = Line(0.6f, 1f, 1f);
-            movement.m_dashpaddingSpeedMultiplier = Line(1f, 2f, 1f);
-            movement.m_postEventAcceleration = Line(0.5f, 0f, 1f);
-            movement.m_jumpGradientMultiplier = Line(1f, 1f, 1f);
-            movement.m_deathReboundVelocityY = Line(0.5f, 4f, -4f);
-            movement.m_deathTripVelocityY = Line(0.5f, 2f, -4f);
-            movement.m_railsLaneChangeJumpHeight = Line(1f, 0f, 0f);
-            movement.m_animatedReviveHorizontalMovement = Line(1f, 0f, 1f);
-            movement.m_speedMultiplierOnRevive = new SpeedDescriptor.SpeedHolder { m_ProgressCurve = Line(1f, 0f, 1f), m_minSpeed = 1f, m_MaxSpeed = 1f, m_Duration = 1f };
-            defaults.m_mainTrackMovementControllerParameters = movement;
-            defaults.m_characterParameters = new CharacterParameters();
-            defaults.m_animationControllerParameters = new AnimationControllerParameters { m_leanCurve = Line(1f, 0f, 1f), m_gradientAnimationMultiplier = Line(360f, 1f, 1f) };
-            defaults.m_characterSwapControllerParameters = new CharacterSwapControllerParameters();
-            defaults.m_enerbeamControllerParameters = new EnerbeamControllerParameters();
-            GameObject whip = EngineHost.CreatePrefab("Whip");
-            Child(whip, "enerbeam_mesh").AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-            defaults.m_enerbeamControllerParameters.m_enerbeamWhipModel = whip;
-            defaults.m_invincibilityParameters = new InvincibilityParameters { m_invincibleDuration = 0.5f, m_respawnInvincibleDuration = 1f };
-            GameObject collidables = Child(parent, "Collidables");
-            collidables.AddComponent<CapsuleCollider>().isTrigger = true;
-            collidables.AddComponent<SphereCollider>().isTrigger = true;
-            collidables.SetActive(false);
-            defaults.m_characterCollidables = collidables;
-            return defaults;
-        }
-
         public static TemplateSection PlainSection(string name, float difficultyMin = 1f, float difficultyMax = 10f)
         {
             return Section(name, difficultyMin, difficultyMax, Segment(name + "-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight), Segment(name + "-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight), Segment(name + "-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
@@ -521,7 +369,7 @@ namespace Game.Tests
                 new ProgressLadderItem { m_levelXpMin = 0, m_levelXpMax = 1000, m_levelMultiplier = 1f },
                 new ProgressLadderItem { m_levelXpMin = 1000, m_levelXpMax = 2000, m_levelMultiplier = 2f },
             });
-            BuildParameters(Root);
+            BuildParameters(Root).m_invincibilityParameters = new InvincibilityParameters { m_invincibleDuration = 0.5f, m_respawnInvincibleDuration = 1f };
 
             GameObject camera = Child(Root, "Camera");
             CameraController cameraController = camera.AddComponent<CameraController>();
