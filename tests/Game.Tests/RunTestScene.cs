@@ -34,22 +34,12 @@ namespace Game.Tests
     /// </summary>
     public static class RunTestScene
     {
-
         public static GameObject Root;
 
         /// <summary>Sets a serialized field as the inspector would.</summary>
         public static void Set(object target, string field, object value)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException(target.GetType().Name + " has no field " + field);
+            UITestScene.Set(target, field, value);
         }
 
         public static T Get<T>(object target, string field)
@@ -146,19 +136,6 @@ namespace Game.Tests
             GameObject go = PooledObject<Enemy>(name);
             Child(go, "Model").AddComponent<Animator>();
             return go;
-        }
-
-        /// <summary>A vendor product giving one item for one price.</summary>
-        static void Product(GameObject vendor, string id, VendorProduct.ProductCategory category, string item, int quantity, VendorProduct.ProductCost.Type costType, int cost)
-        {
-            VendorProduct product = Child(vendor, id).AddComponent<VendorProduct>();
-            VendorProduct.ProductItem productItem = new VendorProduct.ProductItem();
-            Set(productItem, "m_inventoryId", item);
-            Set(productItem, "m_quantity", quantity);
-            Set(product, "m_id", id);
-            Set(product, "m_productCategory", category);
-            Set(product, "m_items", new[] { productItem });
-            Set(product, "m_cost", new[] { new VendorProduct.ProductCost { m_type = costType, m_cost = cost } });
         }
 
         /// <summary>An obstacle prefab: a one-unit box that hurts softly or hard.</summary>
@@ -479,9 +456,9 @@ namespace Game.Tests
             gameplay.AddComponent<SonicDash.Missions.MissionManager>();
             GameObject vendor = Child(Root, "Vendor");
             vendor.AddComponent<Vendor>();
-            Product(vendor, "GoldRing", VendorProduct.ProductCategory.GoldRing, "GoldRings", 1, VendorProduct.ProductCost.Type.GoldRings, 0);
-            Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, "Revive", 1, VendorProduct.ProductCost.Type.RedStarRings, 1);
-            Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, "Revive", 1, VendorProduct.ProductCost.Type.RedStarRings, 1);
+            ProfileTestScene.Product(vendor, "GoldRing", VendorProduct.ProductCategory.GoldRing, "GoldRings", 1, VendorProduct.ProductCost.Type.GoldRings, 0);
+            ProfileTestScene.Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, "Revive", 1, VendorProduct.ProductCost.Type.RedStarRings, 1);
+            ProfileTestScene.Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, "Revive", 1, VendorProduct.ProductCost.Type.RedStarRings, 1);
             gameplay.AddComponent<TicketManager>();
             gameplay.AddComponent<SonicDash.Events.EventsController>();
             Child(gameplay, "Mission A").AddComponent<SonicDash.Missions.Mission>().m_IsChainA = true;
