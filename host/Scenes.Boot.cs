@@ -24,7 +24,7 @@ namespace Host
             GameObject boot = Object("BootFlow", "BootFlow");
             Set(Get(boot, "BootFlow"), "m_canvas", boot.AddComponent<Canvas>());
 
-            Object("Devices", "SupportedDevices", "SupportedFeatures");
+            Features(Object("Devices", "SupportedDevices", "SupportedFeatures"));
         }
 
         /// <summary>The managers that live for the whole app: profile, server, rewards, settings.</summary>
@@ -63,7 +63,7 @@ namespace Host
         }
 
         /// <summary>The information prefab each character's pages show, as Resources holds it.</summary>
-        static void CharacterInformation()
+        public static void CharacterInformation()
         {
             foreach (CharacterDefines.Type character in Enum.GetValues(typeof(CharacterDefines.Type)))
             {

@@ -27,6 +27,7 @@ namespace Host
             {
                 Component landing = Get(page, "LandingPage");
                 Button(page, "Play", landing, "StartGame");
+                Button(page, "Mission", landing, "StartMission");
                 OpenPage(page, "Settings", MenuPageIdentifier.settings);
                 CharacterSlotSpecificContent[] slots = new CharacterSlotSpecificContent[3];
                 for (int slot = 0; slot < 3; slot++)
@@ -60,12 +61,7 @@ namespace Host
                 overlay.m_onHideComplete.AddPersistentListener(swipe, "TriggerStartRunning");
             });
 
-            Page("revive", PageType.Dialog, "ReviveDialog", page =>
-            {
-                Component revive = Get(page, "ReviveDialog");
-                Button(page, "Revive", revive, "Revive");
-                Button(page, "Cancel", revive, "DontRevive");
-            });
+            RunPages();
         }
 
         static void Page(string identifier, PageType type, string component, Action<GameObject> build)

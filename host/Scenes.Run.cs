@@ -61,7 +61,13 @@ namespace Host
             return piece;
         }
 
-        static TemplateSegment Segment(string name, TrackSegment.Type type, bool rail, bool enerbeam, TrackPiece.Type lanes)
+        /// <summary>A template segment prefab with a template piece of this type in each lane (one type: all lanes).</summary>
+        public static TemplateSegment Segment(string name, TrackSegment.Type type, params TrackPiece.Type[] lanes)
+        {
+            return Segment(name, type, false, false, lanes);
+        }
+
+        public static TemplateSegment Segment(string name, TrackSegment.Type type, bool rail, bool enerbeam, params TrackPiece.Type[] lanes)
         {
             GameObject go = EngineHost.CreatePrefab(name);
             TemplateSegment segment = go.AddComponent<TemplateSegment>();
@@ -69,7 +75,7 @@ namespace Host
             for (int lane = 0; lane < 3; lane++)
             {
                 TrackPiece piece = At(go, "Piece" + lane, new Vector3((lane - 1) * TrackPiece.Width, 0f, 0f)).AddComponent<TrackPiece>();
-                Set(piece, "m_type", lanes);
+                Set(piece, "m_type", lanes.Length > lane ? lanes[lane] : lanes[0]);
                 Set(piece, "m_lane", (TrackPiece.Lane)lane);
                 Set(piece, "m_isRail", rail);
                 Set(piece, "m_isEnerbeam", enerbeam);
@@ -78,21 +84,34 @@ namespace Host
             return segment;
         }
 
-        static TemplateSection Section(string name, TrackSegment.Type type, int count, bool rail = false, bool enerbeam = false, TrackPiece.Type pieces = TrackPiece.Type.Straight)
+        /// <summary>Segments named name-0, name-1... of one type, as a section's list.</summary>
+        public static TemplateSegment[] Segments(string name, int count, TrackSegment.Type type = TrackSegment.Type.Normal, TrackPiece.Type pieces = TrackPiece.Type.Straight, bool rail = false, bool enerbeam = false)
         {
             TemplateSegment[] segments = new TemplateSegment[count];
             for (int i = 0; i < count; i++)
             {
                 segments[i] = Segment(name + "-" + i, type, rail, enerbeam, pieces);
             }
+            return segments;
+        }
+
+        public static TemplateSection Section(string name, float difficultyMin, float difficultyMax, params TemplateSegment[] segments)
+        {
             TemplateSection section = EngineHost.CreatePrefab(name).AddComponent<TemplateSection>();
             section.m_templateSegments = segments;
-            section.m_difficultyMin = 1f;
-            section.m_difficultyMax = 10f;
+            section.m_difficultyMin = difficultyMin;
+            section.m_difficultyMax = difficultyMax;
             return section;
         }
 
-        static T AddObject<T>(TemplateSegment segment, string name, TrackPiece.Lane lane, float z) where T : Component
+        /// <summary>A section of three plain straight segments.</summary>
+        public static TemplateSection PlainSection(string name, float difficultyMin = 1f, float difficultyMax = 10f)
+        {
+            return Section(name, difficultyMin, difficultyMax, Segments(name, 3));
+        }
+
+        /// <summary>Adds an object of the template's to a template segment, in a lane, some way along it.</summary>
+        public static T AddObject<T>(TemplateSegment segment, string name, TrackPiece.Lane lane, float z) where T : Component
         {
             GameObject go = At(segment.gameObject, name, new Vector3(((int)lane - 1) * TrackPiece.Width, 0f, z));
             go.AddComponent<TrackObject>().m_lane = lane;
@@ -101,37 +120,54 @@ namespace Host
             return component;
         }
 
-        /// <summary>A ring streak in a lane: gold rings a unit and a half apart from z.</summary>
-        static void AddRings(TemplateSegment segment, TrackPiece.Lane lane, float z, int count)
+        /// <summary>
+        /// A ring streak in a lane: its rings (gold, or blue orbs) a unit and a half apart from its
+        /// start reference, which sits under the streak as RingStreak.FixUp keeps it.
+        /// </summary>
+        public static RingStreak AddRingStreak(TemplateSegment segment, TrackPiece.Lane lane, float z, params Ring.Type[] rings)
         {
             RingStreak streak = AddObject<RingStreak>(segment, "Streak", lane, z);
             Reference start = AddObject<Reference>(segment, "Streak start", lane, z);
+            start.transform.SetParent(streak.transform, true);
             streak.StreakSections = new List<Reference> { start };
-            Ring[] points = new Ring[count];
-            for (int i = 0; i < count; i++)
+            Ring[] points = new Ring[rings.Length];
+            for (int i = 0; i < rings.Length; i++)
             {
-                points[i] = new Ring(Ring.Type.Gold, new Vector3(0f, 0f, i * 1.5f), Vector3.up, Vector3.zero);
+                points[i] = new Ring(rings[i], new Vector3(0f, 0f, i * 1.5f), Vector3.up, Vector3.zero);
             }
             Set(streak, "m_ringPoints", points);
+            return streak;
         }
 
-        static void AddPowerUp(TemplateSegment segment, PowerUp.Type type, TrackPiece.Lane lane, float z)
+        /// <summary>Gold rings, or blue orbs, in a row.</summary>
+        public static Ring.Type[] Rings(Ring.Type type, int count)
         {
-            Set(AddObject<PowerUp>(segment, type.ToString(), lane, z), "m_type", type);
+            Ring.Type[] rings = new Ring.Type[count];
+            for (int i = 0; i < count; i++)
+            {
+                rings[i] = type;
+            }
+            return rings;
         }
 
-        /// <summary>An obstacle across one lane that a runner must jump, roll under or dodge.</summary>
-        static void AddObstacle(TemplateSegment segment, TrackPiece.Lane lane, float z)
+        public static PowerUp AddPowerUp(TemplateSegment segment, PowerUp.Type type, TrackPiece.Lane lane, float z)
         {
-            GameObject go = At(segment.gameObject, "Obstacle", new Vector3(((int)lane - 1) * TrackPiece.Width, 0f, z));
-            TrackObstacle obstacle = go.AddComponent<TrackObstacle>();
-            obstacle.m_type = TrackObstacle.Type.Block;
+            PowerUp powerUp = AddObject<PowerUp>(segment, type.ToString(), lane, z);
+            Set(powerUp, "m_type", type);
+            return powerUp;
+        }
+
+        /// <summary>An obstacle of the template's in a lane: the zone's obstacle of that type takes its place.</summary>
+        public static void AddObstacle(TemplateSegment segment, TrackObstacle.Type type, TrackPiece.Lane lane, float z)
+        {
+            TrackObstacle obstacle = At(segment.gameObject, type.ToString(), new Vector3(((int)lane - 1) * TrackPiece.Width, 0f, z)).AddComponent<TrackObstacle>();
+            obstacle.m_type = type;
             obstacle.m_lane = lane;
-            segment.Obstacles.Add(go);
+            segment.Obstacles.Add(obstacle.gameObject);
         }
 
-        /// <summary>A zone's obstacle prefab: a hard block across a lane.</summary>
-        static TrackObstacle ZoneObstacle(string name, TrackObstacle.Type type)
+        /// <summary>A zone's obstacle prefab: a box across a lane that hurts softly (mines, hurdles) or hard (walls).</summary>
+        public static TrackObstacle Obstacle(string name, TrackObstacle.Type type, ObstacleCollision.Density density)
         {
             GameObject go = EngineHost.CreatePrefab(name);
             TrackObstacle obstacle = go.AddComponent<TrackObstacle>();
@@ -140,10 +176,19 @@ namespace Host
             GameObject collision = Child(go, "Collision");
             BoxCollider box = collision.AddComponent<BoxCollider>();
             box.isTrigger = true;
-            box.size = new Vector3(TrackPiece.Width * 0.8f, 2f, 1f);
-            box.center = new Vector3(0f, 1f, 0f);
-            Set(collision.AddComponent<ObstacleCollision>(), "m_collisionType", ObstacleCollision.Density.Hard);
+            box.size = new Vector3(TrackPiece.Width * 0.8f, 1f, 1f);
+            box.center = new Vector3(0f, 0.5f, 0f);
+            Set(collision.AddComponent<ObstacleCollision>(), "m_collisionType", density);
             return obstacle;
+        }
+
+        /// <summary>An enemy prefab: a trigger box with a model whose animator marks where it is smashed.</summary>
+        public static GameObject EnemyPrefab(string name, Enemy.Kind kind)
+        {
+            GameObject go = PooledObject<Enemy>(name);
+            go.GetComponent<Enemy>().m_kind = kind;
+            Child(go, "Model").AddComponent<Animator>();
+            return go;
         }
 
         public static GameObject PooledObject<T>(string name) where T : Component
@@ -237,7 +282,10 @@ namespace Host
             Set(animation, "m_animator", new List<Animator> { go.GetComponent<Animator>() });
             Set(character, "m_animationController", animation);
             Set(character, "m_MainTrackMovementController", new MainTrackMovementController());
-            EngineHost.RegisterResource("Characters/" + CharacterDefines.GetProductName(type) + "/" + CharacterDefines.GetSceneName(type), go);
+            // The runner in the middle is loaded full, the two beside it as side runners.
+            string path = "Characters/" + CharacterDefines.GetProductName(type) + "/" + CharacterDefines.GetSceneName(type);
+            EngineHost.RegisterResource(path, go);
+            EngineHost.RegisterResource(path + "_SideRunner", go);
             return go;
         }
 
@@ -278,30 +326,51 @@ namespace Host
         /// <summary>The track: zone data and templates as Resources holds them, the pools, generators and tracks manager.</summary>
         static void BuildTracks()
         {
+            Tracks(Object("Tracks"), MainSections(), Speed(5f, 16f, 17f), Speed(5f, 17f, 18f), Speed(5f, 18f, 19f), Speed(5f, 19f, 20f), Speed(120f, 20f, 26f));
+        }
+
+        /// <summary>A speed level: from one speed to another over its seconds.</summary>
+        public static SpeedDescriptor.SpeedHolder Speed(float seconds, float from, float to)
+        {
+            return new SpeedDescriptor.SpeedHolder { m_ProgressCurve = Line(1f, 0f, 1f), m_minSpeed = from, m_MaxSpeed = to, m_Duration = seconds };
+        }
+
+        /// <summary>
+        /// The track under the root: the zones' pieces and obstacles (a hard wall, a mine and a
+        /// soft hurdle), the start, tunnel, tunnel exit, rails, beam, junction, tutorial and boss
+        /// templates, these sections of the main track, a difficulty level per speed level, the
+        /// runners' prefabs, the pools, the generators and the tracks manager, with a junction
+        /// every 20 to 30 seconds once the team has more than one runner.
+        /// </summary>
+        public static TracksManager Tracks(GameObject root, TemplateSection[] mainSections, params SpeedDescriptor.SpeedHolder[] levels)
+        {
             TrackPiece straight = Piece("Straight", TrackPiece.Type.Straight);
             TrackPiece gap = Piece("Gap", TrackPiece.Type.Gap);
             TrackPiece tunnel = Piece("Tunnel", TrackPiece.Type.Tunnel);
             TrackPiece rail = Piece("Rail", TrackPiece.Type.Straight, true);
             TrackPiece beamPiece = Piece("Beam", TrackPiece.Type.Straight, false, true);
-            TrackObstacle[] obstacles = { ZoneObstacle("Block", TrackObstacle.Type.Block) };
+            TrackObstacle[] obstacles =
+            {
+                Obstacle("Wall", TrackObstacle.Type.Block, ObstacleCollision.Density.Hard),
+                Obstacle("Mine", TrackObstacle.Type.Mine, ObstacleCollision.Density.Soft),
+                Obstacle("Hurdle", TrackObstacle.Type.Low, ObstacleCollision.Density.Soft),
+            };
             RegisterZoneData("Common", new[] { straight, gap, tunnel, rail, beamPiece }, obstacles);
             foreach (string zone in TrackResourcesManager.s_normalZones)
             {
                 RegisterZoneData(zone, new TrackPiece[0], obstacles);
             }
 
-            TemplateSection start = Section("Start", TrackSegment.Type.Normal, 2);
-            TemplateSection tunnelSection = Section("Tunnel", TrackSegment.Type.Tunnel, 2, false, false, TrackPiece.Type.Tunnel);
-            EngineHost.RegisterResource("Track/Rails/Rails", Section("Rails", TrackSegment.Type.Rail, 3, true));
-            EngineHost.RegisterResource("Track/Enerbeam/Beam", Section("Beam", TrackSegment.Type.Energy, 6, false, true));
-
-            // The main track's template: rings in the middle, a power-up, and an obstacle in the middle lane.
-            TemplateSection rings = Section("Rings", TrackSegment.Type.Normal, 3);
-            AddRings(rings.m_templateSegments[0], TrackPiece.Lane.Middle, 1f, 5);
-            AddRings(rings.m_templateSegments[1], TrackPiece.Lane.Left, 1f, 5);
-            AddPowerUp(rings.m_templateSegments[1], PowerUp.Type.Magnet, TrackPiece.Lane.Right, 5f);
-            AddObstacle(rings.m_templateSegments[2], TrackPiece.Lane.Middle, 5f);
-            EngineHost.RegisterResource("Track/Main/Rings", rings);
+            TemplateSection start = Section("Start", 1f, 10f, Segments("Start", 2));
+            TemplateSection tunnelSection = Section("Tunnel", 1f, 10f, Segments("Tunnel", 2, TrackSegment.Type.Tunnel, TrackPiece.Type.Tunnel));
+            EngineHost.RegisterResource("Track/Rails/Rails", Section("Rails", 1f, 10f, Segments("Rails", 3, TrackSegment.Type.Rail, TrackPiece.Type.Straight, true)));
+            EngineHost.RegisterResource("Track/Enerbeam/Beam", Section("Beam", 1f, 10f, Segments("Beam", 6, TrackSegment.Type.Energy, TrackPiece.Type.Straight, false, true)));
+            foreach (TemplateSection section in mainSections)
+            {
+                EngineHost.RegisterResource("Track/Main/" + section.name, section);
+            }
+            TemplateSection junction = Junction();
+            Boss();
 
             foreach (CharacterDefines.Type type in Enum.GetValues(typeof(CharacterDefines.Type)))
             {
@@ -311,7 +380,6 @@ namespace Host
                 }
             }
 
-            GameObject root = Object("Tracks");
             // Lighting and the bend start before the track resources load the first zone.
             GameObject lighting = Child(root, "Lighting");
             Set(lighting.AddComponent<LightingManager>(), "m_tunnelLight", EngineHost.CreatePrefab("Tunnel light").AddComponent<ZoneLighting>());
@@ -320,6 +388,7 @@ namespace Host
             Animation bends = EngineHost.CreatePrefab("Bends").AddComponent<Animation>();
             bends.AddClip(new AnimationClip { name = "Bend_X" }, "Bend_X");
             Set(bend.AddComponent<GlobalBendShader>(), "m_defaultAnim", bends);
+            // The pools start before the resources manager fills them, as the game's script order has it.
             nwPrefabPool trackPools = Child(root, "Track pools").AddComponent<nwPrefabPool>();
             GameObject pooledSegment = EngineHost.CreatePrefab("PooledSegment");
             pooledSegment.AddComponent<TrackSegment>();
@@ -333,10 +402,19 @@ namespace Host
                 Pool("Reference", PooledObject<Reference>("Reference")),
                 Pool("Dashpad", PooledObject<Dashpad>("Dashpad")),
                 Pool("Spring", PooledObject<Spring>("Spring")),
+                Pool("SlowdownCheckpoint", PooledObject<SlowdownCheckpoint>("SlowdownCheckpoint")),
+                Pool("RewindCheckpoint", PooledObject<RewindCheckpoint>("RewindCheckpoint")),
+                Pool("OverlayTrigger", PooledObject<OverlayTrigger>("OverlayTrigger")),
+                Pool("BossMine", PooledObject<BossMine>("BossMine")),
             };
             foreach (PowerUp.Type type in Enum.GetValues(typeof(PowerUp.Type)))
             {
                 objectPoolList.Add(Pool("PowerUp" + type, PooledObject<PowerUp>("PowerUp" + type)));
+            }
+            // An enemy of each kind wakes with its pool, which starts the enemies' list.
+            foreach (Enemy.Kind kind in Enum.GetValues(typeof(Enemy.Kind)))
+            {
+                objectPoolList.Add(Pool("Enemy" + kind, EnemyPrefab("Enemy" + kind, kind)));
             }
             Set(objectPools, "m_poolProperties", objectPoolList);
 
@@ -345,7 +423,7 @@ namespace Host
             Set(trackResources, "m_trackPools", trackPools);
             Set(trackResources, "m_objectPools", objectPools);
             SpeedDescriptor speed = resources.AddComponent<SpeedDescriptor>();
-            Set(speed, "m_speeds", new[] { new SpeedDescriptor.SpeedHolder { m_ProgressCurve = Line(1f, 0f, 1f), m_minSpeed = 15f, m_MaxSpeed = 25f, m_Duration = 120f } });
+            Set(speed, "m_speeds", levels);
             Set(trackResources, "m_speedDescriptor", speed);
 
             ScenicGenerator scenicGenerator = Child(root, "Scenics").AddComponent<ScenicGenerator>();
@@ -358,19 +436,37 @@ namespace Host
             Set(tracksManager, "m_numSegmentsVisible", new[] { 5, 3, 3 });
             Set(tracksManager, "m_startSection", start);
             Set(tracksManager, "m_tunnelSection", tunnelSection);
+            Set(tracksManager, "m_FTUESection", TutorialSection());
+            Set(tracksManager, "m_junctionFTUESection", junction);
+            Set(tracksManager, "m_KnucklesTutorial", AbilityTutorialSection("Knuckles tutorial"));
+            Set(tracksManager, "m_shadowTutorial", AbilityTutorialSection("Shadow tutorial"));
+            Set(tracksManager, "m_bossTutorial", AbilityTutorialSection("Boss tutorial"));
             Set(tracksManager, "m_scenicGenerator", scenicGenerator);
             Set(tracksManager, "m_segmentRatioToDespawnPrevious", 0.5f);
-            Set(tracksManager, "m_minTimeBeforeJuntcions", 1000f);
-            Set(tracksManager, "m_maxTimeBeforeJuntcions", 1000f);
+            Set(tracksManager, "m_minTimeBeforeJuntcions", 20f);
+            Set(tracksManager, "m_maxTimeBeforeJuntcions", 30f);
             Set(tracksManager, "m_minTimeBeforeGroundRails", 1000f);
             Set(tracksManager, "m_maxTimeBeforeGroundRails", 1000f);
+            return tracksManager;
         }
 
-        /// <summary>The run's managers: team, cameras, scoring, combo, dash, lighting, audio.</summary>
+        /// <summary>The run's managers: the flow, team, cameras, scoring, combo, dash, abilities and revives.</summary>
         static void BuildGame()
         {
-            GameObject root = Object("Game", "GameFlow", "PauseSystem", "SimpleGestureMonitor", "TimeDelta", "BossLoader", "PowerUpManager", "BonusReviveController", "RingExplosion");
+            Game(Object("Game"));
+            new RunReport();
+        }
+
+        /// <summary>The run's managers under the root.</summary>
+        public static void Game(GameObject root)
+        {
+            foreach (string component in new[] { "GameFlow", "PauseSystem", "SimpleGestureMonitor", "TimeDelta", "BossLoader", "PowerUpManager" })
+            {
+                root.AddComponent(TypeOf(component));
+            }
             BuildParameters(root);
+            Set(root.AddComponent<RingExplosion>(), "m_ringParticles", root.AddComponent<ParticleSystem>());
+            Set(root.AddComponent<BonusReviveController>(), "m_characterSetups", new[] { new BonusReviveController.BonusReviveCharacterSetup { m_character = CharacterDefines.Type.Sticks, m_bonusRevives = 1, m_abilityNameStringID = "SIGNATURE_ABILITY_STICKS" } });
 
             GameObject camera = Child(root, "Camera");
             Set(camera.AddComponent<CameraController>(), "m_mainCamera", camera.AddComponent<Camera>());
@@ -384,7 +480,6 @@ namespace Host
             audioSource.AddComponent<AudioSource>();
             Set(ringAudio.AddComponent<nwPrefabPool>(), "m_poolProperties", new List<nwPrefabPool.PoolProperties> { Pool("AudioSource", audioSource) });
             ringAudio.AddComponent<SonicDash.Rings.Audio>();
-
 
             GameObject team = Child(root, "Team");
             Set(team.AddComponent<Team>(), "m_cameraDummy", Child(team, "Camera dummy").transform);
@@ -403,8 +498,8 @@ namespace Host
             comboCriteria[(int)Scoring.ScoreCriteria.EnemiesDestroyed] = true;
             Set(gameplay.AddComponent<Combo>(), "m_isComboCriteria", comboCriteria);
             gameplay.AddComponent<Dashing>();
-            gameplay.AddComponent<Magnetizer>();
             Set(gameplay.AddComponent<StageScoreMultiplier>(), "m_possibleCriteriasDescriptions", new Lorsalio.Localisation.LanguageStringIdentifier[4]);
+            Abilities(gameplay);
         }
     }
 }
