@@ -200,6 +200,13 @@ namespace Host
             return go;
         }
 
+        /// <summary>A track object met in whichever lane the runner is in.</summary>
+        static GameObject Across(GameObject go)
+        {
+            go.GetComponent<BoxCollider>().size = new Vector3(TrackPiece.Width * 3f, 2f, 1f);
+            return go;
+        }
+
         public static nwPrefabPool.PoolProperties Pool(string name, GameObject prefab)
         {
             nwPrefabPool.PoolProperties properties = new nwPrefabPool.PoolProperties();
@@ -349,16 +356,14 @@ namespace Host
             TrackPiece tunnel = Piece("Tunnel", TrackPiece.Type.Tunnel);
             TrackPiece rail = Piece("Rail", TrackPiece.Type.Straight, true);
             TrackPiece beamPiece = Piece("Beam", TrackPiece.Type.Straight, false, true);
-            TrackObstacle[] obstacles =
-            {
+            // The obstacles are common to all zones: a zone's own are unloaded with it.
+            RegisterZoneData("Common", new[] { straight, gap, tunnel, rail, beamPiece },
                 Obstacle("Wall", TrackObstacle.Type.Block, ObstacleCollision.Density.Hard),
                 Obstacle("Mine", TrackObstacle.Type.Mine, ObstacleCollision.Density.Soft),
-                Obstacle("Hurdle", TrackObstacle.Type.Low, ObstacleCollision.Density.Soft),
-            };
-            RegisterZoneData("Common", new[] { straight, gap, tunnel, rail, beamPiece }, obstacles);
+                Obstacle("Hurdle", TrackObstacle.Type.Low, ObstacleCollision.Density.Soft));
             foreach (string zone in TrackResourcesManager.s_normalZones)
             {
-                RegisterZoneData(zone, new TrackPiece[0], obstacles);
+                RegisterZoneData(zone, new TrackPiece[0]);
             }
 
             TemplateSection start = Section("Start", 1f, 10f, Segments("Start", 2));
@@ -402,7 +407,7 @@ namespace Host
                 Pool("Reference", PooledObject<Reference>("Reference")),
                 Pool("Dashpad", PooledObject<Dashpad>("Dashpad")),
                 Pool("Spring", PooledObject<Spring>("Spring")),
-                Pool("SlowdownCheckpoint", PooledObject<SlowdownCheckpoint>("SlowdownCheckpoint")),
+                Pool("SlowdownCheckpoint", Across(PooledObject<SlowdownCheckpoint>("SlowdownCheckpoint"))),
                 Pool("RewindCheckpoint", PooledObject<RewindCheckpoint>("RewindCheckpoint")),
                 Pool("OverlayTrigger", PooledObject<OverlayTrigger>("OverlayTrigger")),
                 Pool("BossMine", PooledObject<BossMine>("BossMine")),
@@ -465,7 +470,7 @@ namespace Host
                 root.AddComponent(TypeOf(component));
             }
             BuildParameters(root);
-            Set(root.AddComponent<RingExplosion>(), "m_ringParticles", root.AddComponent<ParticleSystem>());
+            Set(root.AddComponent<RingExplosion>(), "m_ringParticles", Child(root, "Ring explosion").AddComponent<ParticleSystem>());
             Set(root.AddComponent<BonusReviveController>(), "m_characterSetups", new[] { new BonusReviveController.BonusReviveCharacterSetup { m_character = CharacterDefines.Type.Sticks, m_bonusRevives = 1, m_abilityNameStringID = "SIGNATURE_ABILITY_STICKS" } });
 
             GameObject camera = Child(root, "Camera");

@@ -11,6 +11,7 @@ using SonicDash.Track;
 using SonicDash.UI;
 using UnityEngine;
 using Xunit;
+using static Host.Scenes;
 
 namespace Game.Tests
 {
@@ -92,11 +93,11 @@ namespace Game.Tests
         [Fact]
         public void TrackStreamsSectionsByDifficultyThroughATunnelWhichPicksTheStageBonusAndChangesZone()
         {
-            TemplateSection easy = RunTestScene.PlainSection("Easy", 1f, 1f);
-            TemplateSection hard = RunTestScene.Section("Hard", 2f, 10f,
-                RunTestScene.Segment("Hard-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight),
-                RunTestScene.Segment("Hard-1", TrackSegment.Type.Tunnel, TrackPiece.Type.Tunnel),
-                RunTestScene.Segment("Hard-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            TemplateSection easy = PlainSection("Easy", 1f, 1f);
+            TemplateSection hard = Section("Hard", 2f, 10f,
+                Segment("Hard-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight),
+                Segment("Hard-1", TrackSegment.Type.Tunnel, TrackPiece.Type.Tunnel),
+                Segment("Hard-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
             Character runner = StartedRun(new[] { easy, hard }, new[] { 6f, 1000f });
             Heard heard = new Heard("EnterTunnel", "ExitTunnel");
             // Each tunnel picks the next stage's score bonus: here always distance, three times over.
@@ -142,9 +143,9 @@ namespace Game.Tests
         [Fact]
         public void CollectsRingsAndOrbsAndBanksTheRingsAtTheEnd()
         {
-            TemplateSegment rings = RunTestScene.Segment("Rings-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddRingStreak(rings, TrackPiece.Lane.Middle, 2f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Blue, Ring.Type.Blue);
-            Character runner = StartedRun(new[] { RunTestScene.Section("Rings", 1f, 10f, rings) });
+            TemplateSegment rings = Segment("Rings-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddRingStreak(rings, TrackPiece.Lane.Middle, 2f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Blue, Ring.Type.Blue);
+            Character runner = StartedRun(new[] { Section("Rings", 1f, 10f, rings) });
             float charge = Dashing.Instance.GetChargeProgress();
             EngineHost.Run(2f);
 
@@ -166,13 +167,13 @@ namespace Game.Tests
         [Fact]
         public void PowerUpsGiveTheirModesAndARedStarRing()
         {
-            TemplateSegment first = RunTestScene.Segment("PowerUps-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddPowerUp(first, PowerUp.Type.Magnet, TrackPiece.Lane.Middle, 2f);
-            RunTestScene.AddPowerUp(first, PowerUp.Type.Shield, TrackPiece.Lane.Middle, 5f);
-            RunTestScene.AddPowerUp(first, PowerUp.Type.ScoreDoubler, TrackPiece.Lane.Middle, 8f);
-            TemplateSegment second = RunTestScene.Segment("PowerUps-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddPowerUp(second, PowerUp.Type.RedStarRing, TrackPiece.Lane.Middle, 5f);
-            Character runner = StartedRun(new[] { RunTestScene.Section("PowerUps", 1f, 1f, first, second), RunTestScene.PlainSection("Plain", 2f, 10f) }, new[] { 6f, 1000f });
+            TemplateSegment first = Segment("PowerUps-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddPowerUp(first, PowerUp.Type.Magnet, TrackPiece.Lane.Middle, 2f);
+            AddPowerUp(first, PowerUp.Type.Shield, TrackPiece.Lane.Middle, 5f);
+            AddPowerUp(first, PowerUp.Type.ScoreDoubler, TrackPiece.Lane.Middle, 8f);
+            TemplateSegment second = Segment("PowerUps-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddPowerUp(second, PowerUp.Type.RedStarRing, TrackPiece.Lane.Middle, 5f);
+            Character runner = StartedRun(new[] { Section("PowerUps", 1f, 1f, first, second), PlainSection("Plain", 2f, 10f) }, new[] { 6f, 1000f });
             int redStarRings = PlayerState.Instance.RedStarRings;
 
             EngineHost.Run(2f);
@@ -195,14 +196,14 @@ namespace Game.Tests
         [Fact]
         public void DashpadsSpeedUpAndASpringLaunchesOntoTheRails()
         {
-            TemplateSegment dashpad = RunTestScene.Segment("Launch-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddObject<Dashpad>(dashpad, "Dashpad", TrackPiece.Lane.Middle, 5f);
-            TemplateSegment spring = RunTestScene.Segment("Launch-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            Spring springObject = RunTestScene.AddObject<Spring>(spring, "Spring", TrackPiece.Lane.Middle, 5f);
+            TemplateSegment dashpad = Segment("Launch-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddObject<Dashpad>(dashpad, "Dashpad", TrackPiece.Lane.Middle, 5f);
+            TemplateSegment spring = Segment("Launch-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            Spring springObject = AddObject<Spring>(spring, "Spring", TrackPiece.Lane.Middle, 5f);
             RunTestScene.Set(springObject, "m_type", Spring.Type.Arcing);
             RunTestScene.Set(springObject, "m_targetLevel", Track.Type.Rails);
             RunTestScene.Set(springObject, "m_numSegmentsToSpawn", 3);
-            Character runner = StartedRun(new[] { RunTestScene.Section("Launch", 1f, 10f, dashpad, spring, RunTestScene.Segment("Launch-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
+            Character runner = StartedRun(new[] { Section("Launch", 1f, 10f, dashpad, spring, Segment("Launch-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
 
             Assert.True(EngineHost.RunUntil(() => runner.StateText == "DashPadding", 5f));
             Assert.True(runner.MainTrackMovementController.SpeedMultiplier > 1f);
@@ -217,14 +218,14 @@ namespace Game.Tests
         [Fact]
         public void ADirectionalSpringCarriesTheRunnerOverToItsTarget()
         {
-            TemplateSegment bounce = RunTestScene.Segment("Bounce-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            Spring spring = RunTestScene.AddObject<Spring>(bounce, "Spring", TrackPiece.Lane.Middle, 3f);
-            Reference target = RunTestScene.AddObject<Reference>(bounce, "Target", TrackPiece.Lane.Right, 9f);
+            TemplateSegment bounce = Segment("Bounce-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            Spring spring = AddObject<Spring>(bounce, "Spring", TrackPiece.Lane.Middle, 3f);
+            Reference target = AddObject<Reference>(bounce, "Target", TrackPiece.Lane.Right, 9f);
             RunTestScene.Set(spring, "m_type", Spring.Type.Directional);
             RunTestScene.Set(spring, "m_targetLevel", Track.Type.Main);
             RunTestScene.Set(spring, "m_directionalTarget", target.gameObject);
             RunTestScene.Set(spring, "m_travelPattern", AnimationCurve.Linear(0f, 30f, 1f, 30f));
-            Character runner = StartedRun(new[] { RunTestScene.Section("Bounce", 1f, 10f, bounce, RunTestScene.Segment("Bounce-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
+            Character runner = StartedRun(new[] { Section("Bounce", 1f, 10f, bounce, Segment("Bounce-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
 
             Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.UsedSpring_Run) == 1, 5f));
             Assert.False(runner.MainTrackMovementController.Enabled);
@@ -240,9 +241,9 @@ namespace Game.Tests
         [Fact]
         public void TheEnerbeamCarriesTheRunnerHighAboveTheTrackAndDropsItBack()
         {
-            TemplateSegment beam = RunTestScene.Segment("Beam-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddPowerUp(beam, PowerUp.Type.Enerbeam, TrackPiece.Lane.Middle, 5f);
-            Character runner = StartedRun(new[] { RunTestScene.Section("BeamUp", 1f, 10f, beam, RunTestScene.Segment("Beam-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight), RunTestScene.Segment("Beam-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
+            TemplateSegment beam = Segment("Beam-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddPowerUp(beam, PowerUp.Type.Enerbeam, TrackPiece.Lane.Middle, 5f);
+            Character runner = StartedRun(new[] { Section("BeamUp", 1f, 10f, beam, Segment("Beam-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight), Segment("Beam-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
 
             Assert.True(EngineHost.RunUntil(() => runner.isOnEnerbeam(), 5f));
             Assert.Equal(Track.Type.Enerbeam, runner.CurrentTrack.TrackType);
@@ -257,12 +258,12 @@ namespace Game.Tests
         [Fact]
         public void OrbsFillTheDashMeterADoubleTapDashesAndTheDashEndsOffTheGaps()
         {
-            TemplateSegment orbs = RunTestScene.Segment("Orbs-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddRingStreak(orbs, TrackPiece.Lane.Middle, 1f, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue);
-            TemplateSection gaps = RunTestScene.Section("Gaps", 2f, 10f,
-                RunTestScene.Segment("Gaps-0", TrackSegment.Type.Normal, TrackPiece.Type.Gap),
-                RunTestScene.Segment("Gaps-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
-            Character runner = StartedRun(new[] { RunTestScene.Section("Orbs", 1f, 1f, orbs), gaps }, new[] { 4f, 1000f });
+            TemplateSegment orbs = Segment("Orbs-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddRingStreak(orbs, TrackPiece.Lane.Middle, 1f, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue);
+            TemplateSection gaps = Section("Gaps", 2f, 10f,
+                Segment("Gaps-0", TrackSegment.Type.Normal, TrackPiece.Type.Gap),
+                Segment("Gaps-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRun(new[] { Section("Orbs", 1f, 1f, orbs), gaps }, new[] { 4f, 1000f });
 
             Assert.True(EngineHost.RunUntil(() => Dashing.Instance.GetChargeProgress() >= 1f, 5f));
             EngineHost.Step();
@@ -284,17 +285,17 @@ namespace Game.Tests
         [Fact]
         public void SoftHitsDropRingsOrBreakTheShieldAndAHardHitKillsToTheReviveChoice()
         {
-            TemplateSegment rings = RunTestScene.Segment("Hits-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddRingStreak(rings, TrackPiece.Lane.Middle, 1f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold);
-            TemplateSegment mine = RunTestScene.Segment("Hits-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddObstacle(mine, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 5f);
-            TemplateSegment shield = RunTestScene.Segment("Hits-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddRingStreak(shield, TrackPiece.Lane.Middle, 1f, Ring.Type.Gold);
-            RunTestScene.AddPowerUp(shield, PowerUp.Type.Shield, TrackPiece.Lane.Middle, 3f);
-            RunTestScene.AddObstacle(shield, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 8f);
-            TemplateSegment wall = RunTestScene.Segment("Hits-3", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddObstacle(wall, TrackObstacle.Type.Block, TrackPiece.Lane.Middle, 5f);
-            Character runner = StartedRun(new[] { RunTestScene.Section("Hits", 1f, 10f, rings, mine, shield, wall) });
+            TemplateSegment rings = Segment("Hits-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddRingStreak(rings, TrackPiece.Lane.Middle, 1f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold);
+            TemplateSegment mine = Segment("Hits-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddObstacle(mine, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 5f);
+            TemplateSegment shield = Segment("Hits-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddRingStreak(shield, TrackPiece.Lane.Middle, 1f, Ring.Type.Gold);
+            AddPowerUp(shield, PowerUp.Type.Shield, TrackPiece.Lane.Middle, 3f);
+            AddObstacle(shield, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 8f);
+            TemplateSegment wall = Segment("Hits-3", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddObstacle(wall, TrackObstacle.Type.Block, TrackPiece.Lane.Middle, 5f);
+            Character runner = StartedRun(new[] { Section("Hits", 1f, 10f, rings, mine, shield, wall) });
 
             // The mine costs the held rings and the runner stumbles on, briefly untouchable.
             Assert.True(EngineHost.RunUntil(() => Scoring.Instance.CurrentHeldRings == 3, 3f));
@@ -359,23 +360,31 @@ namespace Game.Tests
 
 
         [Fact]
-        public void ASlowDownCheckpointStopsTimeUntilTheAskedSwipeAndForcesTheMove()
+        public void TheGameplayTutorialsCheckpointsStopTimeUntilTheAskedSwipeAndForceTheMove()
         {
-            TemplateSegment tutorial = RunTestScene.Segment("Tutorial-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            SlowdownCheckpoint checkpoint = RunTestScene.AddObject<SlowdownCheckpoint>(tutorial, "Checkpoint", TrackPiece.Lane.Middle, 5f);
-            checkpoint.EndOnDash = false;
-            checkpoint.EndOnSwipeUp = true;
-            checkpoint.SlowDownTime = 0.5f;
-            Character runner = StartedRun(new[] { RunTestScene.Section("Tutorial", 1f, 10f, tutorial, RunTestScene.Segment("Tutorial-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight)) });
+            EngineHost.Build(() => RunTestScene.Build());
+            RunTestScene.Boot();
+            using (PlayerStateWriter writer = new PlayerStateWriter("test: tutorial"))
+            {
+                SonicDash.FTUE.FTUEManager.Instance.ActivatePhase(writer, SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
+            }
+            RunTestScene.StartRun();
+            Character runner = RunTestScene.Runner;
 
+            // The first checkpoint waits for a swipe left: time stops and the runner with it.
             Assert.True(EngineHost.RunUntil(() => TimeScaler.Game <= 0f, 5f));
             float z = runner.transform.position.z;
             EngineHost.Run(1f);
             Assert.Equal(z, runner.transform.position.z);
-            Assert.False(runner.MainTrackMovementController.IsJumping);
-
-            RunTestScene.Swipe(Vector2.up);
+            RunTestScene.Swipe(Vector2.left);
             Assert.Equal(1f, TimeScaler.Game);
+            Assert.True(EngineHost.RunUntil(() => runner.CurrentLane == TrackPiece.Lane.Left, 1f));
+
+            // Past the swipe right, the swipe up is carried out as a jump on the next frame.
+            Assert.True(EngineHost.RunUntil(() => TimeScaler.Game <= 0f, 5f));
+            RunTestScene.Swipe(Vector2.right);
+            Assert.True(EngineHost.RunUntil(() => TimeScaler.Game <= 0f, 5f));
+            RunTestScene.Swipe(Vector2.up);
             Assert.True(EngineHost.RunUntil(() => runner.MainTrackMovementController.IsJumping, 0.5f));
             Assert.True(runner.transform.position.z > z);
             Assert.Empty(EngineHost.Exceptions);
@@ -384,7 +393,7 @@ namespace Game.Tests
         [Fact]
         public void AtAJunctionThePickedRunnerTakesTheMiddleInTheNextZone()
         {
-            EngineHost.Build(() => { RunTestScene.Build(); RunTestScene.AddJunction(2f); });
+            EngineHost.Build(() => RunTestScene.Build());
             RunTestScene.Boot();
             RunTestScene.SetTeam(CharacterDefines.Type.Tails, CharacterDefines.Type.Sonic, CharacterDefines.Type.Knuckles);
             RunTestScene.StartRun();
@@ -394,7 +403,7 @@ namespace Game.Tests
 
             // The left lane of the fork leads into the tunnel, where the team spreads out to be picked from.
             RunTestScene.Swipe(Vector2.left);
-            Assert.True(EngineHost.RunUntil(() => Team.Instance.TeamSwapState == Team.SwapState.Selecting, 15f));
+            Assert.True(EngineHost.RunUntil(() => Team.Instance.TeamSwapState == Team.SwapState.Selecting, 40f));
             Team.SwitchCharacter(TrackPiece.Lane.Right);
             // The swap animation's freeze frame, then its end, as their animation events report them.
             EngineHost.Run(0.5f);
@@ -419,7 +428,7 @@ namespace Game.Tests
         [Fact]
         public void ABossEventLoadsEggmanWhoseMinesTheRunnerKnocksBackIntoHim()
         {
-            EngineHost.Build(() => { RunTestScene.Build(); RunTestScene.AddBoss(); });
+            EngineHost.Build(() => RunTestScene.Build());
             RunTestScene.Boot();
             SonicDash.Events.EventDefinition bossEvent = new SonicDash.Events.EventDefinition();
             RunTestScene.Set(bossEvent, "m_specialBoss", "Eggman");
@@ -450,7 +459,7 @@ namespace Game.Tests
 
         static Character StartedRunWithAbilities(CharacterDefines.Type character, TemplateSection[] sections, float[] levelSeconds)
         {
-            EngineHost.Build(() => { RunTestScene.Build(sections, levelSeconds); RunTestScene.AddAbilities(character); });
+            EngineHost.Build(() => RunTestScene.Build(sections, levelSeconds));
             RunTestScene.Boot();
             RunTestScene.SetTeam(CharacterDefines.Type.None, character, CharacterDefines.Type.None);
             RunTestScene.StartRun();
@@ -461,13 +470,13 @@ namespace Game.Tests
         [Fact]
         public void TheDashAttackDestroysFoesInReachAndTheMagnetizerPullsInRings()
         {
-            TemplateSegment orbs = RunTestScene.Segment("Orbs-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddRingStreak(orbs, TrackPiece.Lane.Middle, 1f, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue);
-            TemplateSegment foes = RunTestScene.Segment("Foes-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddObject<SonicDash.Objects.Enemy>(foes, "Bee", TrackPiece.Lane.Left, 5f);
-            RunTestScene.AddRingStreak(foes, TrackPiece.Lane.Right, 2f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold);
-            TemplateSection foesSection = RunTestScene.Section("Foes", 2f, 10f, foes, RunTestScene.Segment("Foes-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
-            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Sonic, new[] { RunTestScene.Section("Orbs", 1f, 1f, orbs), foesSection }, new[] { 4f, 1000f });
+            TemplateSegment orbs = Segment("Orbs-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddRingStreak(orbs, TrackPiece.Lane.Middle, 1f, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Blue);
+            TemplateSegment foes = Segment("Foes-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddObject<SonicDash.Objects.Enemy>(foes, "Bee", TrackPiece.Lane.Left, 5f);
+            AddRingStreak(foes, TrackPiece.Lane.Right, 2f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold);
+            TemplateSection foesSection = Section("Foes", 2f, 10f, foes, Segment("Foes-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Sonic, new[] { Section("Orbs", 1f, 1f, orbs), foesSection }, new[] { 4f, 1000f });
 
             Assert.True(EngineHost.RunUntil(() => Dashing.Instance.GetChargeProgress() >= 1f, 5f));
             EngineHost.Step();
@@ -483,13 +492,13 @@ namespace Game.Tests
         [Fact]
         public void KnucklesSlamSmashesFoesAroundAndHisComboSurvivesAHit()
         {
-            TemplateSegment foes = RunTestScene.Segment("Smash-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddObject<SonicDash.Objects.Enemy>(foes, "Bee", TrackPiece.Lane.Right, 8f);
-            TemplateSegment mine = RunTestScene.Segment("Smash-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddRingStreak(mine, TrackPiece.Lane.Middle, 1f, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Gold);
-            RunTestScene.AddObstacle(mine, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 8f);
-            TemplateSection smash = RunTestScene.Section("Smash", 2f, 10f, foes, mine, RunTestScene.Segment("Smash-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
-            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Knuckles, new[] { RunTestScene.PlainSection("Plain", 1f, 1f), smash }, new[] { 2f, 1000f });
+            TemplateSegment foes = Segment("Smash-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddObject<SonicDash.Objects.Enemy>(foes, "Bee", TrackPiece.Lane.Right, 8f);
+            TemplateSegment mine = Segment("Smash-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddRingStreak(mine, TrackPiece.Lane.Middle, 1f, Ring.Type.Blue, Ring.Type.Blue, Ring.Type.Gold);
+            AddObstacle(mine, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 8f);
+            TemplateSection smash = Section("Smash", 2f, 10f, foes, mine, Segment("Smash-2", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Knuckles, new[] { PlainSection("Plain", 1f, 1f), smash }, new[] { 2f, 1000f });
 
             // A slam near the foe, which is in another lane, smashes it as the wave reaches it.
             Assert.True(EngineHost.RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<SonicDash.Objects.Enemy>(), e => e.transform.position.z - runner.transform.position.z < 10f), 10f));
@@ -510,11 +519,11 @@ namespace Game.Tests
         [Fact]
         public void ShadowsRollSendsASweepThatBlastsTheMinesAhead()
         {
-            TemplateSegment mines = RunTestScene.Segment("Mines-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddObstacle(mines, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 4f);
-            RunTestScene.AddObstacle(mines, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 8f);
-            TemplateSection minesSection = RunTestScene.Section("Mines", 2f, 10f, mines, RunTestScene.Segment("Mines-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
-            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Shadow, new[] { RunTestScene.PlainSection("Plain", 1f, 1f), minesSection }, new[] { 2f, 1000f });
+            TemplateSegment mines = Segment("Mines-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddObstacle(mines, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 4f);
+            AddObstacle(mines, TrackObstacle.Type.Mine, TrackPiece.Lane.Middle, 8f);
+            TemplateSection minesSection = Section("Mines", 2f, 10f, mines, Segment("Mines-1", TrackSegment.Type.Normal, TrackPiece.Type.Straight));
+            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Shadow, new[] { PlainSection("Plain", 1f, 1f), minesSection }, new[] { 2f, 1000f });
 
             // Rolling a few units before the mines sends the sweep ahead along the lane.
             Assert.True(EngineHost.RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<TrackObstacle>(), m => m.transform.position.z - runner.transform.position.z < 10f), 10f));
@@ -530,9 +539,9 @@ namespace Game.Tests
         [Fact]
         public void TheDebugButtonsSmashModeLetsTheRunnerSmashFoesForItsTime()
         {
-            TemplateSegment foe = RunTestScene.Segment("Foe-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            RunTestScene.AddObject<SonicDash.Objects.Enemy>(foe, "Bee", TrackPiece.Lane.Middle, 5f);
-            Character runner = StartedRun(new[] { RunTestScene.PlainSection("Plain", 1f, 1f), RunTestScene.Section("Foe", 2f, 10f, foe) }, new[] { 2f, 1000f });
+            TemplateSegment foe = Segment("Foe-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddObject<SonicDash.Objects.Enemy>(foe, "Bee", TrackPiece.Lane.Middle, 5f);
+            Character runner = StartedRun(new[] { PlainSection("Plain", 1f, 1f), Section("Foe", 2f, 10f, foe) }, new[] { 2f, 1000f });
 
             new GameObject("Debug").AddComponent<SonicDash.DebugMenu.DebugSmashMode>().TriggerSmashMode();
             Assert.True(runner.IsInSmashMode());
