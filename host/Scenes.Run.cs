@@ -333,7 +333,7 @@ namespace Host
         /// <summary>The track: zone data and templates as Resources holds them, the pools, generators and tracks manager.</summary>
         static void BuildTracks()
         {
-            Tracks(Object("Tracks"), MainSections(), Speed(5f, 16f, 17f), Speed(5f, 17f, 18f), Speed(5f, 18f, 19f), Speed(5f, 19f, 20f), Speed(120f, 20f, 26f));
+            Tracks(Object("Tracks"), MainSections(), Speed(4f, 16f, 17f), Speed(4f, 17f, 18f), Speed(4f, 18f, 19f), Speed(4f, 19f, 20f), Speed(120f, 20f, 26f));
         }
 
         /// <summary>A speed level: from one speed to another over its seconds.</summary>

@@ -28,7 +28,7 @@ namespace Host
         /// <summary>
         /// The main track, a section for each of the first four difficulty levels and two from the
         /// fifth on: rings in every lane, orbs and a red star ring; each power-up; a dashpad and a
-        /// spring onto the rails; foes, a mine and a hurdle; walls.
+        /// spring onto the rails; foes, a mine, a hurdle and a wall; walls.
         /// </summary>
         public static TemplateSection[] MainSections()
         {
@@ -66,7 +66,8 @@ namespace Host
             AddObject<Enemy>(foes[1], "Crab", Right, 5f).m_kind = Enemy.Kind.Crab;
             AddRingStreak(foes[2], Left, 1f, Rings(Ring.Type.Blue, 3));
             AddObject<Enemy>(foes[2], "MotoBug", Middle, 8f).m_kind = Enemy.Kind.MotoBug;
-            AddObstacle(foes[3], TrackObstacle.Type.Low, Right, 5f);
+            AddObstacle(foes[2], TrackObstacle.Type.Low, Right, 5f);
+            AddObstacle(foes[3], TrackObstacle.Type.Block, Middle, 5f);
             AddRingStreak(foes[3], Left, 1f, Rings(Ring.Type.Gold, 5));
 
             TemplateSegment[] walls = Segments("Walls", 3);
