@@ -33,28 +33,26 @@ namespace Host
         public static TemplateSection[] MainSections()
         {
             TemplateSegment[] rings = Segments("Rings", 4);
-            AddRingStreak(rings[0], Middle, 1f, Rings(Ring.Type.Gold, 5));
+            AddRingStreak(rings[0], Middle, 1f, Rings(Ring.Type.Blue, 6));
             AddRingStreak(rings[1], Left, 1f, Rings(Ring.Type.Gold, 5));
             AddRingStreak(rings[1], Right, 1f, Rings(Ring.Type.Gold, 5));
             AddRingStreak(rings[2], Middle, 1f, Rings(Ring.Type.Blue, 6));
-            AddPowerUp(rings[3], PowerUp.Type.RedStarRing, Middle, 5f);
-            AddRingStreak(rings[3], Left, 1f, Rings(Ring.Type.Gold, 3));
-            AddRingStreak(rings[3], Right, 1f, Rings(Ring.Type.Gold, 3));
+            AddRingStreak(rings[3], Middle, 1f, Rings(Ring.Type.Gold, 3));
+            AddPowerUp(rings[3], PowerUp.Type.RedStarRing, Middle, 7f);
 
             TemplateSegment[] powerUps = Segments("PowerUps", 4);
-            AddPowerUp(powerUps[0], PowerUp.Type.Magnet, Middle, 3f);
-            AddPowerUp(powerUps[0], PowerUp.Type.RingsSmall, Left, 5f);
-            AddPowerUp(powerUps[0], PowerUp.Type.RingsLarge, Right, 5f);
-            AddPowerUp(powerUps[1], PowerUp.Type.Shield, Middle, 3f);
-            AddRingStreak(powerUps[1], Left, 1f, Rings(Ring.Type.Blue, 6));
-            AddPowerUp(powerUps[2], PowerUp.Type.ScoreDoubler, Middle, 3f);
-            AddPowerUp(powerUps[2], PowerUp.Type.Dashpad, Right, 5f);
+            AddPowerUp(powerUps[0], PowerUp.Type.Magnet, Middle, 2f);
+            AddPowerUp(powerUps[0], PowerUp.Type.RingsSmall, Middle, 6f);
+            AddPowerUp(powerUps[1], PowerUp.Type.Shield, Middle, 2f);
+            AddPowerUp(powerUps[1], PowerUp.Type.RingsLarge, Middle, 6f);
+            AddPowerUp(powerUps[2], PowerUp.Type.ScoreDoubler, Middle, 2f);
+            AddPowerUp(powerUps[2], PowerUp.Type.Dashpad, Middle, 6f);
             AddPowerUp(powerUps[3], PowerUp.Type.Enerbeam, Middle, 5f);
 
-            TemplateSegment[] launch = Segments("Launch", 4);
-            AddObject<Dashpad>(launch[0], "Dashpad", Middle, 5f);
-            AddRingStreak(launch[1], Middle, 1f, Rings(Ring.Type.Gold, 5));
-            Spring spring = AddObject<Spring>(launch[2], "Spring", Middle, 5f);
+            TemplateSegment[] launch = Segments("Launch", 5);
+            AddObject<Dashpad>(launch[1], "Dashpad", Middle, 5f);
+            AddRingStreak(launch[2], Middle, 1f, Rings(Ring.Type.Gold, 5));
+            Spring spring = AddObject<Spring>(launch[3], "Spring", Middle, 5f);
             Set(spring, "m_type", Spring.Type.Arcing);
             Set(spring, "m_targetLevel", Track.Type.Rails);
             Set(spring, "m_numSegmentsToSpawn", 3);
