@@ -70,10 +70,14 @@ namespace SonicDash.Inventory
 		}
 
 		/// <summary>
-		/// Does nothing when called.
+		/// A character not yet bought was picked: it becomes the one on offer, at its cost, in the
+		/// character purchase dialog.
 		/// </summary>
 		public void UnpurchasedCharacter( CharacterDefines.Type character )
 		{
+			m_currentPurchaseCharacter = character;
+			m_currentPurchaseCost = GetCharacterCost( character );
+			SonicDash.UI.DialogSystem.Instance.ShowPage( SonicDash.UI.DialogPageIdentifier.character_unpurchased, null, null );
 		}
 
 		 // Purchase this unlock

@@ -94,6 +94,14 @@ namespace SonicDash.UI.Content
 		}
 
 		/// <summary>
+		/// Buys the next level of the picked character's upgradable ability.
+		/// </summary>
+		public void UpgradeAbility()
+		{
+			CharacterAbilityLevels.Instance.UpgradeAbility(Selected, Selected, null);
+		}
+
+		/// <summary>
 		/// Puts the picked character into the chosen slot of the team.
 		/// </summary>
 		public void SaveTeam(PlayerStateWriter writer)

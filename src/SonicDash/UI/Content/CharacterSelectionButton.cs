@@ -1,10 +1,12 @@
 using SonicDash.Constants;
+using SonicDash.Inventory;
 using UnityEngine;
 
 namespace SonicDash.UI.Content
 {
 	/// <summary>
-	/// A character's button on the character select carousel: pressing it picks the character.
+	/// A character's button on the character select carousel: pressing it picks the character, and
+	/// offers it for sale when it isn't bought yet.
 	/// </summary>
 	public class CharacterSelectionButton : MonoBehaviour
 	{
@@ -22,6 +24,10 @@ namespace SonicDash.UI.Content
 			if (CharacterSelectPage.Instance != null)
 			{
 				CharacterSelectPage.Instance.UpdatePurchaseState(m_character);
+				if (!CharacterUnLocks.Instance.GetIsUnlocked(m_character))
+				{
+					CharacterUnLocks.Instance.UnpurchasedCharacter(m_character);
+				}
 			}
 		}
 	}
