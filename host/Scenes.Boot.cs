@@ -52,6 +52,7 @@ namespace Host
             Object("Sprites", "SpriteInventory", "SpriteDropManager", "SpriteLoader");
             Object("Offers", "InterstitialTriggerManager", "TargettedOfferManager");
             Object("Audio", "UISoundEffectManager");
+            StoreCommon();
         }
 
         /// <summary>The page systems and the boot-time page settings.</summary>
@@ -101,6 +102,7 @@ namespace Host
             Product(vendor, Vendor.ProductNames.SkipMission, VendorProduct.ProductCategory.GoldRing, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 10);
             Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);
             Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 0, 2, 4);
+            StoreProducts(vendor);
         }
 
         static void Product(GameObject vendor, string id, VendorProduct.ProductCategory category, string item, int quantity, VendorProduct.ProductCost.Type costType, params int[] costs)
@@ -159,11 +161,12 @@ namespace Host
         static void BuildDailyLoginBonuses()
         {
             Object("DailyLoginBonuses", "DailyLoginBonusManager");
+            StoreDailyLoginBonuses();
         }
 
         static void BuildPrizes()
         {
-            Object("Prizes", "PrizeManager", "PrizeBoxManager");
+            StorePrizeBoxes(Object("Prizes", "PrizeManager", "PrizeBoxManager"));
         }
     }
 }
