@@ -228,6 +228,8 @@ namespace Host
                 page.AddComponent<VipChecker>();
                 Store(page, new[] { Vendor.ProductNames.VIPModePaidProductName }, new string[0]);
                 Close(page, "Close");
+                // Buying closes the dialog too.
+                page.transform.Find("Banner template").GetComponentInChildren<Button>(true).onClick.AddPersistentListener(page.GetComponent<CloseDialogPage>(), "ClosePage");
             });
 
             Page("currency_shortfall", PageType.Dialog, "CurrencyShortfallDialog", page =>

@@ -1,17 +1,19 @@
 using System;
 using System.IO;
+using System.Linq;
 using SonicDash;
 using SonicDash.FTUE;
 using SonicDash.Inventory;
 using SonicDash.Progress;
+using SonicDash.UI;
 using SonicDash.Vip;
 using UnityEngine;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// The profile's managers and the vendor's products as a boot scene holds them, over a save
-    /// folder of its own.
+    /// The profile's managers over a save folder of their own, and the host started on a new
+    /// device for the store's jobs; products come from the host's content (Host.Scenes).
     /// </summary>
     public static class ProfileTestScene
     {
@@ -69,72 +71,62 @@ namespace Game.Tests
             return vendor;
         }
 
-        /// <summary>An in-game product giving one inventory item for one price (none when negative).</summary>
+        /// <summary>An in-game product giving one inventory item for one price (none when negative), built as the host builds its products.</summary>
         public static VendorProduct Product(GameObject vendor, string id, VendorProduct.ProductCategory category, string item, int quantity,
             VendorProduct.ProductCost.Type costType, int cost, bool considerWhenShort = false, string appStoreId = null)
         {
-            GameObject productObject = new GameObject(id);
-            productObject.transform.parent = vendor.transform;
-            VendorProduct product = productObject.AddComponent<VendorProduct>();
-            VendorProduct.ProductItem productItem = new VendorProduct.ProductItem();
-            UITestScene.Set(productItem, "m_inventoryId", item);
-            UITestScene.Set(productItem, "m_quantity", quantity);
-            VendorProduct.ProductCost productCost = new VendorProduct.ProductCost { m_type = costType, m_cost = cost };
-            UITestScene.Set(product, "m_id", id);
-            UITestScene.Set(product, "m_productCategory", category);
-            UITestScene.Set(product, "m_items", new[] { productItem });
-            UITestScene.Set(product, "m_cost", cost < 0 ? new VendorProduct.ProductCost[0] : new[] { productCost });
-            UITestScene.Set(product, "m_considerWhenShortOfFunds", considerWhenShort);
-            if (appStoreId != null)
+            return Host.Scenes.StoreProduct(vendor, id, category, item, quantity, costType, cost < 0 ? new int[0] : new[] { cost }, appStoreId, considerWhenShort);
+        }
+
+        /// <summary>A new device: the host started over a fresh save folder, logged in, on the landing page.</summary>
+        public static void BootHost()
+        {
+            ServerTestScene.Reset();
+            Host.Program.Boot(Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N")));
+            Xunit.Assert.True(ServerTestScene.WaitFor(() => ServerDispatch.IsOnline));
+            Type("press splash OpenPage");
+            Xunit.Assert.True(WaitForPage("landing"));
+        }
+
+        public static void Type(string line)
+        {
+            Host.Program.Command(line.Split(' '));
+        }
+
+        public static bool WaitFor(Func<bool> condition, int frames = 300)
+        {
+            for (int i = 0; i < frames && !condition(); i++)
             {
-                UITestScene.Set(product, "m_productType", VendorProduct.ProductType.InAppPurchase);
-                UITestScene.Set(product, "m_appStoreId", appStoreId);
+                Host.Program.Step(1);
             }
-            return product;
+            return condition();
         }
 
-        public static Reward Reward(GameObject holder, string productId, int quantity)
+        /// <summary>Waits for that menu page, or dialog, to be the one showing.</summary>
+        public static bool WaitForPage(string identifier)
         {
-            Reward reward = holder.AddComponent<Reward>();
-            UITestScene.Set(reward, "m_productID", productId);
-            UITestScene.Set(reward, "m_rewardInteger", quantity);
-            return reward;
+            return WaitFor(() => (MenuSystem.Instance.IsOpen && MenuSystem.Instance.CurrentPage.Identifier == identifier && DialogSystem.Instance.Empty)
+                || (DialogSystem.Instance.IsOpen && DialogSystem.Instance.CurrentPage.Identifier == identifier));
         }
 
-        /// <summary>Two days of login bonus: gold rings, then red star rings.</summary>
-        public static void DailyBonuses(GameObject vendor)
+        /// <summary>Presses the button under the object whose onClick calls the method, once it takes presses.</summary>
+        public static void Press(string objectName, string method)
         {
-            new GameObject("DailyBonus").AddComponent<SonicDash.Player.DailyLoginBonusManager>();
-            Reward(new GameObject("Day_1"), "GoldRing", 100).gameObject.AddComponent<DailyLoginBonus>();
-            Reward(new GameObject("Day_2"), "RedStarRing", 2).gameObject.AddComponent<DailyLoginBonus>();
+            bool pressed = false;
+            Xunit.Assert.True(WaitFor(() => pressed = pressed || Host.Program.Press(objectName, method)), "nothing to press: " + objectName + " " + method);
+            Host.Program.Step(1);
         }
 
-        /// <summary>Empties the dialog stack, which outlives the scene.</summary>
-        public static void ResetDialogs()
+        /// <summary>A player past the tutorial, with these rings and (free) red star rings.</summary>
+        public static void Player(int rings, int redStarRings)
         {
-            SonicDash.UI.DialogSystem dialogs = SonicDash.UI.DialogSystem.Instance;
-            foreach (string field in new[] { "m_pageQueue", "m_pending" })
+            Write(p =>
             {
-                System.Reflection.FieldInfo info = dialogs.GetType().BaseType.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                info.FieldType.GetMethod("Clear").Invoke(info.GetValue(dialogs), null);
-            }
-            UITestScene.Set(dialogs, "m_state", SonicDash.UI.DialogSystem.State.Empty);
-        }
-
-        /// <summary>A red star ring pack sold for real money, with the purchase blocker and error dialog.</summary>
-        public static void RealMoneyStore(GameObject vendor)
-        {
-            Product(vendor, "RSRPack", VendorProduct.ProductCategory.RedRing, "RedStarRings", 50, VendorProduct.ProductCost.Type.GoldRings, 0, false, "rsr.pack");
-            Page<SonicDash.UI.OverlayPage>("purchase_blocker");
-            Page<SonicDash.UI.DialogPage>("general_information").gameObject.AddComponent<DialogGeneralInformation>();
-        }
-
-        /// <summary>A page of the game's page system, as its scene would hold it.</summary>
-        public static T Page<T>(string identifier) where T : SonicDash.UI.GuiPage
-        {
-            T page = new GameObject(identifier).AddComponent<T>();
-            UITestScene.Set(page, "m_identifier", identifier);
-            return page;
+                p.SetCompletedFTUEPhases(-1);
+                p.AddRings(rings - PlayerState.Instance.Rings);
+                p.SpendRedStarRings(PlayerState.Instance.RedStarRings);
+                p.AddFreeRedStarRings(redStarRings);
+            });
         }
 
         public static object Get(object target, string field)

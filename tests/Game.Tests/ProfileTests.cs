@@ -4,8 +4,10 @@ using SonicDash;
 using SonicDash.Constants;
 using SonicDash.Inventory;
 using SonicDash.Player;
+using SonicDash.UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.ProfileTestScene;
 
 namespace Game.Tests
 {
@@ -13,17 +15,16 @@ namespace Game.Tests
     {
         public ProfileTests()
         {
-            ProfileTestScene.NewSaveFolder();
-            ProfileTestScene.ResetDialogs();
+            NewSaveFolder();
         }
 
         [Fact]
         public void ProfileSurvivesSaveAndAFreshLoad()
         {
-            ProfileTestScene.Boot();
+            Boot();
             PlayerState start = PlayerState.Instance;
             int startRings = start.Rings, startFree = start.RedStarRingsFree, startPurchased = start.RedStarRingsPurchased;
-            ProfileTestScene.Write(p =>
+            Write(p =>
             {
                 p.AddRings(250);
                 p.AddFreeRedStarRings(3);
@@ -35,7 +36,7 @@ namespace Game.Tests
             Assert.False(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Amy));
 
             EngineHost.Reset();
-            ProfileTestScene.Boot();
+            Boot();
 
             PlayerState state = PlayerState.Instance;
             Assert.Equal(startRings + 250, state.Rings);
@@ -50,16 +51,16 @@ namespace Game.Tests
         [Fact]
         public void UnreadableSavedStateStartsANewProfile()
         {
-            ProfileTestScene.Boot();
+            Boot();
             int startRings = PlayerState.Instance.Rings;
-            ProfileTestScene.Write(p => p.AddRings(250));
+            Write(p => p.AddRings(250));
             HLPropertyStore.Save();
             EngineHost.Reset();
-            string[] lines = File.ReadAllLines(ProfileTestScene.SaveFile)
+            string[] lines = File.ReadAllLines(SaveFile)
                 .Select(line => line.StartsWith("PSM_BasePlayerState\t") ? "PSM_BasePlayerState\t{broken" : line).ToArray();
-            File.WriteAllLines(ProfileTestScene.SaveFile, lines);
+            File.WriteAllLines(SaveFile, lines);
 
-            ProfileTestScene.Boot();
+            Boot();
 
             Assert.Equal(startRings, PlayerState.Instance.Rings);
             Assert.True(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Sonic));
@@ -67,76 +68,237 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BuyingWithEnoughRingsPaysAndGrants()
+        public void TheStoreSellsAGoldPackForRedStarRingsAndOffersARedStarRingPackWhenShort()
         {
-            ProfileTestScene.Boot(vendor =>
-            {
-                ProfileTestScene.Product(vendor, "GoldBundle", VendorProduct.ProductCategory.InGameProduct, "GoldRings", 1000, VendorProduct.ProductCost.Type.RedStarRings, 10);
-                ProfileTestScene.Product(vendor, "Ticket", VendorProduct.ProductCategory.InGameProduct, "Tickets", 1, VendorProduct.ProductCost.Type.GoldRings, 50);
-            });
-            ProfileTestScene.Write(p => { p.AddFreeRedStarRings(2); p.AddPurchasedRedStarRings(20); p.AddRings(120); });
-            PlayerState state = PlayerState.Instance;
-            int rings = state.Rings, free = state.RedStarRingsFree, purchased = state.RedStarRingsPurchased, tickets = state.Tickets;
-            bool paid = false;
+            BootHost();
+            Player(0, 5);
+            Write(p => p.AddPurchasedRedStarRings(3));
+            Type("press Store OpenPage");
+            Assert.True(WaitForPage("ringstore"));
 
-            Vendor.Instance.AttemptPurchase("GoldBundle", 0, true, (success, writer, context) => paid = success);
-            EngineHost.Step(3);
-            Vendor.Instance.AttemptPurchase(new Vendor.PurchaseContext("Ticket") { Quantity = 2 }, null);
-            EngineHost.Step(3);
+            Press("ringstore", "Buy");
+            Assert.True(WaitFor(() => PlayerState.Instance.Rings == 1000));
+            // The free red star rings are spent first.
+            Assert.Equal(0, PlayerState.Instance.RedStarRingsFree);
+            Assert.Equal(3, PlayerState.Instance.RedStarRingsPurchased);
 
-            Assert.True(paid);
-            state = PlayerState.Instance;
-            Assert.Equal(rings + 1000 - 100, state.Rings);
-            Assert.Equal(tickets + 2, state.Tickets);
-            // Red star rings are spent from the free ones first.
-            Assert.Equal(0, state.RedStarRingsFree);
-            Assert.Equal(purchased - (10 - free), state.RedStarRingsPurchased);
+            // Two short: the smallest red star ring pack that covers it is offered, for real
+            // money, which the billing stand-in answers unpaid.
+            Press("ringstore", "Buy");
+            Assert.True(WaitForPage("currency_shortfall"));
+            Assert.Equal("RSRBundle1", ((VendorProduct)Get(DialogSystem.Instance.CurrentPage, "m_product")).ProductID);
+            Press("currency_shortfall", "ConfirmPurchase");
+            Assert.True(WaitForPage("general_information"));
+            DialogGeneralInformation.DisplayProperties shown = (DialogGeneralInformation.DisplayProperties)DialogSystem.Instance.CurrentPagePair.m_data;
+            Assert.Equal(Lorsalio.Localisation.LanguageStringIdentifier.IAP_ERROR_PAYMENT_TITLE, shown.m_titleID);
+            Assert.Equal(1000, PlayerState.Instance.Rings);
+            Assert.Equal(3, PlayerState.Instance.RedStarRings);
         }
 
         [Fact]
-        public void ClaimingInboxPrizesAwardsThemAndOpensPrizeBoxes()
+        public void APaidRealMoneyPackGrantsItsRingsWithTheTransaction()
         {
-            ProfileTestScene.Boot(vendor =>
-            {
-                ProfileTestScene.Product(vendor, "MysteryBox", VendorProduct.ProductCategory.PrizeBox, "PrizeBox", 1, VendorProduct.ProductCost.Type.RedStarRings, -1);
-                GameObject box = new GameObject("MysteryBox");
-                box.transform.parent = GameObject.Find("PrizeBoxes").transform;
-                box.AddComponent<PrizeBox>();
-                ProfileTestScene.Reward(box, "RedStarRing", 5);
-                ProfileTestScene.Reward(box, "GoldRing", 100);
-            });
-            PlayerState state = PlayerState.Instance;
-            int rings = state.Rings, free = state.RedStarRingsFree;
-            InboxManager.Instance.AddItem(Lorsalio.Localisation.LanguageStringIdentifier.None, Lorsalio.Localisation.LanguageStringIdentifier.None, "GoldRing", 500);
-            InboxManager.Instance.AddItem(Lorsalio.Localisation.LanguageStringIdentifier.None, Lorsalio.Localisation.LanguageStringIdentifier.None, "MysteryBox", 1);
-            Assert.Equal(2, InboxManager.Instance.NumItems);
+            BootHost();
+            int purchased = PlayerState.Instance.RedStarRingsPurchased;
+            Type("press Store OpenPage");
+            Assert.True(WaitForPage("ringstore"));
+            Press("RedStarRings", "ShowRedRingTab");
 
-            InboxManager.Instance.ClaimPrize(InboxManager.Instance.GetItem(0));
-            InboxManager.Instance.ClaimPrize(InboxManager.Instance.GetItem(0));
+            Billing.BillingService.PayNextRequest();
+            Press("ringstore", "Buy");
 
+            Assert.True(WaitForPage("purchase_confirmed"));
+            Assert.Equal(purchased + 10, PlayerState.Instance.RedStarRingsPurchased);
+            CTNetTypes.PlayerStateDataTransaction transaction = PlayerStateManager.Instance.PlayerStateDataTransactions.Last();
+            Assert.Equal("rsr.bundle1", transaction.IapInfo.ProductId);
+            Assert.False(string.IsNullOrEmpty(transaction.IapInfo.TransactionId));
+            Assert.Equal(10, transaction.RedStarRingsPurchasedDelta);
+        }
+
+        /// <summary>Taps a character slot of the landing page, which opens the select page for that slot.</summary>
+        static void OpenSlot(int slot)
+        {
+            GameObject.Find("Character " + slot).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(WaitForPage("characterselect"));
+        }
+
+        [Fact]
+        public void ACharacterPickedOnItsSlotIsBoughtAndJoinsTheTeamAndTheNextIsTooDear()
+        {
+            BootHost();
+            Player(0, 20);
+            OpenSlot(0);
+
+            Press("Tails", "OnClick");
+            Assert.True(WaitForPage("character_unpurchased"));
+            Assert.Equal(CharacterDefines.Type.Tails, CharacterUnLocks.Instance.CurrentPurchaseCharacter);
+            Assert.Equal(10, CharacterUnLocks.Instance.CurrentCharacterCost);
+            Press("character_unpurchased", "PurchaseCharacter");
+            Assert.True(WaitFor(() => CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails)));
+            Assert.Equal(10, PlayerState.Instance.RedStarRings);
+            Press("characterselect", "OpenPage");
+            // Past the tutorial, the landing page offers its daily offer first.
+            Press("targetted_offer", "OnCancelButtonPressed");
+            Assert.True(WaitForPage("landing"));
+            Assert.Equal(CharacterDefines.Type.Tails, PlayerState.Instance.GetCharacterSlot(0));
+
+            // The first unlock completes one achievement and a third of another; the menu lists them.
+            Assert.True(WaitFor(() => AchievementsManager.Instance.CalcNumAchievementsUnlocked() == 1));
+            Assert.InRange(PlayerState.Instance.AchievementProgress["UnlockThreeCharacters"], 33f, 34f);
+            MenuSystem.Instance.MoveToPage(MenuPageIdentifier.achievements);
+            Assert.True(WaitForPage("achievements"));
+            SonicDash.UI.Content.AchievementEntry[] entries = Object.FindObjectsOfType<SonicDash.UI.Content.AchievementEntry>();
+            Assert.Equal(AchievementsManager.Instance.GetNumAchievements(), entries.Length);
+            Assert.Single(entries, e => e.Unlocked);
+            Press("achievements", "OpenPage");
+            Assert.True(WaitForPage("landing"));
+
+            // Knuckles costs 25: short by 15, the 50 pack is the smallest that covers it.
+            OpenSlot(2);
+            Press("Knuckles", "OnClick");
+            Press("character_unpurchased", "PurchaseCharacter");
+            Assert.True(WaitForPage("currency_shortfall"));
+            Assert.Equal("RSRBundle2", ((VendorProduct)Get(DialogSystem.Instance.CurrentPage, "m_product")).ProductID);
+            Assert.False(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Knuckles));
+            Assert.Equal(10, PlayerState.Instance.RedStarRings);
+        }
+
+        [Fact]
+        public void AbilityUpgradesCostTheirLevelsPriceAndOneBoughtShortBuysRingsFirst()
+        {
+            BootHost();
+            Player(1000, 5);
+            OpenSlot(1);
+
+            Press("characterselect", "UpgradeAbility");
+            Assert.True(WaitForPage("upgrade_confirm"));
+            Assert.Equal(1, PlayerState.Instance.GetCharacterState(CharacterDefines.Type.Sonic).UpgradableLevel);
+            Assert.Equal(750, PlayerState.Instance.Rings);
+            Press("upgrade_confirm", "ClosePage");
+            Assert.True(WaitForPage("characterselect"));
+            Press("characterselect", "UpgradeAbility");
+            Assert.True(WaitFor(() => PlayerState.Instance.Rings == 250));
+
+            // The third costs 1000: the gold pack is bought with red star rings, then the upgrade.
+            Press("characterselect", "UpgradeAbility");
+            Assert.True(WaitForPage("currency_shortfall"));
+            Press("currency_shortfall", "ConfirmPurchase");
+            Assert.True(WaitFor(() => PlayerState.Instance.GetCharacterState(CharacterDefines.Type.Sonic).UpgradableLevel == 3));
+            Assert.Equal(250, PlayerState.Instance.Rings);
+            Assert.Equal(0, PlayerState.Instance.RedStarRings);
+            Assert.Equal(1.3f, CharacterAbilityLevels.Instance.GetUpgradableMultiplier(CharacterDefines.Type.Sonic, SonicDash.Gameplay.Scoring.ScoreCriteria.EnemiesDestroyed));
+        }
+
+        [Fact]
+        public void TheLandingShowsTheDailyBonusThenRateUsThenTheOfferEachOnceADay()
+        {
+            BootHost();
+            Player(0, 0);
+            PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.NumberOfRuns, 3);
+            RateUs.Instance.TryShowRateUsDialog(RateUs.WhenToAsk.AfterHighscore);
+            Type("press Inbox OpenPage");
+            Assert.True(WaitForPage("inbox"));
+            Press("inbox", "OpenPage");
+
+            Assert.True(WaitForPage("daily_login_bonus"));
+            Press("daily_login_bonus", "ClaimBonuses");
+            Assert.True(WaitForPage("rate_us"));
+            Press("rate_us", "UserRequest_RateLater");
+            Assert.True(WaitForPage("targetted_offer"));
+            Assert.Equal("GoldBundle2", SonicDash.UI.TargettedOfferManager.Instance.CurrentOffer.ProductId);
+            Press("targetted_offer", "OnCancelButtonPressed");
+
+            // The bonus waits in the inbox.
+            Assert.True(WaitForPage("landing"));
+            Type("press Inbox OpenPage");
+            Assert.True(WaitForPage("inbox"));
+            Press("inbox", "ClaimPrize");
+            Assert.Equal(250, PlayerState.Instance.Rings);
             Assert.Equal(0, InboxManager.Instance.NumItems);
-            state = PlayerState.Instance;
-            Assert.Equal(rings + 600, state.Rings);
-            Assert.Equal(free + 5, state.RedStarRingsFree);
-            Assert.Equal(new[] { "MysteryBox", "RedStarRing", "GoldRing" }, PrizeManager.Instance.PrizeLog.Select(e => e.ProductId));
+            Press("inbox", "OpenPage");
+            Assert.True(WaitForPage("landing"));
+            Assert.False(WaitFor(() => !DialogSystem.Instance.Empty, 60));
         }
 
         [Fact]
-        public void VipDaysRaiseTheTicketCapAndGiveRevivesUntilTheyRunOut()
+        public void DailyBonusClaimsMoveOnADayAtATime()
         {
-            ProfileTestScene.Boot(vendor =>
-                ProfileTestScene.Product(vendor, "VIPModePaid", VendorProduct.ProductCategory.VIP, "VIPMode", 1, VendorProduct.ProductCost.Type.RedStarRings, 0));
-            int cap = TicketManager.Instance.MaxPlayerTickets;
-            Assert.False(SonicDash.Vip.VipManager.Instance.IsVip);
-            Assert.Equal(0, SonicDash.Vip.VipManager.Instance.CurrentVipFreeRevives);
+            Boot(vendor =>
+            {
+                Host.Scenes.StoreProducts(vendor);
+                vendor.AddComponent<DailyLoginBonusManager>();
+                Host.Scenes.StoreDailyLoginBonuses();
+            });
+            EngineHost.Step(2);
+            DailyLoginBonusManager bonus = DailyLoginBonusManager.Instance;
+            Assert.Equal(DailyLoginBonusManager.ClaimStatus.unlocked_claim, bonus.GetClaimStatus(null, 1));
+            bonus.ClaimBonuses();
+            Assert.Equal("GoldRing", InboxManager.Instance.GetItem(0).ProductId);
+            Assert.Equal(DailyLoginBonusManager.ClaimStatus.claimed, bonus.GetClaimStatus(null, 1));
+            Assert.Equal(DailyLoginBonusManager.ClaimStatus.unlocked_claim, bonus.GetClaimStatus(null, 2));
+            Assert.Equal(DailyLoginBonusManager.ClaimStatus.locked_claim, bonus.GetClaimStatus(null, 3));
+            bonus.ClaimBonuses();
+            Assert.Equal("RedStarRing", InboxManager.Instance.GetItem(1).ProductId);
 
+            // After the week it starts again from the first day.
+            Write(p => p.SetLastClaimDetails(6, HLTime.GetCurrentTime()));
+            bonus.ClaimBonuses();
+            Assert.Equal("GoldBox", InboxManager.Instance.GetItem(2).ProductId);
+            Assert.Equal(0, PlayerState.Instance.LastClaimedDay);
+        }
+
+        [Fact]
+        public void APrizeBoxFromTheInboxOpensIntoItsPrizesAndItsVipTimeIsShown()
+        {
+            BootHost();
+            Player(0, 0);
+            InboxManager.Instance.AddItem(Lorsalio.Localisation.LanguageStringIdentifier.None, Lorsalio.Localisation.LanguageStringIdentifier.None, "GoldBox", 1);
+            Type("press Inbox OpenPage");
+            Assert.True(WaitForPage("inbox"));
+
+            Press("inbox", "ClaimPrize");
+
+            Assert.Equal(new[] { "GoldBox", "RedStarRing", "GoldRing", "VIPModeDay" }, PrizeManager.Instance.PrizeLog.Select(e => e.ProductId));
+            Assert.Equal(5, PlayerState.Instance.RedStarRingsFree);
+            Assert.Equal(1000, PlayerState.Instance.Rings);
+            Assert.True(SonicDash.Vip.VipManager.Instance.IsVip);
+            Assert.True(WaitForPage("won_VIP"));
+            Assert.False(((SonicDash.UI.Content.WonVipDialog)DialogSystem.Instance.CurrentPage).VipExtension);
+        }
+
+        [Fact]
+        public void VipIsOfferedInTheStoreAndBoughtForRedStarRingsFirstThenForMoneyWhichFailsUnpaid()
+        {
+            BootHost();
+            Player(0, 5);
+            int cap = TicketManager.Instance.MaxPlayerTickets;
+            Type("press Store OpenPage");
+            Assert.True(WaitForPage("vip_main"));
+
+            Press("vip_main", "Buy");
+            Assert.True(WaitFor(() => SonicDash.Vip.VipManager.Instance.IsVip && DialogSystem.Instance.Empty));
+            Assert.Equal(0, PlayerState.Instance.RedStarRings);
+            Assert.True(TicketManager.Instance.MaxPlayerTickets > cap);
+            Assert.InRange(SonicDash.Vip.VipManager.Instance.GetRemainingVIPTimeInSeconds(), 86400 - 60, 86400);
+
+            // Once bought, the offer is the real-money pack.
+            DialogSystem.Instance.ShowPage(DialogPageIdentifier.vip_main);
+            Assert.True(WaitForPage("vip_main"));
+            Press("vip_main", "Buy");
+            Assert.True(WaitForPage("general_information"));
+            Assert.Equal(1, PlayerState.Instance.VipPurchases);
+            Assert.InRange(SonicDash.Vip.VipManager.Instance.GetRemainingVIPTimeInSeconds(), 86400 - 60, 86400);
+        }
+
+        [Fact]
+        public void VipDaysRunOutWithTheirTicketCapAndRevives()
+        {
+            Boot(Host.Scenes.StoreProducts);
+            int cap = TicketManager.Instance.MaxPlayerTickets;
             using (PlayerStateWriter writer = new PlayerStateWriter("Test"))
             {
-                Vendor.Instance.RewardContent(new Vendor.RewardContext("VIPModePaid") { Quantity = 2 }, writer, null, "Test");
+                Vendor.Instance.RewardContent(new Vendor.RewardContext("VIPModeDay") { Quantity = 2 }, writer, null, "Test");
             }
-
-            Assert.True(SonicDash.Vip.VipManager.Instance.IsVip);
-            Assert.True(TicketManager.Instance.MaxPlayerTickets > cap);
             Assert.True(SonicDash.Vip.VipManager.Instance.CurrentVipFreeRevives > 0);
             Assert.InRange(SonicDash.Vip.VipManager.Instance.GetRemainingVIPTimeInSeconds(), 2 * 86400 - 60, 2 * 86400);
 
@@ -154,261 +316,28 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TicketsRefillOverTimeUpToTheCapAndCostToRefill()
+        public void TicketsRefillOverTimeUpToTheCapAndForRedStarRings()
         {
-            ProfileTestScene.Boot(vendor =>
-                ProfileTestScene.Product(vendor, "Ticket", VendorProduct.ProductCategory.InGameProduct, "Tickets", 1, VendorProduct.ProductCost.Type.RedStarRings, 3));
+            BootHost();
+            Player(0, 10);
             TicketManager tickets = TicketManager.Instance;
-            ProfileTestScene.Write(p =>
+            Write(p =>
             {
                 p.SetTickets(1);
                 p.SetLastTicketRefresh(System.DateTime.Now.AddSeconds(-2.5 * tickets.TicketRefreshTime));
             });
-
-            EngineHost.Step();
+            Host.Program.Step(1);
             Assert.Equal(3, PlayerState.Instance.Tickets);
-            Assert.Equal(3 * (tickets.MaxPlayerTickets - 3), tickets.CalcRefillCost());
+            Assert.Equal(tickets.MaxPlayerTickets - 3, tickets.CalcRefillCost());
 
-            ProfileTestScene.Write(p => p.SetLastTicketRefresh(System.DateTime.Now.AddSeconds(-100 * tickets.TicketRefreshTime)));
-            EngineHost.Step();
+            DialogSystem.Instance.ShowPage(DialogPageIdentifier.tickets);
+            Assert.True(WaitForPage("tickets"));
+            Press("tickets", "OpenPage");
+            Assert.True(WaitForPage("ticketsconfirm"));
+            Press("ticketsconfirm", "RefillTickets");
+            Assert.True(WaitForPage("tickets"));
             Assert.Equal(tickets.MaxPlayerTickets, PlayerState.Instance.Tickets);
-            Assert.Equal(0, tickets.CalcRefillCost());
-        }
-
-        [Fact]
-        public void UnlockingCharactersAdvancesAnAchievementIntoTheProfile()
-        {
-            ProfileTestScene.Boot();
-            Achievement achievement = null;
-            EngineHost.Build(() =>
-            {
-                GameObject manager = new GameObject("Achievements");
-                manager.AddComponent<AchievementsManager>();
-                GameObject entry = new GameObject("UnlockTwoCharacters");
-                entry.transform.parent = manager.transform;
-                achievement = entry.AddComponent<Achievement>();
-                UITestScene.Set(achievement, "m_Type", Achievement.AchievementType.UnlockCharacter);
-                UITestScene.Set(achievement, "m_NumericalTarget", 2);
-            });
-            EngineHost.Step();
-
-            CharacterUnLocks.Instance.UnLock(CharacterDefines.Type.Tails);
-            EngineHost.Step();
-            Assert.Equal(50f, PlayerState.Instance.AchievementProgress["UnlockTwoCharacters"]);
-            Assert.Equal(0, AchievementsManager.Instance.CalcNumAchievementsUnlocked());
-
-            CharacterUnLocks.Instance.UnLock(CharacterDefines.Type.Amy);
-            EngineHost.Step();
-            Assert.True(achievement.Unlocked);
-            Assert.Equal(1, AchievementsManager.Instance.GetNumAchievements());
-            Assert.Same(achievement, AchievementsManager.Instance.GetAchievement(0));
-            Assert.Equal(1, AchievementsManager.Instance.CalcNumAchievementsUnlocked());
-        }
-
-        [Fact]
-        public void DailyBonusIsDueOnANewProfileAndClaimedIntoTheInboxOncePerDay()
-        {
-            HLTime.SetServerTime(System.DateTime.UtcNow);
-            ProfileTestScene.Boot(ProfileTestScene.DailyBonuses);
-            EngineHost.Step(2);
-            ProfileTestScene.Write(p => p.SetCompletedFTUEPhases(-1));
-            PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.NumberOfRuns, 1);
-            DailyLoginBonusManager bonus = DailyLoginBonusManager.Instance;
-
-            bonus.ShowDailyLoginBonusScreen();
-            Assert.True(SonicDash.UI.DialogSystem.Instance.IsPageOpen(SonicDash.UI.DialogPageIdentifier.daily_login_bonus));
-            Assert.Equal(DailyLoginBonusManager.ClaimStatus.unlocked_claim, bonus.GetClaimStatus(null, 1));
-            bonus.ClaimBonuses();
-            Assert.Equal("GoldRing", InboxManager.Instance.GetItem(0).ProductId);
-            Assert.Equal(DailyLoginBonusManager.ClaimStatus.claimed, bonus.GetClaimStatus(null, 1));
-            Assert.Equal(DailyLoginBonusManager.ClaimStatus.unlocked_claim, bonus.GetClaimStatus(null, 2));
-
-            // The next day, after a restart, the second day's bonus is due.
-            EngineHost.Reset();
-            ProfileTestScene.ResetDialogs();
-            HLTime.SetServerTime(System.DateTime.UtcNow.AddDays(1));
-            try
-            {
-                ProfileTestScene.Boot(ProfileTestScene.DailyBonuses);
-                EngineHost.Step(2);
-                PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.NumberOfRuns, 1);
-                DailyLoginBonusManager.Instance.ShowDailyLoginBonusScreen();
-                Assert.True(SonicDash.UI.DialogSystem.Instance.IsPageOpen(SonicDash.UI.DialogPageIdentifier.daily_login_bonus));
-                DailyLoginBonusManager.Instance.ClaimBonuses();
-                Assert.Equal("RedStarRing", InboxManager.Instance.GetItem(1).ProductId);
-            }
-            finally
-            {
-                HLTime.SetServerTime(System.DateTime.UtcNow);
-            }
-        }
-
-        [Fact]
-        public void RateUsAsksOnTheLandingPageAndRemembersTheAnswer()
-        {
-            ProfileTestScene.Boot();
-            RateUs rateUs = null;
-            EngineHost.Build(() => rateUs = new GameObject("RateUs").AddComponent<RateUs>());
-            ProfileTestScene.Write(p => p.SetCompletedFTUEPhases(-1));
-            PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.NumberOfRuns, 3);
-
-            // Asked after a high score, it waits for the landing page.
-            rateUs.TryShowRateUsDialog(RateUs.WhenToAsk.AfterResults);
-            rateUs.TryShowRateUsDialog(RateUs.WhenToAsk.AfterHighscore);
-            Assert.False(SonicDash.UI.DialogSystem.Instance.IsPageOpen(SonicDash.UI.DialogPageIdentifier.rate_us));
-            rateUs.TryShowRateUsDialog(RateUs.WhenToAsk.LandingPage);
-            Assert.True(SonicDash.UI.DialogSystem.Instance.IsPageOpen(SonicDash.UI.DialogPageIdentifier.rate_us));
-
-            // Later: not again this session.
-            rateUs.UserRequest_RateLater();
-            ProfileTestScene.ResetDialogs();
-            rateUs.TryShowRateUsDialog(RateUs.WhenToAsk.LandingPage);
-            Assert.False(SonicDash.UI.DialogSystem.Instance.IsPageOpen(SonicDash.UI.DialogPageIdentifier.rate_us));
-
-            // Never: not after a restart either.
-            rateUs.UserRequest_DontRate();
-            EngineHost.Reset();
-            ProfileTestScene.Boot();
-            Assert.True(PlayerState.Instance.AppRated);
-            EngineHost.Build(() => rateUs = new GameObject("RateUs").AddComponent<RateUs>());
-            PlayerStats.Instance.IncreaseStatBy(PlayerStats.GenericStat.NumberOfRuns, 3);
-            rateUs.TryShowRateUsDialog(RateUs.WhenToAsk.AfterHighscore);
-            rateUs.TryShowRateUsDialog(RateUs.WhenToAsk.LandingPage);
-            Assert.False(SonicDash.UI.DialogSystem.Instance.IsPageOpen(SonicDash.UI.DialogPageIdentifier.rate_us));
-        }
-
-        [Fact]
-        public void TargetedOfferTriggerQueuesItsDialogOnceADay()
-        {
-            ProfileTestScene.Boot(vendor =>
-                ProfileTestScene.Product(vendor, "RSRBundle", VendorProduct.ProductCategory.RedRing, "RedStarRings", 50, VendorProduct.ProductCost.Type.GoldRings, 10));
-            EngineHost.Build(() =>
-            {
-                GameObject offers = new GameObject("Offers");
-                offers.AddComponent<SonicDash.UI.InterstitialTriggerManager>();
-                SonicDash.UI.TargettedOfferManager manager = offers.AddComponent<SonicDash.UI.TargettedOfferManager>();
-                UITestScene.Set(manager, "m_offers", new[] { new SonicDash.UI.TargettedOfferManager.Offer { ProductId = "RSRBundle", Discount = 20 } });
-                SonicDash.UI.InterstitialTriggerController trigger = new GameObject("OfferTrigger").AddComponent<SonicDash.UI.TargettedOfferInterstitialTriggerController>();
-                trigger.m_triggerType = SonicDash.UI.InterstitialTriggerController.TriggerType.OnceDaily;
-                trigger.m_locationType = SonicDash.UI.InterstitialTriggerController.LocationType.AfterDailyBonus;
-                trigger.m_dialogId = "offer";
-                trigger.m_pageToOpen = SonicDash.UI.DialogPageIdentifier.targetted_offer;
-                trigger.m_allowInFtue = true;
-            });
-            EngineHost.Step();
-
-            Assert.True(SonicDash.UI.InterstitialTriggerController.TryToShowDialog("offer"));
-            EngineHost.Run(0.5f);
-            Assert.True(SonicDash.UI.DialogSystem.Instance.IsPageOpen(SonicDash.UI.DialogPageIdentifier.targetted_offer));
-            Assert.Equal("RSRBundle", SonicDash.UI.TargettedOfferManager.Instance.CurrentOffer.ProductId);
-
-            ProfileTestScene.ResetDialogs();
-            Assert.False(SonicDash.UI.InterstitialTriggerController.TryToShowDialog("offer"));
-            EngineHost.Run(0.5f);
-            Assert.False(SonicDash.UI.DialogSystem.Instance.IsPageOpen(SonicDash.UI.DialogPageIdentifier.targetted_offer));
-        }
-
-        [Fact]
-        public void TooFewRingsOffersTheSmallestPackThatCoversTheShortfall()
-        {
-            VendorProduct medium = null;
-            ProfileTestScene.Boot(vendor =>
-            {
-                ProfileTestScene.Product(vendor, "Ticket", VendorProduct.ProductCategory.InGameProduct, "Tickets", 1, VendorProduct.ProductCost.Type.RedStarRings, 30);
-                ProfileTestScene.Product(vendor, "RSRLarge", VendorProduct.ProductCategory.RedRing, "RedStarRings", 100, VendorProduct.ProductCost.Type.GoldRings, 0, true, "rsr.large");
-                ProfileTestScene.Product(vendor, "RSRSmall", VendorProduct.ProductCategory.RedRing, "RedStarRings", 10, VendorProduct.ProductCost.Type.GoldRings, 0, true, "rsr.small");
-                medium = ProfileTestScene.Product(vendor, "RSRMedium", VendorProduct.ProductCategory.RedRing, "RedStarRings", 40, VendorProduct.ProductCost.Type.GoldRings, 0, true, "rsr.medium");
-                ProfileTestScene.Product(vendor, "RSRHuge", VendorProduct.ProductCategory.RedRing, "RedStarRings", 500, VendorProduct.ProductCost.Type.GoldRings, 0, false, "rsr.huge");
-                SonicDash.UI.CurrencyShortfallDialog page = ProfileTestScene.Page<SonicDash.UI.CurrencyShortfallDialog>("currency_shortfall");
-                UITestScene.Set(page, "m_productIcon", page.gameObject.AddComponent<UnityEngine.UI.Image>());
-            });
-            ProfileTestScene.Write(p => p.SpendRedStarRings(PlayerState.Instance.RedStarRings - 6));
-            int tickets = PlayerState.Instance.Tickets;
-            bool? result = null;
-
-            Vendor.Instance.AttemptPurchase("Ticket", 0, true, (success, writer, context) => { result = success; return true; });
-            EngineHost.Step(3);
-
-            Assert.Equal(tickets, PlayerState.Instance.Tickets);
-            Assert.Equal(6, PlayerState.Instance.RedStarRings);
-            SonicDash.UI.CurrencyShortfallDialog dialog = Object.FindObjectOfType<SonicDash.UI.CurrencyShortfallDialog>();
-            Assert.Same(dialog, SonicDash.UI.DialogSystem.Instance.CurrentPage);
-            Assert.Same(medium, ProfileTestScene.Get(dialog, "m_product"));
-            Assert.Null(result);
-        }
-
-        [Fact]
-        public void UnpaidRealMoneyPurchaseTakesThePaymentFailedPath()
-        {
-            ProfileTestScene.Boot(ProfileTestScene.RealMoneyStore);
-            int redRings = PlayerState.Instance.RedStarRings;
-            int transactions = PlayerStateManager.Instance.PlayerStateDataTransactions.Length;
-            bool? result = null;
-
-            Vendor.Instance.AttemptPurchase("RSRPack", 0, true, (success, writer, context) => { result = success; return true; });
-            EngineHost.Step(3);
-
-            Assert.Equal(redRings, PlayerState.Instance.RedStarRings);
-            Assert.Equal(transactions, PlayerStateManager.Instance.PlayerStateDataTransactions.Length);
-            Assert.Same(Object.FindObjectOfType<DialogGeneralInformation>().gameObject, SonicDash.UI.DialogSystem.Instance.CurrentPage.gameObject);
-            DialogGeneralInformation.DisplayProperties shown = (DialogGeneralInformation.DisplayProperties)SonicDash.UI.DialogSystem.Instance.CurrentPagePair.m_data;
-            Assert.Equal(Lorsalio.Localisation.LanguageStringIdentifier.IAP_ERROR_PAYMENT_TITLE, shown.m_titleID);
-            shown.m_confirmationCallback();
-            Assert.False(result);
-        }
-
-        [Fact]
-        public void PaidRealMoneyPurchaseGrantsAndAttachesTheTransaction()
-        {
-            ProfileTestScene.Boot(ProfileTestScene.RealMoneyStore);
-            int purchased = PlayerState.Instance.RedStarRingsPurchased;
-            bool? result = null;
-
-            Billing.BillingService.PayNextRequest();
-            Vendor.Instance.AttemptPurchase("RSRPack", 0, true, (success, writer, context) => { result = success; return true; });
-            EngineHost.Step(3);
-
-            Assert.True(result);
-            Assert.Equal(purchased + 50, PlayerState.Instance.RedStarRingsPurchased);
-            CTNetTypes.PlayerStateDataTransaction transaction = PlayerStateManager.Instance.PlayerStateDataTransactions.Last();
-            Assert.Equal("rsr.pack", transaction.IapInfo.ProductId);
-            Assert.False(string.IsNullOrEmpty(transaction.IapInfo.TransactionId));
-            Assert.Equal(50, transaction.RedStarRingsPurchasedDelta);
-            Assert.True(SonicDash.UI.DialogSystem.Instance.IsPageOpen(SonicDash.UI.DialogPageIdentifier.purchase_confirmed));
-        }
-
-        [Fact]
-        public void BuyingACharacterUnlocksItAndItsAbilityUpgradesWithAConfirmation()
-        {
-            ProfileTestScene.Boot(vendor =>
-            {
-                ProfileTestScene.Product(vendor, "CharacterTails", VendorProduct.ProductCategory.Character, "Tails", 1, VendorProduct.ProductCost.Type.RedStarRings, 20);
-                VendorProduct upgrade = ProfileTestScene.Product(vendor, "CharacterUpgrade", VendorProduct.ProductCategory.InGameProduct, "CharacterUpgrade", 1, VendorProduct.ProductCost.Type.RedStarRings, 5);
-                UITestScene.Set(upgrade, "m_cost", new[] { 5, 10, 15 }.Select(c => new VendorProduct.ProductCost { m_type = VendorProduct.ProductCost.Type.RedStarRings, m_cost = c }).ToArray());
-                new GameObject("Events").AddComponent<ServerDispatchEvents>();
-                CharacterAbilityLevels levels = new GameObject("AbilityLevels").AddComponent<CharacterAbilityLevels>();
-                UITestScene.Set(levels, "m_characterUpgradeProductIDs", "CharacterUpgrade");
-                SonicDash.Gameplay.ScoreMultiplier multiplier = levels.gameObject.AddComponent<SonicDash.Gameplay.ScoreMultiplier>();
-                UITestScene.Set(multiplier, "m_affectsCharacterType", CharacterDefines.Type.Tails);
-                UITestScene.Set(multiplier, "m_multiplierValues", new[] { 1f, 1.5f, 2f, 2.5f });
-                ProfileTestScene.Page<SonicDash.UI.Content.CharacterSelectPage>("characterselect").gameObject.AddComponent<SonicDash.UI.Content.CharacterSelectedInfo>();
-            });
-            SonicDash.UI.Content.CharacterSelectedInfo.Instance.SelectedCharacter(CharacterDefines.Type.Tails);
-            ProfileTestScene.Write(p => p.AddPurchasedRedStarRings(40 - PlayerState.Instance.RedStarRings));
-            Assert.False(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails));
-
-            CharacterUnLocks.Instance.PurchaseCharacter(CharacterDefines.Type.Tails, true);
-            EngineHost.Step(3);
-            Assert.True(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails));
-            Assert.Equal(20, PlayerState.Instance.RedStarRings);
-
-            bool confirmed = false;
-            CharacterAbilityLevels.Instance.UpgradeAbility(CharacterDefines.Type.Tails, CharacterDefines.Type.Tails, () => confirmed = true);
-            EngineHost.Step(3);
-            Assert.True(confirmed);
-            Assert.Equal(1, PlayerState.Instance.GetCharacterState(CharacterDefines.Type.Tails).UpgradableLevel);
-            Assert.Equal(15, PlayerState.Instance.RedStarRings);
-            Assert.True(SonicDash.UI.DialogSystem.Instance.IsPageOpen(SonicDash.UI.DialogPageIdentifier.upgrade_confirm));
+            Assert.Equal(10 - (tickets.MaxPlayerTickets - 3), PlayerState.Instance.RedStarRings);
         }
     }
 }

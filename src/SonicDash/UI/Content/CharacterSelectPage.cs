@@ -79,7 +79,8 @@ namespace SonicDash.UI.Content
 		}
 
 		/// <summary>
-		/// Shows the character as picked, with its price or lock on the carousel brought up to date.
+		/// Shows the character as picked, with its price or lock on the carousel brought up to date;
+		/// a character not yet bought is offered for sale.
 		/// </summary>
 		public void UpdatePurchaseState(CharacterDefines.Type character)
 		{
@@ -90,6 +91,10 @@ namespace SonicDash.UI.Content
 				carousel.UpdatePurchaseStatus();
 				carousel.UpdateLockedStatus();
 				carousel.OnCharacterSlotChanged(character);
+			}
+			if (!CharacterUnLocks.Instance.GetIsUnlocked(character))
+			{
+				CharacterUnLocks.Instance.UnpurchasedCharacter(character);
 			}
 		}
 

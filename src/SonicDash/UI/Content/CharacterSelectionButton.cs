@@ -1,12 +1,10 @@
 using SonicDash.Constants;
-using SonicDash.Inventory;
 using UnityEngine;
 
 namespace SonicDash.UI.Content
 {
 	/// <summary>
-	/// A character's button on the character select carousel: pressing it picks the character, and
-	/// offers it for sale when it isn't bought yet.
+	/// A character's button on the character select carousel: pressing it picks the character.
 	/// </summary>
 	public class CharacterSelectionButton : MonoBehaviour
 	{
@@ -24,10 +22,6 @@ namespace SonicDash.UI.Content
 			if (CharacterSelectPage.Instance != null)
 			{
 				CharacterSelectPage.Instance.UpdatePurchaseState(m_character);
-				if (!CharacterUnLocks.Instance.GetIsUnlocked(m_character))
-				{
-					CharacterUnLocks.Instance.UnpurchasedCharacter(m_character);
-				}
 			}
 		}
 	}
