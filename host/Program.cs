@@ -19,11 +19,12 @@ namespace Host
     {
         const float BootSeconds = 60.0f;
         static string s_lastPages = "menu -, dialog -";
+        static GuiPage s_lastMenu;
+        static GuiPage s_lastDialog;
 
         public static int Main(string[] args)
         {
             string dataFolder = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "data");
-            Directory.CreateDirectory(dataFolder);
 
             using (GameServer.Server server = new GameServer.Server())
             {
@@ -61,10 +62,18 @@ namespace Host
         /// <summary>Sets the folders, registers the scenes, loads the boot scene and runs until the first page is up.</summary>
         public static void Boot(string dataFolder)
         {
+            Directory.CreateDirectory(dataFolder);
             Application.persistentDataPath = dataFolder;
             Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             EngineHost.FrameTime = 1.0f / 30.0f;
             Scenes.Register();
+            EngineHost.SceneMissing = name =>
+            {
+                if (name.StartsWith("s_menu_") || name.StartsWith("s_dialog_") || name.StartsWith("s_overlay_"))
+                {
+                    Console.WriteLine("[host] no scene registered for the page " + name);
+                }
+            };
             s_reporter = new Reporter();
             SceneManager.LoadScene("s_boot");
             int frames = 0;
@@ -91,7 +100,7 @@ namespace Host
                     Step(1);
                     break;
                 case "press":
-                    if (words.Length < 3 || !Press(words[1], words[2]))
+                    if (words.Length < 3 || !Press(words[1], words[2], words.Length > 3 ? string.Join(" ", words, 3, words.Length - 3) : null))
                     {
                         Console.WriteLine("[host] nothing to press: " + string.Join(" ", words));
                     }
@@ -105,7 +114,7 @@ namespace Host
                     }
                     break;
                 default:
-                    Console.WriteLine("[host] commands: swipe left|right|up|down, doubletap, back, press <page or object> <method>, wait <seconds>, quit");
+                    Console.WriteLine("[host] commands: swipe left|right|up|down, doubletap, back, press <page or object> <method> [argument], wait <seconds>, quit");
                     break;
             }
         }
@@ -193,15 +202,16 @@ namespace Host
         }
 
         /// <summary>
-        /// Presses the active button under the named page or object whose onClick calls the method.
+        /// Presses the active button under the named page or object whose onClick calls the method
+        /// (with that fixed argument, when one is given), whether the scene or the code added the listener.
         /// </summary>
-        public static bool Press(string objectName, string method)
+        public static bool Press(string objectName, string method, string argument = null)
         {
             foreach (GameObject root in FindActive(objectName))
             {
                 foreach (Button button in root.GetComponentsInChildren<Button>())
                 {
-                    if (Calls(button.onClick, method) && button.IsInteractable())
+                    if (Calls(button.onClick, method, argument) && button.IsInteractable())
                     {
                         button.onClick.Invoke();
                         return true;
@@ -209,7 +219,7 @@ namespace Host
                 }
                 foreach (Toggle toggle in root.GetComponentsInChildren<Toggle>())
                 {
-                    if (Calls(toggle.onValueChanged, method) && toggle.IsInteractable())
+                    if (Calls(toggle.onValueChanged, method, argument) && toggle.IsInteractable())
                     {
                         toggle.isOn = !toggle.isOn;
                         Console.WriteLine("[host] " + toggle.name + " " + (toggle.isOn ? "on" : "off"));
@@ -220,11 +230,11 @@ namespace Host
             return false;
         }
 
-        static bool Calls(UnityEngine.Events.UnityEventBase onClick, string method)
+        static bool Calls(UnityEngine.Events.UnityEventBase onClick, string method, string argument)
         {
-            for (int i = 0; i < onClick.GetPersistentEventCount(); i++)
+            foreach (KeyValuePair<string, object> listener in EngineHost.Listeners(onClick))
             {
-                if (onClick.GetPersistentMethodName(i) == method)
+                if (listener.Key == method && (argument == null || string.Equals(Convert.ToString(listener.Value, System.Globalization.CultureInfo.InvariantCulture), argument, StringComparison.OrdinalIgnoreCase)))
                 {
                     return true;
                 }
@@ -264,11 +274,23 @@ namespace Host
             {
                 s_lastPages = pages;
                 Console.WriteLine("[pages] " + pages);
-                Describe(MenuSystem.Instance.CurrentPage);
+                if (MenuSystem.Instance.CurrentPage != s_lastMenu)
+                {
+                    Describe(MenuSystem.Instance.CurrentPage);
+                }
+                if (DialogSystem.Instance.CurrentPage != s_lastDialog)
+                {
+                    Describe(DialogSystem.Instance.CurrentPage);
+                }
+                s_lastMenu = MenuSystem.Instance.CurrentPage;
+                s_lastDialog = DialogSystem.Instance.CurrentPage;
             }
         }
 
-        /// <summary>What a page shows: its public values of plain types.</summary>
+        /// <summary>
+        /// What a page shows: the public values of plain types of the game's components on it, the
+        /// texts under it, and the methods its active buttons and toggles call.
+        /// </summary>
         static void Describe(GuiPage page)
         {
             if (page == null)
@@ -276,18 +298,52 @@ namespace Host
                 return;
             }
             List<string> values = new List<string>();
-            foreach (System.Reflection.PropertyInfo property in page.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly))
+            foreach (MonoBehaviour component in page.GetComponents<MonoBehaviour>())
             {
-                if ((property.PropertyType.IsPrimitive || property.PropertyType == typeof(string)) && property.GetIndexParameters().Length == 0)
+                if (component.GetType().Assembly != typeof(GuiPage).Assembly)
                 {
-                    try
+                    continue;
+                }
+                foreach (System.Reflection.PropertyInfo property in component.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    if ((property.PropertyType.IsPrimitive || property.PropertyType == typeof(string)) && property.GetIndexParameters().Length == 0 && property.CanRead)
                     {
-                        values.Add(property.Name + "=" + property.GetValue(page));
-                    }
-                    catch (Exception)
-                    {
+                        try
+                        {
+                            values.Add(property.Name + "=" + property.GetValue(component));
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                 }
+            }
+            foreach (Text text in page.GetComponentsInChildren<Text>())
+            {
+                if (!string.IsNullOrEmpty(text.text))
+                {
+                    values.Add(text.name + "=\"" + text.text + "\"");
+                }
+            }
+            List<string> presses = new List<string>();
+            foreach (Selectable widget in page.GetComponentsInChildren<Selectable>())
+            {
+                UnityEngine.Events.UnityEventBase onPress = widget is Button ? (UnityEngine.Events.UnityEventBase)((Button)widget).onClick : widget is Toggle ? ((Toggle)widget).onValueChanged : null;
+                if (onPress != null && widget.IsInteractable())
+                {
+                    foreach (KeyValuePair<string, object> listener in EngineHost.Listeners(onPress))
+                    {
+                        string press = listener.Value == null ? listener.Key : listener.Key + " " + Convert.ToString(listener.Value, System.Globalization.CultureInfo.InvariantCulture);
+                        if (!presses.Contains(press))
+                        {
+                            presses.Add(press);
+                        }
+                    }
+                }
+            }
+            if (presses.Count > 0)
+            {
+                values.Add("press: " + string.Join(", ", presses));
             }
             if (values.Count > 0)
             {

@@ -59,6 +59,8 @@ namespace Host
         {
             GameObject gui = Object("Gui", "GuiInitializer", "AndroidBackButtonManager", "FadeTransition", "MenuBloomTransition", "FloatingScoreManager");
             Set(Get(gui, "GuiInitializer"), "m_defaultMenuPageIdentifier", SonicDash.UI.MenuPageIdentifier.splash);
+            Set(Get(gui, "GuiInitializer"), "m_defaultOverlayPageIdentifier", SonicDash.UI.OverlayPageIdentifier.hud);
+            Set(Get(gui, "GuiInitializer"), "m_alwaysLoadedOverlays", new[] { SonicDash.UI.OverlayPageIdentifier.menu_background });
             Child(gui, "Back key", "AndroidBackButtonTrigger");
         }
 

@@ -14,14 +14,18 @@ namespace Host
             Page("splash", PageType.Menu, "MenuPage", page =>
             {
                 OpenPage(page, "Play", MenuPageIdentifier.landing);
+                ((GuiPage)Get(page, "MenuPage")).m_onShowComplete.AddPersistentListener(page.AddComponent(TypeOf("LoadingCompleteHandler")), "EnteredSplashScreen");
             });
 
             Page("general_information", PageType.Dialog, "DialogPage", page =>
             {
                 Component information = page.AddComponent(TypeOf("DialogGeneralInformation"));
-                Button(page, "Confirm", information, "Confirm");
-                Button(page, "Cancel", information, "Decline");
+                Component close = page.AddComponent<CloseDialogPage>();
+                Button(page, "Confirm", information, "Confirm").onClick.AddPersistentListener(close, "ClosePage");
+                Button(page, "Cancel", information, "Decline").onClick.AddPersistentListener(close, "ClosePage");
             });
+
+            RegisterMenuPages();
 
             Page("landing", PageType.Menu, "LandingPage", page =>
             {
@@ -44,6 +48,7 @@ namespace Host
                 Component settings = Get(page, "SettingsPage");
                 Set(settings, "m_MusicToggle", Toggle(page, "Music", settings, "ToggleMusicVolume"));
                 Set(settings, "m_SFXToggle", Toggle(page, "Effects", settings, "ToggleSfxVolume"));
+                SettingsPage(page, settings);
                 Button(page, "Back", page.AddComponent<OpenPreviousMenuPage>(), "OpenPage");
             });
 

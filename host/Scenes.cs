@@ -102,6 +102,14 @@ namespace Host
             return button;
         }
 
+        /// <summary>A button whose onClick calls the method with a fixed argument, as a scene's button set in the inspector would.</summary>
+        static Button Button(GameObject parent, string name, UnityEngine.Object target, string method, object argument)
+        {
+            Button button = Child(parent, name).AddComponent<Button>();
+            button.onClick.AddPersistentListener(target, method, argument);
+            return button;
+        }
+
         static Text Text(GameObject parent, string name)
         {
             return Child(parent, name).AddComponent<Text>();

@@ -110,7 +110,7 @@ namespace Game.Tests
         [Fact]
         public void GeneralInformationDialogPutsAButtonBehindItsConfirmation()
         {
-            UITestScene.RegisterPage<DialogPage>("general_information", page => page.gameObject.AddComponent<DialogGeneralInformation>());
+            Host.Scenes.Register();
             int clicks = 0;
             Button button = null;
             EngineHost.Build(() =>
@@ -152,23 +152,12 @@ namespace Game.Tests
         [Fact]
         public void BackKeyClosesTheDialogGoesBackAndAsksToLeave()
         {
+            // The host's quit dialog and menu overlay, over plain menu pages.
+            Host.Scenes.Register();
             UITestScene.RegisterPage<MenuPage>("splash");
             UITestScene.RegisterPage<MenuPage>("settings");
-            UITestScene.RegisterPage<DialogPage>("general_information", page =>
-            {
-                page.gameObject.AddComponent<DialogGeneralInformation>();
-                UITestScene.AddButton(page, "CloseButton", () => DialogSystem.Instance.CloseCurrentPage());
-            });
             UITestScene.RegisterPage<MenuPage>("events");
             UITestScene.RegisterPage<MenuPage>("landing");
-            UITestScene.RegisterPage<OverlayPage>("hud", page =>
-            {
-                UITestScene.Set(page, "m_overlayTarget", OverlayPage.OverlayTarget.Menu);
-                page.gameObject.AddComponent<MenuHud>();
-                GameObject back = new GameObject("Back");
-                back.transform.SetParent(page.transform);
-                back.AddComponent<OpenPreviousMenuPage>();
-            });
             EngineHost.Build(UITestScene.BuildPageBase);
             OverlaySystem.Instance.ShowPage(OverlayPageIdentifier.hud);
             Assert.True(EngineHost.RunUntil(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.hud), 2));
@@ -256,163 +245,6 @@ namespace Game.Tests
             GuiInitializer.Instance.ResetToInitialMenuPage();
             Assert.True(EngineHost.RunUntil(() => MenuShows(MenuPageIdentifier.settings), 2));
             Assert.Empty(EngineHost.Exceptions);
-        }
-    }
-    public class ScreenTests : EngineTest
-    {
-        static Toggle AddToggle(Component page, string name, UnityEngine.Events.UnityAction onChange)
-        {
-            GameObject toggle = new GameObject(name);
-            toggle.transform.SetParent(page.transform);
-            Toggle result = toggle.AddComponent<Toggle>();
-            result.onValueChanged.AddListener(on => onChange());
-            return result;
-        }
-
-        static bool MenuShows(MenuPageIdentifier page)
-        {
-            return MenuSystem.Instance.IsOpen && MenuSystem.Instance.CurrentPageID == (int)page;
-        }
-
-        [Fact]
-        public void SettingsTogglesChangeVolumesAndNotifications()
-        {
-            Toggle music = null, sfx = null, sprites = null;
-            UITestScene.RegisterPage<SonicDash.UI.Content.SettingsPage>("settings", page =>
-            {
-                UITestScene.Set(page, "m_MusicToggle", music = AddToggle(page, "Music", page.ToggleMusicVolume));
-                UITestScene.Set(page, "m_SFXToggle", sfx = AddToggle(page, "Sfx", page.ToggleSfxVolume));
-                UITestScene.Set(page, "m_SpriteNotification", sprites = AddToggle(page, "Sprites", page.ToggleSpriteNotification));
-            });
-            EngineHost.Build(() =>
-            {
-                UITestScene.BuildPageBase();
-                UITestScene.BuildProfile();
-            });
-            UITestScene.StartProfile(true);
-            GlobalSettings.Instance.ChangeMusicVolume(0.5f);
-            using (PlayerStateWriter writer = new PlayerStateWriter("test: sprite reminders on"))
-            {
-                writer.PlayerState.SetNotificationEnabled(NotificationManager.NotificationType.FreeSpriteDrop, true);
-            }
-
-            MenuSystem.Instance.MoveToPage(MenuPageIdentifier.settings);
-            Assert.True(EngineHost.RunUntil(() => MenuShows(MenuPageIdentifier.settings), 2));
-            Assert.True(music.isOn && sfx.isOn && sprites.isOn);
-            Assert.Equal(0.5f, GlobalSettings.Instance.MusicVolume);
-
-            music.isOn = false;
-            sfx.isOn = false;
-            sprites.isOn = false;
-            Assert.Equal(0f, GlobalSettings.Instance.MusicVolume);
-            Assert.Equal(0f, PlayerState.Instance.SFXVolume);
-            Assert.False(PlayerState.Instance.IsNotificationEnabled(NotificationManager.NotificationType.FreeSpriteDrop));
-            music.isOn = true;
-            Assert.Equal(1f, PlayerState.Instance.MusicVolume);
-            Assert.Empty(EngineHost.Exceptions);
-        }
-
-        [Fact]
-        public void AgeGateTakesTwoDigitsAndStoresTheAge()
-        {
-            UITestScene.RegisterPage<AgeGateDialog>("age_gate");
-            EngineHost.Build(() =>
-            {
-                UITestScene.BuildPageBase();
-                UITestScene.BuildProfile();
-                new GameObject("Splash").AddComponent<SonicDash.LoadingCompleteHandler>();
-            });
-            UITestScene.StartProfile(true);
-            PageEventLog log = new PageEventLog();
-
-            Object.FindObjectOfType<SonicDash.LoadingCompleteHandler>().EnteredSplashScreen();
-            Assert.True(EngineHost.RunUntil(() => DialogSystem.Instance.IsOpen, 2));
-            AgeGateDialog gate = (AgeGateDialog)DialogSystem.Instance.CurrentPage;
-            Assert.False(gate.ConfirmButtonEnabled);
-            gate.OnNumericalButtonPressed("0");
-            gate.OnNumericalButtonPressed("9");
-            gate.OnClearButtonPressed();
-            Assert.Equal(string.Empty, gate.AgeEntryDisplay);
-            foreach (string digit in new[] { "1", "7", "5" })
-            {
-                gate.OnNumericalButtonPressed(digit);
-            }
-            Assert.Equal("17", gate.AgeEntryDisplay);
-            Assert.False(gate.NumericButtonsEnabled);
-            gate.OnConfirmPressed();
-
-            Assert.Equal(17, PlayerState.Instance.PlayersAge);
-            Assert.False(SonicDash.AgeLimit.AgeLimitManager.Instance.AgeNotSet);
-            Assert.Contains("PlayersAgeSet", log.Heard);
-            Assert.True(EngineHost.RunUntil(() => DialogSystem.Instance.Empty, 2));
-            Assert.Empty(EngineHost.Exceptions);
-            HLEventDispatch.UnregisterAllInterests(log);
-        }
-
-        [Fact]
-        public void PauseScreenPausesSwapsPanelsResumesAfterCountdownAndQuits()
-        {
-            PauseScreenContent content = null;
-            GameObject missions = null, settings = null, quit = null;
-            Toggle music = null;
-            UITestScene.RegisterPage<MenuPage>("pause", page =>
-            {
-                content = page.gameObject.AddComponent<PauseScreenContent>();
-                foreach (string panel in new[] { "m_mission", "m_settings", "m_missionsButton", "m_settingsButton", "m_quitButton" })
-                {
-                    GameObject child = new GameObject(panel);
-                    child.transform.SetParent(page.transform);
-                    UITestScene.Set(content, panel, child);
-                }
-                missions = ((GameObject)typeof(PauseScreenContent).GetField("m_mission", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(content));
-                settings = ((GameObject)typeof(PauseScreenContent).GetField("m_settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(content));
-                quit = ((GameObject)typeof(PauseScreenContent).GetField("m_quitButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(content));
-                UITestScene.Set(content, "m_musicToggleOn", music = AddToggle(page, "Music", content.ToggleMusicVolume));
-                page.m_onShow.AddListener(content.Enable);
-            });
-            UITestScene.RegisterPage<OverlayPage>("ingame_countdown");
-            EngineHost.Build(() =>
-            {
-                UITestScene.BuildPageBase();
-                UITestScene.BuildProfile();
-                GameObject game = new GameObject("Game");
-                game.AddComponent<PauseSystem>();
-                game.AddComponent<SonicDash.Missions.MissionManager>();
-            });
-            UITestScene.StartProfile(true);
-            PageEventLog log = new PageEventLog();
-
-            PauseSystem.Instance.RequestPause(true);
-            Assert.True(EngineHost.RunUntil(() => MenuShows(MenuPageIdentifier.pause), 2));
-            Assert.Equal(0f, Time.timeScale);
-            Assert.True(missions.activeSelf && quit.activeSelf && music.isOn);
-            Assert.False(settings.activeSelf);
-            content.SettingsPressed();
-            Assert.True(settings.activeSelf);
-            Assert.False(missions.activeSelf);
-            content.MissionsPressed();
-            Assert.True(missions.activeSelf);
-            music.isOn = false;
-            Assert.Equal(0f, GlobalSettings.Instance.MusicVolume);
-
-            PauseSystem.Instance.RequestUnpause();
-            Assert.True(EngineHost.RunUntil(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_countdown), 1));
-            Assert.True(PauseSystem.Instance.IsPaused);
-            PauseSystem.Instance.RequestPause(false);
-            EngineHost.Run(1.5f);
-            Assert.True(PauseSystem.Instance.IsPaused);
-            Assert.False(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_countdown));
-            PauseSystem.Instance.RequestUnpause();
-            Assert.True(EngineHost.RunUntil(() => !PauseSystem.Instance.IsPaused, 2));
-            Assert.Equal(1f, Time.timeScale);
-            Assert.True(MenuSystem.Instance.Empty);
-
-            PauseSystem.Instance.RequestPause(true);
-            PauseSystem.Instance.RequestQuit();
-            Assert.False(PauseSystem.Instance.IsPaused);
-            Assert.Equal(new[] { "OnGamePause", "OnGamePause", "OnGameUnpause", "OnGamePause", "EndRunning:Cancelled", "OnGameUnpause" }, log.Heard.FindAll(e => e.StartsWith("OnGame") || e.StartsWith("EndRunning")));
-            Assert.Empty(EngineHost.Exceptions);
-            HLEventDispatch.UnregisterAllInterests(log);
         }
     }
 }

@@ -118,16 +118,6 @@ namespace Game.Tests
             });
         }
 
-        /// <summary>A button under the page; the back key presses buttons named close or cancel.</summary>
-        public static Button AddButton(Component page, string name, UnityEngine.Events.UnityAction onClick)
-        {
-            GameObject button = new GameObject(name);
-            button.transform.SetParent(page.transform);
-            Button result = button.AddComponent<Button>();
-            result.onClick.AddListener(onClick);
-            return result;
-        }
-
         static void Renew(object instance)
         {
             object fresh = Activator.CreateInstance(instance.GetType(), true);

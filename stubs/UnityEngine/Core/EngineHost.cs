@@ -14,6 +14,9 @@ namespace UnityEngine
         /// <summary>Exceptions thrown by the game's messages and coroutines, logged and carried on from as the engine does.</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
+        /// <summary>Told the name of each scene that loads with no registered content (it loads empty).</summary>
+        public static Action<string> SceneMissing;
+
         /// <summary>True once the loop has stepped (Application.isPlaying).</summary>
         public static bool IsRunning { get; private set; }
 
@@ -28,6 +31,7 @@ namespace UnityEngine
             Time.Reset();
             StandInStatics.Reset();
             Exceptions.Clear();
+            SceneMissing = null;
             IsRunning = false;
         }
 
@@ -71,6 +75,12 @@ namespace UnityEngine
         public static void RegisterScene(string name, Action build)
         {
             SceneManager.Register(name, build);
+        }
+
+        /// <summary>What a UnityEvent calls, as a host pressing a widget sees it: each listener's method name and fixed argument (null when none), persistent calls first.</summary>
+        public static List<KeyValuePair<string, object>> Listeners(UnityEngine.Events.UnityEventBase unityEvent)
+        {
+            return unityEvent.Listeners();
         }
 
         public static void RegisterResource(string path, Object asset)

@@ -271,6 +271,10 @@ namespace UnityEngine.SceneManagement
                 {
                     build();
                 }
+                else if (EngineHost.SceneMissing != null)
+                {
+                    EngineHost.SceneMissing(sceneName);
+                }
             }
             catch (Exception e)
             {

@@ -92,7 +92,12 @@ namespace UnityEngine.Events
             get { return m_methodName; }
         }
 
-        object Argument
+        internal bool HasArgument
+        {
+            get { return m_hasArgument; }
+        }
+
+        internal object Argument
         {
             get
             {
@@ -256,6 +261,20 @@ namespace UnityEngine.Events
         public void RemoveAllListeners()
         {
             RuntimeListeners.Clear();
+        }
+
+        internal List<KeyValuePair<string, object>> Listeners()
+        {
+            List<KeyValuePair<string, object>> listeners = new List<KeyValuePair<string, object>>();
+            foreach (PersistentCall call in PersistentCalls)
+            {
+                listeners.Add(new KeyValuePair<string, object>(call.methodName, call.HasArgument ? call.Argument : null));
+            }
+            foreach (Delegate d in RuntimeListeners)
+            {
+                listeners.Add(new KeyValuePair<string, object>(d.Method.Name, null));
+            }
+            return listeners;
         }
 
         internal int ListenerCount
