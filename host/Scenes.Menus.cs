@@ -37,6 +37,8 @@ namespace Host
                 Set(content, "m_settings", Child(page, "Settings panel"));
                 Set(content, "m_settingsButton", Button(page, "Settings", content, "SettingsPressed").gameObject);
                 Set(content, "m_missionsButton", Button(page, "Missions", content, "MissionsPressed").gameObject);
+                Set(content, "m_event", Child(page, "Event panel"));
+                Set(content, "m_eventsButton", Button(page, "Event", content, "EventsPressed").gameObject);
                 GameObject settings = page.transform.Find("Settings panel").gameObject;
                 Set(content, "m_musicToggleOn", Toggle(settings, "Music", content, "ToggleMusicVolume"));
                 Set(content, "m_sfxToggleOn", Toggle(settings, "Effects", content, "ToggleSfxVolume"));

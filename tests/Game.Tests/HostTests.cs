@@ -146,6 +146,13 @@ namespace Game.Tests
 
             Type("back");
             Assert.True(WaitFor(() => MenuShows(MenuPageIdentifier.pause)));
+            Transform pause = MenuSystem.Instance.CurrentPage.transform;
+            Assert.False(pause.Find("Settings panel").gameObject.activeSelf);
+            Type("press pause SettingsPressed");
+            Assert.True(pause.Find("Settings panel").gameObject.activeSelf);
+            Assert.False(pause.Find("Missions panel").gameObject.activeSelf);
+            Type("press pause ToggleMusicVolume");
+            Assert.Equal(0f, GlobalSettings.Instance.MusicVolume);
             Type("press pause ConfirmClick");
             Assert.True(WaitFor(() => MenuSystem.Instance.CurrentPage is ResultsPage));
             Assert.False(PauseSystem.Instance.IsPaused);
