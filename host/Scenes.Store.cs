@@ -180,7 +180,10 @@ namespace Host
 
         static void AddAchievement(GameObject manager, string name, Achievement.AchievementType type, int target)
         {
+            int index = manager.GetComponentsInChildren<Achievement>().Length;
             Achievement achievement = Child(manager, name).AddComponent<Achievement>();
+            achievement.SetTitleStringId((LanguageStringIdentifier)Enum.Parse(typeof(LanguageStringIdentifier), "ACHIEVEMENT_" + index + "_TITLE"));
+            achievement.SetInfoStringId((LanguageStringIdentifier)Enum.Parse(typeof(LanguageStringIdentifier), "ACHIEVEMENT_" + index + "_INFO"));
             Set(achievement, "m_Type", type);
             Set(achievement, "m_NumericalTarget", target);
             Set(achievement, "m_AchievementID_Google", name);
@@ -356,6 +359,10 @@ namespace Host
                 entry.AddComponent<AchievementEntry>();
                 Set(menu, "m_achievementsPanel", list);
                 Set(menu, "m_achievementEntry", entry);
+                Text count = Text(page, "Count");
+                Set(count.gameObject.AddComponent<HLLocalisedString>(), "m_stringID", LanguageStringIdentifier.LABEL_ACHIEVEMENTS_VALUES);
+                Set(menu, "m_countText", new PropertyReference(count, "text"));
+                Set(menu, "m_countLocalisedText", new PropertyReference(count.GetComponent<HLLocalisedString>(), "StringID"));
                 Button(page, "Social", menu, "DisplayAchievements");
                 Back(page);
             });

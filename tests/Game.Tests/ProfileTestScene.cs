@@ -81,31 +81,15 @@ namespace Game.Tests
         /// <summary>A new device: the host started over a fresh save folder, logged in, on the landing page.</summary>
         public static void BootHost()
         {
-            ServerTestScene.Reset();
-            Host.Program.Boot(Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N")));
+            HostTests.StartNewPlayer(HostTests.NewSaveFolder());
             Xunit.Assert.True(ServerTestScene.WaitFor(() => ServerDispatch.IsOnline));
-            Type("press splash OpenPage");
-            Xunit.Assert.True(WaitForPage("landing"));
-        }
-
-        public static void Type(string line)
-        {
-            Host.Program.Command(line.Split(' '));
-        }
-
-        public static bool WaitFor(Func<bool> condition, int frames = 300)
-        {
-            for (int i = 0; i < frames && !condition(); i++)
-            {
-                Host.Program.Step(1);
-            }
-            return condition();
+            HostTests.GoToLanding();
         }
 
         /// <summary>Waits for that menu page, or dialog, to be the one showing.</summary>
         public static bool WaitForPage(string identifier)
         {
-            return WaitFor(() => (MenuSystem.Instance.IsOpen && MenuSystem.Instance.CurrentPage.Identifier == identifier && DialogSystem.Instance.Empty)
+            return HostTests.WaitFor(() => (MenuSystem.Instance.IsOpen && MenuSystem.Instance.CurrentPage.Identifier == identifier && DialogSystem.Instance.Empty)
                 || (DialogSystem.Instance.IsOpen && DialogSystem.Instance.CurrentPage.Identifier == identifier));
         }
 
@@ -113,7 +97,7 @@ namespace Game.Tests
         public static void Press(string objectName, string method)
         {
             bool pressed = false;
-            Xunit.Assert.True(WaitFor(() => pressed = pressed || Host.Program.Press(objectName, method)), "nothing to press: " + objectName + " " + method);
+            Xunit.Assert.True(HostTests.WaitFor(() => pressed = pressed || Host.Program.Press(objectName, method)), "nothing to press: " + objectName + " " + method);
             Host.Program.Step(1);
         }
 

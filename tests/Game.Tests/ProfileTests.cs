@@ -7,6 +7,7 @@ using SonicDash.Player;
 using SonicDash.UI;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.HostTests;
 using static Game.Tests.ProfileTestScene;
 
 namespace Game.Tests
@@ -15,7 +16,7 @@ namespace Game.Tests
     {
         public ProfileTests()
         {
-            NewSaveFolder();
+            ProfileTestScene.NewSaveFolder();
         }
 
         [Fact]
@@ -118,7 +119,7 @@ namespace Game.Tests
         /// <summary>Taps a character slot of the landing page, which opens the select page for that slot.</summary>
         static void OpenSlot(int slot)
         {
-            GameObject.Find("Character " + slot).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Type("press landing " + new[] { "OnCharacterLeftClicked", "OnCharacterCentreClicked", "OnCharacterRightClicked" }[slot]);
             Assert.True(WaitForPage("characterselect"));
         }
 
