@@ -30,6 +30,7 @@ namespace Host
             EngineHost.RegisterScene("s_tracks", BuildTracks);
             EngineHost.RegisterScene("s_game", BuildGame);
             RegisterPages();
+            RegisterStorePages();
         }
 
         // ---- helpers
@@ -99,6 +100,14 @@ namespace Host
             GameObject go = Child(parent, name);
             Button button = go.AddComponent<Button>();
             button.onClick.AddPersistentListener(target, method);
+            return button;
+        }
+
+        /// <summary>A button whose onClick calls the method with a fixed argument, as a scene's button set in the inspector would.</summary>
+        static Button Button(GameObject parent, string name, UnityEngine.Object target, string method, object argument)
+        {
+            Button button = Child(parent, name).AddComponent<Button>();
+            button.onClick.AddPersistentListener(target, method, argument);
             return button;
         }
 
