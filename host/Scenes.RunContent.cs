@@ -60,11 +60,11 @@ namespace Host
             TemplateSegment[] foes = Segments("Foes", 4);
             AddRingStreak(foes[0], Middle, 1f, Rings(Ring.Type.Gold, 3));
             AddObject<Enemy>(foes[0], "Bee", Left, 8f).m_kind = Enemy.Kind.Bee;
-            AddObstacle(foes[1], TrackObstacle.Type.Mine, Middle, 5f);
+            AddObstacle(foes[1], TrackObstacle.Type.Mine, Left, 5f);
             AddObject<Enemy>(foes[1], "Crab", Right, 5f).m_kind = Enemy.Kind.Crab;
-            AddRingStreak(foes[2], Left, 1f, Rings(Ring.Type.Blue, 3));
-            AddObject<Enemy>(foes[2], "MotoBug", Middle, 8f).m_kind = Enemy.Kind.MotoBug;
-            AddObstacle(foes[2], TrackObstacle.Type.Low, Right, 5f);
+            AddRingStreak(foes[2], Middle, 1f, Rings(Ring.Type.Blue, 3));
+            AddObstacle(foes[2], TrackObstacle.Type.Low, Left, 5f);
+            AddObject<Enemy>(foes[2], "MotoBug", Right, 8f).m_kind = Enemy.Kind.MotoBug;
             AddObstacle(foes[3], TrackObstacle.Type.Block, Middle, 5f);
             AddRingStreak(foes[3], Left, 1f, Rings(Ring.Type.Gold, 5));
 
@@ -258,10 +258,10 @@ namespace Host
                 revive.m_onShow.AddPersistentListener(revive, "ReviveDialogButtonSetup");
                 GameObject standard = Child(page, "StandardRevive");
                 Named(revive, "StandardRevive", standard);
-                Named(revive, "Button_ringrevive", ReviveButton(standard, "Button_ringrevive", revive, false));
-                Named(revive, "Button_freerevive", ReviveButton(standard, "Button_freerevive", revive, true));
+                Named(revive, "Button_ringrevive", Button(standard, "Button_ringrevive", revive, "Revive", false).gameObject);
+                Named(revive, "Button_freerevive", Button(standard, "Button_freerevive", revive, "Revive", true).gameObject);
                 Named(revive, "Button_BuyVIP", Button(standard, "Button_BuyVIP", revive, "ShowVipDialog").gameObject);
-                Named(revive, "VIPRevive", ReviveButton(page, "VIPRevive", revive, false));
+                Named(revive, "VIPRevive", Button(page, "VIPRevive", revive, "Revive", false).gameObject);
                 foreach (string container in new[] { "MissionContainer", "ProgressEventContainer", "RankingEventContainer" })
                 {
                     Named(revive, container, Child(page, container));
@@ -277,14 +277,6 @@ namespace Host
                 Set(overlay, "m_backgroundImage", Child(page, "Background").AddComponent<UnityEngine.UI.Image>());
                 ClosesItself(OverlayPageIdentifier.sprite_ingame_feedback)(page);
             });
-        }
-
-        /// <summary>A revive button: by advert, or paid (with red star rings, or free while VIP).</summary>
-        static GameObject ReviveButton(GameObject parent, string name, Component revive, bool advert)
-        {
-            UnityEngine.UI.Button button = Child(parent, name).AddComponent<UnityEngine.UI.Button>();
-            button.onClick.AddPersistentListener(revive, "Revive", advert);
-            return button.gameObject;
         }
 
         /// <summary>A widget the page's code finds by name (GuiPage.GetNamedReference).</summary>
