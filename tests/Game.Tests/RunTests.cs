@@ -141,12 +141,14 @@ namespace Game.Tests
 
 
         [Fact]
-        public void CollectsRingsAndOrbsAndBanksTheRingsAtTheEnd()
+        public void CollectsASideLanesRingsAndOrbsAndBanksTheRingsAtTheEnd()
         {
             TemplateSegment rings = Segment("Rings-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
-            AddRingStreak(rings, TrackPiece.Lane.Middle, 2f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Blue, Ring.Type.Blue);
+            AddRingStreak(rings, TrackPiece.Lane.Left, 2f, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Gold, Ring.Type.Blue, Ring.Type.Blue);
             Character runner = StartedRun(new[] { Section("Rings", 1f, 10f, rings) });
             float charge = Dashing.Instance.GetChargeProgress();
+            // The streak lies in the left lane, where the runner goes.
+            RunTestScene.Swipe(Vector2.left);
             EngineHost.Run(2f);
 
             Assert.True(Scoring.Instance.CurrentHeldRings >= 3);
