@@ -553,5 +553,41 @@ namespace Game.Tests
             Assert.True(EngineHost.RunUntil(() => !runner.IsInSmashMode(), 10f));
             Assert.Empty(EngineHost.Exceptions);
         }
+        static long Stat(PlayerStats.Stat stat)
+        {
+            return PlayerStats.Instance.GetStat(stat);
+        }
+
+        [Fact]
+        public void TheMissionRunsDeathsAreRevivedByAdvertThenWithRedStarRingsThenDeclinedToTheResults()
+        {
+            HostTests.StartNewPlayer(HostTests.NewSaveFolder());
+            HostTests.GoToLanding();
+            HostTests.Type("press landing StartMission");
+            Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));
+            Assert.True(SonicDash.Missions.MissionManager.Instance.GetCurrentMission(true).gameObject.activeSelf);
+
+            // The dialog's show sets up its buttons: the advert and the red star rings revive, no VIP one.
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive)));
+            ReviveDialog dialog = (ReviveDialog)DialogSystem.Instance.CurrentPage;
+            Assert.True(dialog.GetNamedReference("Button_freerevive").activeSelf);
+            Assert.True(dialog.GetNamedReference("Button_ringrevive").activeSelf);
+            Assert.False(dialog.GetNamedReference("VIPRevive").activeSelf);
+            HostTests.Type("press revive Revive true");
+            Assert.True(HostTests.WaitFor(() => !HostTests.DialogShows(DialogPageIdentifier.revive) && RunTestScene.Runner.IsAlive));
+            Assert.Equal(1, Stat(PlayerStats.Stat.FreeVideoRevive_Run));
+
+            // After the advert's revive the next one is bought, here for no red star rings.
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 1800));
+            int redStarRings = PlayerState.Instance.RedStarRings;
+            HostTests.Type("press revive Revive false");
+            Assert.True(HostTests.WaitFor(() => Stat(PlayerStats.Stat.PaidRevive_Run) == 1));
+            Assert.Equal(redStarRings, PlayerState.Instance.RedStarRings);
+
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 1800));
+            HostTests.Type("press revive DontRevive");
+            Assert.True(HostTests.WaitFor(() => MenuSystem.Instance.CurrentPage is SonicDash.UI.Content.ResultsPage));
+            Assert.Empty(EngineHost.Exceptions);
+        }
     }
 }
