@@ -27,8 +27,8 @@ namespace Host
 
         /// <summary>
         /// The main track, a section for each of the first four difficulty levels and two from the
-        /// fifth on: rings in every lane, orbs and a red star ring; each power-up; a dashpad and a
-        /// spring onto the rails; foes, a mine, a hurdle and a wall; walls.
+        /// fifth on: rings in every lane, orbs and a red star ring; the power-ups; a dashpad and a
+        /// spring onto the rails; foes, a mine, a hurdle and a wall; walls; the enerbeam and more.
         /// </summary>
         public static TemplateSection[] MainSections()
         {
@@ -40,16 +40,16 @@ namespace Host
             AddRingStreak(rings[3], Middle, 1f, Rings(Ring.Type.Gold, 3));
             AddPowerUp(rings[3], PowerUp.Type.RedStarRing, Middle, 7f);
 
-            TemplateSegment[] powerUps = Segments("PowerUps", 4);
+            TemplateSegment[] powerUps = Segments("PowerUps", 3);
             AddPowerUp(powerUps[0], PowerUp.Type.Magnet, Middle, 2f);
             AddPowerUp(powerUps[0], PowerUp.Type.RingsSmall, Middle, 6f);
             AddPowerUp(powerUps[1], PowerUp.Type.Shield, Middle, 2f);
             AddPowerUp(powerUps[1], PowerUp.Type.RingsLarge, Middle, 6f);
             AddPowerUp(powerUps[2], PowerUp.Type.ScoreDoubler, Middle, 2f);
             AddPowerUp(powerUps[2], PowerUp.Type.Dashpad, Middle, 6f);
-            AddPowerUp(powerUps[3], PowerUp.Type.Enerbeam, Middle, 5f);
 
-            TemplateSegment[] launch = Segments("Launch", 5);
+            // The rails land on plain track.
+            TemplateSegment[] launch = Segments("Launch", 9);
             AddObject<Dashpad>(launch[1], "Dashpad", Middle, 5f);
             AddRingStreak(launch[2], Middle, 1f, Rings(Ring.Type.Gold, 5));
             Spring spring = AddObject<Spring>(launch[3], "Spring", Middle, 5f);
@@ -78,11 +78,11 @@ namespace Host
 
             TemplateSegment[] mixed = Segments("Mixed", 3);
             AddRingStreak(mixed[0], Middle, 1f, Rings(Ring.Type.Gold, 5));
-            AddPowerUp(mixed[0], PowerUp.Type.Shield, Right, 5f);
+            AddPowerUp(mixed[0], PowerUp.Type.Enerbeam, Right, 5f);
             AddObstacle(mixed[1], TrackObstacle.Type.Block, Left, 5f);
             AddRingStreak(mixed[1], Middle, 1f, Rings(Ring.Type.Blue, 5));
-            AddObject<Enemy>(mixed[2], "Crab", Middle, 5f).m_kind = Enemy.Kind.Crab;
-            AddObject<Dashpad>(mixed[2], "Dashpad", Right, 5f);
+            AddObject<Enemy>(mixed[2], "Crab", Right, 5f).m_kind = Enemy.Kind.Crab;
+            AddPowerUp(mixed[2], PowerUp.Type.RedStarRing, Middle, 5f);
 
             return new[]
             {
@@ -345,12 +345,18 @@ namespace Host
             void Event_EndRunning()
             {
                 List<string> met = new List<string>();
-                foreach (PlayerStats.Stat stat in Enum.GetValues(typeof(PlayerStats.Stat)))
+                foreach (string name in new[]
                 {
-                    long value = PlayerStats.Instance.GetStat(stat);
-                    if (value != 0 && stat.ToString().EndsWith("_Run"))
+                    "RingsCollected", "OrbsCollected", "RSRCollected", "RingsBundleSmallCollected", "RingsBundleBigCollected", "CollectedMagnet",
+                    "CollectedShield", "CollectedScoreDoubler", "UsedEnerbeam", "UsedDashpad", "UsedSpring", "RailGrindDistance", "UsedDash",
+                    "ComboAccumulation", "DroppedRings", "MinesDestroyed", "EnemiesDestroyed", "Junctions", "RingsBanked",
+                    "FreeVideoRevive", "PaidRevive", "FreeCharacterAbilityRevive", "FreeSpriteRevive",
+                })
+                {
+                    long value = PlayerStats.Instance.GetStat((PlayerStats.Stat)Enum.Parse(typeof(PlayerStats.Stat), name + "_Run"));
+                    if (value != 0)
                     {
-                        met.Add(stat.ToString().Replace("_Run", "") + "=" + value);
+                        met.Add(name + "=" + value);
                     }
                 }
                 Console.WriteLine("[run] " + string.Join(" ", met));
