@@ -539,6 +539,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SticksFirstDeathIsRevivedFreeWithItsOverlayAndTheNextOffersTheReviveDialog()
+        {
+            TemplateSegment wall = Segment("Wall-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
+            AddObstacle(wall, TrackObstacle.Type.Block, TrackPiece.Lane.Middle, 5f);
+            Character runner = StartedRunWithAbilities(CharacterDefines.Type.Sticks, new[] { PlainSection("Plain", 1f, 1f), Section("Wall", 2f, 10f, wall) }, new[] { 2f, 1000f });
+
+            Assert.True(EngineHost.RunUntil(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_freerevive), 5f));
+            Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.FreeCharacterAbilityRevive_Run));
+            Assert.False(DialogSystem.Instance.IsOpen);
+            Assert.True(EngineHost.RunUntil(() => runner.StateText == "Running", 5f));
+            Assert.True(EngineHost.RunUntil(() => DialogSystem.Instance.CurrentPageID == (int)DialogPageIdentifier.revive, 5f));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
         public void TheDebugButtonsSmashModeLetsTheRunnerSmashFoesForItsTime()
         {
             TemplateSegment foe = Segment("Foe-0", TrackSegment.Type.Normal, TrackPiece.Type.Straight);
