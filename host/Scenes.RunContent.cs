@@ -9,7 +9,6 @@ using SonicDash.Rings;
 using SonicDash.Templates;
 using SonicDash.Track;
 using SonicDash.UI;
-using SonicDash.UI.Content;
 using SonicDash.Utils;
 using UnityEngine;
 
