@@ -25,11 +25,8 @@ namespace Host
             string dataFolder = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "data");
             Directory.CreateDirectory(dataFolder);
 
-            using (GameServer.Server server = new GameServer.Server())
+            using (GameServer.Server server = Scenes.StartServer(args.Length > 1 ? args[1] : null, dataFolder))
             {
-                server.Start();
-                Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
-                Environment.SetEnvironmentVariable("AB_TEST_SERVER_URL", server.Url + "abtests/");
                 Boot(dataFolder);
                 Console.WriteLine(SonicDash.Loaders.EntryPoint.LoadingComplete ? "[host] booted" : "[host] boot did not finish");
 

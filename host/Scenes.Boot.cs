@@ -43,8 +43,8 @@ namespace Host
             Object("Inbox", "InboxManager");
             Object("Tickets", "TicketManager", "VipManager", "DailyVipUpsellManager");
             Object("Notifications", "NotificationManager", "NotificationScheduler");
-            Object("Progress", "FeatureUnlockManager", "XPProgressManager", "ProgressLadderFriendsListManager");
-            Object("Events", "EventsController", "EventThemeController");
+            Object("Progress", "FeatureUnlockManager", "XPProgressManager");
+            RankDisplay(Object("Events", "EventsController", "EventThemeController"));
             // The catalog of downloadable bundles that ships with the game: no bundles.
             AssetBundle.RegisterContent("catalog.unity3d", ScriptableObject.CreateInstance<AssetBundleCatalog>());
             Object("Services", "Telemetry", "ABFileUpdater", "AssetBundleManager", "AssetManager", "FyberAdsManager", "AlleLorController");
@@ -60,6 +60,7 @@ namespace Host
             GameObject gui = Object("Gui", "GuiInitializer", "AndroidBackButtonManager", "FadeTransition", "MenuBloomTransition", "FloatingScoreManager");
             Set(Get(gui, "GuiInitializer"), "m_defaultMenuPageIdentifier", SonicDash.UI.MenuPageIdentifier.splash);
             Child(gui, "Back key", "AndroidBackButtonTrigger");
+            OnlineGui(gui);
         }
 
         /// <summary>The information prefab each character's pages show, as Resources holds it.</summary>
@@ -137,6 +138,7 @@ namespace Host
             distance.PlayerStat = PlayerStats.Stat.DistanceRun_Run;
             distance.InfoStringId = LanguageStringIdentifier.MISSION_RUN_DISTANCE;
             Set(Get(missions, "MissionManager"), "m_criteria", new[] { distance });
+            EventCriteria(missions);
             Mission(missions, 0, true, true, distanceKey, 100);
             Mission(missions, 1, true, false, distanceKey, 300);
             Mission(missions, 0, false, false, distanceKey, 1000);

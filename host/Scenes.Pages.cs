@@ -37,6 +37,7 @@ namespace Host
                     Set(sprite, "m_slot", slot);
                 }
                 Set(landing, "m_characterSlots", slots);
+                OnlineLanding(page);
             });
 
             Page("settings", PageType.Menu, "SettingsPage", page =>

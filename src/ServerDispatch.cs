@@ -479,9 +479,10 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 		{
 			manager.ResolveConflictAcceptLocalVersion();
 		}
-		else
+		else if (!manager.AutoResolveConflict())
 		{
-			manager.AutoResolveConflict();
+			// The player chooses between the device's and the cloud's copy.
+			SonicDash.UI.DialogSystem.Instance.ShowPage(SonicDash.UI.DialogPageIdentifier.cloud_conflict);
 		}
 	}
 

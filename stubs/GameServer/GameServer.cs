@@ -1,4 +1,4 @@
-// Stand-in for the game's server: answers the CTNet calls (Login.hl and the rest) on 127.0.0.1 from in-memory state and a small events data file.
+// Stand-in for the game's server: answers the CTNet calls (Login.hl and the rest) on 127.0.0.1 from state kept in a folder and a small events data file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 
@@ -16,7 +17,11 @@ namespace GameServer
     /// <summary>
     /// A plain HTTP server for the game. Bodies are JSON; a body with an HL-Ctrl header is deflated
     /// and base64 encoded, as the game's HLNetCrypto does, and long answers are sent that way too.
-    /// Every call but Login.hl and the A/B files needs the HL-Auth token Login.hl gave.
+    /// Every call but Login.hl and the A/B files needs the HL-Auth token Login.hl gave. Given a
+    /// folder, the players (devices, names, friends, inboxes, uploaded states, scores and event
+    /// entries) are kept there in state.json across starts, read again when another server on the
+    /// same folder has written it; the live strings come from live_strings/&lt;locale&gt;.txt there
+    /// and the events from its events.json, when there are such files.
     /// </summary>
     public class Server : IDisposable
     {
@@ -56,9 +61,23 @@ namespace GameServer
         readonly Dictionary<long, string> m_abFiles = new Dictionary<long, string>();
         readonly JsonArray m_events;
         readonly DateTime m_started = DateTime.UtcNow;
+        readonly string m_folder;
         long m_nextPlayerId = 1000;
         long m_nextMessageId = 1;
+        /// <summary>The ranking events whose rewards have gone out.</summary>
+        HashSet<int> m_rewardedEvents = new HashSet<int>();
+        DateTime m_stateWritten;
         HttpListener m_listener;
+
+        /// <summary>What state.json holds.</summary>
+        class SavedState
+        {
+            public long NextPlayerId, NextMessageId;
+            public List<Player> Players = new List<Player>();
+            public HashSet<int> RewardedEvents = new HashSet<int>();
+        }
+
+        static readonly JsonSerializerOptions s_json = new JsonSerializerOptions { IncludeFields = true };
 
         /// <summary>How many custom friends a player may have.</summary>
         public int MaxCustomFriends = 20;
@@ -89,9 +108,26 @@ namespace GameServer
             get { return "http://127.0.0.1:" + Port + "/"; }
         }
 
-        /// <summary>Loads the events from eventsFile, or the events.json shipped beside this file.</summary>
-        public Server(string eventsFile = null)
+        /// <summary>
+        /// Keeps its state in folder (null: in memory only). Loads the events from eventsFile, the
+        /// folder's events.json, or the events.json shipped beside this file.
+        /// </summary>
+        public Server(string folder = null, string eventsFile = null)
         {
+            m_folder = folder;
+            if (folder != null)
+            {
+                Directory.CreateDirectory(folder);
+                string folderEvents = Path.Combine(folder, "events.json");
+                eventsFile = eventsFile ?? (File.Exists(folderEvents) ? folderEvents : null);
+                string strings = Path.Combine(folder, "live_strings");
+                foreach (string file in Directory.Exists(strings) ? Directory.GetFiles(strings, "*.txt") : new string[0])
+                {
+                    m_liveStrings[Path.GetFileNameWithoutExtension(file)] = File.ReadAllLines(file).Where(l => l.Contains('=') && !l.StartsWith("#"))
+                        .ToDictionary(l => l.Substring(0, l.IndexOf('=')), l => l.Substring(l.IndexOf('=') + 1).Replace("\\n", "\n"));
+                }
+                Load();
+            }
             string text;
             if (eventsFile != null)
             {
@@ -149,8 +185,45 @@ namespace GameServer
                 m_tokens.Clear();
                 m_liveStrings.Clear();
                 m_abFiles.Clear();
+                m_rewardedEvents.Clear();
                 MaxCustomFriends = 20;
+                Save();
             }
+        }
+
+        /// <summary>Reads state.json when it has been written since this server last read or wrote it.</summary>
+        void Load()
+        {
+            string path = m_folder == null ? null : Path.Combine(m_folder, "state.json");
+            if (path == null || !File.Exists(path) || File.GetLastWriteTimeUtc(path) == m_stateWritten)
+            {
+                return;
+            }
+            m_stateWritten = File.GetLastWriteTimeUtc(path);
+            SavedState saved = JsonSerializer.Deserialize<SavedState>(File.ReadAllText(path), s_json);
+            m_nextPlayerId = saved.NextPlayerId;
+            m_nextMessageId = saved.NextMessageId;
+            m_rewardedEvents = saved.RewardedEvents;
+            m_players.Clear();
+            foreach (Player p in saved.Players)
+            {
+                m_players[p.Id] = p;
+            }
+        }
+
+        /// <summary>Writes state.json whole (through a file of its own, so a reader never sees half of it).</summary>
+        void Save()
+        {
+            if (m_folder == null)
+            {
+                return;
+            }
+            string path = Path.Combine(m_folder, "state.json");
+            string temp = path + "." + Environment.ProcessId + ".tmp";
+            SavedState saved = new SavedState { NextPlayerId = m_nextPlayerId, NextMessageId = m_nextMessageId, Players = m_players.Values.ToList(), RewardedEvents = m_rewardedEvents };
+            File.WriteAllText(temp, JsonSerializer.Serialize(saved, s_json));
+            File.Move(temp, path, true);
+            m_stateWritten = File.GetLastWriteTimeUtc(path);
         }
 
         async Task Listen()
@@ -194,7 +267,10 @@ namespace GameServer
                 JsonObject answer;
                 lock (m_lock)
                 {
+                    Load();
+                    PostRankingRewards();
                     answer = Answer(path, request, context.Request.Headers["HL-Auth"], context.Request.QueryString);
+                    Save();
                 }
                 if (answer == null)
                 {
@@ -530,7 +606,7 @@ namespace GameServer
             return new JsonObject
             {
                 ["messageId"] = m.Id, ["fromId"] = m.FromId, ["toId"] = m.ToId, ["messageType"] = m.Type, ["messageFlags"] = m.Flags,
-                ["giftProductId"] = m.GiftProductId, ["giftQuantity"] = m.GiftQuantity, ["messageCaption"] = m.Caption ?? "",
+                ["giftProductId"] = m.GiftProductId ?? "", ["giftQuantity"] = m.GiftQuantity, ["messageCaption"] = m.Caption ?? "",
                 ["messageBody"] = m.Body ?? "", ["messageMarker"] = m.Marker
             };
         }
@@ -570,7 +646,9 @@ namespace GameServer
                     Player to;
                     if (m_players.TryGetValue((long)id, out to) && to != me)
                     {
+                        // With no push service here, the notice also arrives as a plain-text message.
                         to.Notifications.Add((string)message["message"]);
+                        AddMessage(to.Id, me.Id, 1, "", (string)message["message"], "", 0).Flags = 1;
                         sent++;
                     }
                 }
@@ -707,17 +785,7 @@ namespace GameServer
                 return Status(NotFound);
             }
             bool closed = DateTime.UtcNow >= EventEnd(e);
-            List<JsonObject> board = new List<JsonObject>();
-            foreach (Player p in m_players.Values.Where(p => p.EventProgress.ContainsKey(eventId)))
-            {
-                board.Add(Entry(p, p.EventProgress[eventId]));
-            }
-            JsonArray bots = e["bots"] as JsonArray ?? new JsonArray();
-            for (int i = 0; i < bots.Count; i++)
-            {
-                board.Add(new JsonObject { ["playerId"] = -(i + 1L), ["name"] = (string)bots[i]["name"], ["score"] = (long)bots[i]["score"], ["rank"] = 0, ["vip"] = false });
-            }
-            board = board.OrderByDescending(b => (long)b["score"]).ToList();
+            List<JsonObject> board = Standings(e);
             int rankUpThreshold = e["rankUpThreshold"] != null ? (int)e["rankUpThreshold"] : 0;
             int place = board.FindIndex(b => (long)b["playerId"] == me.Id) + 1;
             if (closed && place > 0 && place <= rankUpThreshold && (int)e["classification"] == 3 && me.Promoted.Add(eventId))
@@ -753,6 +821,23 @@ namespace GameServer
             return answer;
         }
 
+        /// <summary>The players who entered and the data file's other entrants, best first.</summary>
+        List<JsonObject> Standings(JsonObject e)
+        {
+            int eventId = (int)e["eventId"];
+            List<JsonObject> board = new List<JsonObject>();
+            foreach (Player p in m_players.Values.Where(p => p.EventProgress.ContainsKey(eventId)))
+            {
+                board.Add(Entry(p, p.EventProgress[eventId]));
+            }
+            JsonArray bots = e["bots"] as JsonArray ?? new JsonArray();
+            for (int i = 0; i < bots.Count; i++)
+            {
+                board.Add(new JsonObject { ["playerId"] = -(i + 1L), ["name"] = (string)bots[i]["name"], ["score"] = (long)bots[i]["score"], ["rank"] = 0, ["vip"] = false });
+            }
+            return board.OrderByDescending(b => (long)b["score"]).ToList();
+        }
+
         /// <summary>A global event's total: the data file's base and what every player has put in.</summary>
         long GlobalProgress(JsonObject e)
         {
@@ -777,6 +862,34 @@ namespace GameServer
                 foreach (Player p in players.ToList())
                 {
                     AddMessage(p.Id, 0, (int)e["eventId"] * 16 + 3, (string)e["title"], "", (string)r["productId"], (int)r["quantity"]).Flags = 1;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Once a ranking event has ended, each entrant placed within a band of its rankingRewards
+        /// (a band's threshold is the lowest place it covers) gets that band's reward as a gift,
+        /// typed EventRewardFinal (4) plus the event id times 16, captioned as progress rewards are.
+        /// </summary>
+        void PostRankingRewards()
+        {
+            foreach (JsonObject e in m_events.Cast<JsonObject>().Where(e => (int)e["classification"] == 3 && e["rankingRewards"] is JsonArray && DateTime.UtcNow >= EventEnd(e)))
+            {
+                int eventId = (int)e["eventId"];
+                if (!m_rewardedEvents.Add(eventId))
+                {
+                    continue;
+                }
+                List<JsonObject> board = Standings(e);
+                JsonArray bands = (JsonArray)e["rankingRewards"];
+                for (int place = 1; place <= board.Count; place++)
+                {
+                    JsonNode band = bands.FirstOrDefault(b => place <= (int)b["threshold"]);
+                    Player p;
+                    if (band != null && m_players.TryGetValue((long)board[place - 1]["playerId"], out p))
+                    {
+                        AddMessage(p.Id, 0, eventId * 16 + 4, (string)e["title"], "", (string)band["productId"], (int)band["quantity"]).Flags = 1;
+                    }
                 }
             }
         }

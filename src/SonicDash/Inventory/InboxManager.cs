@@ -356,6 +356,7 @@ namespace SonicDash.Inventory
 		public void Refresh()
 		{
 			RefreshRemoteInboxItems();
+			IsUpdated = true;
 		}
 
 		private void Start()

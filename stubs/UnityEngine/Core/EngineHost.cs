@@ -11,6 +11,9 @@ namespace UnityEngine
         /// <summary>Seconds of game time each frame advances (before Time.timeScale).</summary>
         public static float FrameTime = 1.0f / 30.0f;
 
+        /// <summary>The device's id (SystemInfo.deviceUniqueIdentifier); a host playing several devices sets it.</summary>
+        public static string DeviceId = "0123456789abcdef0123456789abcdef";
+
         /// <summary>Exceptions thrown by the game's messages and coroutines, logged and carried on from as the engine does.</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
 

@@ -205,7 +205,7 @@ namespace UnityEngine
 
         public static string deviceUniqueIdentifier
         {
-            get { return "0123456789abcdef0123456789abcdef"; }
+            get { return EngineHost.DeviceId; }
         }
 
         public static string operatingSystem
