@@ -200,7 +200,8 @@ namespace Host
 
         /// <summary>
         /// Presses the active button under the named page or object whose onClick calls the method
-        /// (with that fixed argument, when one is given), whether the scene or the code added the listener.
+        /// (with that fixed argument, or showing that text, when one is given), whether the scene or the
+        /// code added the listener, or types the argument into the text field whose end of editing calls it.
         /// </summary>
         public static bool Press(string objectName, string method, string argument = null)
         {
@@ -208,7 +209,7 @@ namespace Host
             {
                 foreach (Button button in root.GetComponentsInChildren<Button>())
                 {
-                    if (Calls(button.onClick, method, argument) && button.IsInteractable())
+                    if ((Calls(button.onClick, method, argument) || Calls(button.onClick, method, null) && Shows(button, argument)) && button.IsInteractable())
                     {
                         button.onClick.Invoke();
                         return true;
@@ -223,6 +224,16 @@ namespace Host
                         return true;
                     }
                 }
+                // A text field whose end of editing calls the method takes the argument as typed text.
+                foreach (InputField field in root.GetComponentsInChildren<InputField>())
+                {
+                    if (argument != null && Calls(field.onEndEdit, method, null) && field.IsInteractable())
+                    {
+                        field.text = argument;
+                        field.onEndEdit.Invoke(argument);
+                        return true;
+                    }
+                }
             }
             return false;
         }
@@ -232,6 +243,19 @@ namespace Host
             foreach (KeyValuePair<string, object> listener in EngineHost.Listeners(onClick))
             {
                 if (listener.Key == method && (argument == null || string.Equals(Convert.ToString(listener.Value, System.Globalization.CultureInfo.InvariantCulture), argument, StringComparison.OrdinalIgnoreCase)))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>Whether a text under the button reads the argument (a row or banner chosen by what it shows).</summary>
+        static bool Shows(Button button, string argument)
+        {
+            foreach (Text text in button.GetComponentsInChildren<Text>())
+            {
+                if (argument != null && string.Equals(text.text, argument, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }

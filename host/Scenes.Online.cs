@@ -33,6 +33,7 @@ namespace Host
             server.Start();
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
             Environment.SetEnvironmentVariable("AB_TEST_SERVER_URL", server.Url + "abtests/");
+            Directory.CreateDirectory(dataFolder);
             string device = Path.Combine(dataFolder, "device_id");
             if (!File.Exists(device))
             {
@@ -45,6 +46,7 @@ namespace Host
         /// <summary>The online pages' scenes.</summary>
         public static void RegisterOnlinePages()
         {
+            s_online = new OnlineReporter();
             Page("leaderboards", PageType.Menu, "LeaderboardsMenu", LeaderboardsPage);
             Page("info", PageType.Overlay, "OverlayPage", null);
             Page("change_name", PageType.Dialog, "ChangeNameDialog", ChangeNamePage);
@@ -52,9 +54,68 @@ namespace Host
             Page("friend_info", PageType.Dialog, "FriendInfoDialog", FriendInfoPage);
             Page("events", PageType.Menu, "EventsMenu", EventsPage);
             Page("Events_Info", PageType.Menu, "EventInfo", EventInfoPage);
-            Page("event_enter", PageType.Dialog, "EventEnterDialog", page => Button(page, "Cancel", Get(page, "EventEnterDialog"), "UserCancelled"));
+            Page("event_enter", PageType.Dialog, "EventEnterDialog", page =>
+            {
+                Button(page, "Cancel", Get(page, "EventEnterDialog"), "UserCancelled");
+                SavedHidden(page);
+            });
             Page("event_pop_up", PageType.Overlay, "EventPopUp", EventPopUpPage);
+            Page("ingame_event", PageType.Overlay, "OverlayPage", null);
             Page("cloud_conflict", PageType.Dialog, "DialogPage", CloudConflictPage);
+        }
+
+        static OnlineReporter s_online;
+
+        /// <summary>Prints the server's answers as the game hears them: boards, messages, the answers to names, codes and entries.</summary>
+        class OnlineReporter
+        {
+            public OnlineReporter()
+            {
+                foreach (string name in new[] { "FriendLeaderboardResponse", "EventDataUpdated", "OnInboxMessagesFetched", "ChangeNameResponse", "AddCustomFriendResponse", "RemoveCustomFriendResponse", "EnterEventResponse" })
+                {
+                    HLEventDispatch.RegisterInterest(name, this);
+                }
+            }
+
+            static string Board(CTNetTypes.EventLeaderboardEntry[] board)
+            {
+                return board == null ? "-" : string.Join(", ", board.Select(e => e.Name + " " + e.Score));
+            }
+
+            void Event_FriendLeaderboardResponse(CTNetTypes.GetFriendLeaderboardResponse response)
+            {
+                Console.WriteLine("[online] friends board: " + (response == null ? "no answer" : Board(response.Leaderboard)));
+            }
+
+            void Event_EventDataUpdated(CTNetTypes.EventDataResponse response)
+            {
+                Console.WriteLine(response == null ? "[online] event data: no answer" : "[online] event " + response.EventId + ": progress " + response.Progress + ", standings " + Board(response.Leaderboard));
+            }
+
+            void Event_OnInboxMessagesFetched()
+            {
+                Console.WriteLine("[online] messages: " + string.Join(", ", ServerDispatchMessages.Messages.Select(m => "\"" + m.Caption + "\" \"" + m.Body + "\" " + (m.GiftProductId.Length > 0 ? m.GiftProductId + " x" + m.GiftQuantity : "no gift"))));
+            }
+
+            void Event_ChangeNameResponse(CTNetTypes.CheckNameResponse response)
+            {
+                Console.WriteLine("[online] change name answered " + (response == null ? "nothing" : response.Result.ToString()));
+            }
+
+            void Event_AddCustomFriendResponse(CTNetTypes.CustomFriendResponse response)
+            {
+                Console.WriteLine("[online] add friend answered " + (response == null ? "nothing" : response.Result.ToString()));
+            }
+
+            void Event_RemoveCustomFriendResponse(CTNetTypes.CustomFriendResponse response)
+            {
+                Console.WriteLine("[online] remove friend answered " + (response == null ? "nothing" : response.Result.ToString()));
+            }
+
+            void Event_EnterEventResponse(int status)
+            {
+                Console.WriteLine("[online] enter event answered " + status);
+            }
         }
 
         /// <summary>
@@ -66,6 +127,20 @@ namespace Host
             Component initializer = Get(gui, "GuiInitializer");
             AlwaysLoaded(initializer, "m_alwaysLoadedMenuPages", MenuPageIdentifier.leaderboards);
             AlwaysLoaded(initializer, "m_alwaysLoadedDialogs", DialogPageIdentifier.change_name, DialogPageIdentifier.player_code, DialogPageIdentifier.friend_info, DialogPageIdentifier.event_enter);
+        }
+
+        /// <summary>
+        /// A page that stays loaded comes up hidden, as its scene is saved: its widgets, built
+        /// before this, are the objects its group switches on as it shows.
+        /// </summary>
+        static void SavedHidden(GameObject page)
+        {
+            GuiGroup group = page.GetComponent<GuiGroup>();
+            foreach (Transform child in page.transform)
+            {
+                group.m_objectsToActivate.Add(child.gameObject);
+                child.gameObject.SetActive(false);
+            }
         }
 
         static void AlwaysLoaded<T>(Component initializer, string field, params T[] pages)
@@ -164,11 +239,10 @@ namespace Host
             RectTransform row = Rect(board.gameObject, "Row", 400, 100);
             row.tag = "Ranking Leaderboard Entry";
             RankingEventEntry entry = row.gameObject.AddComponent<RankingEventEntry>();
-            foreach (string text in new[] { "m_rankText", "m_nameText", "m_scoreText" })
-            {
-                Set(entry, text, Text(row.gameObject, text));
-            }
-            Set(entry, "m_prize", Child(row.gameObject, "m_prize"));
+            Set(entry, "m_rankText", Text(row.gameObject, "Rank"));
+            Set(entry, "m_nameText", Text(row.gameObject, "Name"));
+            Set(entry, "m_scoreText", Text(row.gameObject, "Score"));
+            Set(entry, "m_prize", Child(row.gameObject, "Prize"));
             RankingEventEntryPicker picker = row.gameObject.AddComponent<RankingEventEntryPicker>();
             Button select = row.gameObject.AddComponent<Button>();
             select.onClick.AddPersistentListener(picker, "SelectEntry");
@@ -186,9 +260,12 @@ namespace Host
             Set(menu, "m_leaderboard", board.gameObject);
             Set(menu, "m_originalEntry", board.GetChild(0).gameObject);
             Set(menu, "m_addFriendsText", Child(page, "AddFriendsText"));
+            // A run here lasts seconds, not minutes: the board is fetched again after each one.
+            Set(menu, "m_leaderboardEndRunFetchFrequencyInSeconds", 0f);
             OpenDialog(page, "AddFriend", DialogPageIdentifier.player_code);
             Button(page, "Sort", menu, "ToggleLeaderboard");
             Button(page, "Back", page.AddComponent<OpenPreviousMenuPage>(), "OpenPage");
+            SavedHidden(page);
         }
 
         public static void ChangeNamePage(GameObject page)
@@ -200,6 +277,7 @@ namespace Host
             Set(dialog, "m_nameInput", input);
             Button(page, "Set", dialog, "SetName");
             Button(page, "Cancel", dialog, "Close");
+            SavedHidden(page);
         }
 
         /// <summary>The player's own name and code, a field for a friend's code (kept in capitals) and the change-name button.</summary>
@@ -216,6 +294,7 @@ namespace Host
             Button(page, "Add", dialog, "AddFriendCode");
             OpenDialog(page, "ChangeName", DialogPageIdentifier.change_name);
             Button(page, "Cancel", dialog, "Close");
+            SavedHidden(page);
         }
 
         /// <summary>A leaderboard player's name, score, league rank and VIP mark, and the button that removes a friend.</summary>
@@ -228,6 +307,7 @@ namespace Host
             Set(dialog, "m_vipImage", Child(page, "VIP"));
             Set(dialog, "m_removeFriendButton", Button(page, "Remove", dialog, "RemoveFriend").gameObject);
             Button(page, "Cancel", dialog, "Close");
+            SavedHidden(page);
         }
 
         /// <summary>
@@ -254,8 +334,12 @@ namespace Host
             {
                 Set(banner, part, Rect(body, part).gameObject);
             }
+            // The level an event asks for is told to the locked ribbon.
+            GameObject locked = body.transform.Find("m_lockedUntilLevelRibbon").gameObject;
+            locked.AddComponent<Text>();
+            locked.AddComponent<EventLevelLockedInfo>();
             Text progressLabel = Text(body, "m_progressLabel");
-            progressLabel.gameObject.AddComponent<HLLocalisedString>();
+            Set(progressLabel.gameObject.AddComponent<HLLocalisedString>(), "m_stringID", LanguageStringIdentifier.LABEL_PROGRESS_PERCENTAGE);
             Set(banner, "m_progressLabel", progressLabel.gameObject);
             Set(banner, "m_rankingProgressLabel", Text(body, "m_rankingProgressLabel").gameObject);
             Set(banner, "m_eventStateToThemeMapping", new List<StateToThemeMapping>
