@@ -230,7 +230,7 @@ namespace Host
                     if (argument != null && Calls(field.onEndEdit, method, null) && field.IsInteractable())
                     {
                         field.text = argument;
-                        field.onEndEdit.Invoke(argument);
+                        field.onEndEdit.Invoke(field.text);
                         return true;
                     }
                 }

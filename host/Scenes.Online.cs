@@ -130,17 +130,13 @@ namespace Host
         }
 
         /// <summary>
-        /// A page that stays loaded comes up hidden, as its scene is saved: its widgets, built
-        /// before this, are the objects its group switches on as it shows.
+        /// A page that stays loaded comes up hidden, as its scene is saved: not interactable (so
+        /// neither its buttons nor its back-key trigger act) until it shows, and then at once.
         /// </summary>
         static void SavedHidden(GameObject page)
         {
-            GuiGroup group = page.GetComponent<GuiGroup>();
-            foreach (Transform child in page.transform)
-            {
-                group.m_objectsToActivate.Add(child.gameObject);
-                child.gameObject.SetActive(false);
-            }
+            page.GetComponent<CanvasGroup>().interactable = false;
+            Set(page.GetComponent<GuiGroup>(), "m_immediatelyInteractable", true);
         }
 
         static void AlwaysLoaded<T>(Component initializer, string field, params T[] pages)

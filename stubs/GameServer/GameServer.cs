@@ -102,6 +102,14 @@ namespace GameServer
 
         public int Port { get; private set; }
 
+        /// <summary>How far the server's clock runs ahead of the real one (as when time has passed).</summary>
+        public TimeSpan ClockAhead;
+
+        DateTime Now
+        {
+            get { return DateTime.UtcNow + ClockAhead; }
+        }
+
         /// <summary>The address the game's GAME_SERVER_URL setting takes.</summary>
         public string Url
         {
@@ -187,6 +195,7 @@ namespace GameServer
                 m_abFiles.Clear();
                 m_rewardedEvents.Clear();
                 MaxCustomFriends = 20;
+                ClockAhead = TimeSpan.Zero;
                 Save();
             }
         }
@@ -315,7 +324,7 @@ namespace GameServer
                     return Status(OK).With("deviceId", me.DeviceId);
                 case "KeepAlive.hl":
                     return Status(OK).With("lastMessageId", me.Inbox.Count > 0 ? me.Inbox.Max(m => m.Id) : 0L)
-                        .With("serverTime", DateTimeOffset.UtcNow.ToUnixTimeSeconds())
+                        .With("serverTime", new DateTimeOffset(Now).ToUnixTimeSeconds())
                         .With("playerStateVersion", me.StateVersion).With("eventsHash", EventsHash());
                 case "UploadPlayerState.hl":
                     return UploadPlayerState(me, request);
@@ -399,7 +408,7 @@ namespace GameServer
                 .With("urlBundle", "")
                 .With("urlAB", Url + "abtests/")
                 .With("authenticationToken", token)
-                .With("serverTime", DateTimeOffset.UtcNow.ToUnixTimeSeconds())
+                .With("serverTime", new DateTimeOffset(Now).ToUnixTimeSeconds())
                 .With("useClientCompression", true)
                 .With("friendCode", me.FriendCode)
                 .With("playerName", me.Name)
@@ -761,7 +770,7 @@ namespace GameServer
         JsonObject EventEnter(Player me, int eventId)
         {
             JsonObject e = FindEvent(eventId);
-            DateTime now = DateTime.UtcNow;
+            DateTime now = Now;
             if (e == null || now < EventStart(e) || now >= EventEnd(e))
             {
                 return Status(NotFound);
@@ -784,7 +793,7 @@ namespace GameServer
             {
                 return Status(NotFound);
             }
-            bool closed = DateTime.UtcNow >= EventEnd(e);
+            bool closed = Now >= EventEnd(e);
             List<JsonObject> board = Standings(e);
             int rankUpThreshold = e["rankUpThreshold"] != null ? (int)e["rankUpThreshold"] : 0;
             int place = board.FindIndex(b => (long)b["playerId"] == me.Id) + 1;
@@ -873,7 +882,7 @@ namespace GameServer
         /// </summary>
         void PostRankingRewards()
         {
-            foreach (JsonObject e in m_events.Cast<JsonObject>().Where(e => (int)e["classification"] == 3 && e["rankingRewards"] is JsonArray && DateTime.UtcNow >= EventEnd(e)))
+            foreach (JsonObject e in m_events.Cast<JsonObject>().Where(e => (int)e["classification"] == 3 && e["rankingRewards"] is JsonArray && Now >= EventEnd(e)))
             {
                 int eventId = (int)e["eventId"];
                 if (!m_rewardedEvents.Add(eventId))

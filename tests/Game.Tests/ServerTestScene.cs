@@ -7,19 +7,31 @@ using UnityEngine;
 namespace Game.Tests
 {
     /// <summary>
-    /// One game-server stand-in for the whole test run, on a free loopback port that the game's
-    /// GAME_SERVER_URL setting points at before the game reads it.
+    /// One game-server stand-in for the whole test run, keeping its state in a folder of its own,
+    /// on a free loopback port that the game's GAME_SERVER_URL setting points at before the game
+    /// reads it.
     /// </summary>
     public static class ServerTestScene
     {
         public static GameServer.Server Server { get; private set; }
 
+        static readonly string s_folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "server-tests-" + Guid.NewGuid().ToString("N"));
+
         [ModuleInitializer]
         internal static void StartServer()
         {
-            Server = new GameServer.Server();
+            Server = new GameServer.Server(s_folder);
             Server.Start();
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.Url);
+        }
+
+        /// <summary>The server stops and starts again over its folder, on the same port.</summary>
+        public static void Restart()
+        {
+            int port = Server.Port;
+            Server.Dispose();
+            Server = new GameServer.Server(s_folder);
+            Server.Start(port);
         }
 
         /// <summary>A server with no players and a game with no session.</summary>

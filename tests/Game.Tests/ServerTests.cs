@@ -159,6 +159,25 @@ namespace Game.Tests
             Assert.Equal(new long[] { 40, 40, 25, 12 }, System.Array.ConvertAll(daily.Segments, s => s.MinScore));
         }
         [Fact]
+        public void AClosingRankingEventPaysEachRewardedPlaceThroughTheInbox()
+        {
+            ProfileTestScene.NewSaveFolder();
+            ProfileTestScene.Boot();
+            ServerTestScene.StartDispatch();
+            Replies replies = new Replies("EnterEventResponse");
+            Await<int>(replies, () => ServerDispatchEvents.Instance.EnterEvent(102));
+            ServerTestScene.Server.FindPlayer(ServerDispatch.LocalPlayerID).EventProgress[102] = 30000;
+
+            // The event's two days pass: third of five, the player is in the second band.
+            ServerTestScene.Server.ClockAhead = System.TimeSpan.FromHours(48);
+            EngineHost.Run(ServerDispatch.KeepAliveInterval);
+            Assert.True(ServerTestScene.WaitFor(() => SonicDash.Inventory.InboxManager.Instance.NumItems == 1));
+            Assert.Equal(102, ServerDispatchMessages.Messages[0].EventId);
+            int rings = SonicDash.PlayerState.Instance.Rings;
+            SonicDash.Inventory.InboxManager.Instance.ClaimPrize(SonicDash.Inventory.InboxManager.Instance.GetItem(0));
+            Assert.Equal(rings + 2000, SonicDash.PlayerState.Instance.Rings);
+        }
+        [Fact]
         public void LiveStringsForTheDeviceLocaleReachTheStringTable()
         {
             EngineHost.Build(() => UITestScene.BuildLanguage());
@@ -236,14 +255,40 @@ namespace Game.Tests
             Assert.Equal(gift.Id, ServerDispatchMessages.Messages[0].MessageID);
             Assert.Equal("GoldRing", ServerDispatchMessages.Messages[0].GiftProductId);
 
-            // A new message is noticed at the next keep-alive.
+            // A new message is noticed at the next keep-alive, and the inbox hears of it.
             GameServer.Server.Message next = ServerTestScene.Server.AddMessage(me.Id, 0, 1, "C2", "B2", null, 0);
+            SonicDash.Inventory.InboxManager.Instance.IsUpdated = false;
             EngineHost.Run(ServerDispatch.KeepAliveInterval);
             Assert.True(ServerTestScene.WaitFor(() => ServerDispatchMessages.LastFetchedMessageId == next.Id));
+            Assert.True(SonicDash.Inventory.InboxManager.Instance.IsUpdated);
 
+            // Claimed, the message with no gift gives nothing and leaves the server's inbox.
+            SonicDash.Inventory.InboxManager.Instance.ClaimPrize(SonicDash.Inventory.InboxManager.Instance.GetItem(1));
             ServerDispatchMessages.Instance.DeleteMessage(gift.Id);
-            Assert.True(ServerTestScene.WaitFor(() => me.Inbox.Count == 1));
-            Assert.Equal(next.Id, me.Inbox[0].Id);
+            Assert.True(ServerTestScene.WaitFor(() => me.Inbox.Count == 0));
+        }
+
+        [Fact]
+        public void TheServerKeepsThePlayerAcrossItsRestarts()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "server-tests-" + System.Guid.NewGuid().ToString("N"));
+            Host.Program.Boot(folder);
+            Assert.True(ServerTestScene.WaitFor(() => ServerDispatch.IsOnline));
+            long id = ServerDispatch.LocalPlayerID;
+            ProfileTestScene.Write(state => state.SetBestScore(94, new CTNetTypes.PlayerSnapshot()));
+            Assert.True(ServerTestScene.WaitFor(() => !SonicDash.PlayerStateManager.Instance.HasTransactionsPending));
+
+            // The server and the game start again: the same player, whose state needs no conflict.
+            ServerTestScene.Restart();
+            EngineHost.Reset();
+            ResetGameStatics();
+            Host.Program.Boot(folder);
+            Assert.True(ServerTestScene.WaitFor(() => ServerDispatch.IsOnline));
+            ProfileTestScene.Write(state => state.AddRings(5));
+            Assert.True(ServerTestScene.WaitFor(() => !SonicDash.PlayerStateManager.Instance.HasTransactionsPending));
+            Assert.Equal(id, ServerDispatch.LocalPlayerID);
+            Assert.Equal(94, SonicDash.PlayerState.Instance.BestScore);
+            Assert.Equal(SonicDash.PlayerState.Instance.Rings.ToString(), ServerTestScene.Server.FindPlayer(id).State["Rings"]);
         }
     }
 }
