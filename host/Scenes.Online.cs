@@ -146,7 +146,7 @@ namespace Host
         }
 
         /// <summary>The league ranks' names, lowest first (no art).</summary>
-        static void RankDisplay(GameObject events)
+        public static void RankDisplay(GameObject events)
         {
             LanguageStringIdentifier[] names = { LanguageStringIdentifier.RANK_NAME_STEEL, LanguageStringIdentifier.RANK_NAME_BRONZE, LanguageStringIdentifier.RANK_NAME_SILVER,
                 LanguageStringIdentifier.RANK_NAME_GOLD, LanguageStringIdentifier.RANK_NAME_PLATINUM, LanguageStringIdentifier.RANK_NAME_RUBY, LanguageStringIdentifier.RANK_NAME_EMERALD };

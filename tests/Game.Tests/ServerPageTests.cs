@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SonicDash;
 using SonicDash.Events;
 using SonicDash.Progress;
 using SonicDash.UI;
@@ -15,7 +16,7 @@ namespace Game.Tests
         public ServerPageTests()
         {
             ServerTestScene.Reset();
-            UITestScene.RegisterPage<DialogPage>("general_information", page => page.gameObject.AddComponent<DialogGeneralInformation>());
+            Host.Scenes.Register();
         }
 
         /// <summary>Counts the friends leaderboards that arrive.</summary>
@@ -40,6 +41,10 @@ namespace Game.Tests
                 UITestScene.BuildPageBase();
                 GameObject profile = UITestScene.BuildProfile();
                 profile.AddComponent<ABFileUpdater>();
+                // The league ranks' names only: the events do not run in this scene.
+                GameObject events = new GameObject("Events");
+                events.AddComponent<EventsController>().enabled = false;
+                Host.Scenes.RankDisplay(events);
                 ProgressLadderManager ladder = profile.AddComponent<ProgressLadderManager>();
                 UITestScene.Set(ladder, "m_progressLadderItemList", new List<ProgressLadderItem>
                 {
@@ -59,26 +64,14 @@ namespace Game.Tests
             return child.AddComponent<T>();
         }
 
-        /// <summary>
-        /// The leaderboards page, loaded for good as the boot scene's always-loaded pages are:
-        /// a board under a scroll view holding the first row, tagged as the copies are.
-        /// </summary>
+        static void Press(string page, string method, string argument = null)
+        {
+            Assert.True(Host.Program.Press(page, method, argument));
+        }
+
+        /// <summary>The leaderboards page, loaded for good as the host's start loads it.</summary>
         static void LoadLeaderboards()
         {
-            UITestScene.RegisterPage<OverlayPage>("info");
-            UITestScene.RegisterPage<LeaderboardsMenu>("leaderboards", menu =>
-            {
-                RectTransform scroll = Add<RectTransform>(menu.gameObject, "Scroll");
-                scroll.sizeDelta = new Vector2(400, 600);
-                RectTransform board = Add<RectTransform>(scroll.gameObject, "Board");
-                RectTransform row = Add<RectTransform>(board.gameObject, "Row");
-                row.sizeDelta = new Vector2(400, 100);
-                row.tag = "Ranking Leaderboard Entry";
-                UITestScene.Set(row.gameObject.AddComponent<RankingEventEntry>(), "m_nameText", Add<Text>(row.gameObject, "Name"));
-                row.gameObject.AddComponent<RankingEventEntryPicker>();
-                UITestScene.Set(menu, "m_leaderboard", board.gameObject);
-                UITestScene.Set(menu, "m_originalEntry", row.gameObject);
-            });
             GuiPageLoader.LoadPermanently((int)MenuPageIdentifier.leaderboards);
         }
 
@@ -156,12 +149,6 @@ namespace Game.Tests
         [Fact]
         public void ChangeNameDialogIsAcceptedTakenOrRefused()
         {
-            Text current = null;
-            UITestScene.RegisterPage<ChangeNameDialog>("change_name", page =>
-            {
-                UITestScene.Set(page, "m_nameInput", page.gameObject.AddComponent<InputField>());
-                UITestScene.Set(page, "m_userName", current = Add<Text>(page.gameObject, "Name"));
-            });
             Boot();
             ServerTestScene.Server.AddPlayer("Taken");
             // The dialog drives its waiting and answer dialogs after it closes: it stays loaded.
@@ -172,17 +159,16 @@ namespace Game.Tests
             for (int i = 0; i < names.Length; i++)
             {
                 DialogSystem.Instance.ShowPage(DialogPageIdentifier.change_name);
-                ChangeNameDialog dialog = Dialog<ChangeNameDialog>(DialogPageIdentifier.change_name);
-                dialog.EndEditing(names[i]);
-                dialog.SetName();
+                Dialog<ChangeNameDialog>(DialogPageIdentifier.change_name);
+                Press("change_name", "EndEditing", names[i]);
+                Press("change_name", "SetName");
                 answers[i] = Answer();
             }
 
             Assert.Equal(new[] { null, "LABEL_NAME_EXISTS", "LABEL_NAME_PROFANITY" }, answers);
             Assert.Equal("Runner", ServerDispatch.CustomName);
             DialogSystem.Instance.ShowPage(DialogPageIdentifier.change_name);
-            Dialog<ChangeNameDialog>(DialogPageIdentifier.change_name);
-            Assert.Equal("Runner", current.text);
+            Assert.Equal("Runner", Dialog<ChangeNameDialog>(DialogPageIdentifier.change_name).transform.Find("Name").GetComponent<Text>().text);
         }
 
         [Fact]
@@ -208,12 +194,7 @@ namespace Game.Tests
                     prefabs.Add(new ProgressLadder.ProgressLadderPrefab { m_itemType = type, m_prefab = level });
                 }
                 UITestScene.Set(ladder, "prefabList", prefabs);
-                ProgressLadderFriendsListManager friends = page.AddComponent<ProgressLadderFriendsListManager>();
-                UITestScene.Set(friends, "m_progressLadder", ladder);
-                GameObject marker = EngineHost.CreatePrefab("Marker");
-                UITestScene.Set(marker.AddComponent<ProgressLadderFriendItem>(), "m_userLabel", Add<Text>(marker, "Label"));
-                UITestScene.Set(friends, "m_friendListItemPrefab", marker);
-                UITestScene.Set(friends, "m_playerItemPrefab", marker);
+                Host.Scenes.LadderFriends(page, ladder);
                 page.SetActive(true);
             });
             LoadLeaderboards();
@@ -233,17 +214,6 @@ namespace Game.Tests
         [Fact]
         public void FriendsAreAddedByCodeAndRemovedFromTheirInformation()
         {
-            UITestScene.RegisterPage<PlayerCodeDialog>("player_code", page =>
-            {
-                UITestScene.Set(page, "m_friendCodeInput", page.gameObject.AddComponent<InputField>());
-                UITestScene.Set(page, "m_userCode", Add<Text>(page.gameObject, "Code"));
-            });
-            GameObject removeButton = null;
-            UITestScene.RegisterPage<FriendInfoDialog>("friend_info", page =>
-            {
-                UITestScene.Set(page, "m_userName", Add<Text>(page.gameObject, "Name"));
-                UITestScene.Set(page, "m_removeFriendButton", removeButton = Add<RectTransform>(page.gameObject, "Remove").gameObject);
-            });
             GameServer.Server.Player me = Boot();
             GameServer.Server.Player friend = ServerTestScene.Server.AddPlayer("Friend");
             GameServer.Server.Player other = ServerTestScene.Server.AddPlayer("Other");
@@ -261,10 +231,9 @@ namespace Game.Tests
                 DialogSystem.Instance.ShowPage(DialogPageIdentifier.player_code);
                 PlayerCodeDialog dialog = Dialog<PlayerCodeDialog>(DialogPageIdentifier.player_code);
                 Assert.Equal(ServerDispatch.FriendCode, dialog.transform.Find("Code").GetComponent<Text>().text);
-                dialog.GetComponent<InputField>().text = codes[i];
-                dialog.ForceToUppercase();
-                dialog.EndEditing(dialog.GetComponent<InputField>().text);
-                dialog.AddFriendCode();
+                Press("player_code", "EndEditing", codes[i]);
+                Assert.Equal(codes[i].ToUpper(), dialog.transform.Find("FriendCode").GetComponent<Text>().text);
+                Press("player_code", "AddFriendCode");
                 answers[i] = Answer();
             }
             Assert.Equal(new[] { "LABEL_FRIEND_SUCCESS", "LABEL_FRIEND_ALREADY_FRIENDS", "LABEL_FRIEND_LIMIT_REACHED", "LABEL_FRIEND_NOT_FOUND" }, answers);
@@ -272,14 +241,11 @@ namespace Game.Tests
 
             // The added friend's row opens their information, whose button removes them.
             AwaitBoard(2);
-            List<RankingEventEntryPicker> rows = OpenLeaderboards();
-            Assert.Equal(new[] { "Friend", "Me" }, rows.ConvertAll(Name));
-            rows[0].SelectEntry();
-            DialogSystem.Instance.ShowPage(DialogPageIdentifier.friend_info);
+            Assert.Equal(new[] { "Friend", "Me" }, OpenLeaderboards().ConvertAll(Name));
+            Press("leaderboards", "SelectEntry", "Friend");
             FriendInfoDialog info = Dialog<FriendInfoDialog>(DialogPageIdentifier.friend_info);
             Assert.Equal("Friend", info.transform.Find("Name").GetComponent<Text>().text);
-            Assert.True(removeButton.activeSelf);
-            info.RemoveFriend();
+            Press("friend_info", "RemoveFriend");
             Assert.Equal("LABEL_FRIEND_REMOVED", Answer());
             Assert.Empty(me.Friends);
             AwaitBoard(3);
@@ -304,6 +270,33 @@ namespace Game.Tests
             AwaitBoard(2);
             Assert.True(ServerTestScene.WaitFor(() => friend.Notifications.Count > 0));
             Assert.Equal(new[] { "Me passed you" }, friend.Notifications);
+            Assert.Equal("Me passed you", friend.Inbox[0].Body);
+        }
+
+        [Fact]
+        public void AfterTheTutorialAConflictAsksWhichCopyToKeep()
+        {
+            GameServer.Server.Player me = Boot();
+            foreach (string choice in new[] { "ResolveConflictAcceptLocalVersion", "ResolveConflictAcceptServerVersion" })
+            {
+                // Another device moves the server's state on; this one's next change meets it.
+                ProfileTestScene.Write(state => state.AddRings(1));
+                Assert.True(ServerTestScene.WaitFor(() => !PlayerStateManager.Instance.HasTransactionsPending));
+                Dictionary<string, string> cloud = new Dictionary<string, string>(me.State);
+                cloud["Rings"] = "12345";
+                ServerTestScene.Server.SetPlayerState(me.Id, cloud);
+                ProfileTestScene.Write(state => state.AddRings(1));
+                DialogPage dialog = Dialog<DialogPage>(DialogPageIdentifier.cloud_conflict);
+                Assert.True(ServerTestScene.WaitFor(() => dialog.transform.Find("Values/CloudGoldRings").GetComponent<Text>().text == cloud["Rings"]));
+                Assert.Equal(PlayerState.Instance.Rings.ToString(), dialog.transform.Find("Values/DeviceGoldRings").GetComponent<Text>().text);
+                int device = PlayerState.Instance.Rings;
+                Press("cloud_conflict", choice);
+
+                // Either way the uploads go on, from the copy chosen.
+                Assert.True(ServerTestScene.WaitFor(() => !PlayerStateManager.Instance.HasTransactionsPending && DialogSystem.Instance.Empty));
+                Assert.Equal(choice.Contains("Local") ? device.ToString() : cloud["Rings"], me.State["Rings"]);
+                Assert.Equal(me.State["Rings"], PlayerState.Instance.Rings.ToString());
+            }
         }
     }
 }

@@ -22,6 +22,8 @@ namespace Game.Tests
         {
             Server = new GameServer.Server(s_folder);
             Server.Start();
+            // A first save now, so no test's first answer waits on the state file's first write.
+            Server.Reset();
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.Url);
         }
 
