@@ -183,7 +183,7 @@ namespace Host
         }
 
         /// <summary>The landing page's events button (cycling through what the events offer) and leaderboards button.</summary>
-        static void OnlineLanding(GameObject page)
+        public static void OnlineLanding(GameObject page)
         {
             GameObject events = Child(page, "Events");
             events.AddComponent<ScrollRect>();

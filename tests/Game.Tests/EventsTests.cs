@@ -16,7 +16,6 @@ namespace Game.Tests
         public void EventsListShowsABannerPerVisibleEventInItsState()
         {
             EventsTestScene.Boot();
-            EventsTestScene.RegisterEventsMenu();
             EngineHost.Build(() =>
             {
                 EventThemeController themes = new GameObject("Themes").AddComponent<EventThemeController>();
@@ -55,8 +54,6 @@ namespace Game.Tests
         public void EventInfoShowsTimeCostPrizeBoxesAndStandings()
         {
             EventsTestScene.Boot("LABEL_1DAY_LEFT=1 day {0}h left");
-            EventsTestScene.RegisterEventsMenu();
-            EventsTestScene.RegisterEventInfo();
             EventsMenu menu = EventsTestScene.OpenPage<EventsMenu>(MenuPageIdentifier.events);
 
             // A progress event: its time left, cost and one locked prize box per reward.
@@ -73,9 +70,9 @@ namespace Game.Tests
             menu = EventsTestScene.WaitForPage<EventsMenu>();
             info = EventsTestScene.ShowInfo(menu, "League Race");
             List<RankingEventEntry> rows = EventsTestScene.Rows(info.Ranking);
-            Assert.Equal(new[] { "Runner A", "Runner B", "Runner C", "Runner D" }, rows.ConvertAll(r => EventsTestScene.Text(r, "m_nameText")));
-            Assert.Equal("90000", EventsTestScene.Text(rows[0], "m_scoreText"));
-            Assert.Equal(new[] { true, true, true, false }, rows.ConvertAll(r => EventsTestScene.Shows(r, "m_prize")));
+            Assert.Equal(new[] { "Runner A", "Runner B", "Runner C", "Runner D" }, rows.ConvertAll(r => EventsTestScene.Text(r, "Name")));
+            Assert.Equal("90000", EventsTestScene.Text(rows[0], "Score"));
+            Assert.Equal(new[] { true, true, true, false }, rows.ConvertAll(r => EventsTestScene.Shows(r, "Prize")));
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -83,10 +80,8 @@ namespace Game.Tests
         public void EnteringAnEventSpendsTicketsOrOffersMore()
         {
             EventsTestScene.Boot();
-            EventsTestScene.RegisterEventsMenu();
-            EventsTestScene.RegisterEventInfo();
-            EventsTestScene.RegisterDialog<EventEnterDialog>("event_enter", true);
-            EventsTestScene.RegisterDialog<TicketsDialog>("tickets");
+            EventsTestScene.LoadPermanently(DialogPageIdentifier.event_enter);
+            UITestScene.RegisterPage<TicketsDialog>("tickets");
             EngineHost.Build(() => new GameObject("Flow").AddComponent<GameFlow>());
             using (PlayerStateWriter writer = new PlayerStateWriter("Test notifications asked"))
             {
@@ -110,31 +105,16 @@ namespace Game.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
-        class MessageDialog : DialogPage
-        {
-            public object Shown { get; private set; }
-
-            public override void Show(object parameters)
-            {
-                base.Show(parameters);
-                Shown = parameters;
-            }
-        }
-
         [Fact]
         public void AnEntryTheServerRefusesChargesNothingAndSaysSo()
         {
             EventsTestScene.Boot();
-            EventsTestScene.RegisterEventsMenu();
-            EventsTestScene.RegisterEventInfo();
-            EventsTestScene.RegisterDialog<EventEnterDialog>("event_enter", true);
-            EventsTestScene.RegisterDialog<MessageDialog>("general_information");
+            EventsTestScene.LoadPermanently(DialogPageIdentifier.event_enter);
             EventInfo info = EventsTestScene.ShowInfo(EventsTestScene.OpenPage<EventsMenu>(MenuPageIdentifier.events), "Last Week's League");
 
             info.StartEvent();
-            Assert.True(ServerTestScene.WaitFor(() => DialogSystem.Instance.CurrentPage is MessageDialog));
-            DialogGeneralInformation.DisplayProperties shown = (DialogGeneralInformation.DisplayProperties)((MessageDialog)DialogSystem.Instance.CurrentPage).Shown;
-            Assert.Equal(Lorsalio.Localisation.LanguageStringIdentifier.EVENT_ENTER_NOT_OPEN_TITLE, shown.m_titleID);
+            Assert.True(ServerTestScene.WaitFor(() => DialogSystem.Instance.CurrentPage != null && DialogSystem.Instance.CurrentPage.GetComponent<DialogGeneralInformation>() != null));
+            Assert.Equal("EVENT_ENTER_NOT_OPEN_TITLE", DialogSystem.Instance.CurrentPage.GetComponent<DialogGeneralInformation>().Title);
             Assert.False(EventsTestScene.Find(105).Enrolled);
             Assert.Equal(1, PlayerState.Instance.Tickets);
             Assert.Empty(EngineHost.Exceptions);
@@ -299,9 +279,6 @@ namespace Game.Tests
         public void HurryUpAndTimesUpPopUpsAsAnEventEnds()
         {
             EventsTestScene.Boot();
-            EventsTestScene.RegisterEventsMenu();
-            EventsTestScene.RegisterEventInfo();
-            EventsTestScene.RegisterPopUp();
             EventsMenu menu = EventsTestScene.OpenPage<EventsMenu>(MenuPageIdentifier.events);
             System.DateTime end = EventsTestScene.Find(104).Def.Expiry;
 
@@ -335,37 +312,19 @@ namespace Game.Tests
         public void LandingEventButtonCyclesItsContentAndOpensTheEvents()
         {
             EventsTestScene.Boot("LABEL_TIME_LEFT={0}h left");
-            EventsTestScene.RegisterEventsMenu();
-            Button button = null;
+            GameObject landing = null;
             EngineHost.Build(() =>
             {
-                GameObject go = new GameObject("EventsButton");
-                button = go.AddComponent<Button>();
-                EventButton eventButton = go.AddComponent<EventButton>();
-                eventButton.Index = -1;
-                OpenMenuPage open = go.AddComponent<OpenMenuPage>();
-                UITestScene.Set(open, "m_pageToOpen", MenuPageIdentifier.events);
-                button.onClick.AddListener(eventButton.OnClick);
-                button.onClick.AddListener(open.OpenPage);
-                go.SetActive(false);
-                EventsButtonContentHandler content = go.AddComponent<EventsButtonContentHandler>();
-                foreach (string part in new[] { "m_winRSR", "m_eventNameDetails", "m_eventTimerDetails" })
-                {
-                    GameObject child = new GameObject(part);
-                    child.transform.SetParent(go.transform, false);
-                    UITestScene.Set(content, part, child);
-                    if (part != "m_winRSR")
-                    {
-                        UITestScene.Set(content, part + "Text", child.AddComponent<Text>());
-                    }
-                }
-                UITestScene.Set(content, "m_scrollRect", go.AddComponent<ScrollRect>());
+                landing = new GameObject("Landing");
+                landing.SetActive(false);
+                Host.Scenes.OnlineLanding(landing);
             });
+            Button button = landing.transform.Find("Events").GetComponent<Button>();
             Event daily = EventsTestScene.Find(104);
             EventInfo.SetEvent(EventsTestScene.Find(101));
 
             // Win red star rings, then the name of the event ending soonest, then its time left.
-            button.gameObject.SetActive(true);
+            landing.SetActive(true);
             EngineHost.Step();
             Assert.True(EventsTestScene.Shows(button, "m_winRSR"));
             EngineHost.Run(3.5f);
