@@ -42,6 +42,7 @@ namespace Host
                 }
                 Set(landing, "m_characterSlots", slots);
                 OnlineLanding(page);
+                StoreLanding(page);
             });
 
             Page("settings", PageType.Menu, "SettingsPage", page =>

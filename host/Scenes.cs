@@ -31,6 +31,7 @@ namespace Host
             EngineHost.RegisterScene("s_game", BuildGame);
             RegisterPages();
             RegisterOnlinePages();
+            RegisterStorePages();
         }
 
         // ---- helpers

@@ -79,7 +79,8 @@ namespace SonicDash.UI.Content
 		}
 
 		/// <summary>
-		/// Shows the character as picked, with its price or lock on the carousel brought up to date.
+		/// Shows the character as picked, with its price or lock on the carousel brought up to date;
+		/// a character not yet bought is offered for sale.
 		/// </summary>
 		public void UpdatePurchaseState(CharacterDefines.Type character)
 		{
@@ -91,6 +92,18 @@ namespace SonicDash.UI.Content
 				carousel.UpdateLockedStatus();
 				carousel.OnCharacterSlotChanged(character);
 			}
+			if (!CharacterUnLocks.Instance.GetIsUnlocked(character))
+			{
+				CharacterUnLocks.Instance.UnpurchasedCharacter(character);
+			}
+		}
+
+		/// <summary>
+		/// Buys the next level of the picked character's upgradable ability.
+		/// </summary>
+		public void UpgradeAbility()
+		{
+			CharacterAbilityLevels.Instance.UpgradeAbility(Selected, Selected, null);
 		}
 
 		/// <summary>
