@@ -38,6 +38,7 @@ namespace Game.Tests
                 managers.AddComponent<SonicDash.Inventory.InboxManager>();
                 managers.AddComponent<Vendor>();
                 ProfileTestScene.Product(managers, "GoldRing", VendorProduct.ProductCategory.GoldRing, "GoldRings", 1, VendorProduct.ProductCost.Type.GoldRings, 0);
+                Host.Scenes.StoreProducts(managers);
                 managers.AddComponent<SonicDash.Player.Team>();
                 ProgressLadderManager ladder = managers.AddComponent<ProgressLadderManager>();
                 List<ProgressLadderItem> levels = new List<ProgressLadderItem>();

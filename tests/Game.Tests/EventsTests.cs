@@ -81,7 +81,6 @@ namespace Game.Tests
         {
             EventsTestScene.Boot();
             EventsTestScene.LoadPermanently(DialogPageIdentifier.event_enter);
-            UITestScene.RegisterPage<TicketsDialog>("tickets");
             EngineHost.Build(() => new GameObject("Flow").AddComponent<GameFlow>());
             using (PlayerStateWriter writer = new PlayerStateWriter("Test notifications asked"))
             {
