@@ -338,6 +338,15 @@ namespace Host
                         }
                     }
                 }
+                // Labels kept in public text fields that no property shows (a dialog's information line).
+                foreach (System.Reflection.FieldInfo field in component.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    string label = field.FieldType == typeof(string) ? (string)field.GetValue(component) : null;
+                    if (!string.IsNullOrEmpty(label) && !values.Exists(value => value.EndsWith("=" + label)))
+                    {
+                        values.Add(field.Name + "=" + label);
+                    }
+                }
             }
             foreach (Text text in page.GetComponentsInChildren<Text>())
             {
