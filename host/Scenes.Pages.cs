@@ -42,6 +42,7 @@ namespace Host
                     Set(sprite, "m_slot", slot);
                 }
                 Set(landing, "m_characterSlots", slots);
+                OnlineLanding(page);
                 StoreLanding(page);
             });
 
