@@ -325,10 +325,16 @@ namespace Host
         {
             public RunReport()
             {
-                foreach (string name in new[] { "OnDashFilled", "OnDashActivated", "EnterTunnel", "ExitTunnel", "StartBankRings", "StartTeamSwap", "OnGroundSlam", "OnEnemyAttacked", "OnRevive", "EndRunning" })
+                foreach (string name in new[] { "StartRunning", "OnDashFilled", "OnDashActivated", "EnterTunnel", "ExitTunnel", "StartBankRings", "StartTeamSwap", "OnGroundSlam", "OnEnemyAttacked", "OnRevive", "EndRunning" })
                 {
                     HLEventDispatch.RegisterInterest(name, this);
                 }
+            }
+
+            void Event_StartRunning()
+            {
+                SonicDash.Player.Team team = SonicDash.Player.Team.Instance;
+                Moment("team " + team.GetCharacterType(0) + ", " + team.GetCharacterType(1) + ", " + team.GetCharacterType(2) + (BossLoader.Instance.IsBossLoaded() ? "; the boss is here" : ""));
             }
 
             void Event_OnDashFilled() { Moment("dash meter full"); }

@@ -27,7 +27,7 @@ namespace Game.Tests
 
             // The hidden event gets no banner.
             Dictionary<string, EventBanner> banners = EventsTestScene.Banners(menu);
-            Assert.Equal(new[] { "Coming Soon", "Daily Dash", "Everyone Together", "Last Week's League", "League Race", "Ring Collector" }, new SortedSet<string>(banners.Keys));
+            Assert.Equal(new[] { "Boss Chase", "Coming Soon", "Daily Dash", "Everyone Together", "Last Week's League", "League Race", "Ring Collector" }, new SortedSet<string>(banners.Keys));
             Assert.True(EventsTestScene.Shows(banners["Ring Collector"], "m_runButton"));
             Assert.True(EventsTestScene.Shows(banners["Last Week's League"], "m_finishedRibbon"));
             Assert.True(EventsTestScene.Shows(banners["League Race"], "m_lockedUntilLevelRibbon"));

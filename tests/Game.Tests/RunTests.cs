@@ -459,6 +459,22 @@ namespace Game.Tests
         }
 
 
+        [Fact]
+        public void TheBossEventEnteredFromTheEventsPagesRunsWithEggman()
+        {
+            HostTests.StartNewPlayer(HostTests.NewSaveFolder());
+            HostTests.GoToLanding();
+            HostTests.Type("press Events OpenPage");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.events)));
+            HostTests.Type("press events ShowEventInfo Boss Chase");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.Events_Info)));
+            HostTests.Type("press Events_Info StartEvent");
+            Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));
+            Assert.True(SonicDash.Boss.BossLoader.Instance.IsBossLoaded());
+            Assert.Equal("Eggman", SonicDash.Boss.BossLoader.Instance.CurrentBoss.name);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
         static Character StartedRunWithAbilities(CharacterDefines.Type character, TemplateSection[] sections, float[] levelSeconds)
         {
             EngineHost.Build(() => RunTestScene.Build(sections, levelSeconds));
