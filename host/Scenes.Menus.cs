@@ -46,7 +46,7 @@ namespace Host
 
             Page("ingame_countdown", PageType.Overlay, "OverlayPage", null);
             Page("ingameHUD", PageType.Overlay, "OverlayPage", page => page.AddComponent(TypeOf("GameplayHud")));
-            foreach (OverlayPageIdentifier overlay in new[] { OverlayPageIdentifier.combo, OverlayPageIdentifier.ingame_ringsbanked, OverlayPageIdentifier.ingame_combo_protected, OverlayPageIdentifier.ingame_dashchargedprompt, OverlayPageIdentifier.ingame_floating_score, OverlayPageIdentifier.ingame_switch })
+            foreach (OverlayPageIdentifier overlay in new[] { OverlayPageIdentifier.combo, OverlayPageIdentifier.ingame_ringsbanked, OverlayPageIdentifier.ingame_combo_protected, OverlayPageIdentifier.ingame_dashchargedprompt, OverlayPageIdentifier.ingame_floating_score })
             {
                 Page(overlay.ToString(), PageType.Overlay, "OverlayPage", null);
             }

@@ -266,9 +266,10 @@ namespace Host
         {
             GameObject go = EngineHost.CreatePrefab(type.ToString());
             go.AddComponent<Rigidbody>().isKinematic = true;
-            go.AddComponent<Animator>();
+            go.AddComponent<Animator>().runtimeAnimatorController = RunnerController();
             GameObject renderable = Child(go, "Renderable");
             GameObject skeleton = Child(renderable, "Skeleton");
+            Set(go.AddComponent<CharacterAnimationEvents>(), "m_skeletonObject", skeleton);
             At(skeleton, "Head", new Vector3(0f, 1.5f, 0f));
             At(skeleton, "Hand", new Vector3(0.5f, 1f, 0f));
             Character character = go.AddComponent<Character>();

@@ -9,6 +9,7 @@ using SonicDash.Rings;
 using SonicDash.Templates;
 using SonicDash.Track;
 using SonicDash.UI;
+using SonicDash.UI.Content;
 using SonicDash.Utils;
 using UnityEngine;
 
@@ -165,7 +166,8 @@ namespace Host
         /// <summary>
         /// The boss scene a boss event loads: Eggman with a hand that fires interactable mines onto
         /// the spots of his track section (a spot in the middle lane of its first segment). His
-        /// animator's "Fire" state releases a mine as it is left.
+        /// animator goes from idle into its "Fire" state while he can fire; the state's sound plays
+        /// as it is entered, and a mine is released as it is left at its clip's end.
         /// </summary>
         static void Boss()
         {
@@ -183,9 +185,15 @@ namespace Host
                 boss.tag = "Boss";
                 boss.AddComponent<Rigidbody>().isKinematic = true;
                 Animator animator = boss.AddComponent<Animator>();
-                animator.AddStateBehaviour("Fire", ScriptableObject.CreateInstance<SMBMineFiring>());
+                SMBPlayBossAudio fireSound = ScriptableObject.CreateInstance<SMBPlayBossAudio>();
+                Set(fireSound, "m_playOnEnterAudioClip", AudioClip.Create("Fire", 4410, 1, 44100, false));
+                RuntimeAnimatorController controller = new RuntimeAnimatorController { name = "Eggman" };
+                controller.AddState("Idle", null);
+                controller.AddState("Fire", Clip("Fire", 0.25f), ScriptableObject.CreateInstance<SMBMineFiring>(), fireSound);
+                controller.AddTransition("Idle", "Fire", "CanFire");
+                animator.runtimeAnimatorController = controller;
                 Set(boss.AddComponent<BossEggmanAnimationController>(), "m_animator", animator);
-                boss.AddComponent<BossEggmanEffectsController>();
+                Set(boss.AddComponent<BossEggmanEffectsController>(), "m_animationDriveSFXSource", boss.AddComponent<AudioSource>());
                 boss.AddComponent<BossMovementController>();
                 BossEggmanWeaponController weapon = boss.AddComponent<BossEggmanWeaponController>();
                 Set(weapon, "m_interactableMineObjectPrefab", mineController);
@@ -268,6 +276,7 @@ namespace Host
                 Button(page, "Cancel", revive, "DontRevive");
             });
             Page("ingame_freerevive", PageType.Overlay, "OverlayPage", ClosesItself(OverlayPageIdentifier.ingame_freerevive));
+            Page("ingame_switch", PageType.Overlay, "OverlayPage", SwitchOverlay);
             Page("sprite_ingame_feedback", PageType.Overlay, "SpriteBehaviourOverlay", page =>
             {
                 Component overlay = Get(page, "SpriteBehaviourOverlay");
@@ -276,6 +285,68 @@ namespace Host
                 Set(overlay, "m_backgroundImage", Child(page, "Background").AddComponent<UnityEngine.UI.Image>());
                 ClosesItself(OverlayPageIdentifier.sprite_ingame_feedback)(page);
             });
+        }
+
+        /// <summary>
+        /// The team swap's picker: a button for each lane, shown for the lanes with a runner, that
+        /// picks its runner and plays the overlay's animation, which starts loading the next zone
+        /// (CharacterSwitchEvents) and then closes the overlay.
+        /// </summary>
+        static void SwitchOverlay(GameObject page)
+        {
+            OverlayPage overlay = page.GetComponent<OverlayPage>();
+            IngameHUDCharacterSwitcher switcher = page.AddComponent<IngameHUDCharacterSwitcher>();
+            overlay.m_onShow.AddPersistentListener(switcher, "ShowTeam");
+            Animator animator = page.AddComponent<Animator>();
+            animator.updateMode = AnimatorUpdateMode.UnscaledTime;
+            RuntimeAnimatorController controller = new RuntimeAnimatorController { name = "Switch" };
+            controller.AddState("Shown", null);
+            controller.AddState("Selected", Clip("Selected", 0.5f, ClipEvent("StartLoadingNextZone", 0.25f), ClipEvent("ClosePage", 0.5f)));
+            controller.AddTransition("Shown", "Selected", "Selected");
+            animator.runtimeAnimatorController = controller;
+            page.AddComponent<CharacterSwitchEvents>();
+            Set(page.AddComponent<CloseOverlayPage>(), "m_pageToClose", OverlayPageIdentifier.ingame_switch);
+            GameObject runners = Child(page, "Runners");
+            runners.SetActive(false);
+            overlay.m_objectsToActivate.Add(runners);
+            GameObject[] buttons = new GameObject[3];
+            for (int lane = 0; lane < buttons.Length; lane++)
+            {
+                UnityEngine.UI.Button button = Button(runners, ((TrackPiece.Lane)lane).ToString(), switcher, "SwitchCharacter", lane);
+                button.onClick.AddPersistentListener(animator, "SetTrigger", "Selected");
+                buttons[lane] = button.gameObject;
+            }
+            Set(switcher, "m_laneButtons", buttons);
+        }
+
+        /// <summary>
+        /// The runners' animation controller: running, the tunnel, and the way out of it, whose
+        /// end tells the team that the swap's in-run animation has finished. The reset trigger
+        /// leads back to running, where a leftover tunnel exit trigger is used up.
+        /// </summary>
+        static RuntimeAnimatorController RunnerController()
+        {
+            RuntimeAnimatorController controller = new RuntimeAnimatorController { name = "Runner" };
+            controller.AddState("Run", null);
+            controller.AddState("Tunnel", null);
+            controller.AddState("Tunnel exit", Clip("Tunnel exit", 0.5f, ClipEvent("FinishedTransitionAnim", 0.5f)));
+            controller.AddTransition(null, "Run", "On_Reset");
+            controller.AddTransition("Run", "Tunnel", "On_EnterTunnel");
+            controller.AddTransition("Run", "Run", "On_ExitTunnel");
+            controller.AddTransition("Tunnel", "Tunnel exit", "On_ExitTunnel");
+            return controller;
+        }
+
+        /// <summary>A blank clip of that length with these events.</summary>
+        static AnimationClip Clip(string name, float length, params AnimationEvent[] events)
+        {
+            return new AnimationClip { name = name, length = length, events = events };
+        }
+
+        /// <summary>An animation event calling the function by name at that time of its clip.</summary>
+        static AnimationEvent ClipEvent(string function, float time)
+        {
+            return new AnimationEvent { functionName = function, time = time };
         }
 
         /// <summary>A widget the page's code finds by name (GuiPage.GetNamedReference).</summary>
@@ -342,7 +413,7 @@ namespace Host
             void Event_EnterTunnel() { Moment("tunnel"); }
             void Event_ExitTunnel() { Moment("out of the tunnel, zone " + TrackResourcesManager.Instance.CurrentZoneID + ", runner " + SonicDash.Player.Team.Instance.CurrentCharacterType); }
             void Event_StartBankRings() { Moment("rings banked"); }
-            void Event_StartTeamSwap() { Moment("team swap: pick a runner (swipe left or right)"); }
+            void Event_StartTeamSwap() { Moment("team swap: pick a runner, press ingame_switch SwitchCharacter <lane 0, 1 or 2>"); }
             void Event_OnGroundSlam() { Moment("slam"); }
             void Event_OnEnemyAttacked() { Moment("foe destroyed"); }
             void Event_OnRevive() { Moment("revived"); }

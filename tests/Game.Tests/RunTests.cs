@@ -32,6 +32,7 @@ namespace Game.Tests
 
             void Event_EnterTunnel() { Names.Add("EnterTunnel"); }
             void Event_ExitTunnel() { Names.Add("ExitTunnel"); }
+            void Event_FinishTeamSwap() { Names.Add("FinishTeamSwap"); }
         }
 
         static Character StartedRun(TemplateSection[] sections = null, float[] levelSeconds = null)
@@ -392,75 +393,51 @@ namespace Game.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
-        [Fact]
-        public void AtAJunctionThePickedRunnerTakesTheMiddleInTheNextZone()
+        /// <summary>Whether a fork lies on the track laid ahead; a fall on the way is revived with red star rings.</summary>
+        static bool ForkAhead()
         {
-            EngineHost.Build(() => RunTestScene.Build());
-            RunTestScene.Boot();
+            if (HostTests.DialogShows(DialogPageIdentifier.revive) && DialogSystem.Instance.CurrentPage.IsShowing)
+            {
+                HostTests.Type("press revive Revive false");
+            }
+            return TracksManager.Instance.GetTrack(Track.Type.Main).m_segments.Exists(s => s.IsFork());
+        }
+
+        [Fact]
+        public void AtAJunctionThePickedRunnerTakesTheMiddleInTheNextZoneWithInputBack()
+        {
+            HostTests.StartNewPlayer(HostTests.NewSaveFolder());
             RunTestScene.SetTeam(CharacterDefines.Type.Tails, CharacterDefines.Type.Sonic, CharacterDefines.Type.Knuckles);
-            RunTestScene.StartRun();
+            HostTests.GoToLanding();
+            HostTests.Type("press landing StartGame");
+            Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));
             Character sonic = RunTestScene.Runner;
-            Assert.Equal(CharacterDefines.Type.Sonic, sonic.GetCharacterType());
             string zone = TrackResourcesManager.Instance.CurrentZoneID;
+            Heard heard = new Heard("FinishTeamSwap");
 
-            // The left lane of the fork leads into the tunnel, where the team spreads out to be picked from.
-            RunTestScene.Swipe(Vector2.left);
-            Assert.True(EngineHost.RunUntil(() => Team.Instance.TeamSwapState == Team.SwapState.Selecting, 40f));
-            Team.SwitchCharacter(TrackPiece.Lane.Right);
-            // The swap animation's freeze frame, then its end, as their animation events report them.
-            EngineHost.Run(0.5f);
-            Team.Instance.FreezeGame();
-            Assert.True(EngineHost.RunUntil(() => Team.Instance.TeamSwapState == Team.SwapState.None, 10f));
-            Team.Instance.FinishedTransitionAnim();
+            // A side lane of the fork leads into the tunnel, where the team spreads out and the picker shows.
+            Assert.True(HostTests.WaitFor(ForkAhead, 1800));
+            HostTests.Type("swipe left");
+            Assert.True(HostTests.WaitFor(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_switch), 600));
+            Assert.False(sonic.EnableInput);
+            HostTests.Type("press ingame_switch SwitchCharacter 2");
 
+            // The picker's animation starts loading the next zone and closes it; out of the tunnel
+            // the runners' animation ends the swap.
+            Assert.True(HostTests.WaitFor(() => heard.Names.Contains("FinishTeamSwap"), 600));
             Character knuckles = RunTestScene.Runner;
-            Assert.Equal(CharacterDefines.Type.Knuckles, Team.Instance.CurrentCharacterType);
             Assert.Equal(CharacterDefines.Type.Knuckles, knuckles.GetCharacterType());
+            Assert.False(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_switch));
             Assert.NotEqual(zone, TrackResourcesManager.Instance.CurrentZoneID);
-            Assert.True(knuckles.EnableInput);
-            Assert.True(sonic.Hibernate);
-            float z = knuckles.transform.position.z;
-            EngineHost.Run(1f);
             Assert.Equal(TrackPiece.Lane.Middle, knuckles.CurrentLane);
-            Assert.True(knuckles.transform.position.z > z + 5f);
-            Assert.Equal(0f, knuckles.transform.position.x, 2);
+            Assert.True(sonic.Hibernate);
+            HostTests.Type("swipe right");
+            Assert.True(HostTests.WaitFor(() => knuckles.CurrentLane == TrackPiece.Lane.Right, 30));
             Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
-        public void ABossEventLoadsEggmanWhoseMinesTheRunnerKnocksBackIntoHim()
-        {
-            EngineHost.Build(() => RunTestScene.Build());
-            RunTestScene.Boot();
-            SonicDash.Events.EventDefinition bossEvent = new SonicDash.Events.EventDefinition();
-            RunTestScene.Set(bossEvent, "m_specialBoss", "Eggman");
-            RunTestScene.StartRun(new SonicDash.Events.Event(bossEvent));
-            Character runner = RunTestScene.Runner;
-            Assert.True(SonicDash.Boss.BossLoader.Instance.IsBossLoaded());
-            SonicDash.Boss.BossController boss = SonicDash.Boss.BossLoader.Instance.CurrentBoss;
-            Animator animator = boss.GetComponent<Animator>();
-
-            // Once a mine spot is in reach the boss may fire; leaving the animator's fire state lets the mine go.
-            Assert.True(EngineHost.RunUntil(() => animator.GetBool("CanFire"), 10f));
-            animator.Play("Fire");
-            animator.Play("Idle");
-            SonicDash.Boss.BossMineController mine = SonicDash.Boss.BossLoader.Instance.ProjectilesHolder.GetComponentInChildren<SonicDash.Boss.BossMineController>();
-            Assert.NotNull(mine);
-            Assert.True(EngineHost.RunUntil(() => mine.GetComponent<Collider>().enabled, 5f));
-            Assert.Equal(TrackPiece.Lane.Middle, mine.Lane);
-
-            // Rolling into the landed mine sends it back into the boss.
-            RunTestScene.Swipe(Vector2.down);
-            Assert.True(EngineHost.RunUntil(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.BossHit_Run) == 1, 5f));
-            Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.EggmanHit_Run));
-            Assert.True(Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.BossMine) > 0);
-            Assert.True(runner.IsAlive);
-            Assert.Empty(EngineHost.Exceptions);
-        }
-
-
-        [Fact]
-        public void TheBossEventEnteredFromTheEventsPagesRunsWithEggman()
+        public void TheBossEventEnteredFromTheEventsPagesFiresAMineThatTheRunnerRollsBackIntoEggman()
         {
             HostTests.StartNewPlayer(HostTests.NewSaveFolder());
             HostTests.GoToLanding();
@@ -470,8 +447,20 @@ namespace Game.Tests
             Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.Events_Info)));
             HostTests.Type("press Events_Info StartEvent");
             Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));
-            Assert.True(SonicDash.Boss.BossLoader.Instance.IsBossLoaded());
             Assert.Equal("Eggman", SonicDash.Boss.BossLoader.Instance.CurrentBoss.name);
+
+            // Once a mine spot is in reach his animator plays its fire state, whose end lets the mine go.
+            SonicDash.Boss.BossMineController mine = null;
+            Assert.True(HostTests.WaitFor(() => (mine = SonicDash.Boss.BossLoader.Instance.ProjectilesHolder.GetComponentInChildren<SonicDash.Boss.BossMineController>()) != null, 300));
+            Assert.True(HostTests.WaitFor(() => mine.GetComponent<Collider>().enabled, 150));
+            Assert.Equal(TrackPiece.Lane.Middle, mine.Lane);
+
+            // Rolling into the landed mine sends it back into the boss.
+            HostTests.Type("swipe down");
+            Assert.True(HostTests.WaitFor(() => PlayerStats.Instance.GetStat(PlayerStats.Stat.BossHit_Run) == 1, 150));
+            Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.EggmanHit_Run));
+            Assert.True(Scoring.Instance.GetTotalScoreFromCriteria(Scoring.ScoreCriteria.BossMine) > 0);
+            Assert.True(RunTestScene.Runner.IsAlive);
             Assert.Empty(EngineHost.Exceptions);
         }
 

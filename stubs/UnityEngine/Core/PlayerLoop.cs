@@ -11,6 +11,7 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
         internal static readonly List<ScriptableObject> s_scriptableObjects = new List<ScriptableObject>();
+        static readonly List<Animator> s_animators = new List<Animator>();
         static readonly List<KeyValuePair<Object, float>> s_pendingDestroy = new List<KeyValuePair<Object, float>>();
         static readonly List<Invocation> s_invokes = new List<Invocation>();
         static int s_deferDepth;
@@ -49,6 +50,7 @@ namespace UnityEngine
             s_behaviours.Clear();
             s_coroutines.Clear();
             s_scriptableObjects.Clear();
+            s_animators.Clear();
             s_pendingDestroy.Clear();
             s_invokes.Clear();
             s_deferDepth = 0;
@@ -206,6 +208,10 @@ namespace UnityEngine
                 return;
             }
             b.m_enabledInLoop = true;
+            if (b is Animator)
+            {
+                s_animators.Add((Animator)b);
+            }
             if (b is MonoBehaviour)
             {
                 Messages.Invoke(b, "OnEnable", null);
@@ -219,6 +225,7 @@ namespace UnityEngine
                 return;
             }
             b.m_enabledInLoop = false;
+            s_animators.Remove(b as Animator);
             if (b is MonoBehaviour)
             {
                 Messages.Invoke(b, "OnDisable", null);
@@ -490,6 +497,14 @@ namespace UnityEngine
             Broadcast("Update");
             ResumeCoroutines(Coroutine.Wait.Frame);
             RunInvokes();
+            // The animators play their controllers' states after the scripts' Update, as the engine's do.
+            foreach (Animator animator in s_animators.ToArray())
+            {
+                if (animator.m_enabledInLoop)
+                {
+                    animator.StepStates();
+                }
+            }
             RunStarts();
             Broadcast("LateUpdate");
             ResumeCoroutines(Coroutine.Wait.EndOfFrame);

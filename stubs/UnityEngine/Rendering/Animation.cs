@@ -1,4 +1,4 @@
-// Stand-in for the engine: the legacy Animation component, AnimationState and AnimationClip (state holders that count time, nothing animated).
+// Stand-in for the engine: the legacy Animation component, AnimationState, AnimationClip and AnimationEvent (state holders that count time, nothing animated).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,7 +21,38 @@ namespace UnityEngine
         StopAll = 4
     }
 
-    /// <summary>An animation asset; only its length, rate and wrap mode are kept.</summary>
+    /// <summary>A call a clip makes at a time of its own: the function is sent by name to the animated GameObject.</summary>
+    [Serializable]
+    public sealed class AnimationEvent
+    {
+        [SerializeField]
+        private string m_FunctionName = "";
+        [SerializeField]
+        private float m_Time;
+        [SerializeField]
+        private SendMessageOptions m_MessageOptions = SendMessageOptions.RequireReceiver;
+
+        public string functionName
+        {
+            get { return m_FunctionName; }
+            set { m_FunctionName = value; }
+        }
+
+        /// <summary>Seconds into the clip.</summary>
+        public float time
+        {
+            get { return m_Time; }
+            set { m_Time = value; }
+        }
+
+        public SendMessageOptions messageOptions
+        {
+            get { return m_MessageOptions; }
+            set { m_MessageOptions = value; }
+        }
+    }
+
+    /// <summary>An animation asset; only its length, rate, wrap mode and events are kept.</summary>
     public sealed class AnimationClip : Object
     {
         [SerializeField]
@@ -32,6 +63,8 @@ namespace UnityEngine
         private WrapMode m_WrapMode = WrapMode.Default;
         [SerializeField]
         private bool m_Legacy;
+        [SerializeField]
+        private AnimationEvent[] m_Events = new AnimationEvent[0];
 
         public AnimationClip()
         {
@@ -60,6 +93,20 @@ namespace UnityEngine
         {
             get { return m_Legacy; }
             set { m_Legacy = value; }
+        }
+
+        /// <summary>The clip's events (a copy, as the engine gives it).</summary>
+        public AnimationEvent[] events
+        {
+            get { return (AnimationEvent[])m_Events.Clone(); }
+            set { m_Events = value != null ? (AnimationEvent[])value.Clone() : new AnimationEvent[0]; }
+        }
+
+        public void AddEvent(AnimationEvent evt)
+        {
+            List<AnimationEvent> list = new List<AnimationEvent>(m_Events);
+            list.Add(evt);
+            m_Events = list.ToArray();
         }
     }
 

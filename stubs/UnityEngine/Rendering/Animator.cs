@@ -1,4 +1,5 @@
-// Stand-in for the engine: Animator and its controller, state info and state machine behaviours (state holders, nothing animated).
+// Stand-in for the engine: Animator and its controller, state info and state machine behaviours (parameters
+// and the controller's states with their clips' events and behaviours, played as the loop steps; nothing animated).
 using System;
 using System.Collections.Generic;
 
@@ -26,16 +27,98 @@ namespace UnityEngine
         Trigger = 9
     }
 
-    /// <summary>The animation controller asset an Animator plays; only its clips are kept.</summary>
+    /// <summary>
+    /// The animation controller asset an Animator plays: its clips and, as the asset defines them,
+    /// its states and the transitions between them.
+    /// </summary>
     public class RuntimeAnimatorController : Object
     {
         [SerializeField]
         private AnimationClip[] m_AnimationClips = new AnimationClip[0];
 
+        [NonSerialized]
+        internal readonly List<State> m_States = new List<State>();
+        [NonSerialized]
+        internal readonly List<Transition> m_Transitions = new List<Transition>();
+
         public AnimationClip[] animationClips
         {
             get { return (AnimationClip[])m_AnimationClips.Clone(); }
             set { m_AnimationClips = value != null ? (AnimationClip[])value.Clone() : new AnimationClip[0]; }
+        }
+
+        /// <summary>
+        /// Adds a state as the asset defines it (the stand-in's way for scene content to build a
+        /// controller): it plays the clip, whose events are sent at their times, and its behaviours
+        /// hear it entered and left. The first state added is the one an Animator starts in; a
+        /// state whose clip has a length goes back to it at the clip's end, one without plays on
+        /// until a transition leaves it.
+        /// </summary>
+        public void AddState(string name, AnimationClip clip, params StateMachineBehaviour[] behaviours)
+        {
+            m_States.Add(new State(Animator.StringToHash(name), clip, behaviours));
+            if (clip != null && Array.IndexOf(m_AnimationClips, clip) < 0)
+            {
+                List<AnimationClip> clips = new List<AnimationClip>(m_AnimationClips);
+                clips.Add(clip);
+                m_AnimationClips = clips.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Adds a transition into a state, taken when the parameter holds (a bool that is true, or
+        /// a trigger, which the transition uses up), from the named state or, when from is null,
+        /// from any state (itself too). An Animator tries them in the order they were added, one a
+        /// frame.
+        /// </summary>
+        public void AddTransition(string from, string to, string parameter)
+        {
+            m_Transitions.Add(new Transition(from != null ? Animator.StringToHash(from) : (int?)null, Animator.StringToHash(to), Animator.StringToHash(parameter)));
+        }
+
+        internal State FindState(int hash)
+        {
+            foreach (State state in m_States)
+            {
+                if (state.m_Hash == hash)
+                {
+                    return state;
+                }
+            }
+            return null;
+        }
+
+        internal sealed class State
+        {
+            internal readonly int m_Hash;
+            internal readonly AnimationClip m_Clip;
+            internal readonly StateMachineBehaviour[] m_Behaviours;
+
+            internal State(int hash, AnimationClip clip, StateMachineBehaviour[] behaviours)
+            {
+                m_Hash = hash;
+                m_Clip = clip;
+                m_Behaviours = behaviours ?? new StateMachineBehaviour[0];
+            }
+
+            internal float Length
+            {
+                get { return m_Clip != null ? m_Clip.length : 0.0f; }
+            }
+        }
+
+        internal sealed class Transition
+        {
+            internal readonly int? m_From;
+            internal readonly int m_To;
+            internal readonly int m_Parameter;
+
+            internal Transition(int? from, int to, int parameter)
+            {
+                m_From = from;
+                m_To = to;
+                m_Parameter = parameter;
+            }
         }
     }
 
@@ -210,7 +293,8 @@ namespace UnityEngine
 
     /// <summary>
     /// Keeps the parameters the game sets (floats, ints, bools, triggers, by name or by hash) and
-    /// the state last asked for with Play; nothing is animated.
+    /// the state last asked for with Play. The states its controller defines are played as the
+    /// player loop steps (see StepStates); nothing is animated.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -238,7 +322,9 @@ namespace UnityEngine
         [NonSerialized]
         private Dictionary<int, float> m_LayerWeights;
         [NonSerialized]
-        private List<StateBehaviour> m_Behaviours;
+        private float m_StateSeconds;
+        [NonSerialized]
+        private float m_EventsSentTo;
 
         protected Animator()
         {
@@ -298,11 +384,6 @@ namespace UnityEngine
         Dictionary<int, float> LayerWeights
         {
             get { return m_LayerWeights ?? (m_LayerWeights = new Dictionary<int, float>()); }
-        }
-
-        List<StateBehaviour> Behaviours
-        {
-            get { return m_Behaviours ?? (m_Behaviours = new List<StateBehaviour>()); }
         }
 
         public RuntimeAnimatorController runtimeAnimatorController
@@ -456,8 +537,9 @@ namespace UnityEngine
         // ---- States
 
         /// <summary>
-        /// Records the state as the layer's current state (layer -1 means the base layer), running
-        /// the exit and enter callbacks of the state behaviours when the state changes.
+        /// Moves the layer (layer -1 means the base layer) into the state: a state the controller
+        /// defines then plays from that normalized time. The exit and enter callbacks of the state
+        /// behaviours run when the state changes.
         /// </summary>
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
@@ -468,17 +550,10 @@ namespace UnityEngine
         {
             int l = layer < 0 ? 0 : layer;
             int previous;
-            bool hadState = LayerStates.TryGetValue(l, out previous);
-            bool changed = !hadState || previous != stateNameHash;
-            if (changed && hadState)
+            bool changed = !LayerStates.TryGetValue(l, out previous) || previous != stateNameHash;
+            if (changed || !float.IsNegativeInfinity(normalizedTime))
             {
-                CallBehaviours(l, previous, false);
-            }
-            LayerStates[l] = stateNameHash;
-            LayerStateTimes[l] = float.IsNegativeInfinity(normalizedTime) ? 0.0f : normalizedTime;
-            if (changed)
-            {
-                CallBehaviours(l, stateNameHash, true);
+                Enter(l, stateNameHash, float.IsNegativeInfinity(normalizedTime) ? 0.0f : normalizedTime, changed);
             }
         }
 
@@ -492,6 +567,91 @@ namespace UnityEngine
             Play(stateNameHash, layer, normalizedTime);
         }
 
+        RuntimeAnimatorController.State FindState(int layer, int state)
+        {
+            return layer == 0 && m_Controller != null ? m_Controller.FindState(state) : null;
+        }
+
+        /// <summary>Leaves the layer's state for this one (callbacks only when they differ, or when told to), starting at the normalized time.</summary>
+        void Enter(int layer, int state, float normalizedTime, bool callBack)
+        {
+            int previous;
+            if (callBack && LayerStates.TryGetValue(layer, out previous))
+            {
+                CallBehaviours(layer, previous, false);
+            }
+            LayerStates[layer] = state;
+            LayerStateTimes[layer] = normalizedTime;
+            if (layer == 0)
+            {
+                RuntimeAnimatorController.State defined = FindState(0, state);
+                m_StateSeconds = defined != null ? defined.Length * normalizedTime : 0.0f;
+                // An event at the clip's very start is sent on the state's first frame.
+                m_EventsSentTo = m_StateSeconds > 0.0f ? m_StateSeconds : -1.0f;
+            }
+            if (callBack)
+            {
+                CallBehaviours(layer, state, true);
+            }
+        }
+
+        /// <summary>
+        /// One frame of the base layer's states as the controller defines them, run by the player
+        /// loop after Update (as the engine runs its animators): the animator starts in the
+        /// controller's first state; the state's clip time runs on by the frame's time (scaled, or
+        /// unscaled in that update mode) times the speed, the clip's events it passes are sent by
+        /// name to this GameObject, and at the clip's end the first state is entered again;
+        /// otherwise the first transition whose parameter holds is taken.
+        /// </summary>
+        internal void StepStates()
+        {
+            if (m_Controller == null || m_Controller.m_States.Count == 0)
+            {
+                return;
+            }
+            int first = m_Controller.m_States[0].m_Hash;
+            int current;
+            if (!LayerStates.TryGetValue(0, out current))
+            {
+                Enter(0, first, 0.0f, true);
+                return;
+            }
+            RuntimeAnimatorController.State state = m_Controller.FindState(current);
+            if (state != null && state.Length > 0.0f)
+            {
+                float from = m_EventsSentTo;
+                m_StateSeconds += (m_UpdateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed;
+                m_EventsSentTo = m_StateSeconds;
+                LayerStateTimes[0] = m_StateSeconds / state.Length;
+                foreach (AnimationEvent e in state.m_Clip.events)
+                {
+                    if (fireEvents && e.time > from && e.time <= m_StateSeconds && LayerStates[0] == current)
+                    {
+                        gameObject.SendMessage(e.functionName, e.messageOptions);
+                    }
+                }
+                if (LayerStates[0] != current)
+                {
+                    return;
+                }
+                if (m_StateSeconds >= state.Length)
+                {
+                    Enter(0, first, 0.0f, true);
+                    return;
+                }
+            }
+            foreach (RuntimeAnimatorController.Transition t in m_Controller.m_Transitions)
+            {
+                bool fromHere = !t.m_From.HasValue || t.m_From.Value == current;
+                if (fromHere && (GetBool(t.m_Parameter) || IsTriggerSet(t.m_Parameter)))
+                {
+                    ResetTrigger(t.m_Parameter);
+                    Enter(0, t.m_To, 0.0f, true);
+                    return;
+                }
+            }
+        }
+
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             AnimatorStateInfo info = new AnimatorStateInfo();
@@ -501,6 +661,8 @@ namespace UnityEngine
                 info.m_FullPath = state;
                 info.m_Name = state;
                 info.m_NormalizedTime = LayerStateTimes[layerIndex];
+                RuntimeAnimatorController.State defined = FindState(layerIndex, state);
+                info.m_Length = defined != null ? defined.Length : 0.0f;
             }
             info.m_Speed = speed;
             return info;
@@ -547,79 +709,63 @@ namespace UnityEngine
 
         // ---- State machine behaviours
 
-        /// <summary>
-        /// Puts a behaviour on a state, as the controller asset would (for scene content): when
-        /// Play moves the layer into that state the behaviour's OnStateEnter runs, and when Play
-        /// moves it out, OnStateExit.
-        /// </summary>
-        public void AddStateBehaviour(string stateName, StateMachineBehaviour behaviour, int layer = 0)
+        /// <summary>The behaviours on the state the controller defines hear it entered or left; what they throw is logged, as the engine does.</summary>
+        void CallBehaviours(int layer, int state, bool enter)
         {
-            if (behaviour == null)
+            RuntimeAnimatorController.State defined = FindState(layer, state);
+            if (defined == null)
             {
                 return;
             }
-            Behaviours.Add(new StateBehaviour(layer, StringToHash(stateName), behaviour));
-        }
-
-        void CallBehaviours(int layer, int state, bool enter)
-        {
             AnimatorStateInfo info = GetCurrentAnimatorStateInfo(layer);
-            foreach (StateBehaviour b in Behaviours.ToArray())
+            foreach (StateMachineBehaviour b in defined.m_Behaviours)
             {
-                if (b.m_Layer != layer || b.m_State != state || b.m_Behaviour == null)
+                if (b == null)
                 {
                     continue;
                 }
-                if (enter)
+                try
                 {
-                    b.m_Behaviour.OnStateEnter(this, info, layer);
+                    if (enter)
+                    {
+                        b.OnStateEnter(this, info, layer);
+                    }
+                    else
+                    {
+                        b.OnStateExit(this, info, layer);
+                    }
                 }
-                else
+                catch (Exception e)
                 {
-                    b.m_Behaviour.OnStateExit(this, info, layer);
+                    PlayerLoop.LogException(e);
                 }
             }
         }
 
         public T GetBehaviour<T>() where T : StateMachineBehaviour
         {
-            foreach (StateBehaviour b in Behaviours)
-            {
-                T t = b.m_Behaviour as T;
-                if (t != null)
-                {
-                    return t;
-                }
-            }
-            return null;
+            T[] found = GetBehaviours<T>();
+            return found.Length > 0 ? found[0] : null;
         }
 
         public T[] GetBehaviours<T>() where T : StateMachineBehaviour
         {
             List<T> found = new List<T>();
-            foreach (StateBehaviour b in Behaviours)
+            if (m_Controller != null)
             {
-                T t = b.m_Behaviour as T;
-                if (t != null && !found.Contains(t))
+                foreach (RuntimeAnimatorController.State state in m_Controller.m_States)
                 {
-                    found.Add(t);
+                    foreach (StateMachineBehaviour b in state.m_Behaviours)
+                    {
+                        T t = b as T;
+                        if (t != null && !found.Contains(t))
+                        {
+                            found.Add(t);
+                        }
+                    }
                 }
             }
             return found.ToArray();
-        }
-
-        sealed class StateBehaviour
-        {
-            internal readonly int m_Layer;
-            internal readonly int m_State;
-            internal readonly StateMachineBehaviour m_Behaviour;
-
-            internal StateBehaviour(int layer, int state, StateMachineBehaviour behaviour)
-            {
-                m_Layer = layer;
-                m_State = state;
-                m_Behaviour = behaviour;
-            }
         }
     }
 }
