@@ -413,7 +413,19 @@ namespace Host
             void Event_EnterTunnel() { Moment("tunnel"); }
             void Event_ExitTunnel() { Moment("out of the tunnel, zone " + TrackResourcesManager.Instance.CurrentZoneID + ", runner " + SonicDash.Player.Team.Instance.CurrentCharacterType); }
             void Event_StartBankRings() { Moment("rings banked"); }
-            void Event_StartTeamSwap() { Moment("team swap: pick a runner, press ingame_switch SwitchCharacter <lane 0, 1 or 2>"); }
+            void Event_StartTeamSwap()
+            {
+                List<string> lanes = new List<string>();
+                for (int lane = 0; lane < 3; lane++)
+                {
+                    if (SonicDash.Player.Team.Instance.GetCharacterType(lane) != CharacterDefines.Type.None)
+                    {
+                        lanes.Add(lane + " " + SonicDash.Player.Team.Instance.GetCharacterType(lane));
+                    }
+                }
+                Moment("team swap: in 2 s the picker shows, press ingame_switch SwitchCharacter <lane> (" + string.Join(", ", lanes) + ")");
+            }
+
             void Event_OnGroundSlam() { Moment("slam"); }
             void Event_OnEnemyAttacked() { Moment("foe destroyed"); }
             void Event_OnRevive() { Moment("revived"); }
@@ -425,7 +437,7 @@ namespace Host
                 {
                     "RingsCollected", "OrbsCollected", "RSRCollected", "RingsBundleSmallCollected", "RingsBundleBigCollected", "CollectedMagnet",
                     "CollectedShield", "CollectedScoreDoubler", "UsedEnerbeam", "UsedDashpad", "UsedSpring", "RailGrindDistance", "UsedDash",
-                    "ComboAccumulation", "DroppedRings", "MinesDestroyed", "EnemiesDestroyed", "Junctions", "RingsBanked",
+                    "ComboAccumulation", "DroppedRings", "MinesDestroyed", "EnemiesDestroyed", "BossHit", "Junctions", "RingsBanked",
                     "FreeVideoRevive", "PaidRevive", "FreeCharacterAbilityRevive", "FreeSpriteRevive",
                 })
                 {

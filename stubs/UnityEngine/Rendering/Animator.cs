@@ -572,7 +572,7 @@ namespace UnityEngine
             return layer == 0 && m_Controller != null ? m_Controller.FindState(state) : null;
         }
 
-        /// <summary>Leaves the layer's state for this one (callbacks only when they differ, or when told to), starting at the normalized time.</summary>
+        /// <summary>Moves the layer into the state from the normalized time; with callBack, the old state's behaviours hear it left and the new one's hear it entered.</summary>
         void Enter(int layer, int state, float normalizedTime, bool callBack)
         {
             int previous;
