@@ -31,6 +31,7 @@ namespace Host
                 server.Start();
                 Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
                 Environment.SetEnvironmentVariable("AB_TEST_SERVER_URL", server.Url + "abtests/");
+                Scenes.PlatformServer(server);
                 Boot(dataFolder);
                 Console.WriteLine(SonicDash.Loaders.EntryPoint.LoadingComplete ? "[host] booted" : "[host] boot did not finish");
 
@@ -67,6 +68,10 @@ namespace Host
             Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             EngineHost.FrameTime = 1.0f / 30.0f;
             Scenes.Register();
+            // The device's plugins the game reaches through its Java bridge (the adverts plugin comes with the ad network's SDK).
+            DevicePlugins.Analytics.Start();
+            DevicePlugins.Social.Start("Social");
+            DevicePlugins.Notifications.Start();
             EngineHost.SceneMissing = name =>
             {
                 if (name.StartsWith("s_menu_") || name.StartsWith("s_dialog_") || name.StartsWith("s_overlay_"))
@@ -113,8 +118,21 @@ namespace Host
                         Step(Mathf.Max(1, Mathf.RoundToInt(seconds / EngineHost.FrameTime)));
                     }
                     break;
+                case "notify":
+                    // The player opens a notification with these keys and values: the game goes to the background and comes back.
+                    List<KeyValuePair<string, string>> data = new List<KeyValuePair<string, string>>();
+                    for (int i = 1; i < words.Length; i++)
+                    {
+                        int equals = words[i].IndexOf('=');
+                        data.Add(new KeyValuePair<string, string>(equals < 0 ? words[i] : words[i].Substring(0, equals), equals < 0 ? "" : words[i].Substring(equals + 1)));
+                    }
+                    EngineHost.ApplicationPause(true);
+                    DevicePlugins.Notifications.Open(data);
+                    EngineHost.ApplicationPause(false);
+                    Step(1);
+                    break;
                 default:
-                    Console.WriteLine("[host] commands: swipe left|right|up|down, doubletap, back, press <page or object> <method> [argument], wait <seconds>, quit");
+                    Console.WriteLine("[host] commands: swipe left|right|up|down, doubletap, back, press <page or object> <method> [argument], notify <key>=<value>..., wait <seconds>, quit");
                     break;
             }
         }

@@ -45,13 +45,12 @@ namespace Host
             Object("Notifications", "NotificationManager", "NotificationScheduler");
             Object("Progress", "FeatureUnlockManager", "XPProgressManager", "ProgressLadderFriendsListManager");
             Object("Events", "EventsController", "EventThemeController");
-            // The catalog of downloadable bundles that ships with the game: no bundles.
-            AssetBundle.RegisterContent("catalog.unity3d", ScriptableObject.CreateInstance<AssetBundleCatalog>());
-            Object("Services", "Telemetry", "ABFileUpdater", "AssetBundleManager", "AssetManager", "FyberAdsManager", "AlleLorController");
+            Object("Services", "Telemetry", "ABFileUpdater", "AssetBundleManager", "AssetManager", "FyberAdsManager");
             Object("Characters", "CharacterUnLocks", "CharacterAbilityLevels", "CharacterSelectedInfo", "Currency", "DistancePrizeManager");
             Object("Sprites", "SpriteInventory", "SpriteDropManager", "SpriteLoader");
             Object("Offers", "InterstitialTriggerManager", "TargettedOfferManager");
             Object("Audio", "UISoundEffectManager");
+            PlatformCommon();
         }
 
         /// <summary>The page systems and the boot-time page settings.</summary>
@@ -103,6 +102,7 @@ namespace Host
             Product(vendor, Vendor.ProductNames.SkipMission, VendorProduct.ProductCategory.GoldRing, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 10);
             Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);
             Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 0, 2, 4);
+            PlatformVendor(vendor);
         }
 
         static void Product(GameObject vendor, string id, VendorProduct.ProductCategory category, string item, int quantity, VendorProduct.ProductCost.Type costType, params int[] costs)
@@ -165,7 +165,7 @@ namespace Host
 
         static void BuildPrizes()
         {
-            Object("Prizes", "PrizeManager", "PrizeBoxManager");
+            PlatformPrizes(Object("Prizes", "PrizeManager", "PrizeBoxManager"));
         }
     }
 }

@@ -50,6 +50,7 @@ namespace Host
                 Set(settings, "m_SFXToggle", Toggle(page, "Effects", settings, "ToggleSfxVolume"));
                 SettingsPage(page, settings);
                 Button(page, "Back", page.AddComponent<OpenPreviousMenuPage>(), "OpenPage");
+                PlatformSettings(page);
             });
 
             Page("results", PageType.Menu, "ResultsPage", page =>

@@ -30,6 +30,7 @@ namespace Host
             EngineHost.RegisterScene("s_tracks", BuildTracks);
             EngineHost.RegisterScene("s_game", BuildGame);
             RegisterPages();
+            RegisterPlatformPages();
         }
 
         // ---- helpers

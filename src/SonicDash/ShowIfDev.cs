@@ -6,7 +6,7 @@ namespace SonicDash
 
 		// Use this for initialization
 		void Awake () {
-			gameObject.SetActive(false);
+			gameObject.SetActive(HLBuildConfiguration.Current == HLBuildConfiguration.Build.Development);
 		}
 	}
 }

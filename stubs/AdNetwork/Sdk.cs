@@ -1,4 +1,4 @@
-// Stand-in for the ad network: its SDK (rewarded videos) and the device's adverts plugin that the game reaches through the Java bridge. A video is always ready and completes when shown; no real ad.
+// Stand-in for the ad network: its SDK (rewarded videos) and the device's adverts plugin that the game reaches through the Java bridge. A video is always ready and completes when shown; an interstitial is reported closed once shown; no real ad.
 using System;
 using UnityEngine;
 
@@ -8,6 +8,9 @@ namespace AdNetwork
     {
         /// <summary>The Java class of the device's adverts plugin, which this stand-in plays once started.</summary>
         public const string AdvertsPluginClass = "com.dorbetor.sonicboomandroid.plugin.adverts.HLAdvertsInterface";
+
+        /// <summary>The object the adverts plugin reports back to by name.</summary>
+        public const string ReportObject = "AlleLorController";
 
         static bool s_Started;
 
@@ -40,6 +43,7 @@ namespace AdNetwork
                 return;
             }
             VideosShown++;
+            Console.WriteLine("[ads] rewarded video watched");
             onClosed(true);
         }
 
@@ -49,6 +53,12 @@ namespace AdNetwork
             {
                 case "Display":
                     InterstitialsShown++;
+                    Console.WriteLine("[ads] interstitial shown and closed");
+                    GameObject report = GameObject.Find(ReportObject);
+                    if (report != null)
+                    {
+                        report.SendMessage("Ads3rdPartyInactive", "Interstitial");
+                    }
                     return null;
                 case "IsMoreGamesReady":
                     return false;

@@ -181,6 +181,11 @@ namespace GameServer
                     ServeABFile(context, path.Substring("abtests/".Length));
                     return;
                 }
+                if (path.StartsWith("bundles/"))
+                {
+                    ServeBundle(context, path.Substring("bundles/".Length));
+                    return;
+                }
                 string body;
                 using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                 {
@@ -641,6 +646,35 @@ namespace GameServer
                 byte[] plain = Encoding.UTF8.GetBytes(json);
                 byte[] cipher = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
                 context.Response.OutputStream.Write(cipher, 0, cipher.Length);
+            }
+            context.Response.Close();
+        }
+
+        readonly Dictionary<string, byte[]> m_bundles = new Dictionary<string, byte[]>();
+
+        /// <summary>A downloadable bundle, served at bundles/&lt;path&gt; (the game asks for android/&lt;name&gt;&lt;CRC&gt;.unity3d).</summary>
+        public void SetBundle(string path, byte[] data)
+        {
+            lock (m_lock)
+            {
+                m_bundles[path] = data;
+            }
+        }
+
+        void ServeBundle(HttpListenerContext context, string path)
+        {
+            byte[] data;
+            lock (m_lock)
+            {
+                m_bundles.TryGetValue(path, out data);
+            }
+            if (data == null)
+            {
+                context.Response.StatusCode = 404;
+            }
+            else
+            {
+                context.Response.OutputStream.Write(data, 0, data.Length);
             }
             context.Response.Close();
         }

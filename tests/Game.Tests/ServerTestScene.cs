@@ -20,6 +20,8 @@ namespace Game.Tests
             Server = new GameServer.Server();
             Server.Start();
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.Url);
+            Environment.SetEnvironmentVariable("AB_TEST_SERVER_URL", Server.Url + "abtests/");
+            Host.Scenes.PlatformServer(Server);
         }
 
         /// <summary>A server with no players and a game with no session.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the engine: WWW (real HTTP through HttpClient, file:// reads), AssetBundle, AssetBundleRequest and Caching (plain).
+// Stand-in for the engine: WWW (real HTTP through HttpClient, file:// reads, bundles downloaded from http addresses), AssetBundle, AssetBundleRequest and Caching (plain).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +27,8 @@ namespace UnityEngine
         Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
         CancellationTokenSource m_Cancel;
         AssetBundle m_AssetBundle;
+        bool m_IsBundleDownload;
+        int m_BundleVersion;
 
         public WWW(string url) : this(url, null, null)
         {
@@ -41,6 +43,16 @@ namespace UnityEngine
             m_Url = url;
             threadPriority = ThreadPriority.Normal;
             Start(postData, headers);
+        }
+
+        /// <summary>A bundle's download: once done without error, it holds the bundle and the address counts as cached.</summary>
+        WWW(string url, int bundleVersion)
+        {
+            m_Url = url;
+            m_IsBundleDownload = true;
+            m_BundleVersion = bundleVersion;
+            threadPriority = ThreadPriority.Normal;
+            Start(null, null);
         }
 
         WWW(string url, AssetBundle bundle)
@@ -157,6 +169,10 @@ namespace UnityEngine
                 m_Error = error;
                 m_Bytes = body ?? new byte[0];
                 m_ResponseHeaders = headers ?? new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                if (m_IsBundleDownload && error == null)
+                {
+                    Caching.MarkCached(m_Url, m_BundleVersion);
+                }
                 m_IsDone = true;
             }
         }
@@ -265,10 +281,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The bundle from LoadFromCacheOrDownload; null for an ordinary request.</summary>
+        /// <summary>The bundle from LoadFromCacheOrDownload; null for an ordinary request and until a download is done.</summary>
         public AssetBundle assetBundle
         {
-            get { return m_AssetBundle; }
+            get
+            {
+                if (m_AssetBundle == null && m_IsBundleDownload && m_IsDone && error == null)
+                {
+                    m_AssetBundle = AssetBundle.ForUrl(m_Url);
+                }
+                return m_AssetBundle;
+            }
         }
 
         /// <summary>Cancels a request still under way.</summary>
@@ -355,8 +378,10 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Done at once with a plain AssetBundle (the content registered for the address, if
-        /// any); nothing is downloaded. The address and version count as cached afterwards.
+        /// A plain AssetBundle holding the content registered for the address (or its file name),
+        /// if any. An http(s) address not yet cached at that version is downloaded first (an
+        /// error when the server has no such file), and counts as cached once fetched; any other
+        /// address is done at once and counts as cached.
         /// </summary>
         public static WWW LoadFromCacheOrDownload(string url, int version)
         {
@@ -365,6 +390,10 @@ namespace UnityEngine
 
         public static WWW LoadFromCacheOrDownload(string url, int version, uint crc)
         {
+            if (url != null && !Caching.IsVersionCached(url, version) && (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)))
+            {
+                return new WWW(url, version);
+            }
             Caching.MarkCached(url, version);
             return new WWW(url, AssetBundle.ForUrl(url));
         }
@@ -598,22 +627,32 @@ namespace UnityEngine
 
         internal static void ResetStatics()
         {
-            s_Cached.Clear();
+            CleanCache();
         }
 
+        /// <summary>Called from a download's thread too.</summary>
         internal static void MarkCached(string url, int version)
         {
-            s_Cached.Add(Key(url, version));
+            lock (s_Cached)
+            {
+                s_Cached.Add(Key(url, version));
+            }
         }
 
         public static bool IsVersionCached(string url, int version)
         {
-            return s_Cached.Contains(Key(url, version));
+            lock (s_Cached)
+            {
+                return s_Cached.Contains(Key(url, version));
+            }
         }
 
         public static bool CleanCache()
         {
-            s_Cached.Clear();
+            lock (s_Cached)
+            {
+                s_Cached.Clear();
+            }
             return true;
         }
 
