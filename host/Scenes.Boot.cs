@@ -50,6 +50,7 @@ namespace Host
             Object("Sprites", "SpriteInventory", "SpriteDropManager", "SpriteLoader");
             Object("Offers", "InterstitialTriggerManager", "TargettedOfferManager");
             Object("Audio", "UISoundEffectManager");
+            StoreCommon();
             PlatformCommon();
         }
 
@@ -102,6 +103,7 @@ namespace Host
             Product(vendor, Vendor.ProductNames.SkipMission, VendorProduct.ProductCategory.GoldRing, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 10);
             Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);
             Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 0, 2, 4);
+            StoreProducts(vendor);
             PlatformVendor(vendor);
         }
 
@@ -161,11 +163,14 @@ namespace Host
         static void BuildDailyLoginBonuses()
         {
             Object("DailyLoginBonuses", "DailyLoginBonusManager");
+            StoreDailyLoginBonuses();
         }
 
         static void BuildPrizes()
         {
-            PlatformPrizes(Object("Prizes", "PrizeManager", "PrizeBoxManager"));
+            GameObject prizes = Object("Prizes", "PrizeManager", "PrizeBoxManager");
+            StorePrizeBoxes(prizes);
+            PlatformPrizes(prizes);
         }
     }
 }
