@@ -84,9 +84,7 @@ namespace Host
         /// <summary>The social login's prize box: red star rings.</summary>
         static void PlatformPrizes(GameObject prizes)
         {
-            Component reward = Child(prizes, "FacebookBox", "PrizeBox", "Reward").GetComponent(TypeOf("Reward"));
-            Set(reward, "m_productID", "RedStarRing");
-            Set(reward, "m_rewardInteger", 5);
+            AddPrizeBox(prizes, "FacebookBox", "RedStarRing", 5);
         }
 
         static Component PrizeIcon(GameObject parent)

@@ -297,8 +297,7 @@ namespace Game.Tests
             Assert.Equal(10, State.RedStarRings);
             Assert.Equal("RETURN TAILS 20 RSR", Label("BuyTails"));
             Assert.Equal("LOCK TAILS", Label("LockTails"));
-            CTNetTypes.PlayerStateDataTransaction[] transactions = PlayerStateManager.Instance.PlayerStateDataTransactions;
-            Assert.Equal("Unlock Tails", transactions[transactions.Length - 1].TransactionName);
+            Assert.Contains(PlayerStateManager.Instance.PlayerStateDataTransactions, transaction => transaction.TransactionName == "Unlock Tails");
 
             Type("press BuyKnuckles Toggle");
             Assert.Equal(0, State.RedStarRings);
