@@ -75,10 +75,14 @@ namespace Host
             debug.AddComponent<Button>().onClick.AddPersistentListener(Get(debug, "OpenMenuPage"), "OpenPage");
         }
 
-        /// <summary>The social login's prize box as the store sells it.</summary>
+        /// <summary>The social login's prize box as the store sells it; each product takes A/B overrides, named Vendor_&lt;id&gt;.</summary>
         static void PlatformVendor(GameObject vendor)
         {
             Product(vendor, "FacebookBox", VendorProduct.ProductCategory.PrizeBox, Vendor.ProductItems.PrizeBoxItemName, 1, VendorProduct.ProductCost.Type.RedStarRings);
+            foreach (VendorProduct product in vendor.GetComponentsInChildren<VendorProduct>(true))
+            {
+                product.gameObject.AddComponent<ABTesting>();
+            }
         }
 
         /// <summary>The social login's prize box: red star rings.</summary>

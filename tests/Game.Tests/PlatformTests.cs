@@ -98,6 +98,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PurchaseAndLevelUpHandTheirEventsToAnalytics()
+        {
+            StartOnLanding();
+            using (PlayerStateWriter writer = new PlayerStateWriter("funds"))
+            {
+                writer.PlayerState.AddFreeRedStarRings(20 - State.RedStarRings);
+            }
+
+            Vendor.Instance.AttemptPurchase("GoldBundle1", 0, false, null);
+            Assert.True(WaitFor(() => DevicePlugins.Analytics.Find("BenefitUsed") != null));
+            SonicDash.Progress.ProgressLadderManager.Instance.ProgressLevelAchieved(1000, 0, 1);
+
+            Assert.Equal(15, State.RedStarRings);
+            Assert.Equal("BenefitUsed: BenefitGivenType=Currency, BenefitGivenID=Gold Rings, BenefitGivenLevel=0, QuantityGiven=1000, QuantityTotal=1000, Source=ShopPurchase, "
+                + "BenefitUsedType=Currency, BenefitUsedID=Red Star Rings, BenefitUsedLevel=0, QuantityUsed=5, QuantityLeft=15, "
+                + "XP=0, PlaysTotal=0, MissionsCompletedTotal=0, RunDistanceTotal=0, RunDurationTotal=0, CurrentLeague=0", DevicePlugins.Analytics.Find("BenefitUsed"));
+            string levelUp = DevicePlugins.Analytics.Find("PlayerLevelUp");
+            Assert.StartsWith("PlayerLevelUp: NewLevel=2, ", levelUp);
+            Assert.Contains(", GRBalance=1000, RSRBalance=15, ", levelUp);
+        }
+
+        [Fact]
         public void ARewardedAdPaysForThePurchaseItWasShownFor()
         {
             OpenDebugMenu();
@@ -206,6 +228,24 @@ namespace Game.Tests
             }
             Type("notify action=GoToPage pageName=landing");
             Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
+        }
+
+        [Fact]
+        public void AnABFileOnTheServerChangesAProductUntilItsOverrideEnds()
+        {
+            string folder = HostTests.NewSaveFolder();
+            string endTime = DateTime.UtcNow.AddMinutes(10).ToString("dd/MM/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+            ServerTestScene.Server.SetABFile(ServerTestScene.Server.NewPlayerCohort, "{\"Vendor_GoldRing\":{\"0\":{\"component_type\":\"VendorProduct\",\"component_index\":0,"
+                + "\"m_items[0].m_quantity\":{\"value\":\"2\",\"endTime\":\"" + endTime + "\",\"expiredValue\":\"1\"}}}}");
+
+            HostTests.StartNewPlayer(folder);
+            Assert.True(WaitFor(() => ABFileUpdater.IsUpToDate));
+            VendorProduct rings = Vendor.Instance.GetProduct("GoldRing");
+            Assert.Equal(2, rings.InventoryItems[0].Quantity);
+
+            HLTime.SetServerTime(DateTime.UtcNow.AddHours(1));
+            Host.Program.Step(1);
+            Assert.Equal(1, rings.InventoryItems[0].Quantity);
         }
 
         [Fact]
