@@ -26,11 +26,8 @@ namespace Host
         {
             string dataFolder = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "data");
 
-            using (GameServer.Server server = new GameServer.Server())
+            using (GameServer.Server server = Scenes.StartServer(args.Length > 1 ? args[1] : null, dataFolder))
             {
-                server.Start();
-                Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
-                Environment.SetEnvironmentVariable("AB_TEST_SERVER_URL", server.Url + "abtests/");
                 Scenes.PlatformServer(server);
                 Boot(dataFolder);
                 Console.WriteLine(SonicDash.Loaders.EntryPoint.LoadingComplete ? "[host] booted" : "[host] boot did not finish");
@@ -221,7 +218,8 @@ namespace Host
 
         /// <summary>
         /// Presses the active button under the named page or object whose onClick calls the method
-        /// (with that fixed argument, when one is given), whether the scene or the code added the listener.
+        /// (with that fixed argument, or showing that text, when one is given), whether the scene or the
+        /// code added the listener, or types the argument into the text field whose end of editing calls it.
         /// </summary>
         public static bool Press(string objectName, string method, string argument = null)
         {
@@ -229,7 +227,7 @@ namespace Host
             {
                 foreach (Button button in root.GetComponentsInChildren<Button>())
                 {
-                    if (Calls(button.onClick, method, argument) && button.IsInteractable())
+                    if ((Calls(button.onClick, method, argument) || Calls(button.onClick, method, null) && Shows(button, argument)) && button.IsInteractable())
                     {
                         button.onClick.Invoke();
                         return true;
@@ -244,6 +242,16 @@ namespace Host
                         return true;
                     }
                 }
+                // A text field whose end of editing calls the method takes the argument as typed text.
+                foreach (InputField field in root.GetComponentsInChildren<InputField>())
+                {
+                    if (argument != null && Calls(field.onEndEdit, method, null) && field.IsInteractable())
+                    {
+                        field.text = argument;
+                        field.onEndEdit.Invoke(field.text);
+                        return true;
+                    }
+                }
             }
             return false;
         }
@@ -253,6 +261,19 @@ namespace Host
             foreach (KeyValuePair<string, object> listener in EngineHost.Listeners(onClick))
             {
                 if (listener.Key == method && (argument == null || string.Equals(Convert.ToString(listener.Value, System.Globalization.CultureInfo.InvariantCulture), argument, StringComparison.OrdinalIgnoreCase)))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>Whether a text under the button reads the argument (a row or banner chosen by what it shows).</summary>
+        static bool Shows(Button button, string argument)
+        {
+            foreach (Text text in button.GetComponentsInChildren<Text>())
+            {
+                if (argument != null && string.Equals(text.text, argument, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
@@ -333,6 +354,15 @@ namespace Host
                         catch (Exception)
                         {
                         }
+                    }
+                }
+                // Labels kept in public text fields that no property shows (a dialog's information line).
+                foreach (System.Reflection.FieldInfo field in component.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    string label = field.FieldType == typeof(string) ? (string)field.GetValue(component) : null;
+                    if (!string.IsNullOrEmpty(label) && !values.Exists(value => value.EndsWith("=" + label)))
+                    {
+                        values.Add(field.Name + "=" + label);
                     }
                 }
             }

@@ -231,15 +231,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnABFileOnTheServerChangesAProductUntilItsOverrideEnds()
+        public void AnABFileInTheServersFolderChangesAProductUntilItsOverrideEnds()
         {
             string folder = HostTests.NewSaveFolder();
+            string serverFolder = folder + "-server";
+            Directory.CreateDirectory(Path.Combine(serverFolder, "abtests"));
             string endTime = DateTime.UtcNow.AddMinutes(10).ToString("dd/MM/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
-            ServerTestScene.Server.SetABFile(ServerTestScene.Server.NewPlayerCohort, "{\"Vendor_GoldRing\":{\"0\":{\"component_type\":\"VendorProduct\",\"component_index\":0,"
-                + "\"m_items[0].m_quantity\":{\"value\":\"2\",\"endTime\":\"" + endTime + "\",\"expiredValue\":\"1\"}}}}");
+            File.WriteAllText(Path.Combine(serverFolder, "abtests", ServerTestScene.Server.NewPlayerCohort + ".json"), "{\"Vendor_GoldRing\":{\"0\":{\"component_type\":\"VendorProduct\","
+                + "\"component_index\":0,\"m_items[0].m_quantity\":{\"value\":\"2\",\"endTime\":\"" + endTime + "\",\"expiredValue\":\"1\"}}}}");
+            using (GameServer.Server abServer = new GameServer.Server(serverFolder))
+            {
+                abServer.Start();
+                ServerURLs.ABTestServer = abServer.Url + "abtests/";
 
-            HostTests.StartNewPlayer(folder);
-            Assert.True(WaitFor(() => ABFileUpdater.IsUpToDate));
+                HostTests.StartNewPlayer(folder);
+                Assert.True(WaitFor(() => ABFileUpdater.IsUpToDate));
+            }
             VendorProduct rings = Vendor.Instance.GetProduct("GoldRing");
             Assert.Equal(2, rings.InventoryItems[0].Quantity);
 
