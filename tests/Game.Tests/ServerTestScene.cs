@@ -36,6 +36,7 @@ namespace Game.Tests
             Server.Dispose();
             Server = new GameServer.Server(s_folder);
             Server.Start(port);
+            Host.Scenes.PlatformServer(Server);
         }
 
         /// <summary>A server with no players and a game with no session.</summary>
