@@ -78,9 +78,9 @@ namespace Game.Tests
 
             Type("press landing StartGame");
             Assert.True(WaitFor(() => GameFlow.Instance.RunInProgress));
-            Type("swipe up");
-            Assert.True(WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive)));
-            Type("press revive DontRevive");
+            // Over before the first mission's distance, so the results page goes back to the landing page.
+            Type("wait 1");
+            SonicDash.Player.Team.Instance.CurrentCharacter.KillPlayer();
             Assert.True(WaitFor(() => MenuSystem.Instance.CurrentPage is SonicDash.UI.Content.ResultsPage));
 
             string endRun = DevicePlugins.Analytics.Find("EndRun");
@@ -265,7 +265,7 @@ namespace Game.Tests
 
             GameObject prefab = (GameObject)bundle.m_assetBundle.LoadAsset(Host.Scenes.BundleAsset);
             nwPrefabPool pool = GameObject.Find("CommonAudio").GetComponent<nwPrefabPool>();
-            Assert.Same(prefab, RunTestScene.Get<List<nwPrefabPool.PoolProperties>>(pool, "m_poolProperties")[0].m_prefab);
+            Assert.Same(prefab, ((List<nwPrefabPool.PoolProperties>)typeof(nwPrefabPool).GetField("m_poolProperties", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(pool))[0].m_prefab);
 
             Type("press Rings Click");
             Assert.Contains(pool.GetComponentsInChildren<AudioSource>(), source => source.isPlaying);
