@@ -71,6 +71,8 @@ namespace Game.Tests
         public void ARunsStartAndEndGoToAnalyticsAndTheInterstitialAfterItCloses()
         {
             StartOnLanding();
+            // Past the gameplay tutorial, which a new player's first run is.
+            SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
             using (PlayerStateWriter writer = new PlayerStateWriter("rings"))
             {
                 writer.PlayerState.AddRings(250);
