@@ -32,6 +32,7 @@ namespace Host
             RegisterPages();
             RegisterOnlinePages();
             RegisterStorePages();
+            RegisterPlatformPages();
         }
 
         // ---- helpers
