@@ -45,14 +45,13 @@ namespace Host
             Object("Notifications", "NotificationManager", "NotificationScheduler");
             Object("Progress", "FeatureUnlockManager", "XPProgressManager");
             RankDisplay(Object("Events", "EventsController", "EventThemeController"));
-            // The catalog of downloadable bundles that ships with the game: no bundles.
-            AssetBundle.RegisterContent("catalog.unity3d", ScriptableObject.CreateInstance<AssetBundleCatalog>());
-            Object("Services", "Telemetry", "ABFileUpdater", "AssetBundleManager", "AssetManager", "FyberAdsManager", "AlleLorController");
+            Object("Services", "Telemetry", "ABFileUpdater", "AssetBundleManager", "AssetManager", "FyberAdsManager");
             Object("Characters", "CharacterUnLocks", "CharacterAbilityLevels", "CharacterSelectedInfo", "Currency", "DistancePrizeManager");
             Object("Sprites", "SpriteInventory", "SpriteDropManager", "SpriteLoader");
             Object("Offers", "InterstitialTriggerManager", "TargettedOfferManager");
             Object("Audio", "UISoundEffectManager");
             StoreCommon();
+            PlatformCommon();
         }
 
         /// <summary>The page systems and the boot-time page settings.</summary>
@@ -106,6 +105,7 @@ namespace Host
             Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);
             Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 0, 2, 4);
             StoreProducts(vendor);
+            PlatformVendor(vendor);
         }
 
         static void Product(GameObject vendor, string id, VendorProduct.ProductCategory category, string item, int quantity, VendorProduct.ProductCost.Type costType, params int[] costs)
@@ -170,7 +170,9 @@ namespace Host
 
         static void BuildPrizes()
         {
-            StorePrizeBoxes(Object("Prizes", "PrizeManager", "PrizeBoxManager"));
+            GameObject prizes = Object("Prizes", "PrizeManager", "PrizeBoxManager");
+            StorePrizeBoxes(prizes);
+            PlatformPrizes(prizes);
         }
     }
 }
