@@ -38,12 +38,12 @@ namespace Host
             CharacterInformation();
             GameObject ladder = Object("ProgressLadder", "ProgressLadderManager");
             Set(Get(ladder, "ProgressLadderManager"), "m_progressLadderItemList", Ladder());
-            Object("Tutorial", "FTUEManager");
+            Tutorial(Get(Object("Tutorial", "FTUEManager"), "FTUEManager"));
             Object("Server", "ServerDispatch", "ServerDispatchEvents", "ServerDispatchMessages");
             Object("Inbox", "InboxManager");
             Object("Tickets", "TicketManager", "VipManager", "DailyVipUpsellManager");
             Object("Notifications", "NotificationManager", "NotificationScheduler");
-            Object("Progress", "FeatureUnlockManager", "XPProgressManager", "ProgressLadderFriendsListManager");
+            Set(Get(Object("Progress", "FeatureUnlockManager", "XPProgressManager"), "FeatureUnlockManager"), "m_FeatureList", Features());
             Object("Events", "EventsController", "EventThemeController");
             // The catalog of downloadable bundles that ships with the game: no bundles.
             AssetBundle.RegisterContent("catalog.unity3d", ScriptableObject.CreateInstance<AssetBundleCatalog>());
@@ -75,20 +75,9 @@ namespace Host
             }
         }
 
-        /// <summary>The XP ladder: ten levels, each needing more XP than the last.</summary>
-        static List<ProgressLadderItem> Ladder()
-        {
-            List<ProgressLadderItem> items = new List<ProgressLadderItem>();
-            for (int level = 0; level < 10; level++)
-            {
-                items.Add(new ProgressLadderItem { m_xpThreshold = level * 1000, m_levelMultiplier = 1 });
-            }
-            return items;
-        }
-
         static void BuildSprites()
         {
-            Object("SpriteDatabase", "SpriteDatabase");
+            SpriteDatabaseContent(Object("SpriteDatabase", "SpriteDatabase"));
         }
 
         /// <summary>The store: the currencies, and the revive paid with red star rings (1, 2, then 4).</summary>
@@ -101,6 +90,7 @@ namespace Host
             Product(vendor, Vendor.ProductNames.SkipMission, VendorProduct.ProductCategory.GoldRing, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 10);
             Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);
             Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 0, 2, 4);
+            SpriteProducts(vendor);
         }
 
         static void Product(GameObject vendor, string id, VendorProduct.ProductCategory category, string item, int quantity, VendorProduct.ProductCost.Type costType, params int[] costs)
@@ -124,36 +114,11 @@ namespace Host
             Set(product, "m_cost", costList);
         }
 
-        /// <summary>
-        /// The missions: one criterion (distance run in a run), two missions in chain A and one in
-        /// chain B, each rewarding XP.
-        /// </summary>
+        /// <summary>The missions: the tutorial's and the two chains, with the criteria they count.</summary>
         static void BuildMissions()
         {
-            const string distanceKey = "RunDistance";
             GameObject missions = Object("Missions", "MissionManager");
-            MissionCriteria distance = new MissionCriteria(distanceKey);
-            distance.UsePlayerStat = true;
-            distance.PlayerStat = PlayerStats.Stat.DistanceRun_Run;
-            distance.InfoStringId = LanguageStringIdentifier.MISSION_RUN_DISTANCE;
-            Set(Get(missions, "MissionManager"), "m_criteria", new[] { distance });
-            Mission(missions, 0, true, true, distanceKey, 100);
-            Mission(missions, 1, true, false, distanceKey, 300);
-            Mission(missions, 0, false, false, distanceKey, 1000);
-        }
-
-        static void Mission(GameObject parent, int id, bool chainA, bool inOneRun, string criteria, long target)
-        {
-            GameObject go = Child(parent, (chainA ? "A" : "B") + id);
-            Mission mission = go.AddComponent<Mission>();
-            mission.m_ID = id;
-            mission.m_IsChainA = chainA;
-            mission.m_InOneRun = inOneRun;
-            Set(mission, "m_criteriaKey", criteria);
-            Set(mission, "m_target", target);
-            Reward reward = go.AddComponent<Reward>();
-            Set(reward, "m_productID", "XP");
-            Set(reward, "m_rewardInteger", 50);
+            Set(Get(missions, "MissionManager"), "m_criteria", MissionChains(missions).ToArray());
         }
 
         static void BuildDailyLoginBonuses()

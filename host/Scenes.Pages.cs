@@ -37,6 +37,7 @@ namespace Host
                     Set(sprite, "m_slot", slot);
                 }
                 Set(landing, "m_characterSlots", slots);
+                SpritesLanding(page);
             });
 
             Page("settings", PageType.Menu, "SettingsPage", page =>
@@ -66,6 +67,9 @@ namespace Host
                 Button(page, "Revive", revive, "Revive");
                 Button(page, "Cancel", revive, "DontRevive");
             });
+
+            SpritePages();
+            MissionPages();
         }
 
         static void Page(string identifier, PageType type, string component, Action<GameObject> build)

@@ -25,9 +25,22 @@ namespace SonicDash.Inventory
 		private List<SpriteInstance> m_sprites = new List<SpriteInstance>();
 		private SpriteInstance[] m_runningSprites = new SpriteInstance[ NumSlots ];
 
+		//! The slots unlocked in the player state (a new profile's first one, then those bought).
 		public int NumUnlockedSlots
 		{
-			get { return PlayerState.Instance.NumUnlockedSpriteInventorySlots; }
+			get
+			{
+				int unlocked = 0;
+				for ( int slot = 0; slot < NumSlots; ++slot )
+				{
+					if ( PlayerState.Instance.GetSpriteSlotUnlocked( slot ) )
+					{
+						++unlocked;
+					}
+				}
+
+				return unlocked;
+			}
 		}
 
 		protected override void Awake()
