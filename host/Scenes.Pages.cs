@@ -41,6 +41,7 @@ namespace Host
                     Set(sprite, "m_slot", slot);
                 }
                 Set(landing, "m_characterSlots", slots);
+                StoreLanding(page);
                 SpritesLanding(page);
             });
 
