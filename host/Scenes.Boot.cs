@@ -133,7 +133,9 @@ namespace Host
 
         static void BuildPrizes()
         {
-            StorePrizeBoxes(Object("Prizes", "PrizeManager", "PrizeBoxManager"));
+            GameObject prizes = Object("Prizes", "PrizeManager", "PrizeBoxManager");
+            StorePrizeBoxes(prizes);
+            SpritePrizeBoxes(prizes);
         }
     }
 }

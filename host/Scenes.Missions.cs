@@ -80,8 +80,9 @@ namespace Host
 
         /// <summary>
         /// The XP ladder: ten levels, the first at 100 XP and each needing 100 more than the last.
-        /// Level 2 pays a sprite drop and unlocks the sprites, level 3 pays red star rings and
-        /// unlocks the events; from level 4 each level raises the score multiplier.
+        /// Level 2 pays a prize box with a sprite drop and unlocks the sprites, level 3 pays the
+        /// store's bronze box and unlocks the events; from level 4 each level raises the score
+        /// multiplier.
         /// </summary>
         public static List<ProgressLadderItem> Ladder()
         {
@@ -95,8 +96,8 @@ namespace Host
                 }
                 items.Add(item);
             }
-            items[1].m_levelRewardList.Add(new ProgressLadderReward { m_rewardType = ProgressLadderManager.RewardType.PrizeBox, m_rewardIdentifier = Vendor.ProductNames.SpriteDropProductName });
-            items[2].m_levelRewardList.Add(new ProgressLadderReward { m_rewardType = ProgressLadderManager.RewardType.PrizeBox, m_rewardIdentifier = Vendor.ProductNames.RedStarRingProductName, m_rewardQuantity = 5f });
+            items[1].m_levelRewardList.Add(new ProgressLadderReward { m_rewardType = ProgressLadderManager.RewardType.PrizeBox, m_rewardIdentifier = SpriteBox });
+            items[2].m_levelRewardList.Add(new ProgressLadderReward { m_rewardType = ProgressLadderManager.RewardType.PrizeBox, m_rewardIdentifier = "BronzeBox" });
             return items;
         }
 
@@ -183,7 +184,7 @@ namespace Host
                 overlay.m_onShowComplete.AddPersistentListener(hide, "Trigger");
             });
 
-            Page("progressLadder", PageType.Menu, "MenuPage", page => LadderPage(page));
+            EngineHost.RegisterScene(GuiList.IdentifierToSceneName("progressLadder", PageType.Menu), () => LadderScene());
 
             Page("level_up_interstitial", PageType.Dialog, "DialogPage", page =>
             {
@@ -217,11 +218,16 @@ namespace Host
         }
 
         /// <summary>
-        /// The ladder page: one row per level from the row prefabs, the friends' markers, and the
-        /// fill that plays from the XP last seen when the page shows.
+        /// The ladder's scene: the friends' markers (awake before the page shows) and the page, with
+        /// one row per level from the row prefabs and the fill that plays from the XP last seen
+        /// when the page shows.
         /// </summary>
-        public static ProgressLadder LadderPage(GameObject page)
+        public static ProgressLadder LadderScene()
         {
+            ProgressLadderFriendsListManager friends = Object("Ladder friends").AddComponent<ProgressLadderFriendsListManager>();
+            GameObject page = Object("progressLadder", "MenuPage");
+            GuiPage menu = page.GetComponent<GuiPage>();
+            menu.Identifier = "progressLadder";
             page.SetActive(false);
             GameObject row = EngineHost.CreatePrefab("Ladder row");
             row.AddComponent<RectTransform>();
@@ -245,12 +251,10 @@ namespace Host
 
             GameObject marker = EngineHost.CreatePrefab("Ladder marker");
             Set(marker.AddComponent<ProgressLadderFriendItem>(), "m_userLabel", Text(marker, "Label"));
-            ProgressLadderFriendsListManager friends = page.AddComponent<ProgressLadderFriendsListManager>();
             Set(friends, "m_progressLadder", ladder);
             Set(friends, "m_friendListItemPrefab", marker);
             Set(friends, "m_playerItemPrefab", marker);
 
-            GuiPage menu = page.GetComponent<GuiPage>();
             menu.m_onShow.AddPersistentListener(ladder, "PageEnter");
             menu.m_onHide.AddPersistentListener(ladder, "PageExit");
             menu.m_onHide.AddPersistentListener(ladder, "ProgressLadderExiting");

@@ -19,6 +19,7 @@ namespace Host
         public const string RingSprite = "RingSprite";
         public const string ScoreSprite = "ScoreSprite";
         public const string ReviveSprite = "ReviveSprite";
+        public const string SpriteBox = "SpriteBox";
 
         /// <summary>
         /// The sprites scene's sprites: three durable ones (dash fill, rings, score multiplier;
@@ -48,8 +49,8 @@ namespace Host
 
         /// <summary>
         /// The sprite products: a sprite drop (a sprite at random), a given sprite (the quantity is
-        /// its id), the upgrade priced in gold rings by the sprite's level and the two slots to buy
-        /// with red star rings.
+        /// its id), the upgrade priced in gold rings by the sprite's level, the two slots to buy
+        /// with red star rings and a prize box holding a sprite drop.
         /// </summary>
         static void SpriteProducts(GameObject vendor)
         {
@@ -57,11 +58,18 @@ namespace Host
             Product(vendor, Vendor.ProductNames.SpecificSpriteProductName, VendorProduct.ProductCategory.Sprite, Vendor.ProductItems.SpecificSpriteItemName, 1, VendorProduct.ProductCost.Type.GoldRings);
             Product(vendor, "SpriteUpgrade", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.GoldRings, 5, 10, 20, 40, 60, 80, 100, 150, 200, 250, 300, 400, 500);
             Product(vendor, "SpriteRosterSlot", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 5, 10);
+            Product(vendor, SpriteBox, VendorProduct.ProductCategory.PrizeBox, Vendor.ProductItems.PrizeBoxItemName, 1, VendorProduct.ProductCost.Type.GoldRings);
+        }
+
+        /// <summary>The prize box a level of the ladder pays: a sprite drop.</summary>
+        public static void SpritePrizeBoxes(GameObject prizes)
+        {
+            AddPrizeBox(prizes, SpriteBox, Vendor.ProductNames.SpriteDropProductName, 1);
         }
 
         /// <summary>
         /// The landing page's sprite slots open the sprite page and its XP bar the ladder; its play
-        /// button moves the run tutorials on.
+        /// button moves the run tutorials on, its inbox button the first prize's.
         /// </summary>
         static void SpritesLanding(GameObject page)
         {
@@ -75,6 +83,8 @@ namespace Host
             {
                 play.onClick.AddPersistentListener(Sequence(page, phase), "Complete");
             }
+            // The first prize waits in the inbox.
+            page.transform.Find("Inbox").GetComponent<Button>().onClick.AddPersistentListener(Sequence(page, FTUEManager.Phase.FTUE_Inbox_First_Prize), "Complete");
         }
 
         /// <summary>

@@ -123,6 +123,12 @@ namespace SonicDash.UI
 				{
 					spriteSelectPage.AutoSelectSprite(SpriteWon);
 				}
+				else if (MenuSystem.Instance.CurrentPageID != (int)MenuPageIdentifier.spriteRoster)
+				{
+					// Won on another page (the inbox): the sprite page opens with the sprite selected.
+					SpriteInstance sprite = SpriteWon;
+					MenuSystem.Instance.MoveToPage(MenuPageIdentifier.sprite_select, page => ((Content.SpriteSelectPage)page).AutoSelectSprite(sprite));
+				}
 			}
 		}
 	}
