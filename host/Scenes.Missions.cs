@@ -28,8 +28,8 @@ namespace Host
         /// <summary>
         /// The missions under the missions scene's manager, and the criteria they count. The
         /// tutorial's one mission is 50m in its run (red star rings); chain A runs 100m in a run,
-        /// collects 20 rings and jumps 3 times in a run; chain B runs 300m in all (a sprite) and
-        /// scores 500 in a run. The others pay XP.
+        /// collects 20 rings and jumps 3 times in a run (the score sprite); chain B runs 300m in
+        /// all (the rings sprite) and scores 500 in a run. The others pay XP.
         /// </summary>
         public static List<MissionCriteria> MissionChains(GameObject missions)
         {
@@ -43,7 +43,7 @@ namespace Host
             Mission(missions, 0, true, true, DistanceCriteria, 50, Vendor.ProductNames.RedStarRingProductName, 10).m_IsFTUEMission = true;
             Mission(missions, 0, true, true, DistanceCriteria, 100, "XP", 100);
             Mission(missions, 1, true, false, RingsCriteria, 20, "XP", 150);
-            Mission(missions, 2, true, true, JumpsCriteria, 3, "XP", 200);
+            Mission(missions, 2, true, true, JumpsCriteria, 3, Vendor.ProductNames.SpecificSpriteProductName, 3);
             Mission(missions, 0, false, false, DistanceCriteria, 300, Vendor.ProductNames.SpecificSpriteProductName, 2);
             Mission(missions, 1, false, true, ScoreCriteria, 500, "XP", 300);
             return criteria;
@@ -142,7 +142,7 @@ namespace Host
         }
 
         /// <summary>A mission row: its texts, progress, prize, complete marker and skip button.</summary>
-        static MissionBox MissionBox(GameObject parent, string name, bool chainA)
+        public static MissionBox MissionRow(GameObject parent, string name, bool chainA)
         {
             GameObject go = Child(parent, name);
             MissionBox box = go.AddComponent<MissionBox>();
@@ -163,7 +163,7 @@ namespace Host
                 GuiPage menu = (GuiPage)Get(page, "MenuPage");
                 foreach (bool chainA in new[] { true, false })
                 {
-                    MissionBox box = MissionBox(page, chainA ? "MissionA" : "MissionB", chainA);
+                    MissionBox box = MissionRow(page, chainA ? "MissionA" : "MissionB", chainA);
                     menu.m_onShow.AddPersistentListener(box, "Refresh", false);
                     Button(box.gameObject, "Next", box, "ShowNextMission");
                 }
@@ -176,7 +176,7 @@ namespace Host
                 GuiPage overlay = (GuiPage)Get(page, "OverlayPage");
                 foreach (bool chainA in new[] { true, false })
                 {
-                    overlay.m_onShow.AddPersistentListener(MissionBox(page, chainA ? "MissionA" : "MissionB", chainA), "Refresh", false);
+                    overlay.m_onShow.AddPersistentListener(MissionRow(page, chainA ? "MissionA" : "MissionB", chainA), "Refresh", false);
                 }
                 DelayedUnityEvent hide = page.AddComponent<DelayedUnityEvent>();
                 Set(hide, "m_delayTime", 3f);

@@ -23,14 +23,14 @@ namespace Host
 
         /// <summary>
         /// The sprites scene's sprites: three durable ones (dash fill, rings, score multiplier;
-        /// the dash sprite evolves at its third level) and a consumable one (a free revive).
+        /// each evolves at its third level) and a consumable one (a free revive). Drops hand out
+        /// the dash and revive sprites; the rings and score sprites come only as given prizes.
         /// </summary>
         public static void SpriteDatabaseContent(GameObject database)
         {
-            DurableSprite dash = AddSprite<DurableSprite, DashBarFillBehaviour>(database, DashSprite, 1, LanguageStringIdentifier.SPRITE_NAME_DASH_FILL, LanguageStringIdentifier.SPRITE_ABILITY_DASH_FILL, 1.5f, 2f, 2.5f, 3f);
-            Set(dash, "m_evolveToTeenLevel", DurableSprite.Level.Level2);
-            AddSprite<DurableSprite, RingMultiplierBehaviour>(database, RingSprite, 2, LanguageStringIdentifier.SPRITE_NAME_DOUBLE_RINGS, LanguageStringIdentifier.SPRITE_ABILITY_DOUBLE_RINGS, 2f, 3f, 4f);
-            AddSprite<DurableSprite, GlobalMultiplierBehaviour>(database, ScoreSprite, 3, LanguageStringIdentifier.SPRITE_NAME_INCREASE_GLOBAL_MULTIPLIER_1, LanguageStringIdentifier.SPRITE_ABILITY_INCREASE_GLOBAL_MULTIPLIER_1, 0.5f, 1f, 1.5f);
+            AddSprite<DurableSprite, DashBarFillBehaviour>(database, DashSprite, 1, LanguageStringIdentifier.SPRITE_NAME_DASH_FILL, LanguageStringIdentifier.SPRITE_ABILITY_DASH_FILL, 1.5f, 2f, 2.5f, 3f);
+            Set(AddSprite<DurableSprite, RingMultiplierBehaviour>(database, RingSprite, 2, LanguageStringIdentifier.SPRITE_NAME_DOUBLE_RINGS, LanguageStringIdentifier.SPRITE_ABILITY_DOUBLE_RINGS, 2f, 3f, 4f), "m_enabledInGame", false);
+            Set(AddSprite<DurableSprite, GlobalMultiplierBehaviour>(database, ScoreSprite, 3, LanguageStringIdentifier.SPRITE_NAME_INCREASE_GLOBAL_MULTIPLIER_1, LanguageStringIdentifier.SPRITE_ABILITY_INCREASE_GLOBAL_MULTIPLIER_1, 0.5f, 1f, 1.5f), "m_enabledInGame", false);
             AddSprite<ConsumableSprite, FreeReviveBehaviour>(database, ReviveSprite, 4, LanguageStringIdentifier.SPRITE_NAME_EXTRA_REVIVE, LanguageStringIdentifier.SPRITE_ABILITY_EXTRA_REVIVE, 1f);
         }
 
@@ -42,6 +42,10 @@ namespace Host
             Set(sprite, "m_uniqueId", uniqueId);
             Set(sprite, "m_nameStringIdentifier", nameId);
             Set(sprite, "m_abilityStringIdentifier", abilityId);
+            if (sprite is DurableSprite)
+            {
+                Set(sprite, "m_evolveToTeenLevel", DurableSprite.Level.Level2);
+            }
             Set(go.AddComponent<B>(), "m_valuePerLevel", values);
             go.AddComponent<SpriteUIData>();
             return sprite;
@@ -52,7 +56,7 @@ namespace Host
         /// its id), the upgrade priced in gold rings by the sprite's level, the two slots to buy
         /// with red star rings and a prize box holding a sprite drop.
         /// </summary>
-        static void SpriteProducts(GameObject vendor)
+        public static void SpriteProducts(GameObject vendor)
         {
             Product(vendor, Vendor.ProductNames.SpriteDropProductName, VendorProduct.ProductCategory.Sprite, Vendor.ProductItems.SpriteItemName, 1, VendorProduct.ProductCost.Type.GoldRings);
             Product(vendor, Vendor.ProductNames.SpecificSpriteProductName, VendorProduct.ProductCategory.Sprite, Vendor.ProductItems.SpecificSpriteItemName, 1, VendorProduct.ProductCost.Type.GoldRings);

@@ -5,18 +5,20 @@ using SonicDash.FTUE;
 using SonicDash.Inventory;
 using SonicDash.Sprites;
 using SonicDash.SpriteBehaviour;
+using SonicDash.UI;
 using UnityEngine;
+using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// The managers a profile needs, a vendor, a sprite database of one durable sprite (dash bar
-    /// fill x1.5, x2, x3 by level) and one consumable (two free revives), and a new profile.
+    /// The managers a profile needs, a vendor, the host's sprite database (a durable dash sprite:
+    /// dash bar fill x1.5, x2, x2.5, x3 by level; a consumable: one free revive) and a new profile.
     /// </summary>
     public static class SpriteTestScene
     {
-        public const string Durable = "DashSprite";
-        public const string Consumable = "ReviveSprite";
+        public const string Durable = Host.Scenes.DashSprite;
+        public const string Consumable = Host.Scenes.ReviveSprite;
 
         public static GameObject Managers { get; private set; }
         public static GameObject Vendor { get; private set; }
@@ -58,68 +60,13 @@ namespace Game.Tests
         {
             GameObject database = new GameObject("SpriteDatabase");
             database.AddComponent<SpriteDatabase>();
-            AddSprite<DurableSprite, DashBarFillBehaviour>(database, Durable, 1, 1.5f, 2f, 3f);
-            AddSprite<ConsumableSprite, FreeReviveBehaviour>(database, Consumable, 2, 2f);
+            Host.Scenes.SpriteDatabaseContent(database);
             return database;
-        }
-
-        public static T AddSprite<T, B>(GameObject database, string name, int uniqueId, params float[] values) where T : SonicDash.Sprites.Sprite where B : BaseSpriteBehaviour
-        {
-            GameObject spriteObject = new GameObject(name);
-            spriteObject.transform.SetParent(database.transform);
-            T sprite = spriteObject.AddComponent<T>();
-            UITestScene.Set(sprite, "m_uniqueId", uniqueId);
-            UITestScene.Set(spriteObject.AddComponent<B>(), "m_valuePerLevel", values);
-            return sprite;
-        }
-
-        /// <summary>A free product of the vendor, giving these (inventory id, quantity) items.</summary>
-        public static VendorProduct AddProduct(string id, VendorProduct.ProductCategory category, params object[] items)
-        {
-            GameObject productObject = new GameObject(id);
-            productObject.transform.SetParent(Vendor.transform);
-            VendorProduct product = productObject.AddComponent<VendorProduct>();
-            UITestScene.Set(product, "m_id", id);
-            UITestScene.Set(product, "m_productCategory", category);
-            VendorProduct.ProductItem[] productItems = new VendorProduct.ProductItem[items.Length / 2];
-            for (int i = 0; i < productItems.Length; i++)
-            {
-                productItems[i] = new VendorProduct.ProductItem();
-                UITestScene.Set(productItems[i], "m_inventoryId", items[2 * i]);
-                UITestScene.Set(productItems[i], "m_quantity", items[2 * i + 1]);
-            }
-            UITestScene.Set(product, "m_items", productItems);
-            return product;
-        }
-
-        /// <summary>A page object as a page scene holds it, registered under this identifier once started.</summary>
-        public static T Page<T>(string identifier) where T : SonicDash.UI.GuiPage
-        {
-            GameObject pageObject = new GameObject(identifier);
-            pageObject.AddComponent<CanvasGroup>();
-            T page = pageObject.AddComponent<T>();
-            page.Identifier = identifier;
-            return page;
-        }
-
-        /// <summary>A text for a page field to show in.</summary>
-        public static SonicDash.UI.PropertyReference Text(GameObject page, out UnityEngine.UI.Text text)
-        {
-            text = new GameObject("Text").AddComponent<UnityEngine.UI.Text>();
-            text.transform.SetParent(page.transform);
-            return new SonicDash.UI.PropertyReference(text, "text");
-        }
-
-        /// <summary>Closes the dialogs left open, as the dialog system outlives a test's scene.</summary>
-        public static void CloseDialogs()
-        {
-            SonicDash.UI.DialogSystem.Instance.CloseAllPages();
-            EngineHost.RunUntil(() => SonicDash.UI.DialogSystem.Instance.Empty && !SonicDash.UI.DialogSystem.Instance.IsTransitioning, 5f);
         }
 
         public static SpriteDefinition Definition(string name)
         {
-            return SpriteDatabase.Instance.GetSprite(new SpriteDefinition(name == Durable ? SonicDash.Constants.SpriteDefines.SpriteType.Durable : SonicDash.Constants.SpriteDefines.SpriteType.Consumable, name)).Definition;
+            return SpriteDatabase.Instance.GetSprite(new SpriteDefinition(name == Consumable ? SonicDash.Constants.SpriteDefines.SpriteType.Consumable : SonicDash.Constants.SpriteDefines.SpriteType.Durable, name)).Definition;
         }
 
         /// <summary>Adds a sprite of this name to the inventory and equips it in an unlocked slot.</summary>
@@ -135,6 +82,37 @@ namespace Game.Tests
                 SpriteInventory.Instance.SetSpriteSlots(slots, writer);
             }
             return sprite;
+        }
+
+        /// <summary>A new player on the landing page of the host's start, past the tutorials.</summary>
+        public static string StartOnLanding()
+        {
+            string folder = HostTests.NewSaveFolder();
+            HostTests.StartNewPlayer(folder);
+            HostTests.GoToLanding();
+            FTUEManager.Instance.SkipFTUETutorials();
+            return folder;
+        }
+
+        /// <summary>Claims the first inbox message on the inbox page and waits for the sprite it won.</summary>
+        public static void ClaimSpriteInTheInbox()
+        {
+            HostTests.Type("press Inbox OpenPage");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(SonicDash.UI.MenuPageIdentifier.inbox)));
+            HostTests.Type("press inbox ClaimPrize");
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(SonicDash.UI.DialogPageIdentifier.sprite_drop_dialog)));
+        }
+
+        /// <summary>
+        /// Done on the drop dialog, which leads to the sprite page; the first drop done also asks
+        /// for the drop's notifications, which the player declines.
+        /// </summary>
+        public static void DoneOnTheDropDialog()
+        {
+            HostTests.Type("press sprite_drop_dialog OnDoneButton");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(SonicDash.UI.MenuPageIdentifier.sprite_select) && HostTests.DialogShows(SonicDash.UI.DialogPageIdentifier.general_information)));
+            HostTests.Type("press general_information Decline");
+            Assert.True(HostTests.WaitFor(() => DialogSystem.Instance.Empty));
         }
     }
 }

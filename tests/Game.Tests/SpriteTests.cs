@@ -4,6 +4,7 @@ using SonicDash.FTUE;
 using SonicDash.Inventory;
 using SonicDash.Sprites;
 using SonicDash.SpriteBehaviour;
+using SonicDash.UI;
 using UnityEngine;
 using Xunit;
 
@@ -108,7 +109,7 @@ namespace Game.Tests
             DashBarFillBehaviour fill = SpriteInventory.Instance.GetEquippedBehaviour<DashBarFillBehaviour>(out SpriteInstance found);
             Assert.Same(sprite, found);
 
-            sprite.SetLevel(DurableSprite.Level.Level2);
+            sprite.SetLevel(DurableSprite.Level.Level3);
             Assert.Equal(3f, fill.GetFillMultiplier(sprite, true));
             sprite.SetLevel(DurableSprite.Level.Level9);
             Assert.Equal(3f, fill.GetFillMultiplier(sprite));
@@ -178,8 +179,7 @@ namespace Game.Tests
             Assert.Same(consumable, SpriteInventory.Instance.GetRunningSpriteInSlot(0));
             FreeReviveBehaviour revive = SpriteInventory.Instance.GetEquippedBehaviour<FreeReviveBehaviour>(out SpriteInstance found);
             Assert.Same(consumable, found);
-            Assert.Equal(2, revive.RevivesRemaining);
-            revive.UseFreeRevive();
+            Assert.Equal(1, revive.RevivesRemaining);
             revive.UseFreeRevive();
             Assert.False(revive.HasFreeRevive());
 
@@ -195,128 +195,113 @@ namespace Game.Tests
 
 namespace Game.Tests
 {
+    /// <summary>The sprite jobs played from the host's start.</summary>
     public class SpritePageTests : EngineTest
     {
-        public override void Dispose()
+        static void OpenSpritePage()
         {
-            SpriteTestScene.CloseDialogs();
-            base.Dispose();
-        }
-
-        static SonicDash.UI.Content.SpriteSelectPage BuildUpgrade(out UnityEngine.UI.Text level)
-        {
-            SonicDash.UI.Content.SpriteSelectPage page = null;
-            UnityEngine.UI.Text levelText = null;
-            SpriteTestScene.Build(() =>
-            {
-                SpriteTestScene.AddProduct("SpriteUpgrade", VendorProduct.ProductCategory.InGameProduct);
-                page = SpriteTestScene.Page<SonicDash.UI.Content.SpriteSelectPage>("sprite_select");
-                SonicDash.UI.DialogPage dialog = SpriteTestScene.Page<SonicDash.UI.DialogPage>("sprite_evolve_results");
-                SonicDash.UI.SpriteEvolveDialog evolve = dialog.gameObject.AddComponent<SonicDash.UI.SpriteEvolveDialog>();
-                evolve.m_title = SpriteTestScene.Text(dialog.gameObject, out _);
-                evolve.m_ability = SpriteTestScene.Text(dialog.gameObject, out _);
-                evolve.m_level = SpriteTestScene.Text(dialog.gameObject, out levelText);
-                evolve.m_xpReward = SpriteTestScene.Text(dialog.gameObject, out _);
-                evolve.m_image = new SonicDash.UI.PropertyReference(dialog.gameObject.AddComponent<UnityEngine.UI.Image>(), "sprite");
-            });
-            level = levelText;
-            return page;
+            HostTests.Type("press SpriteSlot1 OpenPage");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(SonicDash.UI.MenuPageIdentifier.sprite_select)));
         }
 
         [Fact]
-        public void UpgradeBoughtOnTheSpritePageShowsTheNewLevel()
+        public void AFreeDropComesDueIsClaimedInTheInboxAndItsDoneButtonEquipsItOnTheSpritePage()
         {
-            SonicDash.UI.Content.SpriteSelectPage page = BuildUpgrade(out UnityEngine.UI.Text level);
-            SpriteTestScene.Equip(SpriteTestScene.Durable, 1);
-
-            page.SelectSlot(1);
-            page.UpgradeSelectedSprite();
-
-            Assert.True(EngineHost.RunUntil(() => level.text == "2", 5f));
-            Assert.Equal(1, PlayerState.Instance.SpriteInventoryState[0].PackedData);
-            Assert.Null(page.CurrentUpgradingSprite);
-            Assert.Equal(0, PlayerStats.Instance.GetStat(PlayerStats.Stat.SpritesEvolved_TotalProfile));
-        }
-
-        [Fact]
-        public void UpgradePastTheTeenLevelEvolvesTheSprite()
-        {
-            SonicDash.UI.Content.SpriteSelectPage page = BuildUpgrade(out UnityEngine.UI.Text level);
-            DurableSpriteInstance sprite = (DurableSpriteInstance)SpriteTestScene.Equip(SpriteTestScene.Durable, 1);
-            sprite.SetLevel(sprite.Parent.EvolveToTeenLevel);
-            Assert.False(sprite.EvolvedLastLevel());
-
-            page.SelectSlot(1);
-            page.UpgradeSelectedSprite();
-
-            EngineHost.RunUntil(() => level.text == ((int)sprite.Parent.EvolveToTeenLevel + 2).ToString(), 5f);
-            Assert.Empty(EngineHost.Exceptions);
-            Assert.True(sprite.EvolvedLastLevel());
-            Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.SpritesEvolved_TotalProfile));
-        }
-
-        [Fact]
-        public void LockedSlotTappedOpensThePurchaseThatUnlocksIt()
-        {
-            SonicDash.UI.SpriteSlotImageSelector selector = null;
-            GameObject locked = null;
-            SpriteTestScene.Build(() =>
-            {
-                SpriteTestScene.AddProduct("SpriteRosterSlot", VendorProduct.ProductCategory.InGameProduct);
-                SpriteTestScene.Page<SonicDash.UI.SpriteSlot>("sprite_slot");
-                selector = new GameObject("Slot0").AddComponent<SonicDash.UI.SpriteSlotImageSelector>();
-                locked = new GameObject("Locked");
-                UITestScene.Set(selector, "m_lockedContent", locked);
-            });
-            selector.Refresh();
-            Assert.True(locked.activeSelf);
-
-            selector.OnSlotClicked();
-            Assert.True(EngineHost.RunUntil(() => SonicDash.UI.DialogSystem.Instance.IsOpen, 5f));
-            SonicDash.UI.SpriteSlot dialog = (SonicDash.UI.SpriteSlot)SonicDash.UI.DialogSystem.Instance.CurrentPage;
-            Assert.Equal(0, dialog.CostIndex);
-            dialog.PurchaseButtonClicked();
-
-            Assert.True(EngineHost.RunUntil(() => PlayerState.Instance.GetSpriteSlotUnlocked(0), 5f));
-            Assert.False(PlayerState.Instance.GetSpriteSlotUnlocked(2));
-            Assert.False(locked.activeSelf);
-        }
-
-        [Fact]
-        public void FreeDropComesDueInTheInboxAndItsSpriteIsShown()
-        {
-            UnityEngine.UI.Text title = null;
-            UnityEngine.UI.Text level = null;
-            SpriteTestScene.Build(() =>
-            {
-                SpriteTestScene.Managers.AddComponent<SpriteDropManager>();
-                SpriteTestScene.AddProduct("SpriteDrop", VendorProduct.ProductCategory.Sprite, "Sprite", 1);
-                SonicDash.UI.SpriteDropDialog dialog = SpriteTestScene.Page<SonicDash.UI.SpriteDropDialog>("sprite_drop_dialog");
-                UITestScene.Set(dialog, "m_title", SpriteTestScene.Text(dialog.gameObject, out title));
-                UITestScene.Set(dialog, "m_level", SpriteTestScene.Text(dialog.gameObject, out level));
-                UITestScene.Set(dialog, "m_ability", SpriteTestScene.Text(dialog.gameObject, out _));
-                UITestScene.Set(dialog, "m_image", new SonicDash.UI.PropertyReference(dialog.gameObject.AddComponent<UnityEngine.UI.Image>(), "sprite"));
-            });
-            EngineHost.Step();
+            SpriteTestScene.StartOnLanding();
             TimeSpan wait = SpriteDropManager.Instance.GetTimeUntilNextSpriteDrop();
-            Assert.True(wait > TimeSpan.FromHours(1));
+            Assert.True(wait > TimeSpan.FromHours(7));
             Assert.Equal(0, InboxManager.Instance.NumItems);
 
             SpriteDropManager.Instance.DecreaseSpriteDropTime(wait);
-            EngineHost.Step();
+            Host.Program.Step(1);
+            Assert.Equal(Vendor.ProductNames.SpriteDropProductName, InboxManager.Instance.GetItem(0).ProductId);
+            Assert.True(SpriteDropManager.Instance.GetTimeUntilNextSpriteDrop() > TimeSpan.FromHours(7));
 
-            Assert.Equal(1, InboxManager.Instance.NumItems);
-            Assert.True(SpriteDropManager.Instance.GetTimeUntilNextSpriteDrop() > TimeSpan.FromHours(1));
-            InboxManager.Instance.ClaimPrize(InboxManager.Instance.GetItem(0));
-            Assert.Equal(0, InboxManager.Instance.NumItems);
+            SpriteTestScene.ClaimSpriteInTheInbox();
             Assert.Equal(1, SpriteInventory.Instance.GetNumSprites());
-
-            SonicDash.UI.SpriteDropDialog.SpriteWon = (SpriteInstance)PrizeManager.Instance.PrizeLog[0].Context.Metadata;
-            SonicDash.UI.DialogSystem.Instance.EnqueuePage(SonicDash.UI.DialogPageIdentifier.sprite_drop_dialog);
-            Assert.True(EngineHost.RunUntil(() => SonicDash.UI.DialogSystem.Instance.IsOpen, 5f));
             Assert.Same(SpriteInventory.Instance.GetSprite(0), SonicDash.UI.SpriteDropDialog.SpriteWon);
-            Assert.NotEqual(string.Empty, title.text);
+            SpriteTestScene.DoneOnTheDropDialog();
+
+            Assert.Same(SpriteInventory.Instance.GetSprite(0), SpriteInventory.Instance.GetSpriteInSlot(1));
+            Assert.Equal(0, InboxManager.Instance.NumItems);
             Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void AnEquippedSpritesEffectShowsInTheNextRunsResults()
+        {
+            SpriteTestScene.StartOnLanding();
+            InboxManager.Instance.AddItem(Lorsalio.Localisation.LanguageStringIdentifier.LABEL_MISSION_COMPLETE, Lorsalio.Localisation.LanguageStringIdentifier.None, Vendor.ProductNames.SpecificSpriteProductName, 2);
+            SpriteTestScene.ClaimSpriteInTheInbox();
+            SpriteTestScene.DoneOnTheDropDialog();
+            Assert.Equal(Host.Scenes.RingSprite, SpriteInventory.Instance.GetSpriteInSlot(1).Parent.Name);
+            HostTests.Type("back");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(SonicDash.UI.MenuPageIdentifier.inbox)));
+            HostTests.Type("back");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(SonicDash.UI.MenuPageIdentifier.landing)));
+
+            HostTests.Type("press landing StartGame");
+            Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));
+            HostTests.Type("swipe up");
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(SonicDash.UI.DialogPageIdentifier.revive)));
+            HostTests.Type("press revive DontRevive");
+            // The day's offer, asked for on the landing page, shows before the results.
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(SonicDash.UI.DialogPageIdentifier.targetted_offer)));
+            HostTests.Type("press targetted_offer OnCancelButtonPressed");
+            Assert.True(HostTests.WaitFor(() => MenuSystem.Instance.CurrentPage is SonicDash.UI.Content.ResultsPage));
+
+            SonicDash.UI.Content.ResultsPage results = (SonicDash.UI.Content.ResultsPage)MenuSystem.Instance.CurrentPage;
+            Assert.True(results.IsRingsSpriteUsed);
+            Assert.Equal(2f, results.SpriteRingsValue);
+            Assert.False(results.IsMultiplierSpriteUsed);
+        }
+
+        [Fact]
+        public void UpgradingOnTheSpritePageShowsTheNewLevelAndTheSecondEvolvesTheSprite()
+        {
+            SpriteTestScene.StartOnLanding();
+            DurableSpriteInstance sprite = (DurableSpriteInstance)SpriteTestScene.Equip(SpriteTestScene.Durable, 1);
+            ProfileTestScene.Write(state => state.AddRings(15));
+            OpenSpritePage();
+            HostTests.Type("press Slot1 SelectSlot 1");
+
+            HostTests.Type("press sprite_select UpgradeSelectedSprite");
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(SonicDash.UI.DialogPageIdentifier.sprite_evolve_results)));
+            Assert.Equal("2", DialogSystem.Instance.CurrentPage.transform.Find("Level").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal(10, PlayerState.Instance.Rings);
+            Assert.Equal(0, PlayerStats.Instance.GetStat(PlayerStats.Stat.SpritesEvolved_TotalProfile));
+            HostTests.Type("press sprite_evolve_results ClosePage");
+            Assert.True(HostTests.WaitFor(() => DialogSystem.Instance.Empty && HostTests.MenuShows(SonicDash.UI.MenuPageIdentifier.sprite_select)));
+
+            HostTests.Type("press sprite_select UpgradeSelectedSprite");
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(SonicDash.UI.DialogPageIdentifier.sprite_evolve_results)));
+            Assert.True(sprite.EvolvedLastLevel());
+            Assert.Equal(1, PlayerStats.Instance.GetStat(PlayerStats.Stat.SpritesEvolved_TotalProfile));
+            Assert.Equal(0, PlayerState.Instance.Rings);
+            Assert.Equal(2, PlayerState.Instance.SpriteInventoryState[0].PackedData);
+        }
+
+        [Fact]
+        public void ALockedSlotOffersItsPurchaseWhichUnlocksItAndTheNextCostsMore()
+        {
+            SpriteTestScene.StartOnLanding();
+            OpenSpritePage();
+            GameObject locked = GameObject.Find("Slot0").transform.Find("Locked").gameObject;
+            Assert.True(locked.activeSelf);
+            Assert.Equal(1, SpriteInventory.Instance.NumUnlockedSlots);
+
+            HostTests.Type("press Slot0 SelectSlot 0");
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(SonicDash.UI.DialogPageIdentifier.sprite_slot)));
+            Assert.Equal("5", DialogSystem.Instance.CurrentPage.transform.Find("Price").GetComponent<UnityEngine.UI.Text>().text);
+            HostTests.Type("press sprite_slot PurchaseButtonClicked");
+
+            Assert.True(HostTests.WaitFor(() => PlayerState.Instance.GetSpriteSlotUnlocked(0) && DialogSystem.Instance.Empty));
+            Assert.Equal(0, PlayerState.Instance.RedStarRings);
+            Assert.Equal(2, SpriteInventory.Instance.NumUnlockedSlots);
+            Assert.False(locked.activeSelf);
+            HostTests.Type("press Slot2 SelectSlot 2");
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(SonicDash.UI.DialogPageIdentifier.sprite_slot)));
+            Assert.Equal("10", DialogSystem.Instance.CurrentPage.transform.Find("Price").GetComponent<UnityEngine.UI.Text>().text);
         }
     }
 }
