@@ -44,7 +44,7 @@ namespace Host
             Object("Tickets", "TicketManager", "VipManager", "DailyVipUpsellManager");
             Object("Notifications", "NotificationManager", "NotificationScheduler");
             Set(Get(Object("Progress", "FeatureUnlockManager", "XPProgressManager"), "FeatureUnlockManager"), "m_FeatureList", Features());
-            Object("Events", "EventsController", "EventThemeController");
+            RankDisplay(Object("Events", "EventsController", "EventThemeController"));
             // The catalog of downloadable bundles that ships with the game: no bundles.
             AssetBundle.RegisterContent("catalog.unity3d", ScriptableObject.CreateInstance<AssetBundleCatalog>());
             Object("Services", "Telemetry", "ABFileUpdater", "AssetBundleManager", "AssetManager", "FyberAdsManager", "AlleLorController");
@@ -63,6 +63,7 @@ namespace Host
             Set(Get(gui, "GuiInitializer"), "m_defaultOverlayPageIdentifier", SonicDash.UI.OverlayPageIdentifier.hud);
             Set(Get(gui, "GuiInitializer"), "m_alwaysLoadedOverlays", new[] { SonicDash.UI.OverlayPageIdentifier.menu_background });
             Child(gui, "Back key", "AndroidBackButtonTrigger");
+            OnlineGui(gui);
         }
 
         /// <summary>The information prefab each character's pages show, as Resources holds it.</summary>
@@ -123,6 +124,7 @@ namespace Host
         {
             GameObject missions = Object("Missions", "MissionManager");
             Set(Get(missions, "MissionManager"), "m_criteria", MissionChains(missions).ToArray());
+            EventCriteria(missions);
         }
 
         static void BuildDailyLoginBonuses()

@@ -224,7 +224,8 @@ namespace Host
         /// </summary>
         public static ProgressLadder LadderScene()
         {
-            ProgressLadderFriendsListManager friends = Object("Ladder friends").AddComponent<ProgressLadderFriendsListManager>();
+            GameObject friends = Object("Ladder friends");
+            LadderFriends(friends, null);
             GameObject page = Object("progressLadder", "MenuPage");
             GuiPage menu = page.GetComponent<GuiPage>();
             menu.Identifier = "progressLadder";
@@ -249,11 +250,7 @@ namespace Host
             Set(ladder, "m_levelUpSound", Child(page, "Level up sound").AddComponent<AudioSource>());
             Set(ladder, "m_rewardSound", Child(page, "Reward sound").AddComponent<AudioSource>());
 
-            GameObject marker = EngineHost.CreatePrefab("Ladder marker");
-            Set(marker.AddComponent<ProgressLadderFriendItem>(), "m_userLabel", Text(marker, "Label"));
-            Set(friends, "m_progressLadder", ladder);
-            Set(friends, "m_friendListItemPrefab", marker);
-            Set(friends, "m_playerItemPrefab", marker);
+            Set(Get(friends, "ProgressLadderFriendsListManager"), "m_progressLadder", ladder);
 
             menu.m_onShow.AddPersistentListener(ladder, "PageEnter");
             menu.m_onHide.AddPersistentListener(ladder, "PageExit");
