@@ -211,7 +211,7 @@ namespace Host
                 ((GuiPage)Get(page, "DialogPage")).m_objectsToActivate.Add(content);
             });
 
-            foreach (string overlay in new[] { "ftue_text_box", "gesture_left", "gesture_right", "gesture_up", "gesture_down" })
+            foreach (string overlay in new[] { "ftue_text_box", "ftue_dash_bar", "ftue_enerbeam", "gesture_left", "gesture_right", "gesture_up", "gesture_down", "gesture_taps", "gesture_success" })
             {
                 Page(overlay, PageType.Overlay, "OverlayPage", null);
             }

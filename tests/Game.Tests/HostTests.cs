@@ -207,6 +207,8 @@ namespace Game.Tests
             string folder = NewSaveFolder();
             StartNewPlayer(folder);
             GoToLanding();
+            // Past the gameplay tutorial, which a new player's first run is.
+            SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
 
             Type("press landing StartGame");
             Assert.True(WaitFor(() => GameFlow.Instance.RunInProgress));

@@ -129,6 +129,60 @@ namespace Game.Tests
             Assert.Equal(MenuPageIdentifier.events, feature.showMeTargetPage);
         }
 
+        /// <summary>A checkpoint of the tutorial run stops time, showing its overlay, until the asked move.</summary>
+        static void Checkpoint(OverlayPageIdentifier overlay, string move)
+        {
+            Assert.True(HostTests.WaitFor(() => OverlaySystem.Instance.IsOpen(overlay) && TimeScaler.Game <= 0f));
+            Type(move == "swipe left" ? "swipe right" : "swipe left");
+            Assert.True(OverlaySystem.Instance.IsOpen(overlay));
+            Type(move);
+            Assert.True(HostTests.WaitFor(() => !OverlaySystem.Instance.IsOpen(overlay) && TimeScaler.Game == 1f));
+        }
+
+        [Fact]
+        public void ANewPlayersFirstRunIsTheTutorialWhoseEndPaysTheFirstPrizeAndWhichTheSettingsReplay()
+        {
+            MissionsTestScene.StartOnLanding();
+            Assert.True(FTUEManager.Instance.GameplayTutorialInProgress);
+            MissionsTestScene.StartRun();
+            Checkpoint(OverlayPageIdentifier.gesture_left, "swipe left");
+            Checkpoint(OverlayPageIdentifier.gesture_right, "swipe right");
+            Checkpoint(OverlayPageIdentifier.gesture_up, "swipe up");
+            Checkpoint(OverlayPageIdentifier.gesture_down, "swipe down");
+            // The last asks for a dash; reaching it completes the tutorial, as of the run's end.
+            Assert.True(HostTests.WaitFor(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ftue_text_box)));
+            Assert.True(FTUEManager.Instance.IsPhaseComplete(FTUEManager.Phase.Tutorial_Gameplay));
+            Assert.Equal(0, PlayerState.Instance.CompletedFTUEPhases & (int)FTUEManager.Phase.Tutorial_Gameplay);
+
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 1800));
+            Type("press revive DontRevive");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.results)));
+            Assert.False(FTUEManager.Instance.GameplayTutorialInProgress);
+            Assert.True(MissionsTestScene.PhaseActive(FTUEManager.Phase.FTUE_Inbox_First_Prize));
+            Assert.Equal(Vendor.ProductNames.RedStarRingProductName, PlayerState.Instance.LocalInboxItems[0].ProductId);
+            Type("press results GotoNextScreen");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.mission_prize)));
+            Assert.Equal("50/50", MissionsTestScene.Text(MenuSystem.Instance.CurrentPage, "MissionA/Progress"));
+            Type("press mission_prize OpenPage");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
+
+            // Once the junction's tutorial is also done (started by a bought character, done by a
+            // team swap in a run), the settings page replays the gameplay tutorial.
+            using (PlayerStateWriter writer = new PlayerStateWriter("junction tutorial"))
+            {
+                FTUEManager.Instance.ActivatePhases((int)FTUEManager.Phase.Tutorial_Junction, writer);
+            }
+            FTUEManager.Instance.CompletePhase(FTUEManager.Phase.Tutorial_Junction);
+            Type("press Settings OpenPage");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.settings)));
+            Type("press settings ReplayTutorial");
+            Assert.True(FTUEManager.Instance.GameplayTutorialInProgress);
+            Type("back");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
+            MissionsTestScene.StartRun();
+            Checkpoint(OverlayPageIdentifier.gesture_left, "swipe left");
+        }
+
         [Fact]
         public void AfterTheGameplayTutorialTheInboxButtonTakesTheFirstPrizeThenABoughtCharacterIsTakenOnARun()
         {

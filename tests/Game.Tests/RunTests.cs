@@ -594,6 +594,8 @@ namespace Game.Tests
         {
             HostTests.StartNewPlayer(HostTests.NewSaveFolder());
             HostTests.GoToLanding();
+            // Past the gameplay tutorial, which a new player's first run is.
+            SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
             HostTests.Type("press landing StartMission");
             Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));
             Assert.True(SonicDash.Missions.MissionManager.Instance.GetCurrentMission(true).gameObject.activeSelf);
