@@ -25,6 +25,8 @@ namespace Game.Tests
             // A first save now, so no test's first answer waits on the state file's first write.
             Server.Reset();
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.Url);
+            Environment.SetEnvironmentVariable("AB_TEST_SERVER_URL", Server.Url + "abtests/");
+            Host.Scenes.PlatformServer(Server);
         }
 
         /// <summary>The server stops and starts again over its folder, on the same port.</summary>
@@ -34,6 +36,7 @@ namespace Game.Tests
             Server.Dispose();
             Server = new GameServer.Server(s_folder);
             Server.Start(port);
+            Host.Scenes.PlatformServer(Server);
         }
 
         /// <summary>A server with no players and a game with no session.</summary>
