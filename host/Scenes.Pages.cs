@@ -44,6 +44,7 @@ namespace Host
                 Set(landing, "m_characterSlots", slots);
                 OnlineLanding(page);
                 StoreLanding(page);
+                SpritesLanding(page);
             });
 
             Page("settings", PageType.Menu, "SettingsPage", page =>
@@ -70,6 +71,8 @@ namespace Host
             });
 
             RunPages();
+            SpritePages();
+            MissionPages();
         }
 
         static void Page(string identifier, PageType type, string component, Action<GameObject> build)
