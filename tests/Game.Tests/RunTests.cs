@@ -409,6 +409,9 @@ namespace Game.Tests
             HostTests.StartNewPlayer(HostTests.NewSaveFolder());
             RunTestScene.SetTeam(CharacterDefines.Type.Tails, CharacterDefines.Type.Sonic, CharacterDefines.Type.Knuckles);
             HostTests.GoToLanding();
+            // Past the gameplay and junction tutorials.
+            SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
+            SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Junction);
             HostTests.Type("press landing StartGame");
             Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));
             Character sonic = RunTestScene.Runner;
@@ -441,6 +444,8 @@ namespace Game.Tests
         {
             HostTests.StartNewPlayer(HostTests.NewSaveFolder());
             HostTests.GoToLanding();
+            // Past the gameplay tutorial, which a new player's first run is.
+            SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
             HostTests.Type("press Events OpenPage");
             Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.events)));
             HostTests.Type("press events ShowEventInfo Boss Chase");
