@@ -195,6 +195,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFallInAProgressEventRunOffersTheReviveWithTheEventsProgress()
+        {
+            HostTests.StartNewPlayer(HostTests.NewSaveFolder());
+            HostTests.GoToLanding();
+            SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
+            HostTests.Type("press Events OpenPage");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.events)));
+            HostTests.Type("press events ShowEventInfo Ring Collector");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.Events_Info)));
+            HostTests.Type("press Events_Info StartEvent");
+            Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));
+
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 1800));
+            ReviveDialog revive = (ReviveDialog)DialogSystem.Instance.CurrentPage;
+            Assert.Equal("Ring Collector", revive.Title);
+            Assert.True(revive.ProgressFactor > 0f);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
         public void ARunMovesThePlayerUpTheStandingsAndAnOlderServerBoardKeepsIt()
         {
             EventsTestScene.Boot();

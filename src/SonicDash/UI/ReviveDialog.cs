@@ -332,9 +332,10 @@ namespace SonicDash.UI
 				Title = eventData.Title;
 				Goal = eventData.Info;
 				
-				// These classifications are treated as progress events. Every other classification
-				// takes the ranking path.
-				if (eventData.EventClassification == EventDefinition.Classification.Daily || 
+				// Progress, daily, global and unknown events show their progress; ranking events
+				// take the ranking path.
+				if (eventData.EventClassification == EventDefinition.Classification.Progress || 
+				                 eventData.EventClassification == EventDefinition.Classification.Daily || 
 				                 eventData.EventClassification == EventDefinition.Classification.Unknown || 
 				                 eventData.EventClassification == EventDefinition.Classification.Global)
 				{
