@@ -31,6 +31,7 @@ namespace Host
                 ((GuiPage)Get(page, "MenuPage")).m_onShow.AddPersistentListener(content, "Enable");
                 Button(page, "Resume", PauseSystem.Instance, "RequestUnpause");
                 Button quit = Button(page, "Quit", PauseSystem.Instance, "RequestQuit");
+                quit.onClick.AddPersistentListener(page.AddComponent<CloseAllMenuPages>(), "CloseAllPages");
                 Set(content, "m_quitButton", quit.gameObject);
                 Set(content, "m_quitConfirmation", quit.gameObject.AddComponent<ConfirmationButton>());
                 Set(content, "m_mission", Child(page, "Missions panel"));

@@ -156,6 +156,8 @@ namespace Game.Tests
             Type("press pause ConfirmClick");
             Assert.True(WaitFor(() => MenuSystem.Instance.CurrentPage is ResultsPage));
             Assert.False(PauseSystem.Instance.IsPaused);
+            // The quit closed the pause page: back from the results doesn't lead into it.
+            Assert.False(MenuSystem.Instance.CanMoveBack);
         }
 
         [Fact]
