@@ -131,8 +131,10 @@ namespace Host
         /// <summary>
         /// The first run's track while the gameplay tutorial is on (TracksManager's FTUE section,
         /// taken after the start section when FTUEManager.GameplayTutorialInProgress): time slows
-        /// to a stop at each checkpoint until the runner swipes left, right, up, down, and at the
-        /// last, past the orbs, until a double tap dashes, which ends the tutorial.
+        /// to a stop at each checkpoint until the runner swipes left, right, up, down (met where
+        /// the jump has landed: a swipe down in the air slams, and a slam only ends in a roll,
+        /// which the tutorial keeps locked), and at the last, past the orbs, until a double tap
+        /// dashes, which ends the tutorial.
         /// </summary>
         public static TemplateSection TutorialSection()
         {
@@ -142,7 +144,7 @@ namespace Host
             Checkpoint(tutorial[1], 8f, false, true, false, false);
             Checkpoint(tutorial[2], 5f, false, false, true, false);
             AddObstacle(tutorial[2], TrackObstacle.Type.Low, Middle, 8f);
-            Checkpoint(tutorial[3], 5f, false, false, false, true);
+            Checkpoint(tutorial[4], 8f, false, false, false, true);
             AddRingStreak(tutorial[4], Middle, 1f, Rings(Ring.Type.Blue, 6));
             Checkpoint(tutorial[5], 2f, false, false, false, false).TutorialEndCheckpoint = true;
             TemplateSection section = Section("Tutorial", 1f, 10f, tutorial);

@@ -153,6 +153,9 @@ namespace Game.Tests
             Assert.True(HostTests.WaitFor(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ftue_text_box)));
             Assert.True(FTUEManager.Instance.IsPhaseComplete(FTUEManager.Phase.Tutorial_Gameplay));
             Assert.Equal(0, PlayerState.Instance.CompletedFTUEPhases & (int)FTUEManager.Phase.Tutorial_Gameplay);
+            Type("doubletap");
+            Assert.True(Dashing.Instance.IsDashing);
+            Assert.True(HostTests.WaitFor(() => !OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ftue_text_box)));
 
             Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 1800));
             Type("press revive DontRevive");
