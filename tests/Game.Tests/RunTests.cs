@@ -403,6 +403,16 @@ namespace Game.Tests
             return TracksManager.Instance.GetTrack(Track.Type.Main).m_segments.Exists(s => s.IsFork());
         }
 
+        /// <summary>Steers into the left lane, which leads into the tunnel, until the picker shows; a fall is revived.</summary>
+        static bool IntoTheTunnel()
+        {
+            if (ForkAhead() && RunTestScene.Runner.CurrentLane != TrackPiece.Lane.Left && !RunTestScene.Runner.TrackRunner.ChangingLanes)
+            {
+                HostTests.Type("swipe left");
+            }
+            return OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_switch);
+        }
+
         [Fact]
         public void AtAJunctionThePickedRunnerTakesTheMiddleInTheNextZoneWithInputBack()
         {
@@ -420,8 +430,7 @@ namespace Game.Tests
 
             // A side lane of the fork leads into the tunnel, where the team spreads out and the picker shows.
             Assert.True(HostTests.WaitFor(ForkAhead, 1800));
-            HostTests.Type("swipe left");
-            Assert.True(HostTests.WaitFor(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_switch), 600));
+            Assert.True(HostTests.WaitFor(IntoTheTunnel, 900));
             Assert.False(sonic.EnableInput);
             HostTests.Type("press ingame_switch SwitchCharacter 2");
 
@@ -448,7 +457,8 @@ namespace Game.Tests
             SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
             HostTests.Type("press Events OpenPage");
             Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.events)));
-            HostTests.Type("press events ShowEventInfo Boss Chase");
+            bool pressed = false;
+            Assert.True(HostTests.WaitFor(() => pressed || (pressed = Host.Program.Press("events", "ShowEventInfo", "Boss Chase"))));
             Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.Events_Info)));
             HostTests.Type("press Events_Info StartEvent");
             Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));

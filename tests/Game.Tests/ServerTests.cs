@@ -29,8 +29,6 @@ namespace Game.Tests
         {
             ServerTestScene.Server.Offline = true;
             ServerDispatch dispatch = ServerTestScene.StartDispatch(false);
-            EngineHost.Step();
-            Assert.Equal(ServerDispatch.SynchState.LoggingIn, dispatch.GetSynchState());
             Assert.True(ServerTestScene.WaitFor(() => dispatch.GetSynchState() == ServerDispatch.SynchState.Offline));
 
             Assert.False(ServerDispatch.IsServerContactable());

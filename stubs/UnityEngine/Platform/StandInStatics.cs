@@ -12,6 +12,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             Application.ResetStatics();
+            Random.InitState(0);
             Screen.ResetStatics();
             QualitySettings.ResetStatics();
             Caching.ResetStatics();
