@@ -100,23 +100,7 @@ namespace Host
 
         static void Product(GameObject vendor, string id, VendorProduct.ProductCategory category, string item, int quantity, VendorProduct.ProductCost.Type costType, params int[] costs)
         {
-            VendorProduct product = Child(vendor, id).AddComponent<VendorProduct>();
-            VendorProduct.ProductItem[] items = new VendorProduct.ProductItem[item == null ? 0 : 1];
-            if (item != null)
-            {
-                items[0] = new VendorProduct.ProductItem();
-                Set(items[0], "m_inventoryId", item);
-                Set(items[0], "m_quantity", quantity);
-            }
-            VendorProduct.ProductCost[] costList = new VendorProduct.ProductCost[costs.Length];
-            for (int i = 0; i < costs.Length; i++)
-            {
-                costList[i] = new VendorProduct.ProductCost { m_type = costType, m_cost = costs[i] };
-            }
-            Set(product, "m_id", id);
-            Set(product, "m_productCategory", category);
-            Set(product, "m_items", items);
-            Set(product, "m_cost", costList);
+            StoreProduct(vendor, id, category, item, quantity, costType, costs);
         }
 
         /// <summary>The missions: the tutorial's and the two chains, with the criteria they count.</summary>

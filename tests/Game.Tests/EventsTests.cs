@@ -197,17 +197,7 @@ namespace Game.Tests
         [Fact]
         public void AFallInAProgressEventRunOffersTheReviveWithTheEventsProgress()
         {
-            HostTests.StartNewPlayer(HostTests.NewSaveFolder());
-            HostTests.GoToLanding();
-            SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
-            HostTests.Type("press Events OpenPage");
-            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.events)));
-            // The event's banner comes once the server's events have arrived.
-            bool pressed = false;
-            Assert.True(HostTests.WaitFor(() => pressed || (pressed = Host.Program.Press("events", "ShowEventInfo", "Ring Collector"))));
-            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.Events_Info)));
-            HostTests.Type("press Events_Info StartEvent");
-            Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));
+            HostTests.StartEventRun("Ring Collector");
 
             Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 5400));
             ReviveDialog revive = (ReviveDialog)DialogSystem.Instance.CurrentPage;

@@ -69,6 +69,22 @@ namespace Game.Tests
             Assert.True(WaitFor(() => MenuShows(MenuPageIdentifier.landing)));
         }
 
+        /// <summary>A new player past the gameplay tutorial enters the event of that title from the landing page's events button; its run starts.</summary>
+        public static void StartEventRun(string title)
+        {
+            StartNewPlayer(NewSaveFolder());
+            GoToLanding();
+            SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
+            Type("press Events OpenPage");
+            Assert.True(WaitFor(() => MenuShows(MenuPageIdentifier.events)));
+            // The event's banner comes once the server's events have arrived.
+            bool pressed = false;
+            Assert.True(WaitFor(() => pressed || (pressed = Host.Program.Press("events", "ShowEventInfo", title))));
+            Assert.True(WaitFor(() => MenuShows(MenuPageIdentifier.Events_Info)));
+            Type("press Events_Info StartEvent");
+            Assert.True(WaitFor(() => GameFlow.Instance.RunInProgress));
+        }
+
         [Fact]
         public void BootReachesTheLandingPageLoggedIn()
         {

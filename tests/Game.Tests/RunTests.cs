@@ -451,17 +451,7 @@ namespace Game.Tests
         [Fact]
         public void TheBossEventEnteredFromTheEventsPagesFiresAMineThatTheRunnerRollsBackIntoEggman()
         {
-            HostTests.StartNewPlayer(HostTests.NewSaveFolder());
-            HostTests.GoToLanding();
-            // Past the gameplay tutorial, which a new player's first run is.
-            SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
-            HostTests.Type("press Events OpenPage");
-            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.events)));
-            bool pressed = false;
-            Assert.True(HostTests.WaitFor(() => pressed || (pressed = Host.Program.Press("events", "ShowEventInfo", "Boss Chase"))));
-            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.Events_Info)));
-            HostTests.Type("press Events_Info StartEvent");
-            Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));
+            HostTests.StartEventRun("Boss Chase");
             Assert.Equal("Eggman", SonicDash.Boss.BossLoader.Instance.CurrentBoss.name);
 
             // Once a mine spot is in reach his animator plays its fire state, whose end lets the mine go.
