@@ -66,7 +66,8 @@ namespace Game.Tests
             {
                 events.Clear();
                 Controller.GetVisibleEvents(events);
-                return events.Count > 0 && events.TrueForAll(e => e.EventClassification != EventDefinition.Classification.Ranking || e.GetLeaderboard() != null);
+                // Ranking and daily events have their standings by then.
+                return events.Count > 0 && events.TrueForAll(e => (e.EventClassification != EventDefinition.Classification.Ranking && e.EventClassification != EventDefinition.Classification.Daily) || e.GetLeaderboard() != null);
             });
         }
 
