@@ -80,7 +80,8 @@ namespace Game.Tests
             }
         }
 
-        static void Renew(object instance)
+        /// <summary>Makes the object anew in place: every field as a fresh instance has it.</summary>
+        internal static void Renew(object instance)
         {
             object created = Activator.CreateInstance(instance.GetType(), true);
             for (Type type = instance.GetType(); type != null; type = type.BaseType)

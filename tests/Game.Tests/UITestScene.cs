@@ -52,10 +52,10 @@ namespace Game.Tests
         /// </summary>
         public static void BuildPageBase()
         {
-            Renew(MenuSystem.Instance);
-            Renew(DialogSystem.Instance);
-            Renew(OverlaySystem.Instance);
-            Renew(GuiPageRegistry.Instance);
+            EngineTest.Renew(MenuSystem.Instance);
+            EngineTest.Renew(DialogSystem.Instance);
+            EngineTest.Renew(OverlaySystem.Instance);
+            EngineTest.Renew(GuiPageRegistry.Instance);
             Set(typeof(GuiPageLoader), "s_permanentPages", new HashSet<int>());
             Set(typeof(GuiPageLoader), "s_sceneNames", null);
             Set(typeof(GuiInitializer), "canOpen", false);
@@ -116,18 +116,6 @@ namespace Game.Tests
                     setup(page);
                 }
             });
-        }
-
-        static void Renew(object instance)
-        {
-            object fresh = Activator.CreateInstance(instance.GetType(), true);
-            for (Type type = instance.GetType(); type != null; type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    field.SetValue(instance, field.GetValue(fresh));
-                }
-            }
         }
     }
 
