@@ -83,7 +83,7 @@ namespace Host
             SpriteDatabaseContent(Object("SpriteDatabase", "SpriteDatabase"));
         }
 
-        /// <summary>The store: the currencies, and the revive paid with red star rings (1, 2, then 4).</summary>
+        /// <summary>The store: the currencies, and the revive paid with red star rings (1, 2, then 4, after an advert revive too).</summary>
         static void BuildVendor()
         {
             GameObject vendor = Object("Vendor", "Vendor");
@@ -92,7 +92,7 @@ namespace Host
             Product(vendor, "XP", VendorProduct.ProductCategory.XP, Vendor.ProductItems.XPItemName, 1, VendorProduct.ProductCost.Type.GoldRings);
             Product(vendor, Vendor.ProductNames.SkipMission, VendorProduct.ProductCategory.GoldRing, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 10);
             Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);
-            Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 0, 2, 4);
+            Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);
             StoreProducts(vendor);
             SpriteProducts(vendor);
             PlatformVendor(vendor);

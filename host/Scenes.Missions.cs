@@ -166,6 +166,8 @@ namespace Host
                     MissionBox box = MissionRow(page, chainA ? "MissionA" : "MissionB", chainA);
                     menu.m_onShow.AddPersistentListener(box, "Refresh", false);
                     Button(box.gameObject, "Next", box, "ShowNextMission");
+                    // Leaving the page moves a finished chain on, whether or not Next was pressed.
+                    menu.m_onHide.AddPersistentListener(box, "ShowNextMission");
                 }
                 OpenPage(page, "Continue", MenuPageIdentifier.landing);
             });

@@ -360,7 +360,8 @@ namespace Host
         /// <summary>
         /// An event's details: title, time left, cost, the prize boxes of progress, daily and
         /// global events, the standings of ranking events and the leaderboards of progress and
-        /// global ones; showing the page sets it up, and its run button enters the event.
+        /// global ones; showing the page sets it up (and ends the events tutorial), and its run
+        /// button enters the event.
         /// </summary>
         public static void EventInfoPage(GameObject page)
         {
@@ -384,6 +385,8 @@ namespace Host
             Set(info, "m_tabProgressEvent", new PropertyReference(Board(page, "ProgressBoard"), "SetActive"));
             Set(info, "m_tabGlobalEvent", new PropertyReference(Board(page, "GlobalBoard"), "SetActive"));
             info.m_onShow.AddPersistentListener(info, "Setup");
+            // The events tutorial ends as the player opens an event from the events page.
+            info.m_onShow.AddPersistentListener(Sequence(page, SonicDash.FTUE.FTUEManager.Phase.FTUE_Events), "Complete");
             info.RunButton = Button(page, "Run", info, "StartEvent").gameObject;
             Button(page, "Back", page.AddComponent<OpenPreviousMenuPage>(), "OpenPage");
         }

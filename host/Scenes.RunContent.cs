@@ -27,7 +27,7 @@ namespace Host
 
         /// <summary>
         /// The main track, a section for each of the first four difficulty levels and two from the
-        /// fifth on: rings in every lane, orbs and a red star ring; the power-ups; a dashpad and a
+        /// fifth on: rings in every lane, orbs, a red star ring and a wall; the power-ups; a dashpad and a
         /// spring onto the rails; foes, a mine, a hurdle and a wall; walls; the enerbeam and more.
         /// </summary>
         public static TemplateSection[] MainSections()
@@ -39,6 +39,7 @@ namespace Host
             AddRingStreak(rings[2], Middle, 1f, Rings(Ring.Type.Blue, 6));
             AddRingStreak(rings[3], Middle, 1f, Rings(Ring.Type.Gold, 3));
             AddPowerUp(rings[3], PowerUp.Type.RedStarRing, Middle, 7f);
+            AddObstacle(rings[3], TrackObstacle.Type.Block, Middle, 9f);
 
             TemplateSegment[] powerUps = Segments("PowerUps", 3);
             AddPowerUp(powerUps[0], PowerUp.Type.Magnet, Middle, 2f);

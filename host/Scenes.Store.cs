@@ -57,7 +57,7 @@ namespace Host
                 }
             }
             StoreProduct(vendor, UpgradeProduct, VendorProduct.ProductCategory.InGameProduct, null, 0, gold, new[] { 250, 500, 1000, 2000, 4000 });
-            foreach (string box in new[] { "BronzeBox", "GoldBox" })
+            foreach (string box in new[] { "BronzeBox", "SilverBox", "GoldBox", "CharacterShadowBox" })
             {
                 StoreProduct(vendor, box, VendorProduct.ProductCategory.PrizeBox, Vendor.ProductItems.PrizeBoxItemName, 1, red, new int[0]);
             }
@@ -98,10 +98,12 @@ namespace Host
             return product;
         }
 
-        /// <summary>Two prize boxes, each named by its product: a small one and one with a VIP day.</summary>
+        /// <summary>The prize boxes, each named by its product: small to one with a VIP day, and one holding a character.</summary>
         public static void StorePrizeBoxes(GameObject prizes)
         {
             AddPrizeBox(prizes, "BronzeBox", "GoldRing", 250, "XP", 50);
+            AddPrizeBox(prizes, "SilverBox", "GoldRing", 500, "RedStarRing", 2);
+            AddPrizeBox(prizes, "CharacterShadowBox", CharacterDefines.GetProductName(CharacterDefines.Type.Shadow), 1);
             AddPrizeBox(prizes, "GoldBox", "RedStarRing", 5, "GoldRing", 1000, "VIPModeDay", 1);
         }
 
@@ -267,6 +269,18 @@ namespace Host
                 Back(page);
             });
 
+            // The picked character's information; the level-up dialog's show-me opens it over the select page.
+            Page("character_select_info", PageType.Dialog, "DialogPage", page =>
+            {
+                DialogPage dialog = (DialogPage)Get(page, "DialogPage");
+                GameObject info = Child(page, "Information");
+                info.SetActive(false);
+                info.AddComponent(TypeOf("TeamSwapCharacterInformation"));
+                dialog.m_onShow.AddPersistentListener(info, "SetActive", true);
+                dialog.m_onHide.AddPersistentListener(info, "SetActive", false);
+                Close(page, "Close");
+            });
+
             Page("character_unpurchased", PageType.Dialog, "DialogPage", page =>
             {
                 CharacterPurchase purchase = page.AddComponent<CharacterPurchase>();
@@ -335,8 +349,9 @@ namespace Host
 
             Page("ticketsconfirm", PageType.Dialog, "TicketsDialog", page =>
             {
-                Button(page, "Confirm", TicketTexts(page), "RefillTickets");
-                Close(page, "Cancel");
+                CloseDialogPage close = page.AddComponent<CloseDialogPage>();
+                Button(page, "Confirm", TicketTexts(page), "RefillTickets").onClick.AddPersistentListener(close, "ClosePage");
+                Button(page, "Cancel", close, "ClosePage");
             });
 
             Page("rate_us", PageType.Dialog, "DialogPage", page =>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using SonicDash;
 using SonicDash.Events;
+using SonicDash.FTUE;
 using SonicDash.Inventory;
 using SonicDash.UI;
 using SonicDash.UI.Content;
@@ -203,6 +204,60 @@ namespace Game.Tests
             ReviveDialog revive = (ReviveDialog)DialogSystem.Instance.CurrentPage;
             Assert.Equal("Ring Collector", revive.Title);
             Assert.True(revive.ProgressFactor > 0f);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void ADeathInADailyEventRunDeclinedEndsOnTheResults()
+        {
+            HostTests.StartEventRun("Daily Dash");
+
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 5400));
+            Assert.Equal("Daily Dash", ((ReviveDialog)DialogSystem.Instance.CurrentPage).Title);
+            HostTests.Type("press revive DontRevive");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.results)));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void OpeningAnEventEndsTheEventsTutorialAfterWhichTheDaysOfferAndTheStoresVipOfferOpen()
+        {
+            HostTests.StartNewPlayer(HostTests.NewSaveFolder());
+            HostTests.GoToLanding();
+            FTUEManager.Instance.CompletePhase(FTUEManager.Phase.Tutorial_Gameplay);
+            ProfileTestScene.Write(state => state.AddXP(300));
+            HostTests.WaitForEvents();
+            HostTests.Type("press Ladder OpenPage");
+            // Each level's dialogs are closed as they come, until the events' level is reached.
+            // The player takes each level's dialogs; the sprites' show-me leads to their page, and
+            // back to the ladder, the events' to the events page.
+            Assert.True(HostTests.WaitFor(() =>
+            {
+                if (!Host.Program.Press("level_up_interstitial", "ClosePage") && HostTests.MenuShows(MenuPageIdentifier.sprite_select))
+                {
+                    HostTests.Type("back");
+                }
+                return HostTests.MenuShows(MenuPageIdentifier.events);
+            }, 3000));
+            Assert.True(MissionsTestScene.PhaseActive(FTUEManager.Phase.FTUE_Events));
+            bool pressed = false;
+            Assert.True(HostTests.WaitFor(() => pressed || (pressed = Host.Program.Press("events", "ShowEventInfo", "Ring Collector"))));
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.Events_Info)));
+            Assert.True(FTUEManager.Instance.IsEventFTUEComplete());
+
+            // Back to the landing page, where the day's offer now opens.
+            Assert.True(HostTests.WaitFor(() =>
+            {
+                if (MenuSystem.Instance.IsOpen && !HostTests.MenuShows(MenuPageIdentifier.landing) && DialogSystem.Instance.Empty)
+                {
+                    HostTests.Type("back");
+                }
+                return HostTests.DialogShows(DialogPageIdentifier.targetted_offer);
+            }));
+            HostTests.Type("press targetted_offer OnCancelButtonPressed");
+            Assert.True(HostTests.WaitFor(() => DialogSystem.Instance.Empty));
+            HostTests.Type("press Store OpenPage");
+            Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.vip_main)));
             Assert.Empty(EngineHost.Exceptions);
         }
 

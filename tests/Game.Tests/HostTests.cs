@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using SonicDash;
 using UnityEngine;
@@ -69,15 +70,22 @@ namespace Game.Tests
             Assert.True(WaitFor(() => MenuShows(MenuPageIdentifier.landing)));
         }
 
+        /// <summary>The events page lists the events the server has sent by the time it shows: this waits for them.</summary>
+        public static void WaitForEvents()
+        {
+            List<SonicDash.Events.Event> events = new List<SonicDash.Events.Event>();
+            Assert.True(WaitFor(() => { SonicDash.Events.EventsController.Instance.GetVisibleEvents(events); return events.Count > 0; }, 3000));
+        }
+
         /// <summary>A new player past the gameplay tutorial enters the event of that title from the landing page's events button; its run starts.</summary>
         public static void StartEventRun(string title)
         {
             StartNewPlayer(NewSaveFolder());
             GoToLanding();
             SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
+            WaitForEvents();
             Type("press Events OpenPage");
             Assert.True(WaitFor(() => MenuShows(MenuPageIdentifier.events)));
-            // The event's banner comes once the server's events have arrived.
             bool pressed = false;
             Assert.True(WaitFor(() => pressed || (pressed = Host.Program.Press("events", "ShowEventInfo", title))));
             Assert.True(WaitFor(() => MenuShows(MenuPageIdentifier.Events_Info)));

@@ -168,6 +168,8 @@ namespace Game.Tests
             Assert.Equal("50/50", MissionsTestScene.Text(MenuSystem.Instance.CurrentPage, "MissionA/Progress"));
             Type("press mission_prize OpenPage");
             Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
+            // Leaving the prize page moved the finished mission's chain on.
+            Assert.False(MissionManager.Instance.GetCurrentMission(true).IsComplete());
 
             // Once the junction's tutorial is also done (started by a bought character, done by a
             // team swap in a run), the settings page replays the gameplay tutorial.

@@ -317,6 +317,17 @@ namespace Game.Tests
             Assert.Equal(!gyro, Input.gyro.enabled);
             Assert.Equal("Gyro: " + (gyro ? "Disabled" : "Enabled"), Label("Gyro"));
             Input.gyro.enabled = gyro;
+
+            // The HUD toggle hides the HUD of the next run.
+            Type("press HUD Toggle");
+            Type("back");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.settings)));
+            Type("back");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
+            Type("press landing StartGame");
+            Assert.True(WaitFor(() => UnityEngine.Object.FindObjectOfType<SonicDash.UI.Content.GameplayHud>() != null));
+            Assert.False(UnityEngine.Object.FindObjectOfType<SonicDash.UI.Content.GameplayHud>().GetComponentInParent<Canvas>().enabled);
+            SonicDash.UI.Content.GameplayHud.Invisible = false;
         }
 
         [Fact]
@@ -381,6 +392,18 @@ namespace Game.Tests
             Type("press ResetSave Click");
             Assert.Empty(PlayerState.Instance.LocalInboxItems);
             Assert.Equal(unlocks, PlayerState.Instance.CharacterUnlocks);
+
+            // The boxes it adds open from the inbox, the first into a character.
+            Type("press InboxRewards Click");
+            Type("back");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.settings)));
+            Type("back");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
+            Type("press Inbox OpenPage");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.inbox)));
+            Type("press inbox ClaimPrize");
+            Assert.True(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Shadow));
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]

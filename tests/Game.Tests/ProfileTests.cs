@@ -128,6 +128,13 @@ namespace Game.Tests
         {
             BootHost();
             Player(0, 20);
+            // An empty slot left without a pick keeps the team as it was; past the tutorial, the
+            // landing page offers its daily offer first.
+            OpenSlot(2);
+            Press("characterselect", "OpenPage");
+            Press("targetted_offer", "OnCancelButtonPressed");
+            Assert.True(WaitForPage("landing"));
+            Assert.Equal(new[] { CharacterDefines.Type.None, CharacterDefines.Type.Sonic, CharacterDefines.Type.None }, new[] { 0, 1, 2 }.Select(PlayerState.Instance.GetCharacterSlot));
             OpenSlot(0);
 
             Press("Tails", "OnClick");
@@ -138,8 +145,6 @@ namespace Game.Tests
             Assert.True(WaitFor(() => CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Tails)));
             Assert.Equal(10, PlayerState.Instance.RedStarRings);
             Press("characterselect", "OpenPage");
-            // Past the tutorial, the landing page offers its daily offer first.
-            Press("targetted_offer", "OnCancelButtonPressed");
             Assert.True(WaitForPage("landing"));
             Assert.Equal(CharacterDefines.Type.Tails, PlayerState.Instance.GetCharacterSlot(0));
 

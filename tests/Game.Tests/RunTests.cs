@@ -422,6 +422,8 @@ namespace Game.Tests
             // Past the gameplay and junction tutorials.
             SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Gameplay);
             SonicDash.FTUE.FTUEManager.Instance.CompletePhase(SonicDash.FTUE.FTUEManager.Phase.Tutorial_Junction);
+            // No fall on the way (the debug menu's invincibility).
+            new GameObject("Debug").AddComponent<SonicDash.DebugMenu.ToggleInvincibilityHandler>().Toggle();
             HostTests.Type("press landing StartGame");
             Assert.True(HostTests.WaitFor(() => GameFlow.Instance.RunInProgress));
             Character sonic = RunTestScene.Runner;
@@ -604,12 +606,12 @@ namespace Game.Tests
             Assert.True(HostTests.WaitFor(() => !HostTests.DialogShows(DialogPageIdentifier.revive) && RunTestScene.Runner.IsAlive));
             Assert.Equal(1, Stat(PlayerStats.Stat.FreeVideoRevive_Run));
 
-            // After the advert's revive the next one is bought, here for no red star rings.
+            // After the advert's revive the next one is bought, the first for one red star ring.
             Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 1800));
             int redStarRings = PlayerState.Instance.RedStarRings;
             HostTests.Type("press revive Revive false");
             Assert.True(HostTests.WaitFor(() => Stat(PlayerStats.Stat.PaidRevive_Run) == 1));
-            Assert.Equal(redStarRings, PlayerState.Instance.RedStarRings);
+            Assert.Equal(redStarRings - 1, PlayerState.Instance.RedStarRings);
 
             Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 1800));
             HostTests.Type("press revive DontRevive");

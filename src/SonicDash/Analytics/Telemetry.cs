@@ -989,7 +989,7 @@ namespace SonicDash.Analytics
 				MonoSingleton<PlayerStats>.Instance.GetStat(PlayerStats.Stat.FreeVIPRevive_Stage).ToString(),
 				MonoSingleton<PlayerStats>.Instance.GetStat(PlayerStats.Stat.FreeVideoRevive_Stage).ToString());
 			telemetryEvent.AddParameter("StageFreeRevivesUsed", paramValue);
-			paramValue = MonoSingleton<PlayerStats>.Instance.GetStat(PlayerStats.Stat.PaidRevive_Run).ToString();
+			paramValue = MonoSingleton<PlayerStats>.Instance.GetStat(PlayerStats.Stat.PaidRevive_Stage).ToString();
 			telemetryEvent.AddParameter("StagePaidRevivesUsed", paramValue);
 			
 			paramValue = MonoSingleton<PlayerStats>.Instance.GetStat(PlayerStats.Stat.HeadStartUsed_Stage).ToString();

@@ -15,11 +15,13 @@ namespace SonicDash.DebugMenu
 		private bool m_hudInvisible;
 
 		/// <summary>
-		/// Hides or shows the in-game HUD by switching its canvas, and relabels the button.
+		/// Hides or shows the in-game HUD, the one showing and those of later runs, by switching its
+		/// canvas, and relabels the button.
 		/// </summary>
 		public void Toggle ()
 		{
 			m_hudInvisible = !m_hudInvisible;
+			GameplayHud.Invisible = m_hudInvisible;
 
 			GameplayHud hud = Object.FindObjectOfType<GameplayHud>();
 			Canvas canvas = (hud != null) ? hud.GetComponentInParent<Canvas>() : null;

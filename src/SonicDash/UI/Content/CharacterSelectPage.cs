@@ -6,7 +6,8 @@ namespace SonicDash.UI.Content
 	/// <summary>
 	/// The character select page: the player picks a character for the team slot chosen on the
 	/// landing screen (ScreenSelectMode). An unlocked pick is saved into that slot when the page
-	/// is left; a character already in another slot swaps places with the one it replaces.
+	/// is left; a character already in another slot swaps places with the one it replaces, but the
+	/// centre runner never leaves the centre for an empty slot.
 	/// </summary>
 	public class CharacterSelectPage : MenuPage
 	{
@@ -116,6 +117,11 @@ namespace SonicDash.UI.Content
 			for (int i = 0; i < team.Length; i++)
 			{
 				team[i] = PlayerState.Instance.GetCharacterSlot(i);
+			}
+			// The centre runner doesn't move to an empty slot: that would leave the centre empty.
+			if (team[slot] == CharacterDefines.Type.None && team[(int)SelectMode.CharacterCentre] == Selected)
+			{
+				return;
 			}
 			for (int i = 0; i < team.Length; i++)
 			{
