@@ -21,6 +21,7 @@ namespace Host
         static string s_lastPages = "menu -, dialog -";
         static GuiPage s_lastMenu;
         static GuiPage s_lastDialog;
+        static List<OverlayPage> s_lastOverlays = new List<OverlayPage>();
 
         public static int Main(string[] args)
         {
@@ -313,17 +314,43 @@ namespace Host
             {
                 s_lastPages = pages;
                 Console.WriteLine("[pages] " + pages);
-                if (MenuSystem.Instance.CurrentPage != s_lastMenu)
-                {
-                    Describe(MenuSystem.Instance.CurrentPage);
-                }
-                if (DialogSystem.Instance.CurrentPage != s_lastDialog)
-                {
-                    Describe(DialogSystem.Instance.CurrentPage);
-                }
-                s_lastMenu = MenuSystem.Instance.CurrentPage;
-                s_lastDialog = DialogSystem.Instance.CurrentPage;
             }
+            // A page is described once it is open, its content filled.
+            if (MenuSystem.Instance.CurrentPage != s_lastMenu && (MenuSystem.Instance.IsOpen || MenuSystem.Instance.CurrentPage == null))
+            {
+                s_lastMenu = MenuSystem.Instance.CurrentPage;
+                Describe(s_lastMenu);
+            }
+            if (DialogSystem.Instance.CurrentPage != s_lastDialog && (DialogSystem.Instance.IsOpen || DialogSystem.Instance.CurrentPage == null))
+            {
+                s_lastDialog = DialogSystem.Instance.CurrentPage;
+                Describe(s_lastDialog);
+            }
+            ReportOverlays();
+        }
+
+        /// <summary>Names the open overlays when one opens or closes, and describes the ones that opened.</summary>
+        static void ReportOverlays()
+        {
+            List<OverlayPage> open = new List<OverlayPage>();
+            foreach (OverlayPageIdentifier identifier in Enum.GetValues(typeof(OverlayPageIdentifier)))
+            {
+                OverlayPage overlay = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)identifier);
+                if (OverlaySystem.Instance.IsOpen(overlay) && !open.Contains(overlay))
+                {
+                    open.Add(overlay);
+                }
+            }
+            if (open.Count == s_lastOverlays.Count && open.TrueForAll(s_lastOverlays.Contains))
+            {
+                return;
+            }
+            Console.WriteLine("[overlays] " + (open.Count == 0 ? "-" : string.Join(", ", open.ConvertAll(Name))));
+            foreach (OverlayPage overlay in open.FindAll(o => !s_lastOverlays.Contains(o)))
+            {
+                Describe(overlay);
+            }
+            s_lastOverlays = open;
         }
 
         /// <summary>

@@ -371,7 +371,13 @@ namespace Host
                 GameObject entry = Child(list, "Achievement");
                 entry.AddComponent<RectTransform>();
                 entry.tag = "Achievement Menu Entry";
-                entry.AddComponent<AchievementEntry>();
+                AchievementEntry row = entry.AddComponent<AchievementEntry>();
+                foreach (string value in new[] { "Title", "Info" })
+                {
+                    PropertyBinding binding = Child(entry, value).AddComponent<PropertyBinding>();
+                    binding.Source = new PropertyReference(row, value);
+                    binding.Target = new PropertyReference(binding.gameObject.AddComponent<Text>(), "text");
+                }
                 Set(menu, "m_achievementsPanel", list);
                 Set(menu, "m_achievementEntry", entry);
                 Text count = Text(page, "Count");

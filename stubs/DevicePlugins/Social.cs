@@ -1,4 +1,4 @@
-// Stand-in for the device's social network plugin (the game's Android plugin package, its social interface class, reached through the Java bridge): signing in succeeds at once as one player, and the answers go back by name to the game's social object, as the plugin sends them.
+// Stand-in for the device's social network plugin (the game's Android plugin package, its social interface class, reached through the Java bridge): signing in succeeds at once as one player, the achievements the game reports are printed, and the answers go back by name to the game's social object, as the plugin sends them.
 using System;
 using UnityEngine;
 
@@ -45,6 +45,12 @@ namespace DevicePlugins
                     return null;
                 case "SocialIsLoggedIn":
                     return LoggedIn ? 1 : 0;
+                case "SocialReportAchievement":
+                    Console.WriteLine("[social] achievement " + args[0] + ": " + Convert.ToString(args[1], System.Globalization.CultureInfo.InvariantCulture) + "%");
+                    return null;
+                case "DisplayAchievements":
+                    Console.WriteLine("[social] the network's achievements shown");
+                    return null;
                 case "SocialRequestFriendsList":
                     Answer("OnGetFriends", args[0] + "\n0");
                     return null;

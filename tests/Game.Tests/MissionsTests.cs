@@ -145,7 +145,19 @@ namespace Game.Tests
             MissionsTestScene.StartOnLanding();
             Assert.True(FTUEManager.Instance.GameplayTutorialInProgress);
             MissionsTestScene.StartRun();
-            Checkpoint(OverlayPageIdentifier.gesture_left, "swipe left");
+            // The host names the checkpoint's overlay as it opens.
+            System.IO.TextWriter console = System.Console.Out;
+            System.IO.StringWriter output = new System.IO.StringWriter();
+            System.Console.SetOut(output);
+            try
+            {
+                Checkpoint(OverlayPageIdentifier.gesture_left, "swipe left");
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            Assert.Matches(@"\[overlays\] .*gesture_left", output.ToString());
             Checkpoint(OverlayPageIdentifier.gesture_right, "swipe right");
             Checkpoint(OverlayPageIdentifier.gesture_up, "swipe up");
             Checkpoint(OverlayPageIdentifier.gesture_down, "swipe down");

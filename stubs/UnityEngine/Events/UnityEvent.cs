@@ -306,16 +306,33 @@ namespace UnityEngine.Events
             }
         }
 
-        /// <summary>Persistent calls first, then the run-time listeners, over a snapshot so listeners may change the lists.</summary>
+        /// <summary>
+        /// Persistent calls first, then the run-time listeners, over a snapshot so listeners may
+        /// change the lists; a listener's exception is logged and the next listener called.
+        /// </summary>
         protected void InvokeAll(object[] args, Action<Delegate> callRuntime)
         {
             foreach (PersistentCall call in PersistentCalls.ToArray())
             {
-                call.Invoke(args);
+                try
+                {
+                    call.Invoke(args);
+                }
+                catch (Exception e)
+                {
+                    PlayerLoop.LogException(e);
+                }
             }
             foreach (Delegate d in RuntimeListeners.ToArray())
             {
-                callRuntime(d);
+                try
+                {
+                    callRuntime(d);
+                }
+                catch (Exception e)
+                {
+                    PlayerLoop.LogException(e);
+                }
             }
         }
     }
