@@ -336,7 +336,7 @@ namespace Host
             foreach (OverlayPageIdentifier identifier in Enum.GetValues(typeof(OverlayPageIdentifier)))
             {
                 OverlayPage overlay = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)identifier);
-                if (OverlaySystem.Instance.IsOpen(overlay) && !open.Contains(overlay))
+                if (OverlaySystem.Instance.IsOpen(overlay))
                 {
                     open.Add(overlay);
                 }

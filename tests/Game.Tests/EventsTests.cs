@@ -228,7 +228,6 @@ namespace Game.Tests
             ProfileTestScene.Write(state => state.AddXP(300));
             HostTests.WaitForEvents();
             HostTests.Type("press Ladder OpenPage");
-            // Each level's dialogs are closed as they come, until the events' level is reached.
             // The player takes each level's dialogs; the sprites' show-me leads to their page, and
             // back to the ladder, the events' to the events page.
             Assert.True(HostTests.WaitFor(() =>
@@ -240,9 +239,7 @@ namespace Game.Tests
                 return HostTests.MenuShows(MenuPageIdentifier.events);
             }, 3000));
             Assert.True(MissionsTestScene.PhaseActive(FTUEManager.Phase.FTUE_Events));
-            bool pressed = false;
-            Assert.True(HostTests.WaitFor(() => pressed || (pressed = Host.Program.Press("events", "ShowEventInfo", "Ring Collector"))));
-            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.Events_Info)));
+            HostTests.OpenEventInfo("Ring Collector");
             Assert.True(FTUEManager.Instance.IsEventFTUEComplete());
 
             // Back to the landing page, where the day's offer now opens.

@@ -77,6 +77,14 @@ namespace Game.Tests
             Assert.True(WaitFor(() => { SonicDash.Events.EventsController.Instance.GetVisibleEvents(events); return events.Count > 0; }, 3000));
         }
 
+        /// <summary>On the events page, presses the banner of the event of that title; its details show.</summary>
+        public static void OpenEventInfo(string title)
+        {
+            bool pressed = false;
+            Assert.True(WaitFor(() => pressed || (pressed = Host.Program.Press("events", "ShowEventInfo", title))));
+            Assert.True(WaitFor(() => MenuShows(MenuPageIdentifier.Events_Info)));
+        }
+
         /// <summary>A new player past the gameplay tutorial enters the event of that title from the landing page's events button; its run starts.</summary>
         public static void StartEventRun(string title)
         {
@@ -86,9 +94,7 @@ namespace Game.Tests
             WaitForEvents();
             Type("press Events OpenPage");
             Assert.True(WaitFor(() => MenuShows(MenuPageIdentifier.events)));
-            bool pressed = false;
-            Assert.True(WaitFor(() => pressed || (pressed = Host.Program.Press("events", "ShowEventInfo", title))));
-            Assert.True(WaitFor(() => MenuShows(MenuPageIdentifier.Events_Info)));
+            OpenEventInfo(title);
             Type("press Events_Info StartEvent");
             Assert.True(WaitFor(() => GameFlow.Instance.RunInProgress));
         }

@@ -61,6 +61,15 @@ namespace Game.Tests
             Assert.True(WaitFor(() => GameObject.Find("CommonAudio").GetComponent<nwPrefabPool>().AreAllPrefabPoolsPrepared()));
         }
 
+        /// <summary>From the debug menu back through the settings page to the landing page.</summary>
+        static void BackToLanding()
+        {
+            Type("back");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.settings)));
+            Type("back");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
+        }
+
         /// <summary>What a debug button's label shows.</summary>
         static string Label(string button)
         {
@@ -320,10 +329,7 @@ namespace Game.Tests
 
             // The HUD toggle hides the HUD of the next run.
             Type("press HUD Toggle");
-            Type("back");
-            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.settings)));
-            Type("back");
-            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
+            BackToLanding();
             Type("press landing StartGame");
             Assert.True(WaitFor(() => UnityEngine.Object.FindObjectOfType<SonicDash.UI.Content.GameplayHud>() != null));
             Assert.False(UnityEngine.Object.FindObjectOfType<SonicDash.UI.Content.GameplayHud>().GetComponentInParent<Canvas>().enabled);
@@ -395,10 +401,7 @@ namespace Game.Tests
 
             // The boxes it adds open from the inbox, the first into a character.
             Type("press InboxRewards Click");
-            Type("back");
-            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.settings)));
-            Type("back");
-            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
+            BackToLanding();
             Type("press Inbox OpenPage");
             Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.inbox)));
             Type("press inbox ClaimPrize");

@@ -314,25 +314,23 @@ namespace UnityEngine.Events
         {
             foreach (PersistentCall call in PersistentCalls.ToArray())
             {
-                try
-                {
-                    call.Invoke(args);
-                }
-                catch (Exception e)
-                {
-                    PlayerLoop.LogException(e);
-                }
+                CallLogged(() => call.Invoke(args));
             }
             foreach (Delegate d in RuntimeListeners.ToArray())
             {
-                try
-                {
-                    callRuntime(d);
-                }
-                catch (Exception e)
-                {
-                    PlayerLoop.LogException(e);
-                }
+                CallLogged(() => callRuntime(d));
+            }
+        }
+
+        static void CallLogged(Action listener)
+        {
+            try
+            {
+                listener();
+            }
+            catch (Exception e)
+            {
+                PlayerLoop.LogException(e);
             }
         }
     }
