@@ -426,9 +426,11 @@ namespace Host
             }
         }
 
+        /// <summary>The page's identifier; "(hidden)" follows it while its canvas is switched off (the debug menu's HUD toggle).</summary>
         static string Name(GuiPage page)
         {
-            return page == null ? "-" : page.Identifier;
+            Canvas canvas = page == null ? null : page.GetComponentInParent<Canvas>();
+            return page == null ? "-" : page.Identifier + (canvas != null && !canvas.enabled ? " (hidden)" : "");
         }
     }
 }

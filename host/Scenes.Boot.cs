@@ -65,7 +65,10 @@ namespace Host
             OnlineGui(gui);
         }
 
-        /// <summary>The information prefab each character's pages show, as Resources holds it.</summary>
+        /// <summary>
+        /// The information prefab each character's pages show, as Resources holds it: its character
+        /// and the string ids UpdateLocalisedStrings hands on (name, ability, score bonus).
+        /// </summary>
         public static void CharacterInformation()
         {
             foreach (CharacterDefines.Type character in Enum.GetValues(typeof(CharacterDefines.Type)))
@@ -73,7 +76,21 @@ namespace Host
                 string path = character == CharacterDefines.Type.None ? "Characters/None_info"
                     : "Characters/" + CharacterDefines.GetProductName(character) + "/" + CharacterDefines.GetSceneName(character) + "_info";
                 GameObject info = EngineHost.CreatePrefab(path);
-                info.AddComponent(TypeOf("TeamSwapCharacterInformation"));
+                Component information = info.AddComponent(TypeOf("TeamSwapCharacterInformation"));
+                if (character != CharacterDefines.Type.None)
+                {
+                    string name = character.ToString().ToUpperInvariant();
+                    Set(information, "m_character", character);
+                    foreach (string[] id in new[]
+                    {
+                        new[] { "m_name", "NAME_" + name }, new[] { "m_abilityDescription", "SIGNATURE_ABILITY_" + name },
+                        new[] { "m_abilityShortDescription", "SIGNATURE_ABILITY_" + name + "_SHORT" }, new[] { "m_abilityLongDescription", "SIGNATURE_ABILITY_" + name + "_LONG" },
+                        new[] { "m_scoreBonusShortDescription", "SCORE_MULTIPLIER_" + name + "_SHORT" }, new[] { "m_scoreBonusLongDescription", "SCORE_MULTIPLIER_" + name + "_LONG" },
+                    })
+                    {
+                        Set(information, id[0], Enum.Parse(typeof(LanguageStringIdentifier), id[1]));
+                    }
+                }
                 EngineHost.RegisterResource(path, info);
             }
         }
@@ -87,9 +104,9 @@ namespace Host
         static void BuildVendor()
         {
             GameObject vendor = Object("Vendor", "Vendor");
-            Product(vendor, "GoldRing", VendorProduct.ProductCategory.GoldRing, Vendor.ProductItems.GoldRingsItemName, 1, VendorProduct.ProductCost.Type.GoldRings);
-            Product(vendor, "RedStarRing", VendorProduct.ProductCategory.RedRing, Vendor.ProductItems.RedStarRingsItemName, 1, VendorProduct.ProductCost.Type.RedStarRings);
-            Product(vendor, "XP", VendorProduct.ProductCategory.XP, Vendor.ProductItems.XPItemName, 1, VendorProduct.ProductCost.Type.GoldRings);
+            StoreProduct(vendor, "GoldRing", VendorProduct.ProductCategory.GoldRing, Vendor.ProductItems.GoldRingsItemName, 1, VendorProduct.ProductCost.Type.GoldRings, new int[0], description: LanguageStringIdentifier.LABEL_GOLD_RINGS);
+            StoreProduct(vendor, "RedStarRing", VendorProduct.ProductCategory.RedRing, Vendor.ProductItems.RedStarRingsItemName, 1, VendorProduct.ProductCost.Type.RedStarRings, new int[0], description: LanguageStringIdentifier.LABEL_RSR);
+            StoreProduct(vendor, "XP", VendorProduct.ProductCategory.XP, Vendor.ProductItems.XPItemName, 1, VendorProduct.ProductCost.Type.GoldRings, new int[0], description: LanguageStringIdentifier.LABEL_XP);
             Product(vendor, Vendor.ProductNames.SkipMission, VendorProduct.ProductCategory.GoldRing, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 10);
             Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);
             Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);

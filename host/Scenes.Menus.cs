@@ -45,7 +45,14 @@ namespace Host
                 Set(content, "m_sfxToggleOn", Toggle(settings, "Effects", content, "ToggleSfxVolume"));
             });
 
-            Page("ingame_countdown", PageType.Overlay, "OverlayPage", null);
+            // The countdown after a pause or a revive: the page closes itself as the pause system's countdown ends.
+            Page("ingame_countdown", PageType.Overlay, "OverlayPage", page =>
+            {
+                DelayedUnityEvent close = page.AddComponent<DelayedUnityEvent>();
+                Set(close, "m_delayTime", PauseSystem.Instance.UnpauseDuration);
+                ((UnityEngine.Events.UnityEvent)Field(close, "m_event")).AddPersistentListener(Get(page, "OverlayPage"), "Close");
+                ((GuiPage)Get(page, "OverlayPage")).m_onShow.AddPersistentListener(close, "Trigger");
+            });
             Page("ingameHUD", PageType.Overlay, "OverlayPage", page => page.AddComponent(TypeOf("GameplayHud")));
             foreach (OverlayPageIdentifier overlay in new[] { OverlayPageIdentifier.combo, OverlayPageIdentifier.ingame_ringsbanked, OverlayPageIdentifier.ingame_combo_protected, OverlayPageIdentifier.ingame_dashchargedprompt, OverlayPageIdentifier.ingame_floating_score })
             {

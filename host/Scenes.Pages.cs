@@ -57,17 +57,23 @@ namespace Host
                 PlatformSettings(page);
             });
 
+            // The run's HUD closes as its results show.
             Page("results", PageType.Menu, "ResultsPage", page =>
             {
                 Button(page, "Next", Get(page, "ResultsPage"), "GotoNextScreen");
+                CloseOverlayPage closeHud = page.AddComponent<CloseOverlayPage>();
+                Set(closeHud, "m_pageToClose", OverlayPageIdentifier.ingameHUD);
+                ((GuiPage)Get(page, "ResultsPage")).m_onShow.AddPersistentListener(closeHud, "ClosePage");
             });
 
+            // The swipe into a run; the run's HUD opens as it goes.
             Page("game_swipe", PageType.Overlay, "OverlayPage", page =>
             {
                 Component swipe = page.AddComponent(TypeOf("GameSwipe"));
                 OverlayPage overlay = (OverlayPage)Get(page, "OverlayPage");
                 overlay.m_onShowComplete.AddPersistentListener(swipe, "TriggerLoading");
                 overlay.m_onHideComplete.AddPersistentListener(swipe, "TriggerStartRunning");
+                overlay.m_onHideComplete.AddPersistentListener(OpensHud(page), "OpenPage");
             });
 
             RunPages();

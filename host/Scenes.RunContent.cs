@@ -134,12 +134,13 @@ namespace Host
         /// taken after the start section when FTUEManager.GameplayTutorialInProgress): time slows
         /// to a stop at each checkpoint until the runner swipes left, right, up, down (met where
         /// the jump has landed: a swipe down in the air slams, and a slam only ends in a roll,
-        /// which the tutorial keeps locked), and at the last, past the orbs, until a double tap
-        /// dashes, which ends the tutorial.
+        /// which the tutorial keeps locked), and at the next, past the orbs and clear of where the
+        /// roll's checkpoint stops the runner, until a double tap dashes; the last, met dashing
+        /// (a tutorial-end checkpoint never stops time), ends the tutorial.
         /// </summary>
         public static TemplateSection TutorialSection()
         {
-            TemplateSegment[] tutorial = Segments("Tutorial", 6);
+            TemplateSegment[] tutorial = Segments("Tutorial", 7);
             Checkpoint(tutorial[0], 5f, true, false, false, false);
             AddRingStreak(tutorial[1], Left, 1f, Rings(Ring.Type.Gold, 5));
             Checkpoint(tutorial[1], 8f, false, true, false, false);
@@ -147,7 +148,8 @@ namespace Host
             AddObstacle(tutorial[2], TrackObstacle.Type.Low, Middle, 8f);
             Checkpoint(tutorial[4], 8f, false, false, false, true);
             AddRingStreak(tutorial[4], Middle, 1f, Rings(Ring.Type.Blue, 6));
-            Checkpoint(tutorial[5], 2f, false, false, false, false).TutorialEndCheckpoint = true;
+            Checkpoint(tutorial[5], 5f, false, false, false, false);
+            Checkpoint(tutorial[6], 5f, false, false, false, false).TutorialEndCheckpoint = true;
             TemplateSection section = Section("Tutorial", 1f, 10f, tutorial);
             Set(section, "m_isTutorial", true);
             return section;
@@ -309,6 +311,7 @@ namespace Host
             animator.runtimeAnimatorController = controller;
             page.AddComponent<CharacterSwitchEvents>();
             Set(page.AddComponent<CloseOverlayPage>(), "m_pageToClose", OverlayPageIdentifier.ingame_switch);
+            overlay.m_onHideComplete.AddPersistentListener(OpensHud(page), "OpenPage");
             GameObject runners = Child(page, "Runners");
             runners.SetActive(false);
             overlay.m_objectsToActivate.Add(runners);
@@ -357,6 +360,14 @@ namespace Host
         {
             List<NamedReference> references = (List<NamedReference>)typeof(GuiPage).GetField("m_namedReferences", AllFields).GetValue(page);
             references.Add(new NamedReference { m_referenceName = name, m_referenceValue = value });
+        }
+
+        /// <summary>Opens the run's HUD (ingameHUD, which the team swap hides).</summary>
+        static OpenOverlayPage OpensHud(GameObject page)
+        {
+            OpenOverlayPage open = page.AddComponent<OpenOverlayPage>();
+            Set(open, "m_pageToOpen", OverlayPageIdentifier.ingameHUD);
+            return open;
         }
 
         /// <summary>An in-run overlay that hides itself once shown.</summary>

@@ -269,13 +269,17 @@ namespace Host
                 Back(page);
             });
 
-            // The picked character's information; the level-up dialog's show-me opens it over the select page.
+            // The picked character's information and name; the level-up dialog's show-me opens it over the select page.
             Page("character_select_info", PageType.Dialog, "DialogPage", page =>
             {
                 DialogPage dialog = (DialogPage)Get(page, "DialogPage");
                 GameObject info = Child(page, "Information");
                 info.SetActive(false);
-                info.AddComponent(TypeOf("TeamSwapCharacterInformation"));
+                Component information = info.AddComponent(TypeOf("TeamSwapCharacterInformation"));
+                Set(information, "m_usedInGame", false);
+                PropertyBinding name = Child(info, "Name").AddComponent<PropertyBinding>();
+                name.Source = new PropertyReference(information, "Name");
+                name.Target = new PropertyReference(name.gameObject.AddComponent<Text>().gameObject.AddComponent<HLLocalisedString>(), "StringID");
                 dialog.m_onShow.AddPersistentListener(info, "SetActive", true);
                 dialog.m_onHide.AddPersistentListener(info, "SetActive", false);
                 Close(page, "Close");
@@ -478,7 +482,10 @@ namespace Host
             banner.tag = "InboxBanner";
             InboxBanner inboxBanner = banner.AddComponent<InboxBanner>();
             Button(banner, "Read", inboxBanner, "ShowMessage");
-            Button(banner, "Claim", inboxBanner, "ClaimPrize");
+            // A claimed banner no longer offers its claim; the next message's setup offers it again.
+            GameObject claim = Button(banner, "Claim", inboxBanner, "ClaimPrize").gameObject;
+            ((UnityEngine.Events.UnityEvent)Field(inboxBanner, "m_onClaimed")).AddPersistentListener(claim, "SetActive", false);
+            ((UnityEngine.Events.UnityEvent)Field(inboxBanner, "m_onReset")).AddPersistentListener(claim, "SetActive", true);
             InboxPrizeIcon[] icons = new InboxPrizeIcon[5];
             for (int i = 0; i < icons.Length; i++)
             {

@@ -18,14 +18,26 @@ namespace Lorsalio {
 			return GetDetails(appStoreId) != null ? ProductStateCode.Done : ProductStateCode.ErrorNA;
 		}
 
+		/// <summary>The service's answer reaches the game on a later frame, as the platform's message would.</summary>
 		public static void RequestPayment(string appStoreId, int quantity, string identifier) {
 			PurchaseResult result = BillingService.Purchase(appStoreId, quantity);
-			if (result.Response == BillingResponse.Ok) {
-				HLEventDispatch.GenerateEvent(StoreEvents.ProvideContent, appStoreId, quantity, ProvideContentSource.Purchase, identifier,
-					result.TransactionId, result.Receipt, result.Price, result.Currency, result.Timestamp, result.Signature);
-			}
-			else {
-				HLEventDispatch.GenerateEvent(StoreEvents.PaymentFailed, appStoreId, ToErrorCode(result.Response));
+			new UnityEngine.GameObject("Payment answer").AddComponent<PaymentAnswer>().m_answer = () => {
+				if (result.Response == BillingResponse.Ok) {
+					HLEventDispatch.GenerateEvent(StoreEvents.ProvideContent, appStoreId, quantity, ProvideContentSource.Purchase, identifier,
+						result.TransactionId, result.Receipt, result.Price, result.Currency, result.Timestamp, result.Signature);
+				}
+				else {
+					HLEventDispatch.GenerateEvent(StoreEvents.PaymentFailed, appStoreId, ToErrorCode(result.Response));
+				}
+			};
+		}
+
+		class PaymentAnswer : UnityEngine.MonoBehaviour {
+			public System.Action m_answer;
+
+			void Update() {
+				Destroy(gameObject);
+				m_answer();
 			}
 		}
 

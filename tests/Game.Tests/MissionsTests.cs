@@ -161,13 +161,15 @@ namespace Game.Tests
             Checkpoint(OverlayPageIdentifier.gesture_right, "swipe right");
             Checkpoint(OverlayPageIdentifier.gesture_up, "swipe up");
             Checkpoint(OverlayPageIdentifier.gesture_down, "swipe down");
-            // The last asks for a dash; reaching it completes the tutorial, as of the run's end.
-            Assert.True(HostTests.WaitFor(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ftue_text_box)));
-            Assert.True(FTUEManager.Instance.IsPhaseComplete(FTUEManager.Phase.Tutorial_Gameplay));
-            Assert.Equal(0, PlayerState.Instance.CompletedFTUEPhases & (int)FTUEManager.Phase.Tutorial_Gameplay);
+            // The next holds the runner, however long, until a double tap dashes; the last, met
+            // dashing, completes the tutorial, as of the run's end.
+            Assert.True(HostTests.WaitFor(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ftue_text_box) && TimeScaler.Game <= 0f));
+            Type("wait 2");
             Type("doubletap");
             Assert.True(Dashing.Instance.IsDashing);
             Assert.True(HostTests.WaitFor(() => !OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ftue_text_box)));
+            Assert.True(HostTests.WaitFor(() => FTUEManager.Instance.IsPhaseComplete(FTUEManager.Phase.Tutorial_Gameplay)));
+            Assert.Equal(0, PlayerState.Instance.CompletedFTUEPhases & (int)FTUEManager.Phase.Tutorial_Gameplay);
 
             Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 1800));
             Type("press revive DontRevive");

@@ -146,6 +146,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheLevelUpsCharacterShowMeOpensTheSelectPageAndTheInformationOnThatCharacter()
+        {
+            OpenDebugMenu();
+            Type("press Popups OpenPage");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.debug_popups)));
+            Type("press LevelUpRewards Click");
+            // The debug button queues a level-up dialog of each kind: the multiplier's, the prize
+            // box's and the combo's come before the character's.
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.True(WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.level_up_interstitial)));
+                Type("press level_up_interstitial ClosePage");
+                Assert.True(WaitFor(() => !DialogSystem.Instance.IsOpen));
+            }
+            Assert.True(WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.level_up_interstitial)));
+            Type("press level_up_interstitial OnCharacterShowMe");
+
+            Assert.True(WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.character_select_info)));
+            Assert.True(HostTests.MenuShows(MenuPageIdentifier.characterselect));
+            Assert.Equal("Tails", SonicDash.UI.Content.CharacterSelectPage.Instance.m_characterName);
+            GuiPage info = DialogSystem.Instance.CurrentPage;
+            Assert.Equal(CharacterDefines.Type.Tails, info.GetComponentInChildren<SonicDash.Player.Components.TeamSwapCharacterInformation>().Character);
+            Assert.Equal("NAME_TAILS", MissionsTestScene.Text(info, "Information/Name"));
+        }
+
+        [Fact]
         public void SocialLoginFromTheSettingsPagePaysItsRewardOnce()
         {
             StartOnLanding();
@@ -327,13 +353,35 @@ namespace Game.Tests
             Assert.Equal("Gyro: " + (gyro ? "Disabled" : "Enabled"), Label("Gyro"));
             Input.gyro.enabled = gyro;
 
-            // The HUD toggle hides the HUD of the next run.
+            // The HUD toggle hides the HUD of the next run; pressed again on the reopened menu, it
+            // shows the HUD of the run after.
             Type("press HUD Toggle");
             BackToLanding();
+            Assert.False(RunShowsHud());
+            OpenSettings();
+            Type("press Debug OpenPage");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.debug)));
+            Assert.Equal("HUD Invisible: ON", Label("HUD"));
+            Type("press HUD Toggle");
+            Assert.Equal("HUD Invisible: OFF", Label("HUD"));
+            BackToLanding();
+            Assert.True(RunShowsHud());
+        }
+
+        /// <summary>Starts a run and quits it to the landing page; whether its HUD showed with its canvas on.</summary>
+        static bool RunShowsHud()
+        {
             Type("press landing StartGame");
-            Assert.True(WaitFor(() => UnityEngine.Object.FindObjectOfType<SonicDash.UI.Content.GameplayHud>() != null));
-            Assert.False(UnityEngine.Object.FindObjectOfType<SonicDash.UI.Content.GameplayHud>().GetComponentInParent<Canvas>().enabled);
-            SonicDash.UI.Content.GameplayHud.Invisible = false;
+            Assert.True(WaitFor(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingameHUD)));
+            bool shown = UnityEngine.Object.FindObjectOfType<SonicDash.UI.Content.GameplayHud>().GetComponentInParent<Canvas>().enabled;
+            Type("back");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.pause)));
+            Type("press pause ConfirmClick");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.results)));
+            Assert.False(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingameHUD));
+            Type("press results GotoNextScreen");
+            Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
+            return shown;
         }
 
         [Fact]
@@ -404,8 +452,12 @@ namespace Game.Tests
             BackToLanding();
             Type("press Inbox OpenPage");
             Assert.True(WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.inbox)));
+            int messages = State.LocalInboxItems.Count;
             Type("press inbox ClaimPrize");
             Assert.True(CharacterUnLocks.Instance.GetIsUnlocked(CharacterDefines.Type.Shadow));
+            // The claimed banner no longer offers its claim: the next press claims the next message.
+            Type("press inbox ClaimPrize");
+            Assert.Equal(messages - 2, State.LocalInboxItems.Count);
             Assert.Empty(EngineHost.Exceptions);
         }
 

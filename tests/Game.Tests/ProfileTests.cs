@@ -292,6 +292,7 @@ namespace Game.Tests
             Assert.True(WaitForPage("vip_main"));
             Press("vip_main", "Buy");
             Assert.True(WaitForPage("general_information"));
+            Assert.False(OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.purchase_blocker));
             Assert.Equal(1, PlayerState.Instance.VipPurchases);
             Assert.InRange(SonicDash.Vip.VipManager.Instance.GetRemainingVIPTimeInSeconds(), 86400 - 60, 86400);
         }

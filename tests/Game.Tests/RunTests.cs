@@ -605,6 +605,9 @@ namespace Game.Tests
             HostTests.Type("press revive Revive true");
             Assert.True(HostTests.WaitFor(() => !HostTests.DialogShows(DialogPageIdentifier.revive) && RunTestScene.Runner.IsAlive));
             Assert.Equal(1, Stat(PlayerStats.Stat.FreeVideoRevive_Run));
+            // The countdown after the revive closes as it ends.
+            Assert.True(HostTests.WaitFor(() => OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_countdown)));
+            Assert.True(HostTests.WaitFor(() => !OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ingame_countdown), 60));
 
             // After the advert's revive the next one is bought, the first for one red star ring.
             Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 1800));

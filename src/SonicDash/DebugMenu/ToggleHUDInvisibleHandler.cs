@@ -36,6 +36,7 @@ namespace SonicDash.DebugMenu
 		protected virtual void Awake()
 		{
 			GetComponent<Button>().onClick.AddListener(Toggle);
+			m_hudInvisible = GameplayHud.Invisible;
 			
 			RedoButtonText();
 		}

@@ -7,7 +7,8 @@ namespace SonicDash.UI.Content
 	/// The character select page: the player picks a character for the team slot chosen on the
 	/// landing screen (ScreenSelectMode). An unlocked pick is saved into that slot when the page
 	/// is left; a character already in another slot swaps places with the one it replaces, but the
-	/// centre runner never leaves the centre for an empty slot.
+	/// centre runner never leaves the centre for an empty slot. The page opens on the slot's runner
+	/// unless a character was picked for it before it opened.
 	/// </summary>
 	public class CharacterSelectPage : MenuPage
 	{
@@ -53,7 +54,8 @@ namespace SonicDash.UI.Content
 		public override void Show(object parameters)
 		{
 			base.Show(parameters);
-			CharacterDefines.Type character = PlayerState.Instance.GetCharacterSlot((int)ScreenSelectMode);
+			// A pick made for the page before it opened (the level-up's show-me) stands.
+			CharacterDefines.Type character = Selected != CharacterDefines.Type.None ? Selected : PlayerState.Instance.GetCharacterSlot((int)ScreenSelectMode);
 			if (character == CharacterDefines.Type.None)
 			{
 				character = CharacterDefines.Type.Sonic;
@@ -76,6 +78,7 @@ namespace SonicDash.UI.Content
 					SaveTeam(writer);
 				}
 			}
+			MonoSingleton<CharacterSelectedInfo>.Instance.SelectedCharacter(CharacterDefines.Type.None);
 			base.Hide();
 		}
 
