@@ -443,6 +443,8 @@ namespace Game.Tests
             Assert.Equal(new[] { 0, (int)CharacterDefines.Type.Sonic, 0 }, State.CharacterSlots);
             Assert.Equal(4, State.LocalInboxItems.Count);
 
+            // The reset clears the queue an upload still in flight would fold in: let it land first.
+            Assert.True(WaitFor(() => !PlayerStateManager.Instance.HasTransactionsPending));
             Type("press ResetSave Click");
             Assert.Empty(PlayerState.Instance.LocalInboxItems);
             Assert.Equal(unlocks, PlayerState.Instance.CharacterUnlocks);
