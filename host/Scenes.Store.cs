@@ -277,9 +277,10 @@ namespace Host
                 info.SetActive(false);
                 Component information = info.AddComponent(TypeOf("TeamSwapCharacterInformation"));
                 Set(information, "m_usedInGame", false);
-                PropertyBinding name = Child(info, "Name").AddComponent<PropertyBinding>();
-                name.Source = new PropertyReference(information, "Name");
-                name.Target = new PropertyReference(name.gameObject.AddComponent<Text>().gameObject.AddComponent<HLLocalisedString>(), "StringID");
+                Text name = Text(info, "Name");
+                PropertyBinding binding = name.gameObject.AddComponent<PropertyBinding>();
+                binding.Source = new PropertyReference(information, "Name");
+                binding.Target = new PropertyReference(name.gameObject.AddComponent<HLLocalisedString>(), "StringID");
                 dialog.m_onShow.AddPersistentListener(info, "SetActive", true);
                 dialog.m_onHide.AddPersistentListener(info, "SetActive", false);
                 Close(page, "Close");
