@@ -66,8 +66,9 @@ namespace Host
         }
 
         /// <summary>
-        /// The information prefab each character's pages show, as Resources holds it: its character
-        /// and the string ids UpdateLocalisedStrings hands on (name, ability, score bonus).
+        /// The information prefab each character's pages show, as Resources holds it: its character,
+        /// the ladder level it unlocks at and the string ids UpdateLocalisedStrings hands on (name,
+        /// ability, score bonus).
         /// </summary>
         public static void CharacterInformation()
         {
@@ -81,6 +82,9 @@ namespace Host
                 {
                     string name = character.ToString().ToUpperInvariant();
                     Set(information, "m_character", character);
+                    // Past the starter and the tutorial's second runner, one character each on a
+                    // later level of the ladder (0-based): 3, 4, 6, 8.
+                    Set(information, "m_unlocksAtLevel", new[] { 0, 0, 0, 3, 4, 6, 8 }[(int)character]);
                     foreach (string[] id in new[]
                     {
                         new[] { "m_name", "NAME_" + name }, new[] { "m_abilityDescription", "SIGNATURE_ABILITY_" + name },
@@ -104,9 +108,9 @@ namespace Host
         static void BuildVendor()
         {
             GameObject vendor = Object("Vendor", "Vendor");
-            StoreProduct(vendor, "GoldRing", VendorProduct.ProductCategory.GoldRing, Vendor.ProductItems.GoldRingsItemName, 1, VendorProduct.ProductCost.Type.GoldRings, new int[0], description: LanguageStringIdentifier.LABEL_GOLD_RINGS);
-            StoreProduct(vendor, "RedStarRing", VendorProduct.ProductCategory.RedRing, Vendor.ProductItems.RedStarRingsItemName, 1, VendorProduct.ProductCost.Type.RedStarRings, new int[0], description: LanguageStringIdentifier.LABEL_RSR);
-            StoreProduct(vendor, "XP", VendorProduct.ProductCategory.XP, Vendor.ProductItems.XPItemName, 1, VendorProduct.ProductCost.Type.GoldRings, new int[0], description: LanguageStringIdentifier.LABEL_XP);
+            Product(vendor, "GoldRing", VendorProduct.ProductCategory.GoldRing, Vendor.ProductItems.GoldRingsItemName, 1, VendorProduct.ProductCost.Type.GoldRings);
+            Product(vendor, "RedStarRing", VendorProduct.ProductCategory.RedRing, Vendor.ProductItems.RedStarRingsItemName, 1, VendorProduct.ProductCost.Type.RedStarRings);
+            Product(vendor, "XP", VendorProduct.ProductCategory.XP, Vendor.ProductItems.XPItemName, 1, VendorProduct.ProductCost.Type.GoldRings);
             Product(vendor, Vendor.ProductNames.SkipMission, VendorProduct.ProductCategory.GoldRing, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 10);
             Product(vendor, "Revive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);
             Product(vendor, "Revive_UsedFreeRevive", VendorProduct.ProductCategory.InGameProduct, null, 0, VendorProduct.ProductCost.Type.RedStarRings, 1, 2, 4);

@@ -246,7 +246,13 @@ namespace Host
             }
 
             ProgressLadder ladder = page.AddComponent<ProgressLadder>();
-            Set(ladder, "m_scrollContainer", Child(page, "Levels").AddComponent<RectTransform>());
+            // Its rows show in the levels' area (pinned at its top, as a scroll view's content is),
+            // as the game's visibility pass turns on those in view.
+            RectTransform levels = Child(page, "Levels").AddComponent<RectTransform>();
+            levels.pivot = new Vector2(0.5f, 1f);
+            Set(ladder, "m_scrollContainer", levels);
+            Set(ladder, "m_clipArea", levels);
+            Set(ladder, "m_allowOptimisation", true);
             Set(ladder, "prefabList", prefabs);
             Set(ladder, "m_progressTickerSound", page.AddComponent<AudioSource>());
             Set(ladder, "m_levelUpSound", Child(page, "Level up sound").AddComponent<AudioSource>());

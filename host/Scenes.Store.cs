@@ -469,7 +469,12 @@ namespace Host
             element.AddComponent<Button>().onClick.AddPersistentListener(pick, "OnClick");
             CharacterUnlockCostsBinding price = Child(element, "Price").AddComponent<CharacterUnlockCostsBinding>();
             Set(price, "m_character", character);
-            Set(price, "m_unlocksText", Text(price.gameObject, "Unlocks at"));
+            // Its unlock level shows while it is locked.
+            Text unlocks = Text(price.gameObject, character + " unlocks at");
+            Set(price, "m_unlocksText", unlocks);
+            PropertyBinding locked = price.gameObject.AddComponent<PropertyBinding>();
+            locked.Source = new PropertyReference(price, "IsLocked");
+            locked.Target = new PropertyReference(unlocks, "SetActive");
             Set(price, "m_charImage", Child(price.gameObject, "Image").AddComponent<Image>());
             element.AddComponent<CharacterSpecificContent>();
             return element;

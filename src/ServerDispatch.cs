@@ -471,7 +471,12 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 		SonicDash.PlayerStateDictionary serverState = SonicDash.PlayerStateDictionary.FromPlayerStateDataDictionary(response.PlayerState);
 		if (!conflict)
 		{
-			manager.OnDownloadedNewState(serverState, response.PlayerStateVersion);
+			// Still newer, with nothing here waiting to go up: the save may have loaded since the
+			// login asked for it.
+			if (response.PlayerStateVersion > manager.GetInitialStateVersion() && !manager.HasTransactionsPending)
+			{
+				manager.OnDownloadedNewState(serverState, response.PlayerStateVersion);
+			}
 			yield break;
 		}
 		manager.OnConflict(serverState, response.PlayerStateVersion);

@@ -46,6 +46,8 @@ namespace GameServer
             public int StateVersion;
             public Dictionary<string, string> State = new Dictionary<string, string>();
             public List<JsonObject> Transactions = new List<JsonObject>();
+            /// <summary>How many transactions the upload from each state version took.</summary>
+            public Dictionary<int, int> UploadSizes = new Dictionary<int, int>();
             public long HiScore, SnapshotData1, SnapshotData2;
             public HashSet<long> Friends = new HashSet<long>();
             public List<Message> Inbox = new List<Message>();
@@ -454,14 +456,28 @@ namespace GameServer
 
         // ---- player state ----
 
+        /// <summary>
+        /// Takes the transactions queued since the state version the device last had. A device that
+        /// quit before reading the answer to its last upload sends those transactions again, from
+        /// the same version: where every version since then came from this player's uploads and
+        /// what they took leads the request, that much counts as taken and only the rest is applied.
+        /// Any other state since then (another device's) is a conflict.
+        /// </summary>
         JsonObject UploadPlayerState(Player me, JsonObject request)
         {
-            if ((int)request["baseVersion"] != me.StateVersion)
+            JsonArray transactions = (JsonArray)request["transactions"];
+            int taken = 0;
+            for (int version = (int)request["baseVersion"]; version < me.StateVersion && taken >= 0; version++)
+            {
+                int size;
+                taken = me.UploadSizes.TryGetValue(version, out size) ? taken + size : -1;
+            }
+            if ((int)request["baseVersion"] > me.StateVersion || taken < 0 || taken > transactions.Count
+                || Enumerable.Range(0, taken).Any(i => !JsonNode.DeepEquals(me.Transactions[me.Transactions.Count - taken + i], transactions[i])))
             {
                 return Status(PlayerStateConflict);
             }
-            JsonArray transactions = (JsonArray)request["transactions"];
-            foreach (JsonObject t in transactions)
+            foreach (JsonObject t in transactions.Skip(taken))
             {
                 foreach (JsonObject pair in Pairs(t["removals"]))
                 {
@@ -496,7 +512,11 @@ namespace GameServer
                 }
                 me.Transactions.Add(t);
             }
-            me.StateVersion++;
+            if (transactions.Count > taken)
+            {
+                me.UploadSizes[me.StateVersion] = transactions.Count - taken;
+                me.StateVersion++;
+            }
             return Status(OK).With("playerStateVersion", me.StateVersion).With("transactionCount", transactions.Count);
         }
 

@@ -102,9 +102,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ALaterFeaturesLabelNamesItsLevelAndReachingThatLevelStartsItsPhase()
+        public void ALaterFeaturesLabelNamesItsLevelAndReachingThatLevelStartsItsPhaseAsACharactersLevelUnlocksIt()
         {
             MissionsTestScene.StartOnLanding();
+            // The fourth level is Knuckles': the select page shows him locked until the player's
+            // level reaches it, and reaching it queues his reward after the level's multiplier.
+            Assert.True(LockedOnTheSelectPage(CharacterDefines.Type.Knuckles));
+            ProfileTestScene.Write(state => state.AddXP(600));
+            Assert.False(LockedOnTheSelectPage(CharacterDefines.Type.Knuckles));
+            ProgressLadderManager.Instance.ProgressLevelAchieved(600, 2, 3);
+            Assert.Equal(LevelUpInterstitialDialog.InterstitialRewardType.MultiplierUpgrade, ProgressLadderManager.Instance.DeQueueInterstitialInfo().type);
+            Assert.Equal(CharacterDefines.Type.Knuckles, ProgressLadderManager.Instance.DeQueueInterstitialInfo().characterType);
+
             HLLanguage.Strings.AddStrings(new Dictionary<string, string> { { "LABEL_LEVEL", "Unlocks at level {0}" } });
             Text label = null;
             EngineHost.Build(() =>
@@ -127,6 +136,22 @@ namespace Game.Tests
             LevelUpInterstitialDialog.IntersititialRewardDisplayInfo feature = ProgressLadderManager.Instance.DeQueueInterstitialInfo();
             Assert.Equal(LevelUpInterstitialDialog.InterstitialRewardType.Feature, feature.type);
             Assert.Equal(MenuPageIdentifier.events, feature.showMeTargetPage);
+        }
+
+        static bool LockedOnTheSelectPage(CharacterDefines.Type character)
+        {
+            Type("press landing OnCharacterLeftClicked");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.characterselect)));
+            bool locked = MenuSystem.Instance.CurrentPage.transform.Find("Carousel/" + character + "/Price").GetComponent<CharacterUnlockCostsBinding>().IsLocked;
+            if (locked)
+            {
+                // Picked while locked, it is not offered for sale.
+                Type("press " + character + " OnClick");
+                Assert.True(DialogSystem.Instance.Empty);
+            }
+            Type("press characterselect OpenPage");
+            Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
+            return locked;
         }
 
         /// <summary>A checkpoint of the tutorial run stops time, showing its overlay, until the asked move.</summary>
@@ -220,6 +245,10 @@ namespace Game.Tests
             Assert.True(MissionsTestScene.PhaseActive(FTUEManager.Phase.FTUE_Character_Purchase));
             Assert.Equal(30, PlayerState.Instance.RedStarRings);
             Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.inbox)));
+            // A currency's message is a prize, not a purchase: its icon shows the quantity.
+            Type("press inbox ClaimPrize");
+            Assert.Equal(40, PlayerState.Instance.RedStarRings);
+            Assert.Equal("10", MenuSystem.Instance.CurrentPage.GetComponentInChildren<SonicDash.UI.Content.InboxBanner>().transform.Find("Prize 0/Label").GetComponent<UnityEngine.UI.Text>().text);
             Type("back");
             Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(MenuPageIdentifier.landing)));
 

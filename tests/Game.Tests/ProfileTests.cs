@@ -159,7 +159,9 @@ namespace Game.Tests
             Press("achievements", "OpenPage");
             Assert.True(WaitForPage("landing"));
 
-            // Knuckles costs 25: short by 15, the 50 pack is the smallest that covers it.
+            // Knuckles, offered from his ladder level on, costs 25: short by 15, the 50 pack is the
+            // smallest that covers it.
+            Write(p => p.AddXP(600));
             OpenSlot(2);
             Press("Knuckles", "OnClick");
             Press("character_unpurchased", "PurchaseCharacter");

@@ -94,9 +94,14 @@ namespace Game.Tests
             return folder;
         }
 
-        /// <summary>Claims the first inbox message on the inbox page and waits for the sprite it won.</summary>
+        /// <summary>
+        /// Claims the first inbox message on the inbox page and waits for the sprite it won. The
+        /// inbox tells a player not yet logged in that there is no connection, so the login comes
+        /// first.
+        /// </summary>
         public static void ClaimSpriteInTheInbox()
         {
+            Assert.True(ServerTestScene.WaitFor(ServerDispatch.IsServerOnline));
             HostTests.Type("press Inbox OpenPage");
             Assert.True(HostTests.WaitFor(() => HostTests.MenuShows(SonicDash.UI.MenuPageIdentifier.inbox)));
             HostTests.Type("press inbox ClaimPrize");

@@ -63,11 +63,30 @@ namespace SonicDash.Inventory
 			return product != null ? product.StoreImage : null;
 		}
 
-		/// <summary>The product's store description; empty for an unknown product.</summary>
+		/// <summary>
+		/// The product's store description; a currency's or XP's name where it has none; empty for
+		/// an unknown product.
+		/// </summary>
 		public string ProductIdToPrizeText(string productId)
 		{
 			VendorProduct product = MonoSingleton<Vendor>.Instance.GetProduct(productId);
-			return product != null ? HLLanguage.Strings.GetString(product.StoreDescription) : string.Empty;
+			if (product == null)
+			{
+				return string.Empty;
+			}
+			if (product.StoreDescription == LanguageStringIdentifier.None)
+			{
+				switch (product.Category)
+				{
+					case VendorProduct.ProductCategory.GoldRing:
+						return HLLanguage.Strings.GetString(LanguageStringIdentifier.LABEL_GOLD_RINGS);
+					case VendorProduct.ProductCategory.RedRing:
+						return HLLanguage.Strings.GetString(LanguageStringIdentifier.LABEL_RSR);
+					case VendorProduct.ProductCategory.XP:
+						return HLLanguage.Strings.GetString(LanguageStringIdentifier.LABEL_XP);
+				}
+			}
+			return HLLanguage.Strings.GetString(product.StoreDescription);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using SonicDash.Constants;
 using SonicDash.Inventory;
+using SonicDash.Player;
 
 namespace SonicDash.UI.Content
 {
@@ -84,7 +85,8 @@ namespace SonicDash.UI.Content
 
 		/// <summary>
 		/// Shows the character as picked, with its price or lock on the carousel brought up to date;
-		/// a character not yet bought is offered for sale.
+		/// a character not yet bought is offered for sale once the player's level reaches its
+		/// unlock level, as the carousel's purchase group shows.
 		/// </summary>
 		public void UpdatePurchaseState(CharacterDefines.Type character)
 		{
@@ -96,7 +98,7 @@ namespace SonicDash.UI.Content
 				carousel.UpdateLockedStatus();
 				carousel.OnCharacterSlotChanged(character);
 			}
-			if (!CharacterUnLocks.Instance.GetIsUnlocked(character))
+			if (!CharacterUnLocks.Instance.GetIsUnlocked(character) && PlayerState.Instance.GetXPLevel >= CharacterInformationController.Instance.GetTeamSwapCharacterInformation(character).m_unlocksAtLevel)
 			{
 				CharacterUnLocks.Instance.UnpurchasedCharacter(character);
 			}
