@@ -240,6 +240,8 @@ namespace Game.Tests
             Assert.True(HostTests.WaitFor(() => PlayerState.Instance.LocalInboxItems.Count == 1));
             Assert.Equal(Vendor.ProductNames.RedStarRingProductName, PlayerState.Instance.LocalInboxItems[0].ProductId);
 
+            // Logged in first: the inbox tells a player who isn't that there is no connection.
+            Assert.True(ServerTestScene.WaitFor(ServerDispatch.IsServerOnline));
             Type("press Inbox OpenPage");
             Assert.True(FTUEManager.Instance.IsPhaseComplete(FTUEManager.Phase.FTUE_Inbox_First_Prize));
             Assert.True(MissionsTestScene.PhaseActive(FTUEManager.Phase.FTUE_Character_Purchase));

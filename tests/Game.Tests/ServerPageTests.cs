@@ -28,6 +28,18 @@ namespace Game.Tests
 
         readonly Boards m_boards = new Boards();
 
+        /// <summary>Counts the server's answers to a name, a friend code or a removal that arrive.</summary>
+        class Answers
+        {
+            public int Count;
+            void Event_ChangeNameResponse(CTNetTypes.CheckNameResponse response) { Count++; }
+            void Event_AddCustomFriendResponse(CTNetTypes.CustomFriendResponse response) { Count++; }
+            void Event_RemoveCustomFriendResponse(CTNetTypes.CustomFriendResponse response) { Count++; }
+        }
+
+        readonly Answers m_answers = new Answers();
+        int m_answered;
+
         /// <summary>
         /// The page base, a new player's profile with its ladder, and the server front end,
         /// logged in as the stand-in's player "Me" (or not logged in at all).
@@ -54,6 +66,10 @@ namespace Game.Tests
             UITestScene.StartProfile(true);
             ServerTestScene.StartDispatch(online);
             HLEventDispatch.RegisterInterest("FriendLeaderboardResponse", m_boards);
+            foreach (string answer in new[] { "ChangeNameResponse", "AddCustomFriendResponse", "RemoveCustomFriendResponse" })
+            {
+                HLEventDispatch.RegisterInterest(answer, m_answers);
+            }
             return me;
         }
 
@@ -113,8 +129,12 @@ namespace Game.Tests
         /// Follows the waiting dialog a page puts up to the answer it ends with (null for none),
         /// and closes that as the player would.
         /// </summary>
-        static string Answer()
+        string Answer()
         {
+            // The waiting dialog gives up after 8 s of game time: until the server has answered,
+            // game time keeps to real time.
+            Assert.True(ServerTestScene.WaitFor(() => m_answers.Count > m_answered, 10, 33));
+            m_answered = m_answers.Count;
             DialogGeneralInformation waiting = Dialog<DialogGeneralInformation>(DialogPageIdentifier.general_information);
             Assert.Equal("LABEL_WAITING_SERVER", waiting.m_informationLabel);
             GuiPage page = DialogSystem.Instance.CurrentPage;

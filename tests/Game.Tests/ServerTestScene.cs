@@ -49,8 +49,11 @@ namespace Game.Tests
             ctnet.GetProperty("LocalPlayerId").SetValue(null, -1L);
         }
 
-        /// <summary>Steps the loop until the condition holds, giving the server real time to answer.</summary>
-        public static bool WaitFor(Func<bool> condition, double realSeconds = 10)
+        /// <summary>
+        /// Steps the loop until the condition holds, giving the server real time to answer: a few
+        /// milliseconds each frame, or the frame's own time to keep game time to real time.
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition, double realSeconds = 10, int frameMilliseconds = 5)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition())
@@ -62,7 +65,7 @@ namespace Game.Tests
                 EngineHost.Step();
                 // Game time runs ahead of real time here: each frame leaves the server a few
                 // milliseconds, so its answers beat the game's own time-outs.
-                Thread.Sleep(5);
+                Thread.Sleep(frameMilliseconds);
             }
             return true;
         }
