@@ -133,6 +133,8 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 	private float m_uploadTimer = 0f;
 	private bool m_busy = false;
 	private bool m_autoSelectDevice = false;
+	/// <summary>A social sign-in came while a login was on its way, without the network's id.</summary>
+	private bool m_socialLoginSinceRequest = false;
 	private string m_liveStringsHash = null;
 	private int m_loginStateVersion = -1;
 
@@ -315,6 +317,7 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 	{
 		CTNet.AuthenticationToken = null;
 		m_loginTimer = 0f;
+		m_socialLoginSinceRequest = true;
 	}
 
 	/// <summary>
@@ -419,7 +422,14 @@ public class ServerDispatch : MonoSingleton<ServerDispatch>
 			request.GamecenterId = SLPluginSocial.LocalUser(SLSocialNetworkType.GameCenter).id;
 		}
 		m_loginStateVersion = -1;
+		m_socialLoginSinceRequest = false;
 		yield return StartCoroutine(CTNetLogin.send(request, LoginCallback));
+		// Signed in to a social network meanwhile: the next login carries its id.
+		if (m_socialLoginSinceRequest)
+		{
+			CTNet.AuthenticationToken = null;
+			yield break;
+		}
 
 		// A newer state saved from another device replaces this one when nothing here waits to
 		// go up; otherwise the upload meets the conflict.
