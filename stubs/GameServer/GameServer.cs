@@ -466,13 +466,14 @@ namespace GameServer
         JsonObject UploadPlayerState(Player me, JsonObject request)
         {
             JsonArray transactions = (JsonArray)request["transactions"];
+            int baseVersion = (int)request["baseVersion"];
             int taken = 0;
-            for (int version = (int)request["baseVersion"]; version < me.StateVersion && taken >= 0; version++)
+            for (int version = baseVersion; version < me.StateVersion && taken >= 0; version++)
             {
                 int size;
                 taken = me.UploadSizes.TryGetValue(version, out size) ? taken + size : -1;
             }
-            if ((int)request["baseVersion"] > me.StateVersion || taken < 0 || taken > transactions.Count
+            if (baseVersion > me.StateVersion || taken < 0 || taken > transactions.Count
                 || Enumerable.Range(0, taken).Any(i => !JsonNode.DeepEquals(me.Transactions[me.Transactions.Count - taken + i], transactions[i])))
             {
                 return Status(PlayerStateConflict);

@@ -133,7 +133,7 @@ namespace Game.Tests
         {
             // The waiting dialog gives up after 8 s of game time: until the server has answered,
             // game time keeps to real time.
-            Assert.True(ServerTestScene.WaitFor(() => m_answers.Count > m_answered, 10, 33));
+            Assert.True(ServerTestScene.WaitFor(() => m_answers.Count > m_answered, 10, true));
             m_answered = m_answers.Count;
             DialogGeneralInformation waiting = Dialog<DialogGeneralInformation>(DialogPageIdentifier.general_information);
             Assert.Equal("LABEL_WAITING_SERVER", waiting.m_informationLabel);

@@ -51,9 +51,9 @@ namespace Game.Tests
 
         /// <summary>
         /// Steps the loop until the condition holds, giving the server real time to answer: a few
-        /// milliseconds each frame, or the frame's own time to keep game time to real time.
+        /// milliseconds each frame, or, in real time, each frame's own time.
         /// </summary>
-        public static bool WaitFor(Func<bool> condition, double realSeconds = 10, int frameMilliseconds = 5)
+        public static bool WaitFor(Func<bool> condition, double realSeconds = 10, bool realTime = false)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition())
@@ -63,9 +63,9 @@ namespace Game.Tests
                     return false;
                 }
                 EngineHost.Step();
-                // Game time runs ahead of real time here: each frame leaves the server a few
-                // milliseconds, so its answers beat the game's own time-outs.
-                Thread.Sleep(frameMilliseconds);
+                // Otherwise game time runs ahead of real time: each frame leaves the server a few
+                // milliseconds, and a slow answer can come after a game time-out.
+                Thread.Sleep(realTime ? (int)(EngineHost.FrameTime * 1000) : 5);
             }
             return true;
         }
