@@ -21,8 +21,17 @@ namespace Host
             {
                 Component information = page.AddComponent(TypeOf("DialogGeneralInformation"));
                 Component close = page.AddComponent<CloseDialogPage>();
-                Button(page, "Confirm", information, "Confirm").onClick.AddPersistentListener(close, "ClosePage");
-                Button(page, "Cancel", information, "Decline").onClick.AddPersistentListener(close, "ClosePage");
+                // The notice's flags show its buttons, and the negative one.
+                GameObject buttons = Child(page, "Buttons");
+                Button(buttons, "Confirm", information, "Confirm").onClick.AddPersistentListener(close, "ClosePage");
+                Button cancel = Button(buttons, "Cancel", information, "Decline");
+                cancel.onClick.AddPersistentListener(close, "ClosePage");
+                PropertyBinding shown = page.AddComponent<PropertyBinding>();
+                shown.Source = new PropertyReference(information, "ButtonsEnabled");
+                shown.Target = new PropertyReference(buttons.transform, "SetActive");
+                PropertyBinding negative = page.AddComponent<PropertyBinding>();
+                negative.Source = new PropertyReference(information, "NegativeButtonEnabled");
+                negative.Target = new PropertyReference(cancel, "SetActive");
             });
 
             RegisterMenuPages();

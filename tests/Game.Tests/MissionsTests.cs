@@ -113,6 +113,8 @@ namespace Game.Tests
             ProgressLadderManager.Instance.ProgressLevelAchieved(600, 2, 3);
             Assert.Equal(LevelUpInterstitialDialog.InterstitialRewardType.MultiplierUpgrade, ProgressLadderManager.Instance.DeQueueInterstitialInfo().type);
             Assert.Equal(CharacterDefines.Type.Knuckles, ProgressLadderManager.Instance.DeQueueInterstitialInfo().characterType);
+            // The sixth level's multiplier, 1.3, reads as its whole percentage.
+            Assert.Equal("+30%", ProgressLadderManager.Instance.ProgressLadderItemList[5].m_levelRewardList[0].m_text);
 
             HLLanguage.Strings.AddStrings(new Dictionary<string, string> { { "LABEL_LEVEL", "Unlocks at level {0}" } });
             Text label = null;

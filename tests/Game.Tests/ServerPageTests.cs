@@ -137,6 +137,8 @@ namespace Game.Tests
             m_answered = m_answers.Count;
             DialogGeneralInformation waiting = Dialog<DialogGeneralInformation>(DialogPageIdentifier.general_information);
             Assert.Equal("LABEL_WAITING_SERVER", waiting.m_informationLabel);
+            // A notice offers only the buttons it enables: none while waiting, Confirm on an answer.
+            Assert.Empty(waiting.GetComponentsInChildren<Button>());
             GuiPage page = DialogSystem.Instance.CurrentPage;
             Assert.True(ServerTestScene.WaitFor(() => DialogSystem.Instance.CurrentState == PageStackSystem<DialogPage>.State.Empty
                 || (DialogSystem.Instance.IsOpen && DialogSystem.Instance.CurrentPage != page)));
@@ -145,6 +147,7 @@ namespace Game.Tests
                 return null;
             }
             string answer = Dialog<DialogGeneralInformation>(DialogPageIdentifier.general_information).m_informationLabel;
+            Assert.Equal("Confirm", Assert.Single(DialogSystem.Instance.CurrentPage.GetComponentsInChildren<Button>()).name);
             DialogSystem.Instance.CloseCurrentPage();
             Assert.True(ServerTestScene.WaitFor(() => DialogSystem.Instance.CurrentState == PageStackSystem<DialogPage>.State.Empty));
             return answer;

@@ -61,11 +61,11 @@ namespace SonicDash.UI.Content
 
         /// <summary>
         /// Turns a multiplier into a percentage bonus: 1.25 gives 25. The int cast truncates, so
-        /// 1.255 gives 25.
+        /// 1.255 gives 25; the decimal keeps the float's written value (1.3f lies just under 1.3).
         /// </summary>
         public int LevelMultiplierAsPercentageInt(float globalMultiplier)
         {
-            float newMultiplier = (globalMultiplier - 1.0f) * 100;
+            decimal newMultiplier = ((decimal)globalMultiplier - 1.0m) * 100;
             int newMultiplierAsInt = (int)newMultiplier;
             return newMultiplierAsInt;
         }
