@@ -411,9 +411,8 @@ namespace Host
             GameObject values = Child(page, "Values");
             foreach (string value in new[] { "DeviceGoldRings", "DeviceRedStarRings", "DeviceXPLevel", "CloudGoldRings", "CloudRedStarRings", "CloudXPLevel" })
             {
-                PropertyBinding binding = Child(values, value).AddComponent<PropertyBinding>();
-                binding.Source = new PropertyReference(query, value);
-                binding.Target = new PropertyReference(binding.gameObject.AddComponent<Text>(), "text");
+                GameObject row = Child(values, value);
+                Bind(row, query, value, row.AddComponent<Text>(), "text");
             }
             dialog.m_onShow.AddPersistentListener(values, "SetActive", true);
             dialog.m_onHide.AddPersistentListener(values, "SetActive", false);

@@ -26,12 +26,8 @@ namespace Host
                 Button(buttons, "Confirm", information, "Confirm").onClick.AddPersistentListener(close, "ClosePage");
                 Button cancel = Button(buttons, "Cancel", information, "Decline");
                 cancel.onClick.AddPersistentListener(close, "ClosePage");
-                PropertyBinding shown = page.AddComponent<PropertyBinding>();
-                shown.Source = new PropertyReference(information, "ButtonsEnabled");
-                shown.Target = new PropertyReference(buttons.transform, "SetActive");
-                PropertyBinding negative = page.AddComponent<PropertyBinding>();
-                negative.Source = new PropertyReference(information, "NegativeButtonEnabled");
-                negative.Target = new PropertyReference(cancel, "SetActive");
+                Bind(page, information, "ButtonsEnabled", buttons.transform, "SetActive");
+                Bind(page, information, "NegativeButtonEnabled", cancel, "SetActive");
             });
 
             RegisterMenuPages();

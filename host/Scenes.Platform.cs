@@ -121,9 +121,8 @@ namespace Host
             }
             if (component.GetType().GetProperty("ButtonText") != null)
             {
-                PropertyBinding label = Text(go, name + " label").gameObject.AddComponent<PropertyBinding>();
-                label.Source = new PropertyReference(component, "ButtonText");
-                label.Target = new PropertyReference(label.GetComponent<Text>(), "text");
+                Text label = Text(go, name + " label");
+                Bind(label.gameObject, component, "ButtonText", label, "text");
             }
             return component;
         }

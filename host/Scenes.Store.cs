@@ -278,9 +278,7 @@ namespace Host
                 Component information = info.AddComponent(TypeOf("TeamSwapCharacterInformation"));
                 Set(information, "m_usedInGame", false);
                 Text name = Text(info, "Name");
-                PropertyBinding binding = name.gameObject.AddComponent<PropertyBinding>();
-                binding.Source = new PropertyReference(information, "Name");
-                binding.Target = new PropertyReference(name.gameObject.AddComponent<HLLocalisedString>(), "StringID");
+                Bind(name.gameObject, information, "Name", name.gameObject.AddComponent<HLLocalisedString>(), "StringID");
                 dialog.m_onShow.AddPersistentListener(info, "SetActive", true);
                 dialog.m_onHide.AddPersistentListener(info, "SetActive", false);
                 Close(page, "Close");
@@ -472,9 +470,7 @@ namespace Host
             // Its unlock level shows while it is locked.
             Text unlocks = Text(price.gameObject, character + " unlocks at");
             Set(price, "m_unlocksText", unlocks);
-            PropertyBinding locked = price.gameObject.AddComponent<PropertyBinding>();
-            locked.Source = new PropertyReference(price, "IsLocked");
-            locked.Target = new PropertyReference(unlocks, "SetActive");
+            Bind(price.gameObject, price, "IsLocked", unlocks, "SetActive");
             Set(price, "m_charImage", Child(price.gameObject, "Image").AddComponent<Image>());
             element.AddComponent<CharacterSpecificContent>();
             return element;

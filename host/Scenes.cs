@@ -113,6 +113,14 @@ namespace Host
             return button;
         }
 
+        /// <summary>A PropertyBinding on the holder copying the source's property into the target's member each frame, as a page's layout binds it.</summary>
+        static void Bind(GameObject holder, Component source, string property, Component target, string member)
+        {
+            PropertyBinding binding = holder.AddComponent<PropertyBinding>();
+            binding.Source = new PropertyReference(source, property);
+            binding.Target = new PropertyReference(target, member);
+        }
+
         static Text Text(GameObject parent, string name)
         {
             return Child(parent, name).AddComponent<Text>();
