@@ -6,8 +6,9 @@ using System.Text;
 using System.Threading.Tasks;
 
 /// <summary>
-/// One HTTP request, sent as soon as it is created. A coroutine yields on Wait() until it ends;
-/// then either exception holds what stopped it, or response holds the HTTP status, the body and the
+/// One HTTP request, sent as soon as it is created. A coroutine yields on Wait() until it ends, at
+/// least one frame as an engine web request does, so an answer is never handled in the frame that sent
+/// it; then either exception holds what stopped it, or response holds the HTTP status, the body and the
 /// response headers.
 /// </summary>
 public class HLNetHTTPRequest
@@ -56,10 +57,11 @@ public class HLNetHTTPRequest
 
 	public IEnumerator Wait()
 	{
-		while (!m_task.IsCompleted)
+		do
 		{
 			yield return null;
 		}
+		while (!m_task.IsCompleted);
 	}
 
 	private async Task Send(HttpRequestMessage message)
