@@ -107,7 +107,7 @@ public class ABTesting : MonoBehaviour
         {
             OnOverridesApplied();
         }
-        return GetSoonestExpiryTime();
+        return s_overrides != null ? GetSoonestExpiryTime() : null;
 	}
 
     public static DateTime? SetOverrides(ABObject[] overrides)
@@ -143,7 +143,10 @@ public class ABTesting : MonoBehaviour
 			}
 		}
 
-		s_objects.Add( this );
+		if( !s_objects.Contains( this ) )
+		{
+			s_objects.Add( this );
+		}
 	}
 
     public static void RegisterABTests<T>(T[] components) where T : MonoBehaviour
@@ -534,7 +537,7 @@ public class ABTesting : MonoBehaviour
                     }
                     else
                     {
-                        if (field.FieldType.BaseType == typeof(System.Object))
+                        if (field.FieldType.BaseType == typeof(System.Object) && field.GetValue(obj) != null)
                         {
                             // Get the object's field and apply the property
                             didSetValue |= ApplyOverrideToObject(field.GetValue(obj), objectAndProp[1], newValue);
