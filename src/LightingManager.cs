@@ -80,7 +80,7 @@ public class LightingManager : MonoBehaviour
 
     /// <summary>
     /// Hides the other rig before activating the target; switching to the zone before
-    /// LoadZoneLighting leaves the current rig null.
+    /// LoadZoneLighting leaves no rig active.
     /// </summary>
     void ChangeLighting(bool toZone)
     {
@@ -93,6 +93,11 @@ public class LightingManager : MonoBehaviour
         {
             UnloadZoneLighting();
             m_currentLight = m_tunnelLight;
+        }
+
+        if (m_currentLight == null)
+        {
+            return;
         }
 
         m_currentLight.gameObject.SetActive(true);
