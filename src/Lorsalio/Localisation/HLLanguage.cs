@@ -50,7 +50,7 @@ public class HLLanguage
         if (behaviour == null)
         {
             behaviour = UnityEngine.Object.FindObjectOfType(typeof(BehaviourType)) as BehaviourType;
-            s_languageObject = behaviour.gameObject;
+            s_languageObject = behaviour != null ? behaviour.gameObject : s_languageObject;
         }
         return behaviour;
     }
