@@ -50,7 +50,7 @@ namespace Lorsalio.Localisation
         {
             var overrideData = GetFontOverrideData(HLLanguage.State.CurrentLanguage);
             // Each custom font is optional, and an unassigned one is skipped.
-            if (m_customFont_54)
+            if (m_customFont_54 && overrideData != null)
             {
                 // Only size 54 takes the current language's own characters. Sizes 80 and 110 get
                 // fixed digits and symbols.
