@@ -39,9 +39,9 @@ namespace Lorsalio.UI
 
         public void ModifyVertices(List<UIVertex> verts)
         {
-            // Angles under 1 degree count as flat, which also keeps ForceAngle from dividing by a
-            // near-zero angle.
-            if (graphic == null || Mathf.Abs(m_angle) < 1f)
+            // Where the angle setting is used, angles under 1 degree count as flat, which also keeps
+            // ForceAngle from dividing by a near-zero angle.
+            if (graphic == null || (m_mode != Mode.ForceRadius && Mathf.Abs(m_angle) < 1f))
             {
                 return;
             }
