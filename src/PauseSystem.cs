@@ -54,6 +54,8 @@ public class PauseSystem : MonoSingleton<PauseSystem>
 				OverlaySystem.Instance.HidePage(OverlayPageIdentifier.ingame_countdown);
 			}
 			StopCoroutine(m_unpausing);
+			m_unpausing = null;
+			IsUnpausing = false;
 		}
 
 		IsPaused = true;
