@@ -2168,11 +2168,12 @@ namespace SonicDash.Analytics
 		{
 			m_chars[0] = MonoSingleton<Team>.Instance.GetCharacterType(1);
 			// Slot 0 goes into the second position. If it is empty, slot 2 moves up into that
-			// position, and the third entry keeps whatever it held before.
+			// position, and the third entry is left None.
 			m_chars[1] = MonoSingleton<Team>.Instance.GetCharacterType(0);
 			if (m_chars[1] == CharacterDefines.Type.None)
 			{
 				m_chars[1] = MonoSingleton<Team>.Instance.GetCharacterType(2);
+				m_chars[2] = CharacterDefines.Type.None;
 			}
 			else
 			{
@@ -2181,14 +2182,15 @@ namespace SonicDash.Analytics
 		}
 		
 		/// <summary>
-		/// Same 1, 0, 2 order as the characters, with empty sprite slots closed up. Only as many
-		/// positions are written as there are sprites found, so trailing entries keep their values
-		/// from the previous run.
+		/// Same 1, 0, 2 order as the characters, with empty sprite slots closed up. Positions past
+		/// the sprites found are left null.
 		/// </summary>
 		private void SetStartingSpritesInMetricsOrder()
 		{
 			// Slot 1 is tried first. Each branch below fills the next free position from the
 			// remaining slots, in the order 0 then 2.
+			m_sprites[1] = null;
+			m_sprites[2] = null;
 			m_sprites[0] = MonoSingleton<SpriteInventory>.Instance.GetSpriteInSlot(1);
 			if (m_sprites[0] == null)
 			{
