@@ -119,8 +119,9 @@ namespace SonicDash.Audio {
             }
 
             // return to original volume
+            float musicVolume = MonoSingleton<GlobalSettings>.Instance.MusicVolume;
             yield return StartCoroutine(ChangeVolumeOfCurrentMusic(
-                originalVolume,
+                musicVolume > 0 ? originalVolume / musicVolume : 0,
                 fadeTimeAfterDuration,
                 0,
                 0
