@@ -128,9 +128,9 @@ namespace SonicDash.Boss
             // and where we want to be left at, remembering to account for the distance covered during the drop
             Vector3 bossLocation = SourceBoss.transform.position + SourceBossOffset;
             Vector3 stagingOffsetFromBoss = Vector3.zero;
-            stagingOffsetFromBoss.x = MineDestination.Location.x - bossLocation.x;
-            // Y is absolute, the spot's height plus the staging height, while x and z are offsets
-            // from the boss.
+            stagingOffsetFromBoss.x = MineDestination.Location.x;
+            // X and y are absolute, the spot's lane and the spot's height plus the staging height,
+            // while z is an offset from the boss.
             stagingOffsetFromBoss.y = MineDestination.Location.y + stagingHeight;
             stagingOffsetFromBoss.z = (currentCharacter.transform.position.z + stagingZDistanceFromSonic) - bossLocation.z;
 
