@@ -87,6 +87,7 @@ namespace SonicDash.Boss
                 null,
                 0.0f
             );
+            m_recalculateSplinePosition = true;
         }
 
         private void FixedUpdate()
