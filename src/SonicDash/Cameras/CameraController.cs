@@ -112,7 +112,7 @@ namespace SonicDash.Cameras
         }
 
         /// <summary>
-        /// With no transition this returns true.
+        /// With no transition this returns false.
         /// </summary>
         public bool isCameraTransitioning()
         {
@@ -122,7 +122,7 @@ namespace SonicDash.Cameras
             }
             else
             {
-                return true;
+                return false;
             }
         }
 
