@@ -50,6 +50,13 @@ namespace SonicDash.Cameras
 			m_rotationalLerpOffset = Quaternion.Inverse (newProxy.transform.rotation) * camera.transform.rotation;
 			m_rotationalLerpProgress = 0;
 
+			if (m_transitionData.m_rotationPivot != null)
+			{
+				Vector3 startDir = camera.transform.position - m_transitionData.m_rotationPivot.transform.position;
+				m_initialPivotRotation = Quaternion.LookRotation (startDir);
+				m_initialPivotDistance = startDir.magnitude;
+			}
+
             // Without a main camera the FOV progress is not reset, so an earlier finished FOV
             // blend stays finished and any leftover offset is reused.
             if (CameraController.Instance.MainCamera != null)
@@ -93,8 +100,7 @@ namespace SonicDash.Cameras
                     Quaternion toRotation = Quaternion.LookRotation(targetDir);
                     float distanceToTarget = targetDir.magnitude;
 
-                    // The starting pivot rotation and distance are never set in Prepare, so the
-                    // swing begins from identity rotation and zero distance.
+                    // The swing begins from the pivot rotation and distance captured in Prepare.
                     Quaternion currentRot = Quaternion.Slerp(m_initialPivotRotation, toRotation, smoothedProgress);
                     float currentDis = Mathf.Lerp(m_initialPivotDistance, distanceToTarget, smoothedProgress);
 
