@@ -47,8 +47,9 @@ namespace SonicDash.DebugMenu
 			HLEventDispatch.RegisterInterest("OnSocialLoginSuccess", this);
 		}
 
-		protected void OnDisable()
+		protected void OnDestroy()
 		{
+			// Interests stay registered while disabled so the logout event can turn this back on.
 			HLEventDispatch.UnregisterAllInterests(this);
 		}
 
