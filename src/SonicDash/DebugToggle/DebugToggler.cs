@@ -9,6 +9,7 @@ namespace SonicDash.DebugToggle
 		private void Awake()
 		{
 			// Every toggled object starts hidden whatever its scene state.
+			m_enableOnActivate = gameObject.activeSelf;
 			gameObject.SetActive( false );
 		}
 
