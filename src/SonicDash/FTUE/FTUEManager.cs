@@ -307,9 +307,9 @@ namespace SonicDash.FTUE
 			{
 				return false;
 			}
-			// Starts from the filtered view, so offline-hidden or pending-complete bits are
-			// dropped from what gets written.
-			BitFlags32 activePhases = (BitFlags32)ActivePhases;
+			// Starts from the saved set, so offline-hidden or pending-complete bits are
+			// kept in what gets written.
+			BitFlags32 activePhases = (BitFlags32)(PlayerState.Instance.ActiveFTUEPhases);
 			activePhases.set((int)phase);
 			writer.PlayerState.SetActiveFTUEPhases(activePhases.ToInt());
 			HLEventDispatch.GenerateEvent(OnPhaseStart);
