@@ -255,10 +255,10 @@ namespace SonicDash.Gameplay
 
         private void Event_ResetRunning()
         {
-            // A reset clears the best combo for the run and sends the end event, but leaves the
-            // current counters as they are.
+            // A reset clears the best combo for the run, sends the end event and clears the
+            // current counters.
             m_maxComboAmountThisRun = 0;
-            OnComboEnd();
+            BreakCombo();
         }
 
 		private void Event_StartBankRings()
