@@ -212,11 +212,13 @@ namespace SonicDash.Inventory
 
             VendorProduct product = MonoSingleton<Vendor>.Instance.GetProduct(productId);
             // A prize box with quantity N becomes N separate items, each with a reward amount of
-            // N; other products become one item holding the whole amount.
+            // 1 and its own ID; other products become one item holding the whole amount.
             if (product != null && product.Category == VendorProduct.ProductCategory.PrizeBox)
             {
+                item.SetRewardInteger(1);
                 for (int i = 0; i < quantity; i++)
                 {
+                    item.SetMessageID(-PlayerState.Instance.NextInboxId);
                     writer.PlayerState.AddToInbox(item);
 					writer.PlayerState.IncrementNextInboxId();
                 }
