@@ -187,6 +187,7 @@ namespace Host
         {
             GameObject go = PooledObject<Enemy>(name);
             go.GetComponent<Enemy>().m_kind = kind;
+            go.GetComponent<TrackObject>().m_laneValid = true;
             Child(go, "Model").AddComponent<Animator>();
             return go;
         }

@@ -310,8 +310,8 @@ namespace SonicDash.Objects
 				{
 					continue; //ignore
 				}
-				// Enemies with m_laneValid set are skipped.
-				if (s_enemyList[i].m_trackObject.m_laneValid == true)
+				// Enemies without m_laneValid set are skipped.
+				if (s_enemyList[i].m_trackObject.m_laneValid == false)
 				{
 					continue; //ignore
 				}
