@@ -398,9 +398,11 @@ namespace SonicDash.Objects
                     // frozen.
                     if ((TimeScaler.Game <= 0f) && (this.EndOnDash && !MonoSingleton<Dashing>.Instance.CanDash()))
                     {
-                        this.m_active = false;
-                        HLEventDispatch.UnregisterInterest("EndRunning", this);
-                        TimeScaler.Game = 1f;
+                        MonoSingleton<FTUEManager>.Instance.LeftDisabled = this.m_LeftDisabledBackup;
+                        MonoSingleton<FTUEManager>.Instance.RightDisabled = this.m_RightDisabledBackup;
+                        MonoSingleton<FTUEManager>.Instance.JumpDisabled = this.m_JumpDisabledBackup;
+                        MonoSingleton<FTUEManager>.Instance.RollDisabled = this.m_RollDisabledBackup;
+                        this.Event_EndRunning(null, null);
                     }
                     else
                     {
