@@ -21,7 +21,7 @@ namespace SonicDash.Particles
         public void TriggerEffect()
         {
             // spawn the particle as a child of our object - our transform as a persistent link isn't guaranteed
-            GameObject newSystem = (GameObject)Instantiate(m_particleSystemPrefab, transform.position, Quaternion.identity);
+            GameObject newSystem = (GameObject)Instantiate(m_particleSystemPrefab, Vector3.zero, Quaternion.identity);
             newSystem.transform.SetParent(gameObject.transform, false);
             // Activated explicitly in case the prefab is saved inactive.
             newSystem.SetActive(true);
