@@ -116,8 +116,8 @@ namespace SonicDash.Player
 		}
 
 		/// <summary>
-		/// Clears the cached character types so every slot looks different on the next load; the
-		/// game objects are still held until the compare pass destroys them.
+		/// Clears the cached character types so every slot looks different on the next load, and
+		/// destroys their game objects.
 		/// </summary>
 		public void SetRegularCharacterLineUp()
 		{
@@ -129,7 +129,7 @@ namespace SonicDash.Player
 			{
 				if (m_currentCharacters[i].m_character != CharacterDefines.Type.None)
 				{
-					m_currentCharacters[i].m_character = CharacterDefines.Type.None;
+					DestroyCharacterInSlot(i);
 				}
 				UI.Content.TeamSwapInformation.UpdateTeam(i, (CharacterDefines.Type)PlayerState.Instance.CharacterSlots[i]);
 			}
