@@ -246,7 +246,10 @@ namespace SonicDash.Player.Components
             TrackPiece.Lane startLane = MonoSingleton<Team>.Instance.getStartLane(m_character.GetCharacterType());
             // Only a member whose start lane is Middle gets its own movement controller back; side
             // followers stay driven by the offset.
-            m_character.MainTrackMovementController.Enabled = TrackPiece.Lane.Middle == startLane;
+            if(m_character.MainTrackMovementController != null)
+            {
+                m_character.MainTrackMovementController.Enabled = TrackPiece.Lane.Middle == startLane;
+            }
         }
 
         void Update_Following()
