@@ -259,7 +259,7 @@ namespace SonicDash.Player.Components
 
             // Character rotation, moves with spline and adds bank
             Quaternion bank = Quaternion.AngleAxis(m_characterRotation, Vector3.up);
-            m_character.CharacterRigidBody.MoveRotation(bank * hangingRotation);
+            m_character.CharacterRigidBody.MoveRotation(m_beamTracker.m_orientation * bank * hangingRotation);
 
             
             RingStreak.MagnetizeRingsAtDistanceFromCharacter(m_character.transform.position, m_parameters.m_enerbeamMagnetRange, m_parameters.m_enerbeamMagnetAttractionTime, Magnetizer.MagneticObject.All);
