@@ -191,8 +191,11 @@ namespace SonicDash.Player.Components
 			{
 				m_rollingCollider.enabled = true;
 			}
-			// Unlike EnableStandardCollider, this has no null check on NearMissDetector.
-			m_character.NearMissDetector.SetShapeRolling();
+			// As in EnableStandardCollider, the near-miss shape is switched only when a detector exists.
+			if (m_character.NearMissDetector != null)
+			{
+				m_character.NearMissDetector.SetShapeRolling();
+			}
 		}
 
 		/// <summary>
