@@ -240,6 +240,8 @@ namespace SonicDash.Player
             // 3. Wait for charater to stop changng lanes
             if( m_swapState == SwapState.None )
             {
+                m_swapState = SwapState.Starting;
+
                 // Hide in-run UI and disable player input.
                 OverlaySystem.Instance.HidePage(OverlayPageIdentifier.ingameHUD);
                 
