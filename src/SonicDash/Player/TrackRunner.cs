@@ -26,10 +26,12 @@ namespace SonicDash.Player
             {
                 this.m_lane = lane;
                 this.SetSegment(track, segment);
-                Splines.BaseSpline.SplinePosition nearestPosition = this.CurrentSpline.FindNearestPointOnSpline(position);
 
                 this.m_tracker = new Splines.Tracker();
-                this.SetPosition(nearestPosition);
+                if (this.CurrentSpline != null)
+                {
+                    this.SetPosition(this.CurrentSpline.FindNearestPointOnSpline(position));
+                }
             }
 
             public bool Valid
@@ -811,10 +813,6 @@ namespace SonicDash.Player
                 return false;
             }
 
-            if (forced)
-            {
-                this.m_doingForcedChange = true;
-            }
             // A forced switch in progress blocks all further switches until it completes and
             // clears m_doingForcedChange.
             if ((this.m_flags & Flags.SwitchingLanes) != 0 && this.m_doingForcedChange)
@@ -899,6 +897,11 @@ namespace SonicDash.Player
                 // take new movement
                 this.m_laneChangeRatio.Reset(0f);
                 this.m_laneChangeRatioRails.Reset(0f);
+            }
+
+            if (forced)
+            {
+                this.m_doingForcedChange = true;
             }
 
             this.m_targetLane = newTarget;
