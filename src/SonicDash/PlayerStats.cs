@@ -524,11 +524,9 @@ namespace SonicDash
                 for (int j = 0; j < m_trackedStats.Length; j++)
                 {
                     string stat = m_trackedStatsNames[j];
-                    // This is a plain prefix match, so one generic name that starts another also
-                    // catches it. RingsCollected also feeds RingsCollectedWithMagnet_Stage,
-                    // RailGrindDistance feeds the Ground and Rails stats, and UsedDash feeds
-                    // UsedDashpad_Run.
-                    if (stat.StartsWith(genericStatName))
+                    // The prefix includes the trailing underscore, so a generic name that starts
+                    // another generic name does not catch that one's stats.
+                    if (stat.StartsWith(genericStatName + "_"))
                     {
                         m_statsPeriodDependencies[genericStat].Add(j);
                     }
