@@ -81,7 +81,7 @@ namespace SonicDash.Splines
 
         /// <summary>
         /// Places position and rotation at a SplinePosition: the Bezier point between the knot and
-        /// the next, plus the offset turned by the spline's rotation.
+        /// the next, plus the offset turned into the track's tangent frame.
         /// </summary>
         public static void GetTransform(ref Vector3 position, ref Quaternion rotation, SplinePosition splinePosition, bool reverse)
         {
@@ -95,9 +95,8 @@ namespace SonicDash.Splines
             // along the segment.
             Vector3 trackNormal = Vector3.Lerp(spline.GetKnotTransform(splinePosition.m_knotIndex).Up, spline.GetKnotTransform(splinePosition.m_knotIndex + 1).Up, splinePosition.m_segmentRatio);
 
-            // The offset is in spline space, so it follows the spline object's rotation rather
-            // than the tangent.
-            position += spline.transform.rotation * splinePosition.m_offset;
+            // The offset is in the track's frame, so it follows the tangent and the blended roll.
+            position += Quaternion.LookRotation(trackTangent, trackNormal) * splinePosition.m_offset;
 
             //calculate forward transform
             if (reverse == true)
