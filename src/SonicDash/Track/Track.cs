@@ -207,7 +207,7 @@ namespace SonicDash.Track
 			
 			//Loop through all segments in the generated track, anything that is a tunnel after the player has passed
 			//that sector is pointless, just remove it.
-			for (int i = m_segments.Count; i >= remaining; --i)
+			for (int i = m_segments.Count; i > remaining; --i)
 			{
 				//Tunnels should exist in consecutive segments, so as soon as a segment is found that is not a tunnel, we can safely assume we
 				//are no longer needing to despawn tracks
