@@ -108,7 +108,7 @@ namespace SonicDash.Track
 				originalMovable.SpeedDescriptor =  originalMovable.SpeedDescriptor ?? originalMovable.GetComponent<SpeedDescriptor>();
 				// Assumes m_movable exists whenever a source is given; only the null-source branch
 				// checks it.
-				m_movable.SpeedDescriptor = originalMovable.SpeedDescriptor ?? m_movable.GetComponent<SpeedDescriptor>();
+				m_movable.SpeedDescriptor = m_movable.SpeedDescriptor ?? m_movable.GetComponent<SpeedDescriptor>();
 				if(originalMovable.SpeedDescriptor == null)
 				{
 					m_movable.enabled = false;
