@@ -110,7 +110,6 @@ namespace SonicDash.Track
         if (fromSegment.TrackObjects.Remove(trackObject) == true)
         {
           toSegment.TrackObjects.Add(trackObject);
-          return;
         }
       }
       
@@ -233,6 +232,7 @@ namespace SonicDash.Track
           yield return new WaitForFixedUpdate();
       }
 
+      m_type = template.m_type;
       GenerateEndPoints();
 
       for (int i = 0; i < template.Obstacles.Count; i++)
@@ -274,10 +274,7 @@ namespace SonicDash.Track
           yield return new WaitForFixedUpdate();
       }
 
-      // The type is copied only at the end, so GenerateEndPoints above still sees the segment's
-      // previous type when deciding on VariableGap end points.
       m_goingToTunnel = template.GoingToTunnels;
-      m_type = template.m_type;
       m_suppressScoring = template.m_suppressScoring;
     }
     
