@@ -1085,7 +1085,7 @@ namespace SonicDash.Track
 					if(m_tracks[(int)Track.Type.Main].TrackLength >= enerbeamEnd - 1 && m_tracks[(int)Track.Type.Main].TrackLength <= enerbeamEnd + 1)
 					{
 						if(Team.Instance.CurrentCharacter.isOnEnerbeam() || Team.Instance.CurrentCharacter.MainTrackMovementController.IsJumpingToEnerbeam()
-							|| m_currentSegment.SegmentNumber <= m_enerbeamTrackStartAtMainTrackSegment)
+							|| m_currentSegment == null || m_currentSegment.SegmentNumber <= m_enerbeamTrackStartAtMainTrackSegment)
 						{
 							restrictGaps = true;
 						}
