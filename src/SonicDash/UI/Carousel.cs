@@ -82,9 +82,9 @@ namespace SonicDash.UI
         public void OnDrag(PointerEventData data)
         {
             m_DragVelocity = data.delta.x / ratio;
+            MoveCarouselElements(m_DragVelocity);
             if (m_DragVelocity != m_prevDelta)
             {
-                MoveCarouselElements(m_DragVelocity);
                 m_prevDelta = m_DragVelocity;
             }
         }
@@ -192,7 +192,8 @@ namespace SonicDash.UI
                 // direction of travel. The leftover offset is then applied in one step, so the
                 // element lands exactly on it.
                 if ((m_DragVelocity < 0f && CarouselElements[m_currentlySelected].transform.position.x <= this.transform.position.x)
-                    || (m_DragVelocity > 0f && CarouselElements[m_currentlySelected].transform.position.x >= this.transform.position.x))
+                    || (m_DragVelocity > 0f && CarouselElements[m_currentlySelected].transform.position.x >= this.transform.position.x)
+                    || m_DragVelocity == 0f)
                 {
                     m_CenteringSelectedTile = false;
                     // With velocity zeroed first, the snap move below applies no wraparound.
@@ -249,7 +250,7 @@ namespace SonicDash.UI
                     }
                 }
 
-                CarouselElements[i].transform.position = new Vector3(pos.x, pos.y, pos.y);
+                CarouselElements[i].transform.position = new Vector3(pos.x, pos.y, pos.z);
             }
         }
         /// <summary>
