@@ -294,14 +294,14 @@ namespace SonicDash.UI.Content
 				else
 				{
 					// calculate time remaining
-					if (theEvent.TimeRemaining.TotalMinutes < 60)
+					if (theEvent.TimeRemaining <= TimeSpan.Zero && MonoSingleton<EventsController>.Instance.HasEnteredEvent(theEvent.EventId))
+					{// we are in calculation state then
+						state = EventBannerState.CalculatingRewards;
+					}
+					else if (theEvent.TimeRemaining.TotalMinutes < 60)
 					{
 						// "Finished Soon" //  (default: Red event background. Flashing countdown.
 						state = EventBannerState.FinishingSoon;
-					}
-					else if (theEvent.TimeRemaining <= TimeSpan.Zero && MonoSingleton<EventsController>.Instance.HasEnteredEvent(theEvent.EventId))
-					{// we are in calculation state then
-						state = EventBannerState.CalculatingRewards;
 					}
 				}
 
