@@ -25,11 +25,20 @@ namespace SonicDash.UI.Content
         #region main_monobehaviour_methods
         void Start()
         {
-            m_event = EventsController.Instance.GetEventWithInterstitial();
+            if (m_contentController == null)
+            {
+                m_event = EventsController.Instance.GetEventWithInterstitial();
+            }
 
             // Takes the first Text in the hierarchy; GetComponentsInChildren includes this object
             // itself, which RequireComponent guarantees has one.
             this.m_timeLeftLabelText = this.GetComponentsInChildren<Text>()[0];
+
+            if (m_isLabelDuration)
+            {
+                // The first OnEnable ran before the event was known, so write the duration now.
+                OnEnable();
+            }
         }
         #endregion
 
