@@ -343,6 +343,9 @@ namespace SonicDash.UI.Content
 						// Get reward progress percentage
                         float rewardProgress = (float)rewardData.Threshold / (float)theEvent.Target;
 
+                        // Passed rewards fill the bar up to their segment end.
+                        fill = Mathf.Min(rewardIndex, totalRewards) / (float)totalRewards;
+
                         // Search first reward not achieved
                         if (rewardProgress >= eventPercentageComplete)
                         {
@@ -389,8 +392,8 @@ namespace SonicDash.UI.Content
 							// Finally calculate the progress bar fill with the resulting expression
                             fill = currentRewardAnchor + currentRewardAnchorOffset * interpolationOffset;
 
-                            // Only the first unreached reward sets the fill; if every reward is
-                            // passed, fill stays at 0.
+                            // Only the first unreached reward interpolates the fill; if every reward is
+                            // passed, fill ends at the last passed reward's segment end.
                             break;
 						}
 					}
