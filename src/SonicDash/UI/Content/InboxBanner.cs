@@ -236,6 +236,7 @@ namespace SonicDash.UI.Content
             gameObject.SetActive(true);
 
             m_setup = true;
+            m_IAP = false;
 
             //all the titles are set that can be
             MergedString = string.Format("{0} - {1}", m_myItem.GetTitleString(), m_myItem.GetDescriptionString());
