@@ -124,8 +124,12 @@ namespace SonicDash.UI.Content
         if (m_scoreLeaderboard.GetPlayerId (i) == m_currentPlayerID)
         {
           found = true;
-          // A new marker is instantiated on every match, and any earlier m_myself is not destroyed
-          // here.
+          // A new marker is instantiated on every match, and any earlier m_myself is destroyed
+          // first.
+          if (m_myself != null)
+          {
+            Object.Destroy (m_myself.gameObject);
+          }
           m_myself = ((GameObject)(Object.Instantiate (m_playerItemPrefab))).GetComponent<ProgressLadderFriendItem> ();
           m_myselfIndex = i;
 
@@ -276,8 +280,8 @@ namespace SonicDash.UI.Content
       if (response != null)
       {
         // Runs against the old leaderboard data before the new response is applied.
-        // PopulateFriendsList then runs it again on the fresh data, which can create a second
-        // player marker.
+        // PopulateFriendsList then runs it again on the fresh data, which replaces that player
+        // marker.
         PopulatePlayerItem();
 
         m_scoreLeaderboard.CreateFromFriendLeaderboardResponse (response);
