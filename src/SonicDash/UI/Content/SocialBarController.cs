@@ -98,6 +98,11 @@ namespace SonicDash.UI.Content
                 m_currentContent = 0;
             }
 
+            if (m_enabledContent.Count == 0)
+            {
+                return;
+            }
+
             // The enabled list holds indices into the content list.
             if (m_enabledContent[m_currentContent] < m_contentList.Count)
             {
