@@ -26,14 +26,15 @@ namespace SonicDash.UI
             if (camera != null)
             {
                 // Just destroy self if you share a tag with another camera
-                if (s_cameraRegistry.ContainsKey(gameObject.tag))
+                Camera registered;
+                if (s_cameraRegistry.TryGetValue(gameObject.tag, out registered) && registered != null)
                 {
                     // Destroys the whole GameObject, not just this component.
                     Destroy(gameObject);
                 }
                 else
                 {
-                    s_cameraRegistry.Add(gameObject.tag, camera);
+                    s_cameraRegistry[gameObject.tag] = camera;
                 }
             }
         }
