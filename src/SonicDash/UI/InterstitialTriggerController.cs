@@ -111,6 +111,7 @@ namespace SonicDash.UI
 		private long											m_runCountAtDate			= -1;
 		private System.DateTime									m_currentDayTracking;
 		private bool											m_dataLoaded				= false;
+		private bool											m_started					= false;
 
 		private void Awake()
 		{
@@ -143,11 +144,31 @@ namespace SonicDash.UI
 			HLEventDispatch.RegisterInterest( "OnPropertyStoreLoad", this );
 
 			m_thisMenuPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<MenuPage>((int)m_location);
+			m_started = true;
+		}
+
+		private void OnEnable()
+		{
+			if( m_started )
+			{
+				HLEventDispatch.RegisterInterest( "MenuSystemPageClosing", this );
+				HLEventDispatch.RegisterInterest( "MenuSystemPageOpened", this );
+				HLEventDispatch.RegisterInterest( "OnPropertyStoreSave", this );
+				HLEventDispatch.RegisterInterest( "OnPropertyStoreLoad", this );
+			}
 		}
 
 		private void OnDisable()
 		{
 			HLEventDispatch.UnregisterAllInterests( this );
+		}
+
+		private void OnDestroy()
+		{
+			if( s_listOfDialogs != null )
+			{
+				s_listOfDialogs.Remove( this );
+			}
 		}
 
 // Date checks ---------------------------
@@ -446,7 +467,7 @@ namespace SonicDash.UI
 			// no underscore, unlike the DialogManager keys.
 			if( ( m_triggerType & TriggerType.MinimumRunsToday ) == TriggerType.MinimumRunsToday )
 			{
-				propertyList.AddProperty( "DialogDateTracked" + m_dialogId, m_currentDayTracking.ToString("dd/MM/yyyy HH:mm") );
+				propertyList.AddProperty( "DialogDateTracked" + m_dialogId, m_currentDayTracking.ToString("dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture) );
 				propertyList.AddProperty( "RunCountAtDate" + m_dialogId, m_runCountAtDate.ToString() );
 			}
 		}
@@ -685,7 +706,7 @@ namespace SonicDash.UI
 
 		public void MarkDialogAsShownNow(string key)
 		{
-			string currentTime = System.DateTime.Now.ToString("dd/MM/yyyy HH:mm");
+			string currentTime = System.DateTime.Now.ToString("dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture);
 
 			// m_timesShown holds the stored count only if TimesShownDialog ran earlier. Without an
 			// impression rule it counts from this instance's own showings.
