@@ -50,6 +50,7 @@ namespace SonicDash.UI
                 // Added at once, not on show complete, so IsOpen is true during the fade-in and a
                 // repeat ShowPage is ignored.
                 m_openPages.Add(page);
+                m_pendingClosures.Remove(page);
             }
         }
 
