@@ -318,7 +318,7 @@ namespace SonicDash.UI
             var guiPageData = m_pageQueue.Last.Value;
             // The page registered for this identifier must be a T, or the cast in the callback
             // throws.
-            GuiPageRegistry.Instance.LoadGuiPage<MenuPage>(guiPageData.m_identifier, (page) =>
+            GuiPageRegistry.Instance.LoadGuiPage<T>(guiPageData.m_identifier, (page) =>
             {
                 if (guiPageData.m_onLoadedCallback != null)
                 {
