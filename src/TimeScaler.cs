@@ -66,8 +66,8 @@ public class TimeScaler : MonoSingleton<TimeScaler>
 	{
 		get
 		{
-			// s_scaler is set only in Start, so reading this earlier uses an unset reference.
-			return s_scaler.m_systemScale;
+			// Read through the singleton instance, which is available before Start has run.
+			return MonoSingleton<TimeScaler>.Instance.m_systemScale;
 		}
 	}
 
