@@ -78,15 +78,15 @@ public class Version
         int[] expected = { int.Parse(expectedSplit[0]), int.Parse(expectedSplit[1]), int.Parse(expectedSplit[2]) };
         int[] version = { int.Parse(versionSplit[0]), int.Parse(versionSplit[1]), int.Parse(versionSplit[2]) };
 
-        if (version[0] <= expected[0])
+        if (version[0] < expected[0])
         {
             return Components.Major;
         }
-        else if (version[1] <= expected[1])
+        else if (version[0] == expected[0] && version[1] < expected[1])
         {
             return Components.Minor;
         }
-        else if (version[2] <= expected[2])
+        else if (version[0] == expected[0] && version[1] == expected[1] && version[2] < expected[2])
         {
             return Components.Point;
         }
@@ -96,6 +96,6 @@ public class Version
 
     public static bool IsBuildLocal()
     {
-        return (BundleIdentifier.CompareTo(LocalBuildId) == 0);
+        return (BundleNumber.CompareTo(LocalBuildId) == 0);
     }
 }
