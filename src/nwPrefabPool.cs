@@ -179,7 +179,11 @@ public class nwPrefabPool : MonoBehaviour
 			/// <summary>
 			/// Used to decide whether or not culling needs to occur.
 			/// </summary>
-			Culling = 2
+			Culling = 2,
+			/// <summary>
+			/// Set while an asset bundle load for the pool is running.
+			/// </summary>
+			Loading = 4
 		}
 
 		/// <summary>
@@ -812,9 +816,12 @@ public class nwPrefabPool : MonoBehaviour
         PoolContent content = m_poolContent[poolIdentifier.Index];
 		PoolProperties properties = m_poolProperties[content.m_identifier.Index];
 		
-		// Both branches end by clearing DelayedDespawning. A pending DelayInstanceDespawn for this
+		// DelayedDespawning is cleared before either branch. A pending DelayInstanceDespawn for this
 		// index then stops on its next check, so respawning an instance cancels its delayed
 		// despawn and an immediate despawn takes its place.
+		// Remove the delayed despawn flag
+		content.m_instanceState[instanceIndex] &= ~PoolContent.InstanceState.DelayedDespawning;
+
 		if(spawned == true)
         {
             content.m_instanceState[instanceIndex] |= PoolContent.InstanceState.Spawned;
@@ -847,9 +854,6 @@ public class nwPrefabPool : MonoBehaviour
                     this.StartCoroutine(this.DelayInstanceCulling(poolIdentifier));
 			}
         }
-
-        // Remove the delayed despawn flag
-        content.m_instanceState[instanceIndex] &= ~PoolContent.InstanceState.DelayedDespawning;
 	}
 
 	private int AddInstanceToPool(PoolIdentifier poolIdentifier)
@@ -918,6 +922,11 @@ public class nwPrefabPool : MonoBehaviour
 				culledInstanceCount++;
 			}
 		}
+
+		for(int instanceIndex = 0; instanceIndex < content.m_instances.Count; instanceIndex++)
+		{
+			m_objectLookup[content.m_instances[instanceIndex]] = (poolIdentifer.Index << 16) | instanceIndex;
+		}
 	}
 	
 	private void ValidatePoolProperties()
@@ -976,7 +985,11 @@ public class nwPrefabPool : MonoBehaviour
         }
         else if (properties.m_poolSource == PoolProperties.Source.AssetBundle && string.IsNullOrEmpty(properties.m_resourceName) == false)
         {
-            this.StartCoroutine(this.InitialisePoolContentAssetBundle(poolIdentifier));
+            if ((content.m_poolState & PoolContent.PoolState.Loading) == 0)
+            {
+                content.m_poolState |= PoolContent.PoolState.Loading;
+                this.StartCoroutine(this.InitialisePoolContentAssetBundle(poolIdentifier));
+            }
 
             // Initialise is delayed to a later time via the coroutine to defer the IsPrefabPoolPrepared method until the 
             // content is ready. Even if the asset bundle is cached due to coroutines executing on the next game loop at the
@@ -1036,6 +1049,7 @@ public class nwPrefabPool : MonoBehaviour
         AssetHandle assetHandle = AssetManager.LoadAsset(thisProperties.m_resourceName, null, typeof(GameObject));
         if (assetHandle == null)
         {
+            thisContent.m_poolState &= ~PoolContent.PoolState.Loading;
             yield break;
         }
 
@@ -1045,6 +1059,7 @@ public class nwPrefabPool : MonoBehaviour
             yield return null;
         }
 
+        thisContent.m_poolState &= ~PoolContent.PoolState.Loading;
         thisProperties.m_prefab = assetHandle.Asset as GameObject;
         assetHandle.ClearAsset(false);
 
