@@ -272,6 +272,11 @@ namespace Game.Tests
             Assert.True(SonicDash.Vip.VipManager.Instance.IsVip);
             Assert.True(WaitForPage("won_VIP"));
             Assert.False(((SonicDash.UI.Content.WonVipDialog)DialogSystem.Instance.CurrentPage).VipExtension);
+
+            // Two boxes go in as two items of one box each.
+            InboxManager.Instance.AddItem(Lorsalio.Localisation.LanguageStringIdentifier.None, Lorsalio.Localisation.LanguageStringIdentifier.None, "GoldBox", 2);
+            Assert.Equal(new[] { 1, 1 }, new[] { InboxManager.Instance.GetItem(0).RewardInteger, InboxManager.Instance.GetItem(1).RewardInteger });
+            Assert.NotEqual(InboxManager.Instance.GetItem(0).MessageID, InboxManager.Instance.GetItem(1).MessageID);
         }
 
         [Fact]

@@ -351,6 +351,11 @@ namespace Game.Tests
             EngineHost.Run(0.5f);
             Assert.True(runner.transform.position.z > z + 5f);
 
+            // A pause during the countdown stops it, so the run can still be quit.
+            PauseSystem.Instance.RequestPause(true);
+            EngineHost.Step();
+            PauseSystem.Instance.RequestUnpause();
+            EngineHost.Step();
             PauseSystem.Instance.RequestPause(true);
             EngineHost.Step();
             PauseSystem.Instance.RequestQuit();
