@@ -82,7 +82,7 @@ namespace SonicDash.Rings
 			s_meshVertices = null;
 			s_meshUvs = null;
 			s_meshNormals = null;
-			s_ringSequence = new List<Ring>(200);
+			s_ringSequence = new List<Ring>(s_maximumRingsToRender);
 			s_animationFrame = new int[Ring.TypeLength];
 			s_animationTime = new float[Ring.TypeLength];
 			s_animationUvs = new Vector2[Ring.TypeLength][];
@@ -112,30 +112,30 @@ namespace SonicDash.Rings
 			}
 			s_meshToRender = new Mesh();
 			// Combined buffers hold 200 copies of the ring; a mesh of 4 vertices gives 800 slots.
-			s_meshVertices = new Vector3[200 * ringMesh.vertices.Length];
-			s_meshUvs = new Vector2[200 * ringMesh.vertices.Length];
-			s_meshNormals = new Vector3[200 * ringMesh.normals.Length];
-			Vector4[] array = new Vector4[200 * ringMesh.tangents.Length];
-			Color32[] array2 = new Color32[200 * ringMesh.colors.Length];
-			int[] array3 = new int[200 * ringMesh.triangles.Length];
-			for (int j = 0; j < 200; j++)
+			s_meshVertices = new Vector3[s_maximumRingsToRender * ringMesh.vertices.Length];
+			s_meshUvs = new Vector2[s_maximumRingsToRender * ringMesh.vertices.Length];
+			s_meshNormals = new Vector3[s_maximumRingsToRender * ringMesh.normals.Length];
+			Vector4[] tangents = new Vector4[s_maximumRingsToRender * ringMesh.tangents.Length];
+			Color32[] colors = new Color32[s_maximumRingsToRender * ringMesh.colors.Length];
+			int[] triangles = new int[s_maximumRingsToRender * ringMesh.triangles.Length];
+			for (int j = 0; j < s_maximumRingsToRender; j++)
 			{
-				Array.Copy(ringMesh.colors32, 0, array2, j * ringMesh.colors32.Length, ringMesh.colors32.Length);
-				Array.Copy(ringMesh.tangents, 0, array, j * ringMesh.tangents.Length, ringMesh.tangents.Length);
-				int num = j * ringMesh.vertices.Length;
+				Array.Copy(ringMesh.colors32, 0, colors, j * ringMesh.colors32.Length, ringMesh.colors32.Length);
+				Array.Copy(ringMesh.tangents, 0, tangents, j * ringMesh.tangents.Length, ringMesh.tangents.Length);
+				int vertexStart = j * ringMesh.vertices.Length;
 				for (int k = 0; k < ringMesh.triangles.Length; k++)
 				{
 					// Offsets each copy's indices by its vertex start, so copy 2 of a 4-vertex
 					// ring uses indices from 8.
-					array3[j * ringMesh.triangles.Length + k] = ringMesh.triangles[k] + num;
+					triangles[j * ringMesh.triangles.Length + k] = ringMesh.triangles[k] + vertexStart;
 				}
 			}
 			s_meshToRender.vertices = s_meshVertices;
 			s_meshToRender.uv2 = s_meshUvs;
-			s_meshToRender.colors32 = array2;
+			s_meshToRender.colors32 = colors;
 			s_meshToRender.normals = s_meshNormals;
-			s_meshToRender.tangents = array;
-			s_meshToRender.SetTriangles(array3, 0);
+			s_meshToRender.tangents = tangents;
+			s_meshToRender.SetTriangles(triangles, 0);
 			// Huge bounds stop the combined mesh being culled, since its vertices are in world
 			// space.
 			s_meshToRender.bounds = new Bounds(Vector3.zero, Vector3.one * float.MaxValue);
@@ -154,25 +154,25 @@ namespace SonicDash.Rings
 			}
 			for (int i = 0; i < ringSequence.Length; i++)
 			{
-				bool flag = false;
+				bool inserted = false;
 				// Scans from the back and inserts after the last ring nearer in z, or at the front
 				// if none is.
-				for (int num = s_ringSequence.Count - 1; num >= 0 && !flag; num--)
+				for (int j = s_ringSequence.Count - 1; j >= 0 && !inserted; j--)
 				{
-					if (s_ringSequence[num].Position.z < ringSequence[i].Position.z)
+					if (s_ringSequence[j].Position.z < ringSequence[i].Position.z)
 					{
-						if (num == s_ringSequence.Count - 1)
+						if (j == s_ringSequence.Count - 1)
 						{
 							s_ringSequence.Add(ringSequence[i]);
 						}
 						else
 						{
-							s_ringSequence.Insert(num + 1, ringSequence[i]);
+							s_ringSequence.Insert(j + 1, ringSequence[i]);
 						}
-						flag = true;
+						inserted = true;
 					}
 				}
-				if (!flag)
+				if (!inserted)
 				{
 					s_ringSequence.Insert(0, ringSequence[i]);
 				}
@@ -189,21 +189,21 @@ namespace SonicDash.Rings
 				s_ringSequence.Add(ring);
 				return;
 			}
-			for (int num = s_ringSequence.Count - 1; num >= 0; num--)
+			for (int index = s_ringSequence.Count - 1; index >= 0; index--)
 			{
-				if (s_ringSequence[num].Position.z < ring.Position.z)
+				if (s_ringSequence[index].Position.z < ring.Position.z)
 				{
-					if (num == s_ringSequence.Count - 1)
+					if (index == s_ringSequence.Count - 1)
 					{
 						s_ringSequence.Add(ring);
 					}
 					else
 					{
-						s_ringSequence.Insert(num + 1, ring);
+						s_ringSequence.Insert(index + 1, ring);
 					}
 					break;
 				}
-				if (num == 0)
+				if (index == 0)
 				{
 					s_ringSequence.Insert(0, ring);
 					break;
@@ -238,33 +238,33 @@ namespace SonicDash.Rings
 			Camera camera = ((CameraController.Instance != null) ? CameraController.Instance.MainCamera : null);
 			// Drawing from the far end (largest z) down to the start; only the first 200 entries
 			// are reachable.
-			int num = Math.Min(s_ringSequence.Count - 1, 199);
-			for (int num2 = num; num2 >= 0; num2--)
+			int lastIndex = Math.Min(s_ringSequence.Count - 1, s_maximumRingsToRender - 1);
+			for (int index = lastIndex; index >= 0; index--)
 			{
-				if (!s_ringSequence[num2].Active)
+				if (!s_ringSequence[index].Active)
 				{
 					continue;
 				}
 				// UVs are rewritten only when the type changes between consecutive rings.
-				if (s_ringSequence[num2].RingType != type.GetValueOrDefault() || !type.HasValue)
+				if (s_ringSequence[index].RingType != type.GetValueOrDefault() || !type.HasValue)
 				{
-					SetMeshTextureFrames(s_ringSequence[num2].RingType);
-					type = s_ringSequence[num2].RingType;
+					SetMeshTextureFrames(s_ringSequence[index].RingType);
+					type = s_ringSequence[index].RingType;
 				}
-				int num3 = (int)s_ringSequence[num2].RingType;
+				int typeIndex = (int)s_ringSequence[index].RingType;
 				if (renderMode == Mode.Batched)
 				{
-					Vector3 vector = s_activeCamera.transform.position - s_ringSequence[num2].Position;
-					Quaternion quaternion = Quaternion.LookRotation(vector, Vector3.up);
+					Vector3 toCamera = s_activeCamera.transform.position - s_ringSequence[index].Position;
+					Quaternion rotation = Quaternion.LookRotation(toCamera, Vector3.up);
 					// The extra 90 degree turn about x stands the ring mesh up to face the camera.
-					quaternion *= RingOrientation;
+					rotation *= RingOrientation;
 					if (camera != null)
 					{
-						Graphics.DrawMesh(s_ringMeshes[num3], Matrix4x4.TRS(s_ringSequence[num2].Position, quaternion, scale[num3]), s_ringMaterial, s_layerIndex, camera, 0, null, false, false);
+						Graphics.DrawMesh(s_ringMeshes[typeIndex], Matrix4x4.TRS(s_ringSequence[index].Position, rotation, scale[typeIndex]), s_ringMaterial, s_layerIndex, camera, 0, null, false, false);
 					}
 					else
 					{
-						Graphics.DrawMesh(s_ringMeshes[num3], Matrix4x4.TRS(s_ringSequence[num2].Position, quaternion, scale[num3]), s_ringMaterial, 0);
+						Graphics.DrawMesh(s_ringMeshes[typeIndex], Matrix4x4.TRS(s_ringSequence[index].Position, rotation, scale[typeIndex]), s_ringMaterial, 0);
 					}
 				}
 				else
@@ -273,12 +273,12 @@ namespace SonicDash.Rings
 					{
 						continue;
 					}
-					Vector3 vector2 = Camera.current.transform.position - s_ringSequence[num2].Position;
-					Quaternion quaternion2 = Quaternion.LookRotation(vector2, Vector3.up);
-					quaternion2 *= RingOrientation;
+					Vector3 toCamera = Camera.current.transform.position - s_ringSequence[index].Position;
+					Quaternion rotation = Quaternion.LookRotation(toCamera, Vector3.up);
+					rotation *= RingOrientation;
 					// Immediate drawing needs the material pass set before DrawMeshNow.
 					s_ringMaterial.SetPass(0);
-					Graphics.DrawMeshNow(s_ringMeshes[num3], Matrix4x4.TRS(s_ringSequence[num2].Position, quaternion2, scale[num3]));
+					Graphics.DrawMeshNow(s_ringMeshes[typeIndex], Matrix4x4.TRS(s_ringSequence[index].Position, rotation, scale[typeIndex]));
 				}
 			}
 			// The list is emptied after each draw, so rings must be added again every frame.
@@ -296,48 +296,48 @@ namespace SonicDash.Rings
 				return;
 			}
 			Ring.Type? type = null;
-			Vector3[] array = null;
-			Vector2[] array2 = null;
-			int num = Math.Min(s_ringSequence.Count - 1, 199);
-			int num2 = 0;
+			Vector3[] vertices = null;
+			Vector2[] uvs = null;
+			int lastIndex = Math.Min(s_ringSequence.Count - 1, s_maximumRingsToRender - 1);
+			int vertexIndex = 0;
 			Camera camera = ((CameraController.Instance != null) ? CameraController.Instance.MainCamera : null);
 			if (s_layerIndex == -1)
 			{
 				s_layerIndex = LayerMask.NameToLayer("Powerup");
 			}
-			for (int num3 = num; num3 >= 0; num3--)
+			for (int index = lastIndex; index >= 0; index--)
 			{
-				if (!s_ringSequence[num3].Active)
+				if (!s_ringSequence[index].Active)
 				{
 					continue;
 				}
-				int num4 = (int)s_ringSequence[num3].RingType;
-				if (s_ringSequence[num3].RingType != type.GetValueOrDefault() || !type.HasValue)
+				int typeIndex = (int)s_ringSequence[index].RingType;
+				if (s_ringSequence[index].RingType != type.GetValueOrDefault() || !type.HasValue)
 				{
-					SetMeshTextureFrames(s_ringSequence[num3].RingType);
-					type = s_ringSequence[num3].RingType;
-					array = s_ringMeshes[num4].vertices;
-					array2 = s_ringMeshes[num4].uv;
+					SetMeshTextureFrames(s_ringSequence[index].RingType);
+					type = s_ringSequence[index].RingType;
+					vertices = s_ringMeshes[typeIndex].vertices;
+					uvs = s_ringMeshes[typeIndex].uv;
 				}
-				Vector3 vector = s_activeCamera.transform.position - s_ringSequence[num3].Position;
-				Vector3 normalized = vector.normalized;
-				Quaternion quaternion = Quaternion.LookRotation(vector, Vector3.up);
-				quaternion *= RingOrientation;
-				Matrix4x4 matrix4x = Matrix4x4.TRS(s_ringSequence[num3].Position, quaternion, Settings.Scale[num4]);
-				for (int i = 0; i < array.Length; i++)
+				Vector3 toCamera = s_activeCamera.transform.position - s_ringSequence[index].Position;
+				Vector3 toCameraDirection = toCamera.normalized;
+				Quaternion rotation = Quaternion.LookRotation(toCamera, Vector3.up);
+				rotation *= RingOrientation;
+				Matrix4x4 ringMatrix = Matrix4x4.TRS(s_ringSequence[index].Position, rotation, Settings.Scale[typeIndex]);
+				for (int i = 0; i < vertices.Length; i++)
 				{
-					s_meshUvs[num2] = array2[i];
-					s_meshVertices[num2] = matrix4x.MultiplyPoint3x4(array[i]);
+					s_meshUvs[vertexIndex] = uvs[i];
+					s_meshVertices[vertexIndex] = ringMatrix.MultiplyPoint3x4(vertices[i]);
 					// Every vertex of a ring gets the same normal, pointing at the camera.
-					s_meshNormals[num2] = normalized;
-					num2++;
+					s_meshNormals[vertexIndex] = toCameraDirection;
+					vertexIndex++;
 				}
 			}
 			// Unused slots are collapsed to the origin so leftover rings from earlier frames do
 			// not show.
-			for (; num2 < s_meshVertices.Length; num2++)
+			for (; vertexIndex < s_meshVertices.Length; vertexIndex++)
 			{
-				s_meshVertices[num2] = Vector3.zero;
+				s_meshVertices[vertexIndex] = Vector3.zero;
 			}
 			s_meshToRender.vertices = s_meshVertices;
 			s_meshToRender.uv = s_meshUvs;
@@ -390,10 +390,10 @@ namespace SonicDash.Rings
 			{
 				return;
 			}
-			GameObject gameObject = GameObject.FindGameObjectWithTag("MainCamera");
-			if (gameObject != null)
+			GameObject cameraObject = GameObject.FindGameObjectWithTag("MainCamera");
+			if (cameraObject != null)
 			{
-				s_activeCamera = gameObject.GetComponent<Camera>();
+				s_activeCamera = cameraObject.GetComponent<Camera>();
 			}
 		}
 
@@ -403,19 +403,19 @@ namespace SonicDash.Rings
 		/// </summary>
 		private static void UpdateTextureFrame(Ring.Type type, Mode renderMode)
 		{
-			int num = (int)type;
-			float num2 = 1f / Settings.AnimationSpeed[num];
+			int typeIndex = (int)type;
+			float frameTime = 1f / Settings.AnimationSpeed[typeIndex];
 			if (renderMode == Mode.Batched)
 			{
-				s_animationTime[num] += Time.deltaTime;
-				if (s_animationTime[num] >= num2)
+				s_animationTime[typeIndex] += Time.deltaTime;
+				if (s_animationTime[typeIndex] >= frameTime)
 				{
-					s_animationFrame[num]++;
-					if (s_animationFrame[num] >= 16)
+					s_animationFrame[typeIndex]++;
+					if (s_animationFrame[typeIndex] >= AnimationSheetFrames)
 					{
-						s_animationFrame[num] = 0;
+						s_animationFrame[typeIndex] = 0;
 					}
-					s_animationTime[num] -= num2;
+					s_animationTime[typeIndex] -= frameTime;
 				}
 			}
 		}
@@ -426,20 +426,20 @@ namespace SonicDash.Rings
 		/// </summary>
 		private static void SetMeshTextureFrames(Ring.Type type)
 		{
-			int num = (int)type;
-			int num2 = s_animationFrame[(int)type];
-			float num3 = 0.125f * (float)(num2 % 8);
-			float y = 0.125f * Mathf.Floor(num2 / 8);
-			y += (float)type * 0.25f;
-			s_animationUvs[num][0].x = num3;
-			s_animationUvs[num][0].y = y;
-			s_animationUvs[num][1].x = num3 + 0.125f;
-			s_animationUvs[num][1].y = y;
-			s_animationUvs[num][2].x = num3;
-			s_animationUvs[num][2].y = y + 0.125f;
-			s_animationUvs[num][3].x = num3 + 0.125f;
-			s_animationUvs[num][3].y = y + 0.125f;
-			s_ringMeshes[num].uv = s_animationUvs[num];
+			int typeIndex = (int)type;
+			int frame = s_animationFrame[typeIndex];
+			float x = AnimationSheetFrameSize * (frame % AnimationSheetDimensions);
+			float y = AnimationSheetFrameSize * Mathf.Floor(frame / AnimationSheetDimensions);
+			y += (float)type * AnimationSheetRingRows * AnimationSheetFrameSize;
+			s_animationUvs[typeIndex][0].x = x;
+			s_animationUvs[typeIndex][0].y = y;
+			s_animationUvs[typeIndex][1].x = x + AnimationSheetFrameSize;
+			s_animationUvs[typeIndex][1].y = y;
+			s_animationUvs[typeIndex][2].x = x;
+			s_animationUvs[typeIndex][2].y = y + AnimationSheetFrameSize;
+			s_animationUvs[typeIndex][3].x = x + AnimationSheetFrameSize;
+			s_animationUvs[typeIndex][3].y = y + AnimationSheetFrameSize;
+			s_ringMeshes[typeIndex].uv = s_animationUvs[typeIndex];
 		}
 	}
 }
