@@ -29,22 +29,22 @@ namespace SonicDash.Rings
 		/// </summary>
 		public static void RingCollected()
 		{
-			AudioSource component = s_audio.m_sourcePool.Spawn(s_audio.m_sourcePoolId).GetComponent<AudioSource>();
-			s_audio.m_activeSources.Add(component);
-			component.clip = s_audio.m_ringClip;
+			AudioSource source = s_audio.m_sourcePool.Spawn(s_audio.m_sourcePoolId).GetComponent<AudioSource>();
+			s_audio.m_activeSources.Add(source);
+			source.clip = s_audio.m_ringClip;
 			// Volume is read when the sound starts, so later setting changes affect only new
 			// sounds.
-			component.volume = MonoSingleton<GlobalSettings>.Instance.SfxVolume;
-			component.Play();
+			source.volume = MonoSingleton<GlobalSettings>.Instance.SfxVolume;
+			source.Play();
 		}
 
 		public static void OrbCollected()
 		{
-			AudioSource component = s_audio.m_sourcePool.Spawn(s_audio.m_sourcePoolId).GetComponent<AudioSource>();
-			s_audio.m_activeSources.Add(component);
-			component.clip = s_audio.m_orbClip;
-			component.volume = MonoSingleton<GlobalSettings>.Instance.SfxVolume;
-			component.Play();
+			AudioSource source = s_audio.m_sourcePool.Spawn(s_audio.m_sourcePoolId).GetComponent<AudioSource>();
+			s_audio.m_activeSources.Add(source);
+			source.clip = s_audio.m_orbClip;
+			source.volume = MonoSingleton<GlobalSettings>.Instance.SfxVolume;
+			source.Play();
 		}
 
 		private void Start()
@@ -58,12 +58,12 @@ namespace SonicDash.Rings
 		private void Update()
 		{
 			// Walks backwards so RemoveAt does not skip the next source.
-			for (int num = m_activeSources.Count - 1; num >= 0; num--)
+			for (int i = m_activeSources.Count - 1; i >= 0; i--)
 			{
-				AudioSource audioSource = m_activeSources[num];
+				AudioSource audioSource = m_activeSources[i];
 				if (!audioSource.isPlaying)
 				{
-					m_activeSources.RemoveAt(num);
+					m_activeSources.RemoveAt(i);
 					m_sourcePool.Despawn(audioSource.gameObject);
 				}
 			}
