@@ -142,15 +142,15 @@ namespace SonicDash.Objects
                 // The curve is sampled by elapsed time and gives a speed, which is scaled by the
                 // frame delta to get the step length.
                 this.m_directionalBounceTime += TimeDelta.Independent;
-                float d = this.m_travelPattern.Evaluate(this.m_directionalBounceTime);
-                float a = (this.m_directionalTarget.transform.position - this.m_directionalBounceTarget.transform.position).sqrMagnitude;
-                Vector3 vector = this.m_directionalBounceTarget.transform.position + (this.m_directionalBounceDirection * (d * TimeDelta.Delta));
+                float speed = this.m_travelPattern.Evaluate(this.m_directionalBounceTime);
+                float distanceSq = (this.m_directionalTarget.transform.position - this.m_directionalBounceTarget.transform.position).sqrMagnitude;
+                Vector3 step = this.m_directionalBounceTarget.transform.position + (this.m_directionalBounceDirection * (speed * TimeDelta.Delta));
                 // The step is taken only when it brings the object closer to the target. Once a
                 // step would reach or pass it, the object stops short and is told the traversal
                 // finished.
-                if ((this.m_directionalTarget.transform.position - vector).sqrMagnitude < a)
+                if ((this.m_directionalTarget.transform.position - step).sqrMagnitude < distanceSq)
                 {
-                    this.m_directionalBounceTarget.transform.position = vector;
+                    this.m_directionalBounceTarget.transform.position = step;
                 }
                 else
                 {
