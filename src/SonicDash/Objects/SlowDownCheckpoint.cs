@@ -357,17 +357,17 @@ namespace SonicDash.Objects
                     // the current time scale.
                     if (!this.m_tutorialEndCheckpoint)
                     {
-                        // The flag is true on the frame the timer is still at or before the
+                        // slowDownNotStarted is true on the frame the timer is still at or before the
                         // dialogue time, so the lock change and the lane snap below happen once,
                         // on the frame the slowdown starts.
-                        bool flag = this.m_timer <= this.DialogueBeforeSlowDownTime;
+                        bool slowDownNotStarted = this.m_timer <= this.DialogueBeforeSlowDownTime;
                         // Clamped to dialogue plus slowdown, so the scale below bottoms out at
                         // exactly 0. Example: dialogue 1, slowdown 2, timer 2 gives 1 - (2-1)/2 =
                         // 0.5.
                         this.m_timer = Mathf.Clamp(this.m_timer + Time.unscaledDeltaTime, 0f, this.SlowDownTime + this.DialogueBeforeSlowDownTime);
                         if (this.m_timer > this.DialogueBeforeSlowDownTime)
                         {
-                            if (flag)
+                            if (slowDownNotStarted)
                             {
                                 // The locks are inverted here: only the awaited actions stay
                                 // enabled while time slows.
@@ -456,42 +456,42 @@ namespace SonicDash.Objects
                             }
                             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ftue_text_box))
                             {
-                                OverlayPage guiPageIfLoaded = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.ftue_text_box);
-                                if (guiPageIfLoaded != null)
+                                OverlayPage textBoxPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.ftue_text_box);
+                                if (textBoxPage != null)
                                 {
-                                    guiPageIfLoaded.Close();
+                                    textBoxPage.Close();
                                 }
                             }
                             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_left))
                             {
-                                OverlayPage page2 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_left);
-                                if (page2 != null)
+                                OverlayPage leftPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_left);
+                                if (leftPage != null)
                                 {
-                                    page2.Close();
+                                    leftPage.Close();
                                 }
                             }
                             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_right))
                             {
-                                OverlayPage page3 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_right);
-                                if (page3 != null)
+                                OverlayPage rightPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_right);
+                                if (rightPage != null)
                                 {
-                                    page3.Close();
+                                    rightPage.Close();
                                 }
                             }
                             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_up))
                             {
-                                OverlayPage page4 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_up);
-                                if (page4 != null)
+                                OverlayPage upPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_up);
+                                if (upPage != null)
                                 {
-                                    page4.Close();
+                                    upPage.Close();
                                 }
                             }
                             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_down))
                             {
-                                OverlayPage page5 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_down);
-                                if (page5 != null)
+                                OverlayPage downPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_down);
+                                if (downPage != null)
                                 {
-                                    page5.Close();
+                                    downPage.Close();
                                 }
                             }
                             if (this.m_ftueEvent != null)
@@ -515,42 +515,42 @@ namespace SonicDash.Objects
             this.m_active = false;
             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.ftue_text_box))
             {
-                OverlayPage guiPageIfLoaded = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.ftue_text_box);
-                if (guiPageIfLoaded != null)
+                OverlayPage textBoxPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.ftue_text_box);
+                if (textBoxPage != null)
                 {
-                    guiPageIfLoaded.Close();
+                    textBoxPage.Close();
                 }
             }
             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_left))
             {
-                OverlayPage page2 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_left);
-                if (page2 != null)
+                OverlayPage leftPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_left);
+                if (leftPage != null)
                 {
-                    page2.Close();
+                    leftPage.Close();
                 }
             }
             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_right))
             {
-                OverlayPage page3 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_right);
-                if (page3 != null)
+                OverlayPage rightPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_right);
+                if (rightPage != null)
                 {
-                    page3.Close();
+                    rightPage.Close();
                 }
             }
             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_up))
             {
-                OverlayPage page4 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_up);
-                if (page4 != null)
+                OverlayPage upPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_up);
+                if (upPage != null)
                 {
-                    page4.Close();
+                    upPage.Close();
                 }
             }
             if (OverlaySystem.Instance.IsOpen(OverlayPageIdentifier.gesture_down))
             {
-                OverlayPage page5 = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_down);
-                if (page5 != null)
+                OverlayPage downPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<OverlayPage>((int)OverlayPageIdentifier.gesture_down);
+                if (downPage != null)
                 {
-                    page5.Close();
+                    downPage.Close();
                 }
             }
         }
