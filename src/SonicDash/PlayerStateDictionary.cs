@@ -904,23 +904,23 @@ namespace SonicDash
 			if (revertTransaction != null)
 			{
 				revertTransaction.ConflictLocalBaseVersion = m_basePlayerStateVersion;
-				string tempString = m_conflictingDictionary.ExtractData("Rings");
-				string tempString2 = m_baseDictionary.ExtractData("Rings");
+				string conflictingRingsText = m_conflictingDictionary.ExtractData("Rings");
+				string baseRingsText = m_baseDictionary.ExtractData("Rings");
 				// Missing currency keys count as zero; a non-numeric value makes int.Parse throw.
-				int confictingRings = tempString != string.Empty ? int.Parse(tempString) : 0;
-				int baseRings = tempString2 != string.Empty ? int.Parse(tempString2) : 0;
-				revertTransaction.GoldRingsDelta = baseRings - confictingRings;
+				int conflictingRings = conflictingRingsText != string.Empty ? int.Parse(conflictingRingsText) : 0;
+				int baseRings = baseRingsText != string.Empty ? int.Parse(baseRingsText) : 0;
+				revertTransaction.GoldRingsDelta = baseRings - conflictingRings;
 
-				string tempString3 = m_conflictingDictionary.ExtractData("RedStarRingsFree");
-				string tempString4 = m_baseDictionary.ExtractData("RedStarRingsFree");
-				int conflictingRedRingsFree = tempString3 != string.Empty ? int.Parse(tempString3) : 0;
-				int baseRedRingsFree = tempString4 != string.Empty ? int.Parse(tempString4) : 0;
+				string conflictingRedRingsFreeText = m_conflictingDictionary.ExtractData("RedStarRingsFree");
+				string baseRedRingsFreeText = m_baseDictionary.ExtractData("RedStarRingsFree");
+				int conflictingRedRingsFree = conflictingRedRingsFreeText != string.Empty ? int.Parse(conflictingRedRingsFreeText) : 0;
+				int baseRedRingsFree = baseRedRingsFreeText != string.Empty ? int.Parse(baseRedRingsFreeText) : 0;
 				revertTransaction.RedStarRingsFreeDelta = baseRedRingsFree - conflictingRedRingsFree;
 
-				string tempString5 = m_conflictingDictionary.ExtractData("RedStarRingsPurchased");
-				string tempString6 = m_baseDictionary.ExtractData("RedStarRingsPurchased");
-				int conflictingRedRingsPurchased = tempString5 != string.Empty ? int.Parse(tempString5) : 0;
-				int baseRedRingsPurchased = tempString6 != string.Empty ? int.Parse(tempString6) : 0;
+				string conflictingRedRingsPurchasedText = m_conflictingDictionary.ExtractData("RedStarRingsPurchased");
+				string baseRedRingsPurchasedText = m_baseDictionary.ExtractData("RedStarRingsPurchased");
+				int conflictingRedRingsPurchased = conflictingRedRingsPurchasedText != string.Empty ? int.Parse(conflictingRedRingsPurchasedText) : 0;
+				int baseRedRingsPurchased = baseRedRingsPurchasedText != string.Empty ? int.Parse(baseRedRingsPurchasedText) : 0;
 				revertTransaction.RedStarRingsPurchasedDelta = baseRedRingsPurchased - conflictingRedRingsPurchased;
 
 				// Inserted first so the server applies the revert before any local transactions
