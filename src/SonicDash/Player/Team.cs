@@ -255,8 +255,6 @@ namespace SonicDash.Player
 
                 // 4.1 Characters physically get sorted into their lanes
                 
-                m_swapState = SwapState.Starting;
-                
                 for ( int i = 0; i < m_characters.Length; ++i )
                 {
                     if ( m_characters[ i ].m_character != null )
