@@ -14,8 +14,6 @@ using UnityEngine;
 /// </summary>
 public class TimeScaler : MonoSingleton<TimeScaler>
 {
-	private static TimeScaler s_scaler;
-	
 	[SerializeField, Range(0.0f,4.0f)]
 	private float m_systemScale		= 1.0f;
 	
@@ -77,7 +75,6 @@ public class TimeScaler : MonoSingleton<TimeScaler>
 	/// </summary>
 	private void Start()
 	{
-		s_scaler = this;
 		SetTimeScale();
 	}
 
