@@ -138,24 +138,29 @@ namespace SonicDash.UI
 
 		private	void Start()
 		{
-			HLEventDispatch.RegisterInterest( "MenuSystemPageClosing", this );
-			HLEventDispatch.RegisterInterest( "MenuSystemPageOpened", this );
-			HLEventDispatch.RegisterInterest( "OnPropertyStoreSave", this );
-			HLEventDispatch.RegisterInterest( "OnPropertyStoreLoad", this );
+			RegisterInterests();
 
 			m_thisMenuPage = GuiPageRegistry.Instance.GetGuiPageIfLoaded<MenuPage>((int)m_location);
 			m_started = true;
 		}
 
+		/// <summary>
+		/// The first enable comes before Start, which registers; later ones undo OnDisable.
+		/// </summary>
 		private void OnEnable()
 		{
 			if( m_started )
 			{
-				HLEventDispatch.RegisterInterest( "MenuSystemPageClosing", this );
-				HLEventDispatch.RegisterInterest( "MenuSystemPageOpened", this );
-				HLEventDispatch.RegisterInterest( "OnPropertyStoreSave", this );
-				HLEventDispatch.RegisterInterest( "OnPropertyStoreLoad", this );
+				RegisterInterests();
 			}
+		}
+
+		private void RegisterInterests()
+		{
+			HLEventDispatch.RegisterInterest( "MenuSystemPageClosing", this );
+			HLEventDispatch.RegisterInterest( "MenuSystemPageOpened", this );
+			HLEventDispatch.RegisterInterest( "OnPropertyStoreSave", this );
+			HLEventDispatch.RegisterInterest( "OnPropertyStoreLoad", this );
 		}
 
 		private void OnDisable()
@@ -165,10 +170,8 @@ namespace SonicDash.UI
 
 		private void OnDestroy()
 		{
-			if( s_listOfDialogs != null )
-			{
-				s_listOfDialogs.Remove( this );
-			}
+			// Awake made the list before adding this controller to it.
+			s_listOfDialogs.Remove( this );
 		}
 
 // Date checks ---------------------------
