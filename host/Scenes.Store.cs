@@ -371,7 +371,7 @@ namespace Host
                 Component menu = Get(page, "AchievementsMenu");
                 GameObject list = Child(page, "Achievements");
                 list.AddComponent<RectTransform>();
-                GameObject entry = Child(list, "Achievement");
+                GameObject entry = EngineHost.CreatePrefab("Achievement");
                 entry.AddComponent<RectTransform>();
                 entry.tag = "Achievement Menu Entry";
                 AchievementEntry row = entry.AddComponent<AchievementEntry>();

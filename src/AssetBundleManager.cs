@@ -168,6 +168,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
             m_assetBundleName = assetBundleRef.m_assetBundleName;
             m_version = assetBundleRef.m_version;
             m_crc = assetBundleRef.m_crc;
+            m_url = assetBundleRef.m_url;
             m_isLatest = assetBundleRef.m_isLatest;
             m_loadInProgress = assetBundleRef.m_loadInProgress;
             m_errorOccurred = assetBundleRef.m_errorOccurred;
@@ -438,7 +439,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
 
         while (commonBundleHandles.Count != 0)
         {
-            while (!commonBundleHandles[0].IsReady)
+            while (!commonBundleHandles[0].IsReady && !commonBundleHandles[0].Ref.m_errorOccurred)
             {
                 yield return null;
             }
@@ -585,7 +586,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
 
         assetBundleRef.m_isLatest = crcToLoad == bundleData.CRC;
 
-        Instance.StartCoroutine(PrepareBundle(assetBundleRef, crcToLoad, false));
+        yield return Instance.StartCoroutine(PrepareBundle(assetBundleRef, crcToLoad, false));
     }
 
     static IEnumerator PrepareBundle(AssetBundleRef assetBundleRef, int crc, bool localCheckOnly)
@@ -617,6 +618,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
                 yield break;
             }
 
+            assetBundleRef.m_errorOccurred = false;
             yield return null;
 
             using (WWW download = WWW.LoadFromCacheOrDownload(assetBundleRef.m_url, 1))

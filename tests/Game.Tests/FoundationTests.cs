@@ -122,5 +122,25 @@ namespace Game.Tests
             Assert.Equal(State.Running, machine.getState());
             Assert.Equal(State.Idle, machine.getPreviousState());
         }
+
+        class ExitOnlyOwner
+        {
+            public int Exits;
+
+            void Exit_Idle() { Exits++; }
+        }
+
+        [Fact]
+        public void AFirstStateWithNoEnterHandlerSettlesAfterItsFirstUpdate()
+        {
+            new GameObject("time").AddComponent<TimeScaler>();
+            ExitOnlyOwner owner = new ExitOnlyOwner();
+            StateMachine<State> machine = new StateMachine<State>(owner);
+            machine.UpdateStateChanges();
+            machine.UpdateStateChanges();
+            machine.UpdateStateChanges();
+
+            Assert.Equal(1, owner.Exits);
+        }
     }
 }

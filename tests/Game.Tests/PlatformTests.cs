@@ -332,6 +332,64 @@ namespace Game.Tests
             Assert.Equal(AssetBundleManager.AssetBundleRef.LoadSource.Package, AssetBundleManager.Contents["rings"].m_loadSource);
         }
 
+        /// <summary>Starts the bundle manager on a new save folder over this shipped catalog, whose bundles are downloaded.</summary>
+        static void StartBundles(AssetBundleCatalog catalog)
+        {
+            AssetBundle.RegisterContent("catalog.unity3d", catalog);
+            EngineHost.RegisterResource("AssetBundles/resourcelist", ScriptableObject.CreateInstance<ResourceList>());
+            Application.persistentDataPath = HostTests.NewSaveFolder();
+            Directory.CreateDirectory(Application.persistentDataPath);
+            EngineHost.Build(() => new GameObject("Assets").AddComponent<AssetManager>());
+        }
+
+        static AssetBundleCatalog Catalog(params AssetBundleCatalog.AssetBundleData[] bundles)
+        {
+            AssetBundleCatalog catalog = ScriptableObject.CreateInstance<AssetBundleCatalog>();
+            catalog.Bundles.AddRange(bundles);
+            return catalog;
+        }
+
+        [Fact]
+        public void ACommonBundleThatFailsToDownloadLetsTheNextOneLoad()
+        {
+            AssetBundle.RegisterContent("ringsAB12.unity3d", null, EngineHost.CreatePrefab("RingPickup"));
+            ServerTestScene.Server.SetBundle("android/ringsAB12.unity3d", new byte[1]);
+            // The bundle address has no "missing" bundle: its download fails.
+            StartBundles(Catalog(new AssetBundleCatalog.AssetBundleData { BundleName = "missing", CRC = 0xCD34, IsCommon = true },
+                new AssetBundleCatalog.AssetBundleData { BundleName = "rings", CRC = 0xAB12, IsCommon = true }));
+
+            Assert.True(ServerTestScene.WaitFor(() => AssetBundleManager.Contents.ContainsKey("rings") && AssetBundleManager.Contents["rings"].IsLoaded));
+            Assert.False(AssetBundleManager.Contents["missing"].IsReady);
+        }
+
+        [Fact]
+        public void ANewerCatalogsBundleIsDownloadedAndAnAssetUpdatesToIt()
+        {
+            GameObject older = EngineHost.CreatePrefab("RingPickup"), newer = EngineHost.CreatePrefab("RingPickup");
+            AssetBundleCatalog.AssetBundleData rings = new AssetBundleCatalog.AssetBundleData { BundleName = "rings", CRC = 0xAB12 };
+            AssetBundleCatalog.AssetBundleData newerRings = new AssetBundleCatalog.AssetBundleData { BundleName = "rings", CRC = 0xCD34 };
+            rings.Assets.Add("RingPickup");
+            newerRings.Assets.Add("RingPickup");
+            AssetBundle.RegisterContent("ringsAB12.unity3d", null, older);
+            AssetBundle.RegisterContent("ringsCD34.unity3d", null, newer);
+            // The newer catalog is a bundle too, found by its checksum setting.
+            AssetBundle.RegisterContent("catalogEF56.unity3d", Catalog(newerRings));
+            foreach (string file in new[] { "ringsAB12", "ringsCD34", "catalogEF56" })
+            {
+                ServerTestScene.Server.SetBundle("android/" + file + ".unity3d", new byte[1]);
+            }
+            StartBundles(Catalog(rings));
+            AssetHandle handle = AssetManager.LoadAsset("RingPickup", null, typeof(GameObject));
+            Assert.True(ServerTestScene.WaitFor(() => handle.IsReady));
+            Assert.Same(older, handle.Asset);
+
+            UITestScene.Set(AssetBundleManager.Instance, "m_androidChecksum", "EF56");
+            Assert.True(ServerTestScene.WaitFor(() => handle.IsLatestPending, 60));
+            AssetManager.Instance.StartCoroutine(handle.UpdateToLatest());
+            Assert.True(ServerTestScene.WaitFor(() => handle.Asset == newer));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
         [Fact]
         public void TheDebugMenusCheatsAndTogglesChangeTheGame()
         {

@@ -622,6 +622,8 @@ namespace Game.Tests
             Assert.Equal(redStarRings - 1, PlayerState.Instance.RedStarRings);
 
             Assert.True(HostTests.WaitFor(() => HostTests.DialogShows(DialogPageIdentifier.revive), 1800));
+            // A press on the advert's revive, used up by now, is refused and leaves declining open.
+            ((ReviveDialog)DialogSystem.Instance.CurrentPage).Revive(true);
             HostTests.Type("press revive DontRevive");
             Assert.True(HostTests.WaitFor(() => MenuSystem.Instance.CurrentPage is SonicDash.UI.Content.ResultsPage));
             Assert.Empty(EngineHost.Exceptions);

@@ -13,7 +13,7 @@ namespace Game.Tests
         [Fact]
         public void LocalisedStringAndFormattedNumberReachTheirTexts()
         {
-            Text formatted = null, plain = null, number = null, loading = null;
+            Text formatted = null, plain = null, number = null, fraction = null, loading = null;
             EngineHost.Build(() =>
             {
                 UITestScene.BuildLanguage("# test table", "TEST_COUNT={0} of {1}");
@@ -37,6 +37,17 @@ namespace Game.Tests
                 counter.SkipCounter();
                 counter.StartCounter();
 
+                // A fractional number keeps its decimals.
+                GameObject alpha = new GameObject("Alpha");
+                alpha.AddComponent<CanvasGroup>().alpha = 0.25f;
+                NumberFormatter share = alpha.AddComponent<NumberFormatter>();
+                UITestScene.Set(share, "m_numberInput", new PropertyReference(alpha.GetComponent<CanvasGroup>(), "alpha"));
+                UITestScene.Set(share, "m_decimalPlaces", 2);
+                fraction = new GameObject("Fraction").AddComponent<Text>();
+                PropertyBinding shareBinding = fraction.gameObject.AddComponent<PropertyBinding>();
+                shareBinding.Source = new PropertyReference(share, "Output");
+                shareBinding.Target = new PropertyReference(fraction, "text");
+
                 loading = new GameObject("Loading").AddComponent<Text>();
                 loading.gameObject.AddComponent<LoadingDots>();
             });
@@ -45,6 +56,7 @@ namespace Game.Tests
             Assert.Equal("3 of 10", formatted.text);
             Assert.Equal("ACTION_OK", plain.text);
             Assert.Equal("1,234,567.00", number.text);
+            Assert.Equal("0.25", fraction.text);
             Assert.Equal("LOADING", loading.text);
             EngineHost.Run(0.6f);
             Assert.Equal("LOADING.", loading.text);

@@ -10,7 +10,7 @@ namespace Lorsalio.Localisation
     /// </summary>
     public class HLLanguageUtilities : MonoBehaviour
     {
-        public string FormatNumber(int value, int decimals)
+        public string FormatNumber(double value, int decimals)
         {
             NumberFormatInfo format = (NumberFormatInfo)NumberFormatInfo.InvariantInfo.Clone();
             HLLanguageStrings strings = HLLanguage.Strings;

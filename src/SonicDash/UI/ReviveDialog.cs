@@ -147,13 +147,11 @@ namespace SonicDash.UI
 			{
 				return;
 			}
-			// Set before the CanRevive check. A refused revive still blocks further presses until
-			// the dialog is shown again.
-			m_reviveRequested = true;
-
+			// Set after the CanRevive check, so a refused revive leaves the other buttons working.
 			if (!Team.Instance.CanRevive (advert)) {
 				return;
 			}
+			m_reviveRequested = true;
 
 			// Every page is closed before the purchase. On failure the callback queues this page
 			// again, and Show clears the guard.

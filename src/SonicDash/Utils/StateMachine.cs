@@ -269,10 +269,8 @@ public class StateMachine<T> where T : struct, IConvertible
 				if(m_stateHandlers[m_state].m_enterHandler != null)
 				{
 					m_stateHandlers[m_state].m_enterHandler.Invoke(m_stateclass, null);
-					// If the new state has no Enter handler, m_stateStarted stays false and the
-					// next call runs a transition again.
-					m_stateStarted = true;
 				}
+				m_stateStarted = true;
 			}
 		}
 	}

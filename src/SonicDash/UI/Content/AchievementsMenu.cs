@@ -71,39 +71,34 @@ namespace SonicDash.UI.Content
                 }
             }
 
-            // Rows are only updated, added or removed when at least one tagged row exists; a panel
-            // with no tagged rows gets no entries.
-            if (existingAchievementObjs.Count > 0)
+            int numAchievements = MonoSingleton<AchievementsManager>.Instance.GetNumAchievements();
+
+            // Update any existing ones.
+            for (int i = 0; i < existingAchievementObjs.Count; i++)
             {
-                int numAchievements = MonoSingleton<AchievementsManager>.Instance.GetNumAchievements();
-
-                // Update any existing ones.
-                for (int i = 0; i < existingAchievementObjs.Count; i++)
+                if (i < numAchievements)
                 {
-                    if (i < numAchievements)
-                    {
-                        AchievementEntry entry = existingAchievementObjs[i].gameObject.GetComponentInChildren<AchievementEntry>();
-                        entry.Setup(MonoSingleton<AchievementsManager>.Instance.GetAchievement(i));
-                    }
-                    else// Remove
-                    {
-                        // Detaching before Destroy keeps the row from being counted as a child
-                        // until destruction happens at frame end.
-                        existingAchievementObjs[i].parent = null;
-                        Destroy(existingAchievementObjs[i].gameObject);
-                    }
-                }
-
-                for (int i = existingAchievementObjs.Count; i < numAchievements; i++)
-                {
-                    GameObject newAchievementObj = (GameObject)Instantiate(m_achievementEntry);
-                    RectTransform newAchievementRect = (RectTransform)newAchievementObj.transform;
-                    // worldPositionStays false keeps the prefab's layout values under the panel
-                    // instead of preserving its world position.
-                    newAchievementRect.SetParent(achievements, false);
-                    AchievementEntry entry = newAchievementRect.gameObject.GetComponentInChildren<AchievementEntry>();
+                    AchievementEntry entry = existingAchievementObjs[i].gameObject.GetComponentInChildren<AchievementEntry>();
                     entry.Setup(MonoSingleton<AchievementsManager>.Instance.GetAchievement(i));
                 }
+                else// Remove
+                {
+                    // Detaching before Destroy keeps the row from being counted as a child
+                    // until destruction happens at frame end.
+                    existingAchievementObjs[i].parent = null;
+                    Destroy(existingAchievementObjs[i].gameObject);
+                }
+            }
+
+            for (int i = existingAchievementObjs.Count; i < numAchievements; i++)
+            {
+                GameObject newAchievementObj = (GameObject)Instantiate(m_achievementEntry);
+                RectTransform newAchievementRect = (RectTransform)newAchievementObj.transform;
+                // worldPositionStays false keeps the prefab's layout values under the panel
+                // instead of preserving its world position.
+                newAchievementRect.SetParent(achievements, false);
+                AchievementEntry entry = newAchievementRect.gameObject.GetComponentInChildren<AchievementEntry>();
+                entry.Setup(MonoSingleton<AchievementsManager>.Instance.GetAchievement(i));
             }
         }
 

@@ -431,7 +431,7 @@ namespace SonicDash.UI.Content
 
 				if (beforeUpdate != null && afterUpdate != null)
 				{
-					// Sized for the worst case; unused slots at the end stay 0.
+					// Sized for the worst case, then cut to the ids found.
 					long[] notifyIds = new long[beforeUpdate.Length];
 					int currentIndex = 0;
 
@@ -448,6 +448,7 @@ namespace SonicDash.UI.Content
 					if (currentIndex > 0)
 					{
 						// Notify the overtaken friends
+						Array.Resize(ref notifyIds, currentIndex);
 						List<CTNetTypes.PostNotificationMessage> notificationList = new List<CTNetTypes.PostNotificationMessage>();
 
 						ServerDispatch.FriendsDispatch.SplitFriendsIntoSocialGroups(notifyIds,

@@ -20,8 +20,7 @@ namespace SonicDash.UI.Converters
             {
                 if (HLLanguage.Utilities != null) 
                 {
-                    // The value is cast to int before formatting, so fractional parts are lost.
-                    return HLLanguage.Utilities.FormatNumber((int)m_numberInput.Get(), m_decimalPlaces);
+                    return HLLanguage.Utilities.FormatNumber(System.Convert.ToDouble(m_numberInput.Get()), m_decimalPlaces);
                 }
                 else 
                 {
